@@ -1,0 +1,11 @@
+using UnityEngine;
+using XNode;
+
+namespace NORDEVEX.DungeonGenerator
+{
+    [CreateAssetMenu(fileName = "MapGeneratorGraph", menuName = "Map Generator Graph /Dungeon Generator Graph")]
+    public class MapGeneratorGraph : NodeGraph
+    {
+
+    }
+}

@@ -1,0 +1,19 @@
+namespace NORDEVEX
+{
+    /// <summary>
+    /// Each tier's value equals its number, 0 to 9, so a cast to int gives the tier directly.
+    /// </summary>
+    public enum DifficultyID
+    {
+        Tier0 = 0,
+        Tier1 = 1,
+        Tier2 = 2,
+        Tier3 = 3,
+        Tier4 = 4,
+        Tier5 = 5,
+        Tier6 = 6,
+        Tier7 = 7,
+        Tier8 = 8,
+        Tier9 = 9,
+    }
+}

@@ -1,0 +1,10 @@
+namespace NORDEVEX
+{
+	public interface IDifficultyModifierProvider
+	{
+		/// <summary>
+		/// The difficulty modifier currently in effect.
+		/// </summary>
+		DifficultyModifierData CurrentDifficultyModifier { get; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace NORDEVEX
+{
+	public interface IInitialization
+	{
+		/// <summary>
+		/// One-time setup entry point.
+		/// </summary>
+		void Initialization();
+	}
+}

@@ -1,0 +1,10 @@
+namespace NORDEVEX
+{
+    /// <summary>
+    /// Weapon owner that can switch its weapon off.
+    /// </summary>
+    public interface IWeaponPlayer
+    {
+        void DisableWeapon();
+    }
+}

@@ -1,0 +1,8 @@
+namespace NORDEVEX
+{
+    public enum ItemPlayStatus
+    {
+        NotReady,
+        Ready
+    }
+}

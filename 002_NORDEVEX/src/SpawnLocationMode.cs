@@ -1,0 +1,14 @@
+namespace NORDEVEX
+{
+    /// <summary>
+    /// Chooses where enemies spawn.
+    /// </summary>
+    public enum SpawnLocationMode
+    {
+        AroundHero,
+        MapEdge,
+        Random,
+        Burst,
+        MapScatter
+    }
+}

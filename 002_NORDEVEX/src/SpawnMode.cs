@@ -1,0 +1,12 @@
+namespace NORDEVEX
+{
+    /// <summary>
+    /// Chooses when enemies spawn.
+    /// </summary>
+    public enum SpawnMode
+    {
+        Immediate,
+        BySeconds,
+        Burst
+    }
+}

@@ -1,0 +1,11 @@
+namespace NORDEVEX
+{
+    /// <summary>
+    /// A byte enum, Cooldown = 0 and Action = 1.
+    /// </summary>
+    public enum TrapActivationType : byte
+    {
+        Cooldown,
+        Action
+    }
+}

@@ -1,0 +1,11 @@
+namespace NORDEVEX
+{
+	/// <summary>
+	/// The collision shape of a trap.
+	/// </summary>
+	public enum TrapShape : byte
+	{
+		Sphere,
+		Box,
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace NORDEVEX
+{
+    public class UnlockableScriptableObject : ScriptableObject
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace NORDEVEX
+{
+    public enum ViewMode
+    {
+        Default,
+        Inventory,
+        ArmoryRoom
+    }
+}

@@ -1,0 +1,12 @@
+namespace NORDEVEX
+{
+    public enum VirtualCameraProfileType
+    {
+        Normal,
+        High,
+        VeryHigh,
+        Overhead,
+        OverheadHigh
+    }
+
+}

@@ -1,0 +1,10 @@
+namespace NORDEVEX
+{
+    /// <summary>
+    /// Only None exists.
+    /// </summary>
+    public enum WeaponID
+    {
+        None
+    }
+}

@@ -1,0 +1,5 @@
+using Unity.Entities;
+
+namespace NORDEVEX
+{
+}

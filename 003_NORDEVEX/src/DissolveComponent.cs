@@ -1,0 +1,15 @@
+using Unity.Entities;
+using Unity.Rendering;
+
+namespace NORDEVEX
+{
+    /// <summary>
+    /// Dissolve amount bound to the _Dissolve shader property.
+    /// </summary>
+    [GenerateAuthoringComponent]
+    [MaterialProperty("_Dissolve", MaterialPropertyFormat.Float)]
+    public struct DissolveComponent : IComponentData
+    {
+        public float Value;
+    }
+}

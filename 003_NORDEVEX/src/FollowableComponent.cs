@@ -1,0 +1,15 @@
+using Unity.Entities;
+using Unity.Mathematics;
+
+namespace NORDEVEX
+{
+    /// <summary>
+    /// Pose published by an entity so that followers can copy it.
+    /// </summary>
+    [GenerateAuthoringComponent]
+    public struct FollowableComponent : IComponentData
+    {
+        public float3       position;
+        public quaternion   rotation;
+    }
+}

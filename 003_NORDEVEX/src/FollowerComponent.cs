@@ -1,0 +1,15 @@
+using Unity.Entities;
+using Unity.Mathematics;
+
+namespace NORDEVEX
+{
+    [GenerateAuthoringComponent]
+    public struct FollowerComponent : IComponentData
+    {
+        /// <summary>
+        /// Entity to follow, with offset added to its position.
+        /// </summary>
+        public Entity       entity;
+        public float3       offset;
+    }
+}

@@ -1,0 +1,15 @@
+using Unity.Entities;
+
+namespace NORDEVEX
+{
+    /// <summary>
+    /// Entities with the same linkID share one health pool.
+    /// </summary>
+    [GenerateAuthoringComponent]
+    public struct HealthLinkComponent : IComponentData
+    {
+        public int              linkID;
+        public float            health;
+        public float            totalHealth;
+    }
+}

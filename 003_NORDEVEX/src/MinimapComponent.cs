@@ -1,0 +1,13 @@
+using Unity.Entities;
+
+namespace NORDEVEX
+{
+    /// <summary>
+    /// Item shown on the minimap.
+    /// </summary>
+    [GenerateAuthoringComponent]
+    public struct MinimapComponent : IComponentData
+    {
+        public int itemID;
+    }
+}

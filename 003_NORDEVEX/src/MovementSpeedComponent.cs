@@ -1,0 +1,17 @@
+using Unity.Entities;
+using Unity.Mathematics;
+
+namespace NORDEVEX
+{
+    /// <summary>
+    /// Moves along direction at speed; autoDestroy removes the entity at end.
+    /// </summary>
+    [GenerateAuthoringComponent]
+    public struct MovementSpeedComponent : IComponentData
+    {
+        public float speed;
+        public float3 direction;
+        public float3 end;
+        public bool autoDestroy;
+    }
+}

@@ -1,0 +1,17 @@
+using Unity.Entities;
+using Unity.Mathematics;
+
+namespace NORDEVEX
+{
+    /// <summary>
+    /// Moves toward the hero at speed.
+    /// </summary>
+    [GenerateAuthoringComponent]
+    public struct MovementSpeedFollowHeroComponent : IComponentData
+    {
+        public float speed;
+        public float3 start;
+        public float3 end;
+        public float3 direction;
+    }
+}

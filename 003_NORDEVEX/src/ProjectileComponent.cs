@@ -1,0 +1,98 @@
+using Unity.Collections;
+using Unity.Entities;
+using Unity.Mathematics;
+using Unity.Transforms;
+using UnityEngine;
+
+namespace NORDEVEX
+{
+    /// <summary>
+    /// Unity generates an authoring MonoBehaviour from this struct, so every public field becomes a
+    /// designer-set value that is copied into entity data at conversion. Renaming a field loses the
+    /// values already saved in scenes.
+    /// </summary>
+    [DisallowMultipleComponent]
+    [GenerateAuthoringComponent]
+    public struct ProjectileComponent : IComponentData
+    {
+        #region General Settings
+
+        public ProjectileOrbitType projectileOrbitType;
+        public ImpactType impactType;
+
+        [VariantFirstSelect]
+        public float3 direction;
+        public float speed;
+        public float speedIncreaseOverTime;
+        public bool lockMovement;
+        public bool lockAtGroundLevel;
+        public bool lockAtGroundLevelHandle;
+        public bool changeDirOnImpact;
+        public float reflectAngle;
+        public int bounces;
+        public bool bouncing;
+        public float bounceDamageReduction;
+        public bool destroyManual;
+        public bool changeCleanDistance;
+        public float cleanDistance;
+        public ProjectileCleanMode cleanMode;
+        public ProjectileParticleKeepTrail particleKeepTrail;
+
+        #endregion
+
+
+
+        #region Curve Settings
+
+        /// <summary>
+        /// This is runtime state stored next to the settings, so any value set in the scene is only
+        /// its starting value.
+        /// </summary>
+        public float t;
+
+        [VariantFirstSelect]
+        public float3 startPosition;
+        /// <summary>
+        /// These two points sit between startPosition and targetPosition in the curve settings and
+        /// are declared together as control points.
+        /// </summary>
+        public float3 p2, p3;
+        [VariantFirstSelect]
+        public float3 targetPosition;
+        public quaternion offsetRotate;
+        public bool orientAlongCurve;
+        public bool forceCleanDislocating;
+        public float maxDistance;
+
+        #endregion
+
+
+
+        #region Tweening Settings
+
+        public float tweenTime;
+        public InterporlationEases appearEase;
+        public bool vibrate;
+
+        #endregion
+
+
+
+        #region Homing Settings
+
+        public bool homing;
+        public float delayHoming;
+        /// <summary>
+        /// In a generated authoring component, an Entity field is shown as a GameObject reference
+        /// and converted to that object's entity.
+        /// </summary>
+        public Entity targetEntity;
+        public float speedHomingRotate;
+        /// <summary>
+        /// This holds state carried from one frame to the next, not a setting.
+        /// </summary>
+        public float3 previousHomingDirection;
+
+        #endregion
+    }
+}

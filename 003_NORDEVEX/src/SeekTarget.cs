@@ -1,0 +1,42 @@
+using Unity.Entities;
+using Unity.Mathematics;
+using UnityEngine;
+
+namespace NORDEVEX
+{
+    /// <summary>
+    /// Because the struct is named SeekTarget, the generated authoring type is SeekTargetAuthoring.
+    /// </summary>
+    [DisallowMultipleComponent]
+    [GenerateAuthoringComponent]
+    public struct SeekTarget : IComponentData
+    {
+        public float speed;
+        public float defaultSpeed;
+
+        public float rotationSpeed;
+        public float keepDistance;
+
+        public WanderingBehavior wanderingBehavior;
+        /// <summary>
+        /// These three settings are bytes, so each one is limited to whole numbers from 0 to 255.
+        /// </summary>
+        public byte wanderingActivationDistance;
+        public byte wanderingBreakDistance;
+        public byte wanderingRadius;
+        public KeepDistanceBehavior keepDistanceBehavior;
+        public float wanderingTimer;
+
+        public bool seekOtherTarget;
+        public float directionOffsetAngle;
+        public float directionOffsetDampingDistance;
+        public float3 seekLocation;
+        public float seekOtherTargetTimeout;
+
+        /// <summary>
+        /// This field and distToHero are per-frame working values, not designer settings.
+        /// </summary>
+        public float3 currentDirection;
+        public float distToHero;
+    }
+}

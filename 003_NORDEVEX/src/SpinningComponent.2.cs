@@ -1,0 +1,69 @@
+using System;
+using Unity.Entities;
+using Unity.Mathematics;
+
+namespace NORDEVEX
+{
+    /// <summary>
+    /// The per-prop spin state; spinPattern selects which of the other fields are used.
+    /// </summary>
+    [GenerateAuthoringComponent]
+    public struct SpinningComponent : IComponentData
+    {
+        public SpinPattern spinPattern;
+
+        public float angle;
+        public float speed;
+        public float3 axis;
+        public float timer;
+        public bool spinLeft;
+        public bool spinRight;
+        /// <summary>
+        /// Rotation captured before spinning starts, kept so later rotation can be worked out
+        /// relative to it.
+        /// </summary>
+        public quaternion startRots;
+        public bool fixedSpinAxis;
+        public float duration;
+        /// <summary>
+        /// Easing curve for the time-limited spin driven by timer and duration.
+        /// </summary>
+        public StreamAnimationType easingType;
+    }
+    /// <summary>
+    /// Pattern on how the props spin
+    /// </summary>
+    [Serializable]
+    public enum SpinPattern
+    {
+        /// <summary>
+        /// No rotation at all
+        /// </summary>
+        None,
+        
+        /// <summary>
+        /// If the hero on the right side of the spinning object then it spin left and vice versa
+        /// </summary>
+        SpinFollowHero,
+        
+        /// <summary>
+        /// The prop will always change its spin axis from time to time 
+        /// </summary>
+        SpinAroundAngle,
+        
+        /// <summary>
+        /// The prop spin based on its local Y axis
+        /// </summary>
+        LocalYAxis,
+        
+        /// <summary>
+        /// The prop stay spinning on its original axis
+        /// </summary>
+        LockSpin,
+        
+        /// <summary>
+        /// The prop will spinning and stop at the certain degree in next turn
+        /// </summary>
+        RotateByDegrees,
+    }
+}

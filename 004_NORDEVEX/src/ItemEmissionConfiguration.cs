@@ -1,0 +1,14 @@
+using System;
+using NORDEVEX.Common;
+using UnityEngine;
+
+namespace NORDEVEX
+{
+    [Serializable]
+    public class ItemEmissionConfiguration
+    {
+        public float intensity = 0f;
+        [ColorUsage(true, true)]
+        public Color emissionColor;
+    }
+}

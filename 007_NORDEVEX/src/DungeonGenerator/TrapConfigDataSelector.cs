@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+using static NORDEVEX.DungeonGenerator.GeneratorNode;
+
+namespace NORDEVEX.DungeonGenerator
+{
+    /// <summary>
+    /// Trap counts for levels from minLevel to maxLevel.
+    /// </summary>
+    [Serializable]
+    public struct TrapConfigDataSelector
+    {
+        public int minLevel;
+        public int maxLevel;
+        public List<NumberTrapData> numberTrapData;
+        public int numberTrapType;
+    }
+}

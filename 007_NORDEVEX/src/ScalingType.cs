@@ -1,0 +1,13 @@
+namespace NORDEVEX
+{
+    /// <summary>
+    /// None = 0 means no stat scaling is applied.
+    /// </summary>
+    public enum ScalingType
+    {
+        None,
+        StrengthScale,
+        MagicScale,
+        DexterityScale,
+    }
+}

@@ -1,0 +1,11 @@
+namespace NORDEVEX
+{
+    /// <summary>
+    /// Left = 0 is the default side.
+    /// </summary>
+    public enum SideAttack
+    {
+        Left,
+        Right
+    }
+}

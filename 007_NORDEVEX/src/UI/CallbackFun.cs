@@ -1,0 +1,7 @@
+namespace NORDEVEX.UI
+{
+    /// <summary>
+    /// Callback that takes no arguments.
+    /// </summary>
+    public delegate void CallbackFun();
+}

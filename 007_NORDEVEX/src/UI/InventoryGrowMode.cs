@@ -1,0 +1,11 @@
+namespace NORDEVEX.UI
+{
+    /// <summary>
+    /// None = 0 means the inventory does not grow.
+    /// </summary>
+    public enum InventoryGrowMode
+    {
+        None,
+        GrowFromMask
+    }
+}

@@ -1,0 +1,13 @@
+namespace NORDEVEX.UI
+{
+    /// <summary>
+    /// None = 0 means no axis.
+    /// </summary>
+    public enum TypeAxis
+    {
+        None,
+        X,
+        Y,
+        Z
+    }
+}

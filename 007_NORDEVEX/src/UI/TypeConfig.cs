@@ -1,0 +1,12 @@
+namespace NORDEVEX.UI
+{
+    /// <summary>
+    /// Position = 0 is the default.
+    /// </summary>
+    public enum TypeConfig
+    {
+        Position,
+        Scale,
+        Rotation
+    }
+}
