@@ -2,7 +2,6 @@ using Unity.Entities;
 using Unity.Mathematics;
 using UnityEngine;
 
-using NORDEVEX.Explore;
 
 namespace NORDEVEX
 {

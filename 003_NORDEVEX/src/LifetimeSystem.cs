@@ -448,10 +448,10 @@ namespace NORDEVEX
             _doTweenEcsCleaner.AddHandleCleanTween(dot);
             
             var children = EntityManager.GetBuffer<Child>(triggerEntity);
-            List<ParticleSystem.MinMaxGradient> listEmit = new List<ParticleSystem.MinMaxGradient>(); 
+            var listEmit = new ParticleSystem.MinMaxGradient[children.Length]; 
             
             // The first pass collects the colour-over-lifetime gradients of children that carry a
-            // trail clean component.
+            // trail clean component, stored by child index for the second pass.
             for (int i = 0; i < children.Length; i++)
             {
                 var child = children[i].Value;
@@ -459,7 +459,7 @@ namespace NORDEVEX
                 if (EntityManager.HasComponent<ParticleTrailCleanComponent>(child))
                 {
                     var ps = EntityManager.GetComponentObject<ParticleSystem>(child);
-                    listEmit.Add(ps.colorOverLifetime.color);
+                    listEmit[i] = ps.colorOverLifetime.color;
                 }
             }
             

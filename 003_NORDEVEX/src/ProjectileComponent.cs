@@ -3,6 +3,7 @@ using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Transforms;
 using UnityEngine;
+using static NORDEVEX.ProjectileOrbitType;
 
 namespace NORDEVEX
 {
@@ -11,7 +12,6 @@ namespace NORDEVEX
     /// designer-set value that is copied into entity data at conversion. Renaming a field loses the
     /// values already saved in scenes.
     /// </summary>
-    [DisallowMultipleComponent]
     [GenerateAuthoringComponent]
     public struct ProjectileComponent : IComponentData
     {
@@ -24,7 +24,7 @@ namespace NORDEVEX
         public float3 direction;
         public float speed;
         public float speedIncreaseOverTime;
-        public bool lockMovement;
+        public bool lockMovement; // Use for adjusting freeze time
         public bool lockAtGroundLevel;
         public bool lockAtGroundLevelHandle;
         public bool changeDirOnImpact;
@@ -48,7 +48,7 @@ namespace NORDEVEX
         /// This is runtime state stored next to the settings, so any value set in the scene is only
         /// its starting value.
         /// </summary>
-        public float t;
+        public float t; // T value
 
         [VariantFirstSelect]
         public float3 startPosition;
@@ -94,5 +94,40 @@ namespace NORDEVEX
         public float3 previousHomingDirection;
 
         #endregion
+    }
+
+    /// <summary>
+    /// Straight is 0, so a zeroed component moves straight.
+    /// </summary>
+    public enum ProjectileOrbitType : int
+    {
+        Straight = 0,
+        Curve,
+        Return,
+        Circlic,
+        Physics
+    }
+
+    /// <summary>
+    /// Named trail variants chosen when the cleanup mode keeps the trail.
+    /// </summary>
+    public enum ProjectileParticleKeepTrail : int
+    {
+        Normal = 0,
+        CrossbowTornado,
+        Throwing,
+        IceCrossbow,
+        Flail
+    }
+
+    /// <summary>
+    /// Immediately is 0, so a zeroed component is removed at once.
+    /// </summary>
+    public enum ProjectileCleanMode : byte
+    {
+        Immediately = 0,
+        ParticleSystem,
+        InvokeEvent,
+        ParticleSystemKeepTrail
     }
 }

@@ -7,7 +7,6 @@ namespace NORDEVEX
     /// Each generated authoring component adds a separate component to the entity, so this value
     /// lives apart from ProjectileComponent.
     /// </summary>
-    [DisallowMultipleComponent]
     [GenerateAuthoringComponent]
     public struct ProjectileLifetimeComponent : IComponentData
     {

@@ -8,7 +8,7 @@ namespace NORDEVEX
     /// isPlayed, isStop and instanceSoundID are runtime state that shares this struct with the
     /// designer settings.
     /// </summary>
-    [DisallowMultipleComponent]
+    // Spawned by ATTACK entity only
     [GenerateAuthoringComponent]
     public struct ProjectileSFXComponent : IComponentData
     {

@@ -1,4 +1,3 @@
-using NORDEVEX.System;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Entities;

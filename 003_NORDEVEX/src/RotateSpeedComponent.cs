@@ -8,7 +8,6 @@ namespace NORDEVEX
     /// current and the two rotations are working state. Only the scene's starting values come from
     /// authoring.
     /// </summary>
-    [DisallowMultipleComponent]
     [GenerateAuthoringComponent]
     public struct RotateSpeedComponent : IComponentData
     {

@@ -8,7 +8,6 @@ namespace NORDEVEX
     /// The up and down phases each keep their own duration and timer, so the two phases are timed
     /// separately.
     /// </summary>
-    [DisallowMultipleComponent]
     [GenerateAuthoringComponent]
     public struct ScaleAnimatedComponent : IComponentData
     {

@@ -1,3 +1,4 @@
+using System;
 using Unity.Entities;
 using Unity.Mathematics;
 using UnityEngine;
@@ -8,7 +9,6 @@ namespace NORDEVEX
     /// This struct mixes designer settings with working state. currentTime and scaleValueTemp are
     /// written at runtime.
     /// </summary>
-    [DisallowMultipleComponent]
     [GenerateAuthoringComponent]
     public struct ScaleUpDownComponent : IComponentData
     {
@@ -40,5 +40,16 @@ namespace NORDEVEX
 
         //Param setting
         public bool boolParameter;
+    }
+
+    /// <summary>
+    /// Distortion is 0, so it is the default.
+    /// </summary>
+    [Serializable]
+    public enum ScalePattern
+    {
+        Distortion,
+        Pulse,
+        ScaleSize
     }
 }

@@ -16,16 +16,18 @@ namespace NORDEVEX
         public float force;
         public float rotationSpeed; //탄 자체 회전속도
         public int animationType;
+
+        //State
         public float gravity;
         public ScriptedShotState state;
         public float passedDuration;
         public float duration;
-        public float3 startingPosition;
+        [HideInInspector] public float3 startingPosition;
 
         /// <summary>
-        /// Any state other than NotStarted counts as started, so Ended also reports Started.
+        /// Any state other than Ready counts as started, so Ended also reports Started.
         /// </summary>
-        public bool Started => state != ScriptedShotState.NotStarted;
+        public bool Started => state != ScriptedShotState.Ready;
         public bool Ended => state == ScriptedShotState.Ended;
     }
 }

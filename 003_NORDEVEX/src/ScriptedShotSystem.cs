@@ -1,5 +1,4 @@
 using System;
-using NORDEVEX.Common;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Entities;

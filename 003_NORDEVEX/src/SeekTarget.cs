@@ -7,14 +7,13 @@ namespace NORDEVEX
     /// <summary>
     /// Because the struct is named SeekTarget, the generated authoring type is SeekTargetAuthoring.
     /// </summary>
-    [DisallowMultipleComponent]
     [GenerateAuthoringComponent]
     public struct SeekTarget : IComponentData
     {
         public float speed;
         public float defaultSpeed;
 
-        public float rotationSpeed;
+        public float rotationSpeed; // Is rotation based on hero location,
         public float keepDistance;
 
         public WanderingBehavior wanderingBehavior;
@@ -28,7 +27,7 @@ namespace NORDEVEX
         public float wanderingTimer;
 
         public bool seekOtherTarget;
-        public float directionOffsetAngle;
+        public float directionOffsetAngle; // the rotation angle of this entity movement
         public float directionOffsetDampingDistance;
         public float3 seekLocation;
         public float seekOtherTargetTimeout;

@@ -1,3 +1,4 @@
+using System;
 using Unity.Entities;
 using Unity.Mathematics;
 using UnityEngine;
@@ -7,7 +8,6 @@ namespace NORDEVEX
     /// <summary>
     /// startRots and timer hold runtime state, while the other fields come from the scene.
     /// </summary>
-    [DisallowMultipleComponent]
     [GenerateAuthoringComponent]
     public struct SpinningComponent : IComponentData
     {
@@ -26,5 +26,42 @@ namespace NORDEVEX
         public bool fixedSpinAxis;
         public float duration;
         public StreamAnimationType easingType;
+    }
+
+    /// <summary>
+    /// Pattern on how the props spin
+    /// </summary>
+    [Serializable]
+    public enum SpinPattern
+    {
+        /// <summary>
+        /// No rotation at all
+        /// </summary>
+        None,
+        
+        /// <summary>
+        /// If the hero on the right side of the spinning object then it spin left and vice versa
+        /// </summary>
+        SpinFollowHero,
+        
+        /// <summary>
+        /// The prop will always change its spin axis from time to time 
+        /// </summary>
+        SpinAroundAngle,
+        
+        /// <summary>
+        /// The prop spin based on its local Y axis
+        /// </summary>
+        LocalYAxis,
+        
+        /// <summary>
+        /// The prop stay spinning on its original axis
+        /// </summary>
+        LockSpin,
+        
+        /// <summary>
+        /// The prop will spinning and stop at the certain degree in next turn
+        /// </summary>
+        RotateByDegrees,
     }
 }

@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using NORDEVEX.Shared;
 using DG.Tweening;
 using Unity.Burst;
 using Unity.Collections;

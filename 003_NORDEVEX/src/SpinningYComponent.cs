@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// y is stored on the component, so it keeps its value between updates.
     /// </summary>
-    [DisallowMultipleComponent]
     [GenerateAuthoringComponent]
     public struct SpinningYComponent : IComponentData
     {

@@ -4,7 +4,6 @@ using Unity.Entities;
 using Unity.Entities.Hybrid.Internal;
 using Unity.Mathematics;
 using UnityEngine;
-using UnityEngine.Assertions.Must;
 
 namespace NORDEVEX
 {  

@@ -1,4 +1,3 @@
-using NORDEVEX.TweenExtension;
 using NORDEVEX.Rendering;
 using System.Collections.Generic;
 using Unity.Burst;

@@ -2,7 +2,6 @@ using System;
 using Unity.Entities;
 using Unity.Mathematics;
 using UnityEngine;
-using UnityEngine.Assertions.Must;
 
 namespace NORDEVEX
 {  

@@ -149,8 +149,8 @@ namespace NORDEVEX
             ref Translation trans,
             ref Rotation rot) =>
             {
-                // Entities with appearAnimationType None are skipped. The animation helpers set
-                // None when their stream is missing from the map, which turns the trap off for
+                // Entities with appearAnimationType None are skipped. The rise and reverse helpers
+                // set None when their stream is missing from the map, which turns the trap off for
                 // good.
                 if (tc.appearAnimationType != StreamAnimationType.None)
                 {
@@ -573,9 +573,9 @@ namespace NORDEVEX
         {
             if (!streamHashMap.ContainsKey((int)tc.secondAnimationType))
             {
-                // It checks secondAnimationType, but on a miss it clears appearAnimationType, and
-                // the outer check then skips the trap from then on.
-                tc.appearAnimationType = StreamAnimationType.None;
+                // Like the other helpers, a missing stream clears the type it checked; the trap
+                // then stays in Move instead of sinking.
+                tc.secondAnimationType = StreamAnimationType.None;
                 return;
             }
             ref var animationStreamRes = ref streamHashMap[(int)tc.secondAnimationType].Value;
@@ -606,8 +606,9 @@ namespace NORDEVEX
             float3 value = trans.Value;
             var lengthResult = math.lerp(value1, value2, lerpT);
             // The sampled value is mapped from the stream's first and last values onto posYRemap x
-            // to y. If the first and last values are equal, remap divides by zero.
-            value.y = math.remap(desc.scaleStream[0], desc.scaleStream[desc.frameCount - 1], dataAccess.posYRemap.x, dataAccess.posYRemap.y, lengthResult);
+            // to y. If the first and last values are equal, remap would divide by zero, so the
+            // trap stays at the start of its range.
+            value.y = desc.scaleStream[0] == desc.scaleStream[desc.frameCount - 1] ? dataAccess.posYRemap.x : math.remap(desc.scaleStream[0], desc.scaleStream[desc.frameCount - 1], dataAccess.posYRemap.x, dataAccess.posYRemap.y, lengthResult);
             trans.Value = value;
         }
 
@@ -623,7 +624,7 @@ namespace NORDEVEX
             var lengthResult = math.lerp(value1, value2, lerpT);
             // Same sampling as AnimationStreamDesc, but the target range is reversed (y to x), so
             // the trap moves down while the stream plays forward.
-            value.y = math.remap(desc.scaleStream[0], desc.scaleStream[desc.frameCount - 1], dataAccess.posYRemap.y, dataAccess.posYRemap.x, lengthResult);
+            value.y = desc.scaleStream[0] == desc.scaleStream[desc.frameCount - 1] ? dataAccess.posYRemap.y : math.remap(desc.scaleStream[0], desc.scaleStream[desc.frameCount - 1], dataAccess.posYRemap.y, dataAccess.posYRemap.x, lengthResult);
             trans.Value = value;
         }
 

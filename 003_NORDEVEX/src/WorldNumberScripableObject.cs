@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using NORDEVEX.Explore;
 
 namespace NORDEVEX
 {

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Sirenix.OdinInspector;
 using System;
 using System.Runtime.CompilerServices;
 using Unity.Mathematics;

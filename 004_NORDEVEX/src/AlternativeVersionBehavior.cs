@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using NORDEVEX.ProcessComponent;
 using UnityEngine;
 
 namespace NORDEVEX

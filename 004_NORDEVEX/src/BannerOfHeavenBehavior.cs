@@ -1,6 +1,4 @@
-using NORDEVEX.ItemTransformBlender;
 using MagicaCloth;
-using Placid;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Jobs;

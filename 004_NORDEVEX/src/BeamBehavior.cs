@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
-using Sirenix.OdinInspector;
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Transforms;

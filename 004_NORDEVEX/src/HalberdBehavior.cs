@@ -1,7 +1,3 @@
-using NORDEVEX.Combat;
-using NORDEVEX.CombatMovement;
-using NORDEVEX.Loadout;
-using NORDEVEX.Tween;
 using DG.Tweening;
 using MoreMountains.Feedbacks;
 using Unity.Entities;
@@ -263,7 +259,7 @@ namespace NORDEVEX
         }
 
 
-        public override void AttackTrigger(global::AttackTrigger trigger, AttackTriggerData triggerData)
+        public override void AttackTrigger(AttackTrigger trigger, AttackTriggerData triggerData)
         {
             if (!isSlashAttack)
             {

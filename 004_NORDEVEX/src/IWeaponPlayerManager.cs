@@ -1,6 +1,3 @@
-using PlayerControl;
-using PlayerControl.Core;
-using PlayerControl.Core.Snapshot;
 using System.Collections.Generic;
 using UnityEngine;
 using VContainer;

@@ -1,9 +1,5 @@
 using UnityEngine;
-using NORDEVEX.System;
 using NORDEVEX.FSM;
-using PlayerControl;
-using Data;
-using Map.Interactable;
 
 namespace NORDEVEX {
     /// <summary>

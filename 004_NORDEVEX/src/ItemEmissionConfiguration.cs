@@ -1,5 +1,4 @@
 using System;
-using NORDEVEX.Common;
 using UnityEngine;
 
 namespace NORDEVEX

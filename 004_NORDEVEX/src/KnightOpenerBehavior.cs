@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ECS.Components;
 using UnityEngine;
 using VContainer;
 using Unity.Entities;

@@ -1,4 +1,3 @@
-using NORDEVEX.CombatMovement;
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -99,7 +98,7 @@ namespace NORDEVEX
         /// </summary>
         void OnEndActionHandle() => canProcTrigger = false;
 
-        public override void AttackTrigger(global::AttackTrigger trigger, AttackTriggerData triggerData)
+        public override void AttackTrigger(AttackTrigger trigger, AttackTriggerData triggerData)
         {
             canProcTrigger = true;
             atkDirection = triggerData.attackDirection;

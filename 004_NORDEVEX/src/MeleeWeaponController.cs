@@ -3,7 +3,6 @@ using Unity.Entities;
 using Unity.Mathematics;
 using Dreamteck.Splines;
 using DG.Tweening;
-using TrailsFX;
 using UnityEngine;
 using VContainer;
 

@@ -1,4 +1,3 @@
-using NORDEVEX.WeaponSystem;
 using UnityEngine;
 
 namespace NORDEVEX

@@ -1,7 +1,5 @@
-using ECS.Components;
 using UnityEngine;
 using Unity.Entities;
-using static ECS.Components.AttackComponent;
 
 namespace NORDEVEX
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using Unity.Entities;
 using System.Collections;
 using VContainer;
-using Zenleria.Entity;
 
 namespace NORDEVEX
 {

@@ -3,7 +3,6 @@ using DG.Tweening;
 using Dreamteck.Splines;
 using MagicaCloth;
 using MoreMountains.Feedbacks;
-using TrailsFX;
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Transforms;

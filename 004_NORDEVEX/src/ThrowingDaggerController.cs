@@ -1,4 +1,3 @@
-using NORDEVEX.WeaponSystem;
 using DG.Tweening;
 using MoreMountains.Feedbacks;
 using Unity.Mathematics;

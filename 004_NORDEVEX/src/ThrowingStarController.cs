@@ -1,5 +1,4 @@
 using System;
-using NORDEVEX.WeaponSystem;
 using DG.Tweening;
 using MoreMountains.Feedbacks;
 using Unity.Mathematics;

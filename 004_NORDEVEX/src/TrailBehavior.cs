@@ -1,6 +1,4 @@
 using UnityEngine;
-using NORDEVEX.System;
-using Map.Interactable;
 
 namespace NORDEVEX {
     /// <summary>

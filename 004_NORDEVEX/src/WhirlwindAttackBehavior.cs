@@ -1,10 +1,8 @@
 using System.Collections;
-using NORDEVEX.WeaponSystem;
 using DG.Tweening;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Serialization;
-using NORDEVEX.Audio;
 using NORDEVEX.FSM;
 using Unity.Collections;
 using Unity.Entities;
@@ -183,7 +181,7 @@ namespace NORDEVEX
             var targetAttack = _heroPositionProvider.TargetPosition3;
             // The height is rolled on every call, between pinYPosition and pinYPosition + 0.45. It
             // is stored so the per-frame updates and the casting entity use the same height.
-            var posY = Random.Range(pinYPosition, pinYPosition + 0.45f);
+            var posY = UnityEngine.Random.Range(pinYPosition, pinYPosition + 0.45f);
             targetAttack.y = posY;
             posyWhirlAttack = posY;
 
@@ -235,7 +233,7 @@ namespace NORDEVEX
             var procLookupTable = weapon.WeaponStatProvider.GetWeaponProcChance(weapon.WeaponData, weapon.InstancedItem.Rarity, weapon.InstancedItem);
             procChance = false;
             // Proc chance is read as a 0..1 probability; a value of 1 or more always procs.
-            var proc = Random.Range(0f, 1f);
+            var proc = UnityEngine.Random.Range(0f, 1f);
             if (proc <= procLookupTable)
             {
                 procChance = true;

@@ -1,4 +1,3 @@
-using EasyFramework;
 using UnityEngine;
 using NORDEVEX;
 using NORDEVEX.UI;

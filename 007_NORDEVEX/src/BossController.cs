@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using NORDEVEX.FSM;
-using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using MoreMountains.Tools;
 using NodeCanvas.BehaviourTrees;

@@ -1,5 +1,4 @@
 using NORDEVEX;
-using Sirenix.OdinInspector;
 using UnityEngine;
 
 namespace NORDEVEX

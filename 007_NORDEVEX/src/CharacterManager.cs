@@ -5,7 +5,6 @@ using System.Linq;
 using NORDEVEX.Collector;
 using NORDEVEX.FSM;
 using NORDEVEX.UI;
-using NORDEVEX.WeaponSystem;
 using DG.Tweening;
 using Rewired;
 using NORDEVEX;

@@ -1,5 +1,4 @@
 using System;
-using EasyFramework;
 using UnityEngine;
 
 using NORDEVEX;

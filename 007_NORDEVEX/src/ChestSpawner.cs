@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NORDEVEX.DungeonGenerator;
 using NORDEVEX.FSM;
-using NORDEVEX.Shared;
-using Sirenix.OdinInspector;
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Physics;

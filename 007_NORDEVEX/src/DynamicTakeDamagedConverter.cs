@@ -4,7 +4,7 @@ using UnityEngine;
 namespace NORDEVEX
 {
     [CreateAssetMenu(menuName = "Database/Resolver/DynamicTakeDamagedConverter")]
-    public class DynamicTakedamagedConverter : DynamicPowerUpResolver
+    public class DynamicTakeDamagedConverter : DynamicPowerUpResolver
     {
         public DynamicStatID            dynamicStatID;
         public PowerUpStatID            secondaryStatID;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using NORDEVEX;
 
 /// <summary>
 /// Reference-counts feature requests by instance ID. A feature type is enabled when its first

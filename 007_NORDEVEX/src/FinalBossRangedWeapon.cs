@@ -4,7 +4,6 @@ using System.Linq;
 using DG.Tweening;
 using Random = System.Random;
 using Unity.Entities;
-using VoronoiLib.Structures;
 
 namespace NORDEVEX
 {

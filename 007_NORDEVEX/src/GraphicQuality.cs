@@ -1,5 +1,3 @@
-using TrailsFX;
-
 namespace NORDEVEX
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using NORDEVEX.Input;
 using NORDEVEX.UI;
 using UnityEngine;
 

@@ -1,6 +1,7 @@
 using I2.Loc;
 using UnityAtoms.BaseAtoms;
 using UnityEngine;
+using NORDEVEX;
 
 public class LanguageManager : MonoBehaviour
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NORDEVEX.FSM;
-using DungeonGenerator;
-using drarivik.AssetPacks.PlaneAbstractPack;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Arcanx.Managers;
 using Rewired;
 using UnityEngine;
 using DG.Tweening;

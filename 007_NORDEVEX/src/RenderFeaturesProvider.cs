@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
+using NORDEVEX;
 
 public class RenderFeaturesProvider : IFeatureProvider
 {

@@ -13,14 +13,12 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 using NORDEVEX.Collector;
 using NORDEVEX.DungeonGenerator;
 using NORDEVEX.FSM;
-using NORDEVEX.SA;
 using NORDEVEX.UI;
 using Dreamteck.Splines;
 using UnityAtoms.BaseAtoms;
 using VContainer;
 using VContainer.Unity;
 using Debug = UnityEngine.Debug;
-using UILevelVictory = global::UILevelVictory;
 
 namespace NORDEVEX
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using I2.Loc;
 using NORDEVEX.UI;
-using NORDEVEX.WeaponSystem;
-using NORDEVEX.Character;
 using VContainer;
 using Unity.Entities;
 using UnityEngine;

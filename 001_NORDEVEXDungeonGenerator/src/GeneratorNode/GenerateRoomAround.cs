@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using XNode;
-using NORDEVEX.Shared;
 using NORDEVEX.DungeonGenerator.ThemeNode;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using static NORDEVEX.DungeonGenerator.GeneratorNode;
+using NORDEVEX.DungeonGenerator.GeneratorNode;
 
 namespace NORDEVEX.DungeonGenerator
 {

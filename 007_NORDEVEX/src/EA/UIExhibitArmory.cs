@@ -1,10 +1,4 @@
 using System;
-using NORDEVEX.Common;
-using NORDEVEX.Input;
-using NORDEVEX.Inventory;
-using NORDEVEX.Pools;
-using NORDEVEX.Shared;
-using NORDEVEX.SharedBase.SO;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,4 +1,3 @@
-using NORDEVEX.Save;
 using DG.Tweening;
 using I2.Loc;
 using TMPro;

@@ -76,7 +76,7 @@ namespace NORDEVEX.UI
             // While a direction is held, the delay between moves eases from the normal value to
             // the hold value over holdTimeline seconds. For example, normal 0.3, hold 0.1 and
             // holdTimeline 1 give 0.2 at half a second.
-            if (global::Utilities.GetNavigationVector().y != 0)
+            if (Utilities.GetNavigationVector().y != 0)
             {
                 // Press Key
                 if (startTime < holdTimeline)
@@ -100,10 +100,10 @@ namespace NORDEVEX.UI
 
             // Only one step is taken per delay window; DelayMove clears this flag.
             if (isMoving) return;
-            if (global::Utilities.GetNavigationVector().y != 0)
+            if (Utilities.GetNavigationVector().y != 0)
             {
                 UIMainScreenButton newButtonSelected;
-                int direction = global::Utilities.GetNavigationVector().y;
+                int direction = Utilities.GetNavigationVector().y;
                 // A positive y moves up the list, toward lower sibling indices, and wraps at both
                 // ends.
                 if (direction > 0)

@@ -1,0 +1,19 @@
+// Stand-in for UnityEngine.Gizmos and UnityEngine.GUI (Unity engine): nothing is drawn; color and matrix kept.
+namespace UnityEngine
+{
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+        public static void DrawRay(Vector3 from, Vector3 direction) { }
+        public static void DrawSphere(Vector3 center, float radius) { }
+        public static void DrawWireSphere(Vector3 center, float radius) { }
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+    }
+
+    public class GUI
+    {
+        public static void Label(Rect position, string text) { }
+    }
+}
