@@ -4,6 +4,7 @@ using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Physics;
 using UnityEngine;
+using Collider = Unity.Physics.Collider;
 
 namespace NORDEVEX 
 {

@@ -7,7 +7,6 @@ namespace NORDEVEX
     /// This struct has no fields, so it takes up no per-entity data. It only marks entities so
     /// queries can find them.
     /// </summary>
-    [DisallowMultipleComponent]
     [GenerateAuthoringComponent]
     public struct RescueQuestTag : IComponentData
     {
