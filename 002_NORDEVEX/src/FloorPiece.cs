@@ -12,6 +12,9 @@ namespace NORDEVEX
         public PieceID pieceID;
         public GameObject piecePrefab;
         public GameObject entityPrefab;
+        /// <summary>
+        /// Footprint in tiles as (x across width, y across length, z up).
+        /// </summary>
         public Vector3Int size;
         public TransformData transformData;
         public bool placed;

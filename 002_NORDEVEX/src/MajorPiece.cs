@@ -15,6 +15,10 @@ namespace NORDEVEX
         public GameObject piecePrefab;
         public PlacePosition side;
         public TransformData transformData;
+        /// <summary>
+        /// placed without a prefab marks a cell covered by a multi-tile piece. It blocks placement,
+        /// but nothing spawns there.
+        /// </summary>
         public bool placed;
         public PlaceOption placeOption;
         /// <summary>

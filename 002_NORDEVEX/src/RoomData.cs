@@ -5,6 +5,8 @@ namespace NORDEVEX
 {
     /// <summary>
     /// Unity's serializer skips Dictionary fields, so these dictionaries are never saved in assets.
+    /// This struct is copied on read, so a changed PositionData must be written back to its
+    /// dictionary. The lists and dictionaries inside are shared references.
     /// </summary>
     [System.Serializable]
     public struct RoomData

@@ -16,6 +16,9 @@ namespace NORDEVEX
 		public bool enemyAvoid;
 		public bool avoidSpawnEnemy;
 		public BlockShape blockShape;
+		/// <summary>
+		/// Footprint in tiles, in grid axes. When converting to world units, y and z are swapped.
+		/// </summary>
 		public Vector3Int size = Vector3Int.one;
 		
 	}

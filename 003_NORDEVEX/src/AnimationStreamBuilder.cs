@@ -1,7 +1,6 @@
 using Unity.Entities;
 using UnityEngine;
 using Unity.Physics;
-using UnityEngine.Playables;
 using Unity.Collections;
 using Unity.Mathematics;
 using UnityEngine.Jobs;

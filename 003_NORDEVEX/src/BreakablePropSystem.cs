@@ -56,6 +56,68 @@ namespace NORDEVEX
             _brokenPropBuffer.Dispose();
         }
 
+        protected override void OnCreate()
+        {
+            _endSimCmdBufferSystem = World.GetOrCreateSystem<EndSimulationEntityCommandBufferSystem>();
+            _ucCleanSystem = World.GetOrCreateSystem<UCCleanSystem>();
+            _taskMasterSystem = World.GetOrCreateSystem<TaskMasterSystem>();
+            _blobAssetStore = new BlobAssetStore();
+            _internalPropBuffer = new NativeList<SpawnPropInfo>(16, Allocator.Persistent);
+            _brokenPropBuffer = new NativeList<Entity>(16, Allocator.Persistent);
+            pickupPrefabs = new NativeParallelHashMap<int, Entity>(16, Allocator.Persistent);
+            pickupPrefabScales = new NativeParallelHashMap<int, float3>(16, Allocator.Persistent);
+
+            var container = CoreLifetimeScope.SharedContainer;
+            _soundPlayer = container.Resolve<ISoundPlayer>();
+            _gameStateProvider = container.Resolve<IGameStateProvider>();
+            _breakablePlotter = container.Resolve<IBreakablePlotter>();
+            _breakableEntityProvider = container.Resolve<IBreakableEntityProvider>();
+            _breakablePropManager = container.Resolve<IBreakablePropManager>();
+            _levelLayoutProvider = container.Resolve<ILevelLayoutProvider>();
+            _scritpedShotConfigManifest = UnityEngine.Resources.Load<ScriptedShotConfigManifest>("Manifests/ScriptedShotConfigManifest");
+
+            // One converted pickup prefab (and its authored scale) per breakable entity type, as
+            // the entity provider maps the type to a prop.
+            entityPropManifest = UnityEngine.Resources.Load<EntityPropManifest>("Manifests/EntityPropManifest");
+            var settings = GameObjectConversionSettings.FromWorld(World.DefaultGameObjectInjectionWorld, _blobAssetStore);
+            foreach (BreakableEntityType type in Enum.GetValues(typeof(BreakableEntityType)))
+            {
+                if (pickupPrefabs.ContainsKey((int)type)) continue;
+                var go = entityPropManifest.GetPrefab(_breakableEntityProvider.GetBreakableEntityTypeData(type).propID);
+                if (go == null) continue;
+                pickupPrefabs.Add((int)type, GameObjectConversionUtility.ConvertGameObjectHierarchy(go, settings));
+                pickupPrefabScales.Add((int)type, go.transform.localScale);
+            }
+        }
+
+        /// <summary>
+        /// Props the hits broke this frame (isBroken, not yet handled) are marked isBreakProp and
+        /// queued; after the frame's jobs their remains break apart and breakable entities spawn
+        /// their loot (SpawnProps).
+        /// </summary>
+        protected override void OnUpdate()
+        {
+            var brokenProps = _brokenPropBuffer;
+            var spawnInfos = _internalPropBuffer;
+            Entities.ForEach((Entity entity, ref BreakablePropComponent prop, ref Translation translation, ref Rotation rotation) =>
+            {
+                if (!prop.isBroken || prop.isBreakProp) return;
+                prop.isBreakProp = true;
+                brokenProps.Add(entity);
+                spawnInfos.Add(new SpawnPropInfo
+                {
+                    isBreakableEntity = prop.isBreakableEntity,
+                    breakableEntityType = prop.type,
+                    propID = prop.breakPropID,
+                    position = translation.Value,
+                    rotation = rotation.Value,
+                    parameters = prop.parameters
+                });
+            }).WithoutBurst().Run();
+            if (_brokenPropBuffer.Length > 0 || _internalPropBuffer.Length > 0)
+                _taskMasterSystem.AddJobHandleForProducer(Dependency, HandleJobComplete);
+        }
+
         private void HandleJobComplete()
         {
             SpawnProps();

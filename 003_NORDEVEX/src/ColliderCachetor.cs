@@ -5,6 +5,7 @@ using Unity.Mathematics;
 using Unity.Physics;
 using UnityEngine;
 using Collider = Unity.Physics.Collider;
+using BoxCollider = Unity.Physics.BoxCollider;
 
 namespace NORDEVEX 
 {

@@ -8,7 +8,6 @@ using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Transforms;
 using UnityEngine;
-using UnityEngine.ParticleSystemJobs;
 using VContainer;
 using Random = UnityEngine.Random;
 
@@ -162,6 +161,87 @@ namespace NORDEVEX
                     ref Translation             trans,
                     ref Rotation                rot) =>
                 {
+                    if (enemyRef.discard || enemyRef.destroy) return;
+                    if (enemyRef.delay > 0f)
+                    {
+                        enemyRef.delay -= deltaTime;
+                        return;
+                    }
+
+                    // Flight: along the cubic Bezier over totalFlyTime, or straight along
+                    // direction at speed, turning toward the hero when homing.
+                    if (enemyRef.bezier && enemyRef.totalFlyTime > 0f)
+                    {
+                        enemyRef.t = math.min(1f, enemyRef.t + deltaTime / enemyRef.totalFlyTime);
+                        trans.Value = CalculateCubicBezierPoint(enemyRef.t, enemyRef.startPosition, enemyRef.p2, enemyRef.p3, enemyRef.targetPosition);
+                    }
+                    else if (!enemyRef.isSyncWithHost)
+                    {
+                        if (enemyRef.homing)
+                        {
+                            if (enemyRef.delayHoming > 0f) enemyRef.delayHoming -= deltaTime;
+                            else if (enemyRef.homingDistance <= 0f || math.distance(trans.Value, enemyRef.homingSourcePosition) <= enemyRef.homingDistance)
+                            {
+                                var toHero = math.normalizesafe(new float3(targetPos.x - trans.Value.x, 0f, targetPos.z - trans.Value.z), enemyRef.direction);
+                                enemyRef.direction = math.normalizesafe(math.lerp(enemyRef.direction, toHero, math.saturate(enemyRef.homingStrength.x * deltaTime)), toHero);
+                            }
+                        }
+                        var step = enemyRef.direction * enemyRef.speed * deltaTime;
+                        if (enemyRef.isStopOnTargetPosition && math.distance(trans.Value, enemyRef.targetPosition) <= math.length(step))
+                            trans.Value = enemyRef.targetPosition;
+                        else
+                            trans.Value += step;
+                        if (enemyRef.controlRotate && math.lengthsq(enemyRef.direction) > 0f)
+                            rot.Value = quaternion.LookRotationSafe(enemyRef.direction, math.up());
+                    }
+
+                    // Level bound: clamp, or discard the projectile on reaching it.
+                    if (!levelLayoutBound.Contains(trans.Value))
+                    {
+                        if (enemyRef.discardOnHitBound)
+                        {
+                            enemyRef.discard = true;
+                            ecbParallel.DestroyEntity(entityInQueryIndex, en);
+                            return;
+                        }
+                        if (enemyRef.clampProjectileInBound) trans.Value = levelLayoutBound.Clamp(trans.Value);
+                    }
+
+                    if (!enemyRef.notCleanByDist && math.distance(trans.Value.xz, targetPos.xz) > cleanDist)
+                    {
+                        enemyRef.discard = true;
+                        ecbParallel.DestroyEntity(entityInQueryIndex, en);
+                        return;
+                    }
+
+                    // Hit test against the hero on the ground plane (and in height when asked).
+                    enemyRef.hitTimer -= deltaTime;
+                    if (isHeroDead || enemyRef.hitTimer > 0f) return;
+                    var inRange = math.distance(trans.Value.xz, targetPos.xz) <= enemyRef.radius
+                                  && (!enemyRef.checkHeight || trans.Value.y <= enemyRef.height);
+                    if (!inRange) return;
+                    enemyRef.isCollided = true;
+                    enemyRef.hitTimer = hitTimer;
+                    if (enemyRef.damage > 0f)
+                        damageCollectorParallel.AddNoResize(new EntityDamageInfo(enemyRef.id, enemyRef.damage, enemyRef.oneShot ? 1 : 0));
+                    if (enemyRef.debuffID != DebuffID.None)
+                        debuffParallel.AddNoResize(new DebuffInfo { debuffID = enemyRef.debuffID, value = enemyRef.radius, position = trans.Value });
+                    if (enemyRef.birthPropID != EntityPropID.None && entityBreakProp.ContainsKey((int)enemyRef.birthPropID))
+                    {
+                        commandQueue.Enqueue(new AbilityCommand
+                        {
+                            commandType = AbilityCommand.AbilityCommandID.SpawnPropOnHit,
+                            entity = entityBreakProp[(int)enemyRef.birthPropID],
+                            position = trans.Value,
+                            rotation = rot.Value,
+                            value = new float4(enemyRef.birthPropDamage, enemyRef.radius, 0f, 0f)
+                        });
+                    }
+                    if (enemyRef.destroyOnHit || enemyRef.oneShot)
+                    {
+                        enemyRef.discard = true;
+                        ecbParallel.DestroyEntity(entityInQueryIndex, en);
+                    }
                 })
                 .WithName("EnemyProjectileSystem_LambdaJob_0")
                 .ScheduleParallel();
@@ -170,6 +250,70 @@ namespace NORDEVEX
             // HandleJobComplete then wait for the projectile job instead of racing it.
             _endSimCmdBufferSystem.AddJobHandleForProducer(Dependency);
             _taskMasterSystem.AddJobHandleForProducer(Dependency, HandleJobComplete);
+        }
+
+        protected override void OnCreate()
+        {
+            _endSimCmdBufferSystem = World.GetOrCreateSystem<EndSimulationEntityCommandBufferSystem>();
+            _taskMasterSystem = World.GetOrCreateSystem<TaskMasterSystem>();
+            _blobAssetStore = new BlobAssetStore();
+            _commandQueue = new NativeQueue<AbilityCommand>(Allocator.Persistent);
+            _damageCollector = new NativeList<EntityDamageInfo>(16, Allocator.Persistent);
+            _debuffCollector = new NativeList<DebuffInfo>(16, Allocator.Persistent);
+            // Props spawned where a projectile hits, converted once and keyed by prop id.
+            _entityBreakPropHashMap = new NativeParallelHashMap<int, Entity>(16, Allocator.Persistent);
+            var entityPropManifest = Resources.Load<EntityPropManifest>("Manifests/EntityPropManifest");
+            if (entityPropManifest != null && entityPropManifest.props != null)
+            {
+                var settings = GameObjectConversionSettings.FromWorld(World.DefaultGameObjectInjectionWorld, _blobAssetStore);
+                foreach (var prop in entityPropManifest.props)
+                {
+                    if (prop.prefab == null || _entityBreakPropHashMap.ContainsKey((int)prop.propID)) continue;
+                    _entityBreakPropHashMap.Add((int)prop.propID, GameObjectConversionUtility.ConvertGameObjectHierarchy(prop.prefab, settings));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Main thread, after the projectile job: the hero takes the hits (one per projectile id,
+        /// the strongest first, at most once per hitTimer), movement-blocking debuffs are applied,
+        /// and the queued commands run.
+        /// </summary>
+        void HandleJobComplete()
+        {
+            var entityManager = EntityManager;
+            var now = UnityEngine.Time.time;
+            if (_damageCollector.Length > 0 && now >= timeTriggerAddDamage && !_statProvider.IsHeroDead)
+            {
+                var hits = new List<EntityDamageInfo>();
+                foreach (var info in _damageCollector) hits.Add(info);
+                hits.Sort(new EntityDamageInfoComparer());
+                var counted = new List<EntityDamageInfo>();
+                foreach (var info in hits)
+                {
+                    if (!counted.Contains(info)) counted.Add(info);
+                }
+                var total = 0f;
+                foreach (var info in counted) total += info.damage;
+                DamageBlockPosition.Data = _positionProvider.TargetPosition3;
+                _gameStateProvider.AddDamage(total, counted.Count, _positionProvider.GetTargetPosition());
+                timeTriggerAddDamage = now + hitTimer;
+            }
+            ProcessBlockMovementDebuff();
+
+            while (_commandQueue.TryDequeue(out var command))
+            {
+                switch (command.commandType)
+                {
+                    case AbilityCommand.AbilityCommandID.SpawnPropOnHit:
+                        SpawnPropOnProjectileHit(command, entityManager);
+                        break;
+                    case AbilityCommand.AbilityCommandID.SyncAndTrackWithEntityHost:
+                    case AbilityCommand.AbilityCommandID.SyncWithEntityHost:
+                        SyncProjectilePositionWithEnemyHost(command, entityManager);
+                        break;
+                }
+            }
         }
 
         /// <summary>

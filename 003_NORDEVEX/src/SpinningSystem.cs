@@ -9,6 +9,7 @@ using Unity.Physics.Systems;
 using Unity.Rendering;
 using Unity.Transforms;
 using UnityEngine;
+using VContainer;
 using Object = System.Object;
 using quaternion = Unity.Mathematics.quaternion;
 using Random = Unity.Mathematics.Random;

@@ -5,7 +5,6 @@ using Unity.Mathematics;
 using Unity.Physics;
 using Unity.Transforms;
 using UnityEngine;
-using UnityEngine.Playables;
 using UnityEngine.Serialization;
 using VContainer;
 using static Unity.Mathematics.math;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Unity.Collections;
-using UnityEngine.Assertions;
 using UnityEngine.Serialization;
 using NORDEVEX.Collector;
 using NORDEVEX.FSM;

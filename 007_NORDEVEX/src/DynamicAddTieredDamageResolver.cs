@@ -25,7 +25,7 @@ namespace NORDEVEX
             {
                 // Tiered damage comes from the shared container's stat provider, not from a
                 // passed-in provider.
-                TieredDamage tieredDamage = CoreLifetimeScope.SharedContainer.Resolve<ICharacterStatProvider>().GetTieredDamage(weaponData.damage, affectedInstancedItem.Rarity);
+                TieredDamage tieredDamage = CoreLifetimeScope.SharedContainer.Resolve<ICharacterStatProvider>().GetTieredDamage(weaponData.damage, affectedInstancedItem.Rarity, 1f);
                 float v = 0f;
 
                 switch (fromScalingType)

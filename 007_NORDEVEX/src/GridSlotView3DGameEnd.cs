@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Rendering;
-using UnityEngine.Pool;
-using UnityEngine.Playables;
 using System.Linq;
 using NORDEVEX.UI;
 

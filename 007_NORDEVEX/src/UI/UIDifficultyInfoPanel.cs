@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using NORDEVEX;
 using NORDEVEX.UI;
-using RengeGames.HealthBars;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

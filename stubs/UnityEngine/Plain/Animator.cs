@@ -6,12 +6,13 @@ namespace UnityEngine
 {
     public sealed class AnimationClip : Object
     {
-        public float length { get; set; }
+        public float length { get; internal set; }
     }
 
     public class RuntimeAnimatorController : Object
     {
-        public virtual AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+        internal AnimationClip[] m_AnimationClips = new AnimationClip[0];
+        public virtual AnimationClip[] animationClips => m_AnimationClips;
     }
 
     // The controller's clips with some of them replaced, by the name of the clip they replace.
@@ -28,10 +29,7 @@ namespace UnityEngine
             set => overrides[name] = value;
         }
         public override AnimationClip[] animationClips
-        {
-            get => Array.ConvertAll(Originals, o => o != null && overrides.TryGetValue(o.name, out var c) && c != null ? c : o);
-            set { }
-        }
+            => Array.ConvertAll(Originals, o => o != null && overrides.TryGetValue(o.name, out var c) && c != null ? c : o);
         AnimationClip[] Originals => runtimeAnimatorController != null ? runtimeAnimatorController.animationClips : new AnimationClip[0];
     }
 

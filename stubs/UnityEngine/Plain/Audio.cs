@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public sealed class AudioClip : Object
     {
-        public float length { get; set; }
+        public float length { get; internal set; }
     }
 
     public sealed class AudioSource : Behaviour

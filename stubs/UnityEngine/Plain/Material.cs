@@ -16,7 +16,6 @@ namespace UnityEngine
         [System.NonSerialized] internal Renderer instanceOwner;
 
         internal Material() { }
-        public Material(Shader shader) { m_Shader = shader; }
         public Material(Material source)
         {
             m_Shader = source.m_Shader;
@@ -31,7 +30,6 @@ namespace UnityEngine
 
         public Shader shader { get => m_Shader; set => m_Shader = value; }
         public int renderQueue { get => m_CustomRenderQueue; set => m_CustomRenderQueue = value; }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
         public bool HasProperty(int nameID) => floats.ContainsKey(nameID) || vectors.ContainsKey(nameID) || textures.ContainsKey(nameID);
@@ -82,23 +80,13 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => floats[Shader.PropertyToID(name)] = value;
         public void SetFloat(int nameID, float value) => floats[nameID] = value;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => floats.TryGetValue(nameID, out var v) ? v : 0f;
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
         public void SetVector(string name, Vector4 value) => vectors[Shader.PropertyToID(name)] = value;
         public void SetVector(int nameID, Vector4 value) => vectors[nameID] = value;
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => vectors.TryGetValue(nameID, out var v) ? v : default;
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => vectors[nameID] = new Vector4(value.r, value.g, value.b, value.a);
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) { var v = GetVector(nameID); return new Color(v.x, v.y, v.z, v.w); }
+        public Color GetColor(int nameID) => vectors.TryGetValue(nameID, out var v) ? new Color(v.x, v.y, v.z, v.w) : default;
         public void SetTexture(string name, Texture value) => textures[Shader.PropertyToID(name)] = value;
         public void SetTexture(int nameID, Texture value) => textures[nameID] = value;
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-        public Texture GetTexture(int nameID) => textures.TryGetValue(nameID, out var t) ? t : null;
     }
 }

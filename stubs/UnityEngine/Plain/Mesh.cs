@@ -60,19 +60,3 @@ namespace UnityEngine
         public Mesh sharedMesh { get; set; }
     }
 }
-
-namespace UnityEngine
-{
-    internal static class BoundsMath
-    {
-        // The world-space box around a local box's eight corners.
-        public static Bounds ToWorld(Transform t, Bounds local)
-        {
-            Vector3 c = local.center, e = local.extents;
-            var b = new Bounds(t.TransformPoint(c - e), Vector3.zero);
-            for (int i = 1; i < 8; i++)
-                b.Encapsulate(t.TransformPoint(c + new Vector3((i & 1) != 0 ? e.x : -e.x, (i & 2) != 0 ? e.y : -e.y, (i & 4) != 0 ? e.z : -e.z)));
-            return b;
-        }
-    }
-}

@@ -53,7 +53,6 @@ namespace UnityEngine
         {
             foreach (var ps in Family(withChildren)) ps.playing = false;
         }
-        public void Clear() { }
         public void Simulate(float t) { }
         public void Emit(EmitParams emitParams, int count) { }
 
@@ -122,8 +121,6 @@ namespace UnityEngine
 
             public ParticleSystemCurveMode mode { get => m_Mode; set => m_Mode = value; }
             public float constant { get => m_ConstantMax; set => m_ConstantMax = value; }
-            public float constantMin { get => m_ConstantMin; set => m_ConstantMin = value; }
-            public float constantMax { get => m_ConstantMax; set => m_ConstantMax = value; }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 

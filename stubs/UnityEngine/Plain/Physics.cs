@@ -9,7 +9,19 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         // The world-space box around the collider's shape; empty when disabled or inactive, as in Unity.
-        public Bounds bounds => enabled && gameObject.activeInHierarchy ? BoundsMath.ToWorld(transform, LocalBounds()) : new Bounds();
+        public Bounds bounds
+        {
+            get
+            {
+                if (!enabled || !gameObject.activeInHierarchy) return new Bounds();
+                var local = LocalBounds();
+                Vector3 c = local.center, e = local.extents;
+                var b = new Bounds(transform.TransformPoint(c - e), Vector3.zero);
+                for (int i = 1; i < 8; i++)
+                    b.Encapsulate(transform.TransformPoint(c + new Vector3((i & 1) != 0 ? e.x : -e.x, (i & 2) != 0 ? e.y : -e.y, (i & 4) != 0 ? e.z : -e.z)));
+                return b;
+            }
+        }
         internal virtual Bounds LocalBounds() => new Bounds(Vector3.zero, Vector3.zero);
     }
 

@@ -35,17 +35,6 @@ namespace UnityEngine
 
         // Like Unity, the renderer keeps a copy of the block's values.
         public void SetPropertyBlock(MaterialPropertyBlock properties) => block = properties?.Copy();
-
-        // The world-space box around the mesh's local bounds, or an empty box at the position when there is no mesh.
-        public Bounds bounds
-        {
-            get { var local = LocalBounds(); return local.HasValue ? BoundsMath.ToWorld(transform, local.Value) : new Bounds(transform.position, Vector3.zero); }
-        }
-        internal virtual Bounds? LocalBounds()
-        {
-            var mf = GetComponent<MeshFilter>();
-            return mf != null && mf.sharedMesh != null ? mf.sharedMesh.bounds : (Bounds?)null;
-        }
     }
 
     public class MeshRenderer : Renderer { }
@@ -53,7 +42,6 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
-        internal override Bounds? LocalBounds() => sharedMesh != null ? sharedMesh.bounds : (Bounds?)null;
     }
 
     public class ParticleSystemRenderer : Renderer { }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Shader (Unity engine): a named asset; PropertyToID gives a stable id per name; global values kept.
+// Stand-in for UnityEngine.Shader (Unity engine): a named asset; PropertyToID gives a stable id per name; global floats kept.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -6,7 +6,6 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
-        static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
         internal static readonly Dictionary<int, float> globalFloats = new Dictionary<int, float>();
 
         public static int PropertyToID(string name)
@@ -16,12 +15,6 @@ namespace UnityEngine
                 if (!ids.TryGetValue(name, out var id)) ids[name] = id = ids.Count + 1;
                 return id;
             }
-        }
-
-        public static Shader Find(string name)
-        {
-            if (!found.TryGetValue(name, out var s)) found[name] = s = new Shader { name = name };
-            return s;
         }
     }
 }

@@ -134,5 +134,6 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
+        public Texture2D texture { get; internal set; }
     }
 }

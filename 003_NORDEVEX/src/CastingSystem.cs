@@ -1,0 +1,245 @@
+using System.Collections.Generic;
+using Unity.Collections;
+using Unity.Entities;
+using Unity.Mathematics;
+using Unity.Transforms;
+using VContainer;
+
+namespace NORDEVEX
+{
+    /// <summary>
+    /// Turns the hero's attacks into hits. Every live attack entity (AttackComponent +
+    /// Translation) is compared, brute force, with every live enemy and, when it hits breakables,
+    /// with every intact breakable prop: a hit is an enemy within the enemy's hit distance plus the
+    /// attack's radius (half its largest scale, 0.5 unscaled). An attack hits each enemy once
+    /// (EntityHit), or again after hitTimer when it is multihit. A hit:
+    /// - rolls crit and super crit, deals the damage (scaled by damageTakenMod) to the enemy's
+    ///   UnitStatComponent.health, flashes it and knocks it back from forceOrigin by force;
+    /// - at 0 health marks the unit dead (UnitMoveComponent.die, cleaned by UCCleanSystem) and
+    ///   records an EnemyDeathData (experience) and an EnemyKilledData;
+    /// - counts a passthrough: past numberPassThrough (unless alwayPassthrough) the attack is
+    ///   discarded (destroyed at the end of the frame);
+    /// - with hasProc, adds a ProcPoint for the weapon instance (itemInstanceID).
+    /// After the pass, on the main thread: ICharacterActor gets the damage by instance id
+    /// (UpdateDamageStatistics), the hit count (UpdateHitStatistic), the experience
+    /// (AddExperienceBatch), the kills (UpdateKillStatistic) and the proc points
+    /// (DispatchProcEffects); ISpawnerManager gets the deaths (UpdateCounting). Breakables lose hp
+    /// by the damage and are marked broken at 0, for BreakablePropSystem. Damage numbers are
+    /// queued in DamageNumbers when showDamageNumber is on. Does nothing until Resolve has run.
+    /// </summary>
+    [UpdateAfter(typeof(ProjectileSystem))]
+    public partial class CastingSystem : SystemBase, IDynamicResolveSystem
+    {
+        public static bool showDamageNumber = true;
+
+        /// <summary>
+        /// Damage numbers of this frame's hits, for whoever draws them.
+        /// </summary>
+        public static readonly List<DamageNumberData> DamageNumbers = new List<DamageNumberData>();
+
+        const float hitTimer = 0.25f;
+
+        EndSimulationEntityCommandBufferSystem _endSimCmdBufferSystem;
+        ICharacterActor _characterActor;
+        ISpawnerManager _spawnerManager;
+        bool _resolved;
+        uint _seed = 1;
+        readonly Dictionary<(Entity attack, Entity victim), double> _hitStamps = new Dictionary<(Entity, Entity), double>();
+        readonly Dictionary<Entity, int> _passthrough = new Dictionary<Entity, int>();
+
+        struct Victim
+        {
+            public Entity entity;
+            public float3 position;
+            public float hitDistance;
+            public bool isBreakable;
+        }
+
+        public void UnResolve()
+        {
+            _resolved = false;
+        }
+
+        public void Resolve()
+        {
+            _characterActor = CoreLifetimeScope.SharedContainer.Resolve<ICharacterActor>();
+            _spawnerManager = CoreLifetimeScope.SharedContainer.Resolve<ISpawnerManager>();
+            _resolved = true;
+        }
+
+        protected override void OnCreate()
+        {
+            _endSimCmdBufferSystem = World.GetOrCreateSystem<EndSimulationEntityCommandBufferSystem>();
+        }
+
+        static float AttackRadius(EntityManager entityManager, Entity attack)
+        {
+            if (entityManager.HasComponent<NonUniformScale>(attack))
+                {
+                var scale = entityManager.GetComponentData<NonUniformScale>(attack).Value;
+                return math.max(scale.x, math.max(scale.y, scale.z)) * 0.5f;
+            }
+            if (entityManager.HasComponent<Scale>(attack))
+                return entityManager.GetComponentData<Scale>(attack).Value * 0.5f;
+            return 0.5f;
+        }
+
+        protected override void OnUpdate()
+        {
+            DamageNumbers.Clear();
+            if (!_resolved) return;
+            var entityManager = EntityManager;
+            var now = Time.ElapsedTime;
+            foreach (var key in new List<(Entity attack, Entity victim)>(_hitStamps.Keys))
+            {
+                if (!entityManager.Exists(key.attack) || !entityManager.Exists(key.victim)) _hitStamps.Remove(key);
+            }
+            foreach (var key in new List<Entity>(_passthrough.Keys))
+            {
+                if (!entityManager.Exists(key)) _passthrough.Remove(key);
+            }
+
+            var victims = new List<Victim>();
+            Entities.ForEach((Entity entity, ref UnitMoveComponent move, ref UnitStatComponent stat, ref Translation translation) =>
+            {
+                if (move.die || move.invulnerable || stat.health <= 0f) return;
+                victims.Add(new Victim { entity = entity, position = translation.Value, hitDistance = move.hitDistance > 0f ? move.hitDistance : 0.5f });
+            }).WithoutBurst().Run();
+            Entities.ForEach((Entity entity, ref BreakablePropComponent prop, ref Translation translation) =>
+            {
+                if (!prop.CanCastAttack) return;
+                victims.Add(new Victim { entity = entity, position = translation.Value, hitDistance = 0.5f, isBreakable = true });
+            }).WithoutBurst().Run();
+
+            var attacks = new List<(Entity entity, AttackComponent attack, float3 position)>();
+            Entities.ForEach((Entity entity, ref AttackComponent attack, ref Translation translation) =>
+            {
+                if (attack.discard || attack.isStartDeactive) return;
+                attacks.Add((entity, attack, translation.Value));
+            }).WithoutBurst().Run();
+            if (attacks.Count == 0 || victims.Count == 0) return;
+
+            var ecb = _endSimCmdBufferSystem.CreateCommandBuffer();
+            var random = new Random(_seed = _seed * 747796405u + 2891336453u);
+            var damageMap = new NativeParallelHashMap<int, float>(16, Allocator.Temp);
+            var killCount = new NativeParallelHashMap<int, int>(16, Allocator.Temp);
+            var killWithStatus = new NativeParallelHashMap<int, int>(1, Allocator.Temp);
+            var killTrack = new NativeList<EnemyKilledData>(4, Allocator.Temp);
+            var deaths = new NativeList<EnemyDeathData>(4, Allocator.Temp);
+            var procPoints = new NativeList<ProcPoint>(4, Allocator.Temp);
+            var lifeSteal = new NativeParallelHashSet<LifeStealData>(1, Allocator.Temp);
+            int hitCount = 0, killByCrit = 0;
+
+            foreach (var (attackEntity, attackData, attackPos) in attacks)
+            {
+                var attack = attackData;
+                var radius = AttackRadius(entityManager, attackEntity);
+                _passthrough.TryGetValue(attackEntity, out var passed);
+                foreach (var victim in victims)
+                {
+                    if (victim.isBreakable ? !attack.hitBreakables && attack.hitEnemies : !attack.hitEnemies && attack.hitBreakables) continue;
+                    if (math.distance(attackPos.xz, victim.position.xz) > victim.hitDistance + radius) continue;
+                    if (!entityManager.Exists(victim.entity)) continue;
+                    // One hit per attack and victim; multihit attacks hit again after hitTimer.
+                    if (_hitStamps.TryGetValue((attackEntity, victim.entity), out var stamp)
+                        && (!attack.multihit || now - stamp < hitTimer)) continue;
+                    _hitStamps[(attackEntity, victim.entity)] = now;
+
+                    var damage = attack.useDamageRange ? random.NextFloat(attack.damageRange.x, attack.damageRange.y) : attack.damage;
+                    var isCrit = random.NextFloat() < attack.critChance;
+                    var isSuperCrit = isCrit && random.NextFloat() < attack.superCritChance;
+                    if (isCrit) damage *= attack.critModifier > 0f ? attack.critModifier : 1f;
+                    if (isSuperCrit) damage *= attack.superCritModifier > 0f ? attack.superCritModifier : 1f;
+                    if (attack.damageScalingDistance > 0f)
+                    {
+                        var t = math.saturate(math.distance(attack.forceOrigin, victim.position) / attack.damageScalingDistance);
+                        damage *= math.lerp(1f, attack.damageScaleAtMaxDistance, t);
+                    }
+                    if (damage <= 0f && attack.noDamageNoHit) continue;
+
+                    hitCount++;
+                    var direction = math.normalizesafe(new float3(victim.position.x - attack.forceOrigin.x, 0f, victim.position.z - attack.forceOrigin.z));
+                    if (victim.isBreakable)
+                    {
+                        var prop = entityManager.GetComponentData<BreakablePropComponent>(victim.entity);
+                        prop.hp -= damage;
+                        prop.force = attack.force;
+                        prop.forceOrigin = attack.forceOrigin;
+                        if (prop.hp <= 0f) prop.isBroken = true;
+                        entityManager.SetComponentData(victim.entity, prop);
+                        if (attack.discardBreakable) attack.discard = true;
+                    }
+                    else
+                    {
+                        var stat = entityManager.GetComponentData<UnitStatComponent>(victim.entity);
+                        var move = entityManager.GetComponentData<UnitMoveComponent>(victim.entity);
+                        if (stat.damageTakenMod > 0f) damage *= stat.damageTakenMod;
+                        stat.health -= damage;
+                        if (!move.isKnockbackResist && attack.force > 0f)
+                        {
+                            move.knockbackDirection = direction;
+                            move.knockbackForce = attack.force;
+                        }
+                        if (entityManager.HasComponent<Flash>(victim.entity))
+                            entityManager.SetComponentData(victim.entity, new Flash { Value = 1f });
+                        damageMap.TryGetValue(attack.itemInstanceID, out var dealt);
+                        damageMap[attack.itemInstanceID] = dealt + damage;
+                        if (stat.health <= 0f && !move.keepAlive)
+                        {
+                            move.die = true;
+                            deaths.Add(new EnemyDeathData { enemyID = stat.enemyID, location = victim.position, exp = stat.discardExp ? 0 : stat.experience, isElite = move.isElite });
+                            killTrack.Add(new EnemyKilledData { instancedID = attack.itemInstanceID, isElite = move.isElite, position = victim.position, killTrack = attack.killTrack });
+                            killCount.TryGetValue(attack.itemInstanceID, out var kills);
+                            killCount[attack.itemInstanceID] = kills + 1;
+                            if (isCrit) killByCrit++;
+                        }
+                        entityManager.SetComponentData(victim.entity, stat);
+                        entityManager.SetComponentData(victim.entity, move);
+                    }
+
+                    if (showDamageNumber)
+                        DamageNumbers.Add(new DamageNumberData { damage = (uint)math.max(0f, math.floor(damage + 0.5f)), location = victim.position, direction = direction.xz, crit = isCrit, superCrit = isSuperCrit });
+                    if (attack.hasProc)
+                    {
+                        procPoints.Add(new ProcPoint
+                        {
+                            instanceID = attack.itemInstanceID, isCrit = isCrit, position = victim.position,
+                            entityPosition = attackPos, direction = direction, enProc = attack.enProc, atkEn = attackEntity,
+                            atkID = attack.id, cantDoMainProcEventHandler = attack.cantDoMainProcEventHandler, passThroughCount = passed
+                        });
+                    }
+
+                    passed++;
+                    attack.isHit = true;
+                    if (!attack.alwayPassthrough && !(isCrit && attack.passthroughOnCrit) && passed > attack.numberPassThrough)
+                    {
+                        attack.discard = true;
+                        break;
+                    }
+                }
+                _passthrough[attackEntity] = passed;
+                attack.passthroughCount = passed;
+                entityManager.SetComponentData(attackEntity, attack);
+                if (attack.discard && attack.useDiscardAtk == false) ecb.DestroyEntity(attackEntity);
+            }
+
+            if (damageMap.Count() > 0) _characterActor.UpdateDamageStatistics(damageMap);
+            if (hitCount > 0) _characterActor.UpdateHitStatistic(hitCount, lifeSteal);
+            if (deaths.Length > 0)
+            {
+                _characterActor.AddExperienceBatch(deaths);
+                _characterActor.UpdateKillStatistic(killCount, killTrack, killWithStatus, killByCrit);
+                _spawnerManager.UpdateCounting(deaths);
+            }
+            if (procPoints.Length > 0) _characterActor.DispatchProcEffects(procPoints);
+
+            damageMap.Dispose();
+            killCount.Dispose();
+            killWithStatus.Dispose();
+            killTrack.Dispose();
+            deaths.Dispose();
+            procPoints.Dispose();
+            lifeSteal.Dispose();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Unity.Entities;
+
+namespace NORDEVEX
+{
+    public struct TestTag : IComponentData
+    {
+    }
+}

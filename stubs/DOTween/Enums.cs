@@ -1,0 +1,15 @@
+// Stand-in for DOTween's enums (DG.Tweening: Ease, LoopType, ShakeRandomnessMode), in DOTween's order.
+namespace DG.Tweening
+{
+    public enum Ease
+    {
+        Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic,
+        InQuart, OutQuart, InOutQuart, InQuint, OutQuint, InOutQuint, InExpo, OutExpo, InOutExpo, InCirc, OutCirc, InOutCirc,
+        InElastic, OutElastic, InOutElastic, InBack, OutBack, InOutBack, InBounce, OutBounce, InOutBounce,
+        Flash, InFlash, OutFlash, InOutFlash, INTERNAL_Zero, INTERNAL_Custom
+    }
+
+    public enum LoopType { Restart, Yoyo, Incremental }
+
+    public enum ShakeRandomnessMode { Full, Harmonic }
+}
