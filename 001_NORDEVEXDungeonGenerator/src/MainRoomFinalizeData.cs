@@ -125,6 +125,14 @@ namespace NORDEVEX.DungeonGenerator
             return false;
         }
 
+        /// <summary>
+        /// True if the propID is found at any height of the cell.
+        /// </summary>
+        public bool HavePropID(PropID propID)
+        {
+            return PropDataByHeight != null && HavePropID(propID, new List<int>(PropDataByHeight.Keys));
+        }
+
         public bool HavePropID(PropID propID, int height)
         {
             if (PropDataByHeight != null && PropDataByHeight.ContainsKey(height))

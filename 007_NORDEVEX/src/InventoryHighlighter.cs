@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DuloGames.UI;
-using Rewired.Utils.Interfaces;
 using UnityEngine;
 using UnityEngine.Rendering;
 using VContainer;

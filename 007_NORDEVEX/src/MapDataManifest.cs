@@ -56,8 +56,7 @@ namespace NORDEVEX
             // Step 2: Find matching level range
             foreach (var configByLevel in sortedLevelConfigs)
             {
-                // The loop does not stop at the first match; if ranges overlap, the last matching
-                // range wins.
+                // The first matching range that rolls a map type wins.
                 if (level < configByLevel.minLevel || level > configByLevel.maxLevel) continue;
 
                 var tableValuableMapTypeSet = new ChancefTable<MapTypeSetData>();
@@ -109,7 +108,24 @@ namespace NORDEVEX
                 // Step 6: ThemeType only matters for MapV2
                 if (mapType == MapType.MapV2)
                     themeType = mapTypeChanceData.themeType;
+                break;
             }
+        }
+
+        /// <summary>
+        /// The level config sets of this difficulty (or the fallback one), cloned, so the run can
+        /// hold and clear its own copy.
+        /// </summary>
+        public List<MapConfigByLevelSetData> RollDataMapAllRun(DifficultyID difficultyID)
+        {
+            var result = new List<MapConfigByLevelSetData>();
+            if (!GetMapConfigByDifficult(difficultyID, out var config) || config.mapConfigByLevelSet == null)
+                return result;
+
+            foreach (var setData in config.mapConfigByLevelSet)
+                result.Add(setData.mapConfigByLevelData != null ? setData.Clone() : setData);
+
+            return result;
         }
 
         /// <summary>

@@ -53,8 +53,7 @@ namespace NORDEVEX
         public bool IsLibraryMap     => IsMapV2 && themeType == ThemeType.Library;
 
         /// <summary>
-        /// The rule tables are set to default rather than copied, so a clone rolls only fallback
-        /// rules in GetSetRuleDataByLevel.
+        /// The rule tables are copied by reference; their lists are shared with the source.
         /// </summary>
         public MapTypeChance Clone()
         {
@@ -69,15 +68,15 @@ namespace NORDEVEX
                 setRuleMixedConfig          = setRuleMixedConfig,
                 setRuleRandomSpawnPropConfig = setRuleRandomSpawnPropConfig,
                 setRuleWallConfig           = setRuleWallConfig,
-                wallRuleData                = default,
-                wallDepthRuleData           = default,
-                trapRuleData                = default,
-                floorRuleData               = default,
-                floorObstacleRuleData       = default,
-                decorRuleData               = default,
-                randomSpawnPropData         = default,
-                environmentEffectData       = default,
-                colorRuleData               = default,
+                wallRuleData                = wallRuleData,
+                wallDepthRuleData           = wallDepthRuleData,
+                trapRuleData                = trapRuleData,
+                floorRuleData               = floorRuleData,
+                floorObstacleRuleData       = floorObstacleRuleData,
+                decorRuleData               = decorRuleData,
+                randomSpawnPropData         = randomSpawnPropData,
+                environmentEffectData       = environmentEffectData,
+                colorRuleData               = colorRuleData,
             };
         }
 

@@ -40,13 +40,18 @@ namespace NORDEVEX
             PopupWindowBase window = null;
             for (var i = 0; i < windows.Length; i++)
             {
-                // The first window whose type matches is used; with no match window stays null and
-                // the Show call throws.
+                // The first window whose type matches is used; with no match nothing is shown and
+                // null is returned.
                 if (windows[i].Type == type)
                 {
                     window = windows[i];
                     break;
                 }
+            }
+            if (window == null)
+            {
+                Debug.LogWarning($"No popup window of type {type}");
+                return null;
             }
             return window.Show(message, title, avatar, OnClick);
         }
@@ -56,10 +61,10 @@ namespace NORDEVEX
             // The callbacks are passed to the confirm popup before it is shown so they are in
             // place when a button is pressed.
             confirm.GetEvent(OnConfirm, OnCancel);
-            // isShowing is only set here; nothing in this class clears it after the confirmation
-            // closes.
-            isShowing = true;
-            return ShowPopUpWindow(PopupType.CONFIRMATION, message, title, avatar);
+            // isShowing is set here and cleared by the window's Hide when the confirmation closes.
+            var window = ShowPopUpWindow(PopupType.CONFIRMATION, message, title, avatar);
+            isShowing = window != null;
+            return window;
         }
 
         public void Hide()

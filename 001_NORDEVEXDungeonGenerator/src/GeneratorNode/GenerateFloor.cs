@@ -92,30 +92,18 @@ namespace NORDEVEX.DungeonGenerator.GeneratorNode
                             cacheFloor.AddRange(floorNoRule);
 
                             int count = 0;
-                            // The first pick uses a freshly copied list, so its index is valid in
-                            // floorNoRule as well.
-                            int random = Random.Range(0, cacheFloor.Count);
-                            PropData floor = floorNoRule[random];
-                            cacheFloor.RemoveAt(random);
+                            int random;
+                            PropData floor;
 
-                            // Retries random picks until the check passes, the candidates run out
-                            // or 101 attempts are made; the last one is kept even if none passed.
+                            // Picks candidates without repeats until one's footprint fits, the
+                            // candidates run out or 101 attempts are made; the last one is kept
+                            // even if none passed.
                             do
                             {
                                 random = Random.Range(0, cacheFloor.Count);
-                                // The index comes from the shrinking cacheFloor but is looked up
-                                // in floorNoRule, so lower positions in floorNoRule are favoured.
-                                floor = floorNoRule[random];
-                                // One candidate always stays so the loop can keep picking until
-                                // the other limits stop it.
-                                if (cacheFloor.Count > 1)
-                                {
-                                    cacheFloor.RemoveAt(random);
-                                }
-                                // The check uses the whole room's width and length at this cell,
-                                // not the chosen floor's size, so its result is the same whichever
-                                // floor was picked.
-                                canGen = _finalizeData.CheckConditionAddPropData(PropID.Floor, width, lenght, 1, new Vector3Int(w, l, 0), Side.None);
+                                floor = cacheFloor[random];
+                                cacheFloor.RemoveAt(random);
+                                canGen = _finalizeData.CheckConditionAddPropData(PropID.Floor, floor.size.x, floor.size.y, 1, new Vector3Int(w, l, 0), Side.None);
                                 count++;
                             } while (count <= 100 && canGen == false && cacheFloor.Count > 0);
 

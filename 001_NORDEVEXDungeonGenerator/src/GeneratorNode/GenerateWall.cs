@@ -179,31 +179,20 @@ namespace NORDEVEX.DungeonGenerator.GeneratorNode
                                     List<PropData> copyData = new List<PropData>();
                                     copyData.AddRange(propNotHaveRule);
                                     int tryTime = 0;
-                                    // The first pick only sets the width used in the checks, and
-                                    // its entry is removed from copyData. The indices come from
-                                    // copyData's count but are read from propNotHaveRule, so the
-                                    // two lists drift apart once removals begin.
-                                    int index = UnityEngine.Random.Range(0, copyData.Count);
-                                    PropData selectData = propNotHaveRule[index];
-                                    copyData.RemoveAt(index);
-                                    int width = selectData.size.z;
+                                    int index;
+                                    PropData selectData;
+                                    // Picks candidates without repeats until one's footprint is
+                                    // free and passes CanAddWall, the candidates run out or 101
+                                    // tries are made.
                                     do
                                     {
                                         index = UnityEngine.Random.Range(0, copyData.Count);
-                                        selectData = propNotHaveRule[index];
-                                        // Keeps at least one candidate in copyData so the retry
-                                        // loop ends through canSelect or its cap of 100 tries
-                                        // instead of an empty list.
-                                        if (copyData.Count > 1)
-                                        {
-                                            copyData.RemoveAt(index);
-                                        }
-                                        canSelect = _finalizeData.CheckConditionAddWallData(PropID.Wall, endX, endY, width, new Vector3Int(x, y, z), wallData.side);
+                                        selectData = copyData[index];
+                                        copyData.RemoveAt(index);
+                                        canSelect = CanAddWall(selectData.size.x, selectData.size.y, new Vector2Int(x, y)) &&
+                                                    _finalizeData.CheckConditionAddWallData(PropID.Wall, selectData.size.x, selectData.size.y, selectData.size.z, new Vector3Int(x, y, z), wallData.side);
                                         tryTime++;
                                     } while (tryTime <= 100 && !canSelect && copyData.Count > 0);
-                                    // This result replaces canSelect from the loop, so placement
-                                    // depends only on CanAddWall for the last selected prop.
-                                    canSelect = CanAddWall(selectData.size.x, selectData.size.y, new Vector2Int(x, y));
                                     if (canSelect)
                                     {
                                         GenerateWallNotHaveRule(x, y, z, selectData);

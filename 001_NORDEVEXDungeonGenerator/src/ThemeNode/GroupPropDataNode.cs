@@ -12,7 +12,7 @@ namespace NORDEVEX.DungeonGenerator.ThemeNode
 	[Serializable]
 	public class GroupPropDataNode : Node
 	{
-		public Empty enter;
+		[Input] public Empty enter;
 
 		[Output(dynamicPortList = true)]
 		public Empty output;

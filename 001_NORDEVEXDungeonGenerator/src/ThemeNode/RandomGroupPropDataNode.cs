@@ -11,7 +11,7 @@ namespace NORDEVEX.DungeonGenerator.ThemeNode
 	/// </summary>
 	public class RandomGroupPropDataNode : Node
 	{
-		public Empty enter;
+		[Input] public Empty enter;
 
 		[Output(dynamicPortList = true)]
 		public Empty output;

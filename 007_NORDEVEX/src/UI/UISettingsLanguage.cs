@@ -121,7 +121,7 @@ namespace NORDEVEX.UI
         {
             // Unknown languages are ignored: nothing is applied or raised, though the caller still
             // saves the name.
-            if (LocalizationManager.HasLanguage(language, includePurchasedLanguages: true, overrideAppLanguageIfAutoChange: true, ignoreDisabled: true))
+            if (LocalizationManager.HasLanguage(language))
             {
                 LocalizationManager.CurrentLanguage = language;
                 _language.Value = language;

@@ -147,7 +147,7 @@ namespace NodeCanvas.Framework
         public void PauseBehaviour() => _instance?.Pause();
         public void UpdateBehaviour() => _instance?.UpdateGraph();
 
-        protected void SetAsset() { StopBehaviour(); _instance = null; }
+        protected void DropInstance() { StopBehaviour(); _instance = null; }
 
         protected void OnEnable()
         {
@@ -172,7 +172,7 @@ namespace NodeCanvas.Framework
     {
         [SerializeField] T _graph;
 
-        public sealed override Graph graph { get => _graph; set { if (_graph != value) SetAsset(); _graph = (T)value; } }
+        public sealed override Graph graph { get => _graph; set { if (_graph != value) DropInstance(); _graph = (T)value; } }
         public T behaviour { get => _graph; set => graph = value; }
     }
 }
