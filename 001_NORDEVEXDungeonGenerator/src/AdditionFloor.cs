@@ -25,7 +25,7 @@ namespace NORDEVEX.DungeonGenerator
 
             int widthRoom = finalizeData.WidthRoom;
             int lenghtRoom = finalizeData.LenghtRoom;
-            Vector2 tileSize = finalizeData.TileSize;
+            var tileSize = finalizeData.TileSize;
             int additionSize = finalizeData.AdditionSize;
 
             // An empty height list places nothing.

@@ -31,7 +31,7 @@ namespace NORDEVEX.DungeonGenerator
 
             int widthRoom = finalizeData.WidthRoom;
             int lenghtRoom = finalizeData.LenghtRoom;
-            Vector2 tileSize = finalizeData.TileSize;
+            var tileSize = finalizeData.TileSize;
             int additionSize = finalizeData.AdditionSize;
 
             List<Vector2Int> cellObstacle = GetCellObstacle(finalizeData);        

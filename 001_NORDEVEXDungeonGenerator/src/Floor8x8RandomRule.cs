@@ -29,16 +29,17 @@ namespace NORDEVEX.DungeonGenerator
             {
                 for (int j = 1; j < lenghtCount - 1; j++)
                 {
-                    cells.Add(new Vector2Int(i, j));
+                    // The block index is scaled back to the room cell it starts at.
+                    cells.Add(new Vector2Int(i * distance, j * distance));
                 }
             }
 
             var cellObstacle = GetCellObstacle(finalizeData);
+            var additionSize = finalizeData.AdditionSize;
             var filter = cells.FindAll(x =>
             {
-                var cell = x;
-                // Block indices are checked against the obstacle set directly, with no
-                // AdditionSize shift and no tile scaling.
+                // The obstacle set is in full-map coordinates, shifted by AdditionSize.
+                var cell = x + new Vector2Int(additionSize, additionSize);
                 if (cellObstacle.Contains(cell))
                 {
                     return false;

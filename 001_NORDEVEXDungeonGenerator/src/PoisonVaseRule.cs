@@ -33,7 +33,8 @@ namespace NORDEVEX.DungeonGenerator
 			{
 				for (int j = 1; j < roomLenght - 1; j++)
 				{
-					listPosition.Add(new Vector2Int(i, j));
+					// The coarse index is scaled back to the room cell it starts at.
+					listPosition.Add(new Vector2Int(i * spawnPointOffset, j * spawnPointOffset));
 				}
 			}
 

@@ -24,7 +24,7 @@ namespace NORDEVEX.DungeonGenerator
             {
                 int widthRoom = finalizeData.WidthRoom;
                 int lenghtRoom = finalizeData.LenghtRoom;
-                Vector2 tileSize = finalizeData.TileSize;
+                var tileSize = finalizeData.TileSize;
                 int additionSize = finalizeData.AdditionSize;
 
                 // The default case (Up and others) uses the corner at the room's first cell.

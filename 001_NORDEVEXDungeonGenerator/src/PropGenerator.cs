@@ -42,7 +42,8 @@ namespace NORDEVEX.DungeonGenerator
     public enum DecorType : int
     {
         Default = 0,
-        Light
+        Light,
+        Plant
     }
 
     [Serializable]
@@ -67,7 +68,8 @@ namespace NORDEVEX.DungeonGenerator
         Default = 0,
         Obstacle,
         Trap,
-        Elevator
+        Elevator,
+        ElevatorFloor = Elevator
     }
 
     [Serializable]
@@ -134,7 +136,9 @@ namespace NORDEVEX.DungeonGenerator
     {
         None = 0,
         Box = 1,
-        Circle = 2
+        Circle = 2,
+        Square = Box,
+        Radius = Circle
     }
 
     [Serializable]
@@ -153,7 +157,8 @@ namespace NORDEVEX.DungeonGenerator
         Floor = 2,
         Decor = 3,
         WallDeep = 4,
-        FloorFillCellNull = 5
+        FloorFillCellNull = 5,
+        Elevator = 6
     }
 
     [Serializable]
@@ -254,6 +259,10 @@ namespace NORDEVEX.DungeonGenerator
         TypeD = 5,
         TypeE = 6,
         TypeF = 7,
+        Wood = 8,
+        Brick = 9,
+        Default = 10,
+        MayWall = 11,
     }
 
 
@@ -290,7 +299,8 @@ namespace NORDEVEX.DungeonGenerator
         GargoyleTrap,
         FireTrap,
         FallingTrap,
-        PoisonJarTrap
+        PoisonJarTrap,
+        Spike = SpikeTrap
     }
 
     [Serializable]

@@ -15,8 +15,8 @@ namespace NORDEVEX.DungeonGenerator
         /// </summary>
         public List<SideRoomThemeDataByLevel> GetAllThemeByLevel(int level)
         {
-            // Keeps themes whose minLevel is at or above the given level.
-            var themeByLevel = allThemeData.FindAll(theme => theme.minLevel >= level);
+            // Keeps themes that have unlocked by this level (minLevel at or below it).
+            var themeByLevel = allThemeData.FindAll(theme => theme.minLevel <= level);
             if (themeByLevel.Count == 0)
             {
                 themeByLevel = new List<SideRoomThemeDataByLevel>() { allThemeData[0] };

@@ -38,6 +38,17 @@ namespace NORDEVEX
             PlayAbilitySFXLooped,
             StopAbilitySFX,
             Boomerang,
+            EnemyTargetTagChange,
+            DisplayDisappear,
+            EnemyDespawn,
+            SpawnUnit,
+            EnemyRevive,
+            EnemyMoveSpeedChange,
+            FsmForceVisualUpdate,
+            RandomTransform,
+            StopSFXSound,
+            StartSFXSound,
+            PlayOneShotSFX,
         }
 
         #endregion

@@ -107,6 +107,7 @@ namespace NORDEVEX
         BOSSLEVEL_10_DeathMage_LeftSlash = 1001,
         BOSSLEVEL_10_DeathMage_RightSlash = 1002,
         BOSSLEVEL_10_DeathMage_ProjectileHoming = 1003,
+        Entity_nil = None,
     }
 
     /// <summary>
@@ -150,5 +151,9 @@ namespace NORDEVEX
         Ground = 2,
         Unit = 3,
         ComboProjectile = 4,
+        Normal = 5,
+        Priority = 6,
+        ComboAttack = 7,
+        Nil = None,
     }
 }

@@ -41,6 +41,19 @@ namespace NORDEVEX
         Unused1 = 1000,
         Unused2 = 1001,
 
+        Exit = 1002,
+        ExitToCharging = 1003,
+        EliteMoveLeft = 1004,
+        EliteMoveRight = 1005,
+        Attack01 = 1006,
+        AttackChargePrepare = 1007,
+        AttackChargeStart = 1008,
+        AttackChargeLoop = 1009,
+        AttackChargeEnd = 1010,
+        AttackRangedLeft = 1011,
+        AttackRangedRight = 1012,
+        Nil = None,
+        none = None,
     }
 
     /// <summary>

@@ -55,5 +55,6 @@ namespace NORDEVEX
     public enum BezierCurveType
     {
         CurveI,
+        CurveFromAir,
     }
 }

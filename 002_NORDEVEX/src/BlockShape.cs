@@ -8,6 +8,8 @@ namespace NORDEVEX
         RectangleBoundary,
         Circle_Collider,
         Rectangle_Collider,
-        None
+        None,
+        Square = Rectangle_Collider,
+        Circle = Circle_Collider
     }
 }

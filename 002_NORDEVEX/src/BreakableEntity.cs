@@ -48,6 +48,15 @@ namespace NORDEVEX
         MetaCurrency1 = 102,
         IncreaseMeleePower = 103,
         Bomb_Scattered = 104,
+        Random = 105,
+        Barrel_Random = 106,
+        Barrel_Bomb = 107,
+        Coin_Bullion = 108,
+        Coin_Stone = 109,
+        Coin_Bronze = 110,
+        Coin_Gold = 111,
+        WaterBall = 112,
+        ItemBarrelWood = 113,
     }
 
     [Serializable]

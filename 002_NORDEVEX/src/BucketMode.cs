@@ -7,5 +7,6 @@ namespace NORDEVEX
     {
         Default = 0,
         NoDrain = 1,
+        Subtract = 2,
     }
 }

@@ -7,7 +7,9 @@ namespace NORDEVEX
     {
         Feast = 0,
         HolyRelic = 1,
-        TotalCount = 2
+        TotalCount = 2,
+        FeastDomain = Feast,
+        ConquerorsBlessing = HolyRelic
     }
 
     public enum BuffDomainType

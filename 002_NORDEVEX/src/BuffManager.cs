@@ -17,6 +17,7 @@ namespace NORDEVEX
 			Speed,
 			ProjectSpeed,
 			Cooldown,
+			DefenseDown = DamageTaken,
 		}
 		
 		public struct BuffKey : IEquatable<BuffKey>

@@ -6,6 +6,7 @@ namespace NORDEVEX
     public enum BuildTarget
     {
         Main,
-        Demo
+        Demo,
+        Standalone
     }
 }

@@ -6,6 +6,7 @@ namespace NORDEVEX
     public enum CharacterControlMode
     {
         Forward360,
-        TwinStick
+        TwinStick,
+        Regular
     }
 }

@@ -6,6 +6,10 @@ namespace NORDEVEX
     {
         EffectTarget = 0,
         EffectSelf = 1,
+        MakeChanges = 2,
+        PreventChanges = 3,
+        OnSelfCombination = EffectSelf,
+        OnExternalCombination = EffectTarget,
     }
 
     [Serializable]

@@ -8,6 +8,7 @@ namespace NORDEVEX
         None = 0,
         Keyboard,
         Xbox,
-        Playstation
+        Playstation,
+        PS = Playstation
     }
 }

@@ -14,6 +14,10 @@ namespace NORDEVEX
         CylinderBeam = 3,
         Cone = 4,
 
-        PhysicsCollider = 64
+        PhysicsCollider = 64,
+        SPHERE = Sphere,
+        Circle = Sphere,
+        Cube = Box,
+        Cylinder = CylinderBeam
     }
 }

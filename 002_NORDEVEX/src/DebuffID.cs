@@ -13,6 +13,7 @@ namespace NORDEVEX
         SwampDebuff = 3,
         SlimeBossDebuff = 4,
         PullDebuff = 5,
-        BlockMovement = 100
+        BlockMovement = 100,
+        B_Mov = BlockMovement
     }
 }

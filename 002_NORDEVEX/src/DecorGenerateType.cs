@@ -13,5 +13,10 @@ namespace NORDEVEX
         RandomByTileSize,
         RandomByPosition,
         Permanent,
+        Time,
+        ResultPosition,
+        FreeRandom,
+        InCenter,
+        OutSideEachOffsetIndexType,
     }
 }

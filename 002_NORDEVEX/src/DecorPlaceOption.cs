@@ -11,5 +11,6 @@ namespace NORDEVEX
         None,
         CanNotDuplicate,
         CanDuplicate,
+        Exclusive,
     }
 }

@@ -11,5 +11,8 @@ namespace NORDEVEX
         None,
         AlwayAtEdge,
         InRoom,
+        NoPlace = None,
+        EdgesSide = AlwayAtEdge,
+        Inside = InRoom,
     }
 }

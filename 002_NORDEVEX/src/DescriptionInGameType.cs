@@ -13,6 +13,9 @@ namespace NORDEVEX
         None = 0,
         INGAME_PowerUpStatID = 1,
         INGAME_NATIVE_RESOLVER=2,
-        INGAME_DynamicPowerUp=3
+        INGAME_DynamicPowerUp=3,
+        PowerUps = 4,
+        Formula = 5,
+        DynamicResolver = 6
     }
 }

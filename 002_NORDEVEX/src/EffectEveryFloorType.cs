@@ -7,5 +7,6 @@ namespace NORDEVEX
     {
         None = 0,
         MarkedEnemy = 1,
+        MARK_ENEMY = MarkedEnemy,
     }
 }

@@ -104,5 +104,6 @@ namespace NORDEVEX
         BOSS_LEVEL_10 = 1000,
         FINAL_BOSS_Sword = 10001,
         FINAL_BOSS_Axe = 10003,
+        IsDummy = 10004,
     }
 }

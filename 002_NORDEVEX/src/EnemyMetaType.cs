@@ -8,7 +8,11 @@ namespace NORDEVEX
         Melee,
         Projectile,
         Dash,
-        Special
+        Special,
+        Dummy,
+        Throne,
+        Vessel,
+        Weaver
     }
 
     public enum EnemyType

@@ -118,5 +118,11 @@ namespace NORDEVEX
         /// </summary>
         Trap_Falling_RBD = 2100,
         Trap_Falling_Wood_RBD = 2101,
+        Item_BurningBarrel_Boss_01 = 2102,
+        CrackSmallScale = 2103,
+        BossCrack01 = 2104,
+        BossCrack02 = 2105,
+        CHEST_PROP = 2106,
+        Item_BombExplo = ItemBombExplo,
     }
 }

@@ -8,5 +8,7 @@ namespace NORDEVEX
     public enum FeatureType
     {
         DecalProjector=0,
+        DecalPass = 1,
+        Other = 2,
     }
 }

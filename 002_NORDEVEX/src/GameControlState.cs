@@ -6,6 +6,7 @@ namespace NORDEVEX
     public enum GameControlState
     {
         Mouse,
-        Controller
+        Controller,
+        Gamepad = Controller
     }
 }

@@ -16,5 +16,14 @@ namespace NORDEVEX
 		/// With five sources it is 5.
 		/// </summary>
 		TotalCount = 5,
+		FromHpPotion = 6,
+		FromOut = 7,
+		LifeStealPassive = 8,
+		Normal = 9,
+		HolyRelic = 10,
+		HealStation = 11,
+		MovementDevice = 12,
+		FromLifeSteal = LifeSteal,
+		FromHealthRegenerationBonus = Regen,
 	}
 }

@@ -12,7 +12,7 @@ namespace NORDEVEX
         /// <summary>
         /// volumeIndex is the same index that was passed to TransitionIn.
         /// </summary>
-        void TransitionOut(int volumeIndex, Action callbackAction);
+        void TransitionOut(int volumeIndex, Action callbackAction = null);
 
         /// <summary>
         /// resetState sets the effect back to its starting state before it plays.

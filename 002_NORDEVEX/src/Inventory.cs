@@ -8,6 +8,7 @@ namespace NORDEVEX
     /// <summary>
     /// None is the default value (0) and does not appear among the documented states.
     /// </summary>
+    // The shop screen runs ItemManagement/ItemCombining/SelectingLevelUpSlots/ItemAnimating; the other files' names for those states are aliases, states it never enters are new.
     public enum InventoryState
     {
         None,
@@ -30,7 +31,26 @@ namespace NORDEVEX
         /// <summary>
         /// Activated when Player selected an item that cannot be combine. 
         /// </summary>
-        Animation
+        Animation,
+        Transfer,
+        Reroll,
+        Expired,
+        Locked,
+        Loot,
+        LootGrid,
+        Crafting,
+        NONE = None,
+        ItemManagement = Normal,
+        InventoryShop = Normal,
+        SHOP = Normal,
+        Buying = Normal,
+        Opened = Normal,
+        ItemCombining = Combine,
+        Combing = Combine,
+        Enhancement = Combine,
+        SelectingLevelUpSlots = LevelUp,
+        Picking = LevelUp,
+        ItemAnimating = Animation
     }
 
     /// <summary>
@@ -58,6 +78,8 @@ namespace NORDEVEX
 
         MoreGoldWhenKill, 
         
-        PoisonCloud
+        PoisonCloud,
+        MarkEnemyWhenHit,
+        GainGoldWhenHit = Gold
     }
 }

@@ -306,5 +306,11 @@ namespace NORDEVEX
 		
 		RandomWeapon = 60000,
 		RandomItem = 60001,
+		PutridSoils = 60002,
+		BurnyBottle = 60003,
+		Kunai = 60004,
+		WEAPON_NONE = None,
+		TOOL_NONE = None,
+		Unknown = None,
     }
 }

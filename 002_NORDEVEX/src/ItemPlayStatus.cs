@@ -3,6 +3,8 @@ namespace NORDEVEX
     public enum ItemPlayStatus
     {
         NotReady,
-        Ready
+        Ready,
+        Stored,
+        InCountdown = NotReady
     }
 }

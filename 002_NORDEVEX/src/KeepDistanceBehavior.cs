@@ -12,8 +12,9 @@ namespace NORDEVEX
         None,
         MoveAlways,
         Lazy,
-        InRange
+        InRange,
 
+        Nil = None
     }
     
 }

@@ -19,6 +19,7 @@ namespace NORDEVEX
         Italian = 10,
         Spanish = 11,
         Polish = 12,
-        Brazil = 13
+        Brazil = 13,
+        Chinese = TraditionalChinese
     }
 }

@@ -24,6 +24,8 @@ namespace NORDEVEX
         Throwing4,
         Throw_Axe_1,
         Alchemy_Launcher,
-        Dark_Keeper
+        Dark_Keeper,
+        none = None,
+        Invalid = None
     }
 }

@@ -32,5 +32,7 @@ namespace NORDEVEX
         MagicPower,
         ExtraTemporarySlot,
         MaterialDropChance,
+        SmallPouch,
+        GetSilverWhenSoldItem,
     }
 }

@@ -21,5 +21,16 @@ namespace NORDEVEX
         Door,
         Window,
         Elevator,
+        Init,
+        Wall_Up = WallUp,
+        Wall_Down = WallDown,
+        Wall_Left = WallLeft,
+        Wall_Right = WallRight,
+        DeepWall_Up = DeepUp,
+        DeepWall_Down = DeepDown,
+        DeepWall_Left = DeepLeft,
+        DeepWall_Right = DeepRight,
+        Doors = Door,
+        Windows = Window,
     }
 }

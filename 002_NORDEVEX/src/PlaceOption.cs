@@ -11,6 +11,9 @@ namespace NORDEVEX
         None,
         CannotAddDecor,
         CanAddDecor,
+        each,
+        pick,
+        noMinor = CannotAddDecor,
     }
 
     /// <summary>
@@ -27,5 +30,10 @@ namespace NORDEVEX
         CornerRoom,
         None,
         AnyWhere,
+        Center,
+        Edges,
+        RandomInRoom,
+        Ignore = None,
+        Middle = MiddleRoom,
     }
 }

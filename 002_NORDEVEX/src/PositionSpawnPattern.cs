@@ -10,6 +10,7 @@ namespace NORDEVEX
     public enum PositionSpawnPattern
     {
         None,
-        EdgeOfRoom
+        EdgeOfRoom,
+        NearEdgeMap = EdgeOfRoom
     }
 }

@@ -8,6 +8,7 @@ namespace NORDEVEX
         Default,
         Arc,
         Melee,
-        LaserBeam
+        LaserBeam,
+        Scattered
     }
 }

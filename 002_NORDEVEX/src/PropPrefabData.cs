@@ -35,6 +35,7 @@ namespace NORDEVEX
     {
         None,
         SingleProp,
-        PilesOfProp
+        PilesOfProp,
+        PropPiles = PilesOfProp
     }
 }

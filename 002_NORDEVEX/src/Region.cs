@@ -13,6 +13,22 @@ namespace NORDEVEX
         ContextMenu,
         DragDrop,
         InventoryTemporary,
-        StatPanel
+        StatPanel,
+        Location,
+        Equipment,
+        Inventory_ButtonClickInstant,
+        NONE,
+        PlayerItem,
+        ShopItem,
+        Bag,
+        RightSlot,
+        TemporaryPosition,
+        BuySection,
+        NotUseInput,
+        Contextual = ContextMenu,
+        Drag = DragDrop,
+        TemporaryInventory = InventoryTemporary,
+        NextLevelSection = NextFloor,
+        ButtonRerollSection = Roll
     }
 }

@@ -8,6 +8,16 @@ namespace NORDEVEX
         Normal,
         Heavy,
         Extreme,
-        NoShake = 9
+        NoShake = 9,
+        Slam = 10,
+        ShakeCharacter = 11,
+        Generic = 12,
+        ELECTRIFY = 13,
+        SlashClosest = 14,
+        Medium = 15,
+        SMALL = 16,
+        EnemyHit = 17,
+        EnemyKilled = 18,
+        Nope = NoShake
     }
 }

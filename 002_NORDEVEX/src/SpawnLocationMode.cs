@@ -9,6 +9,7 @@ namespace NORDEVEX
         MapEdge,
         Random,
         Burst,
-        MapScatter
+        MapScatter,
+        Far
     }
 }

@@ -7,6 +7,7 @@ namespace NORDEVEX
     {
         Immediate,
         BySeconds,
-        Burst
+        Burst,
+        Continuous
     }
 }

@@ -10,5 +10,6 @@ namespace NORDEVEX
     {
         PerlinNoise = 2,
         PhysicsProp = 3,
+        Physic = PhysicsProp,
     }
 }

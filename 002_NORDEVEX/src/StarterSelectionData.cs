@@ -1,7 +1,6 @@
 using System;
 using NORDEVEX.FSM;
 using UnityEngine;
-using Event = NORDEVEX.FSM.Event;
 
 namespace NORDEVEX
 {

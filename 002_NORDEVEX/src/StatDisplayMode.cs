@@ -13,6 +13,14 @@ namespace NORDEVEX
         /// <summary>
         /// The last member, value 5.
         /// </summary>
-        None
+        None,
+        DecimalToPercent,
+        Decimal,
+        Multiplied,
+        StatWithSuffixPercent,
+        StatWithSuffixPercentAndFixedPrecision,
+        OpacityFilled,
+        Percent = Percentage,
+        Float2DP = Float
     }
 }

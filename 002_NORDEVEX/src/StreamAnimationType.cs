@@ -59,5 +59,6 @@ namespace NORDEVEX
         /// </summary>
         BombScatterMovementPatternStart = 100,
         BombScatterMovementPatternEnd = 105,
+        Continuous = 106,
     }
 }

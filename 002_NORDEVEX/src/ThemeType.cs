@@ -10,5 +10,6 @@ namespace NORDEVEX
     {
         Default = 0,
         Library,
+        Floor1,
     }
 }

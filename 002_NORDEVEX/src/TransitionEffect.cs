@@ -11,5 +11,9 @@ namespace NORDEVEX
         CustomTransition_2 = 3,
         ArmoryRoomTransition = 4,
         ViewArmoryTransition = 5,
+        WipeHorizontalToOnePoint = 6,
+        CircleRoundDouble = 7,
+        Fadein = FadeIn,
+        Fadeout = FadeOut,
     }
 }

@@ -10,6 +10,7 @@ namespace NORDEVEX
         RightToLeft,
         LeftToRight,
         Fade,
-        Noise
+        Noise,
+        Fadein
     }
 }

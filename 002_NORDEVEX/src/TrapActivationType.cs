@@ -6,6 +6,8 @@ namespace NORDEVEX
     public enum TrapActivationType : byte
     {
         Cooldown,
-        Action
+        Action,
+        AutoByTime,
+        ByDistance
     }
 }

@@ -10,6 +10,11 @@ namespace NORDEVEX
 		Gargoyle,
 		Poison,
 		FallingTrap,
-		FallingTrap_Wood
+		FallingTrap_Wood,
+		DoubleWheelsTrap,
+		Spike4,
+		RockBreak,
+		IcicleBreak,
+		SpikesA = Spikes
 	}
 }

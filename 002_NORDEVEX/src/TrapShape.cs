@@ -7,5 +7,7 @@ namespace NORDEVEX
 	{
 		Sphere,
 		Box,
+		Circle,
+		Diamond,
 	}
 }

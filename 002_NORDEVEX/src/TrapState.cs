@@ -6,6 +6,8 @@ namespace NORDEVEX
     public enum TrapState : byte
     {
         UnderGround,
-        OnFloor
+        OnFloor,
+        Idle,
+        Move
     }
 }

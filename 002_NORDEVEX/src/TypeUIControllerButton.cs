@@ -24,5 +24,7 @@ namespace NORDEVEX
         Dash,
         Combine = 100,
         SelectAndDeselect = 101,
+        LOCK = Lock,
+        UNLOCK = Unlock,
     }
 }

@@ -4,6 +4,8 @@ namespace NORDEVEX
     {
         Default,
         Inventory,
-        ArmoryRoom
+        ArmoryRoom,
+        Game = Default,
+        InGame = Default
     }
 }

@@ -16,6 +16,14 @@ namespace NORDEVEX
         Projectiles,
         Pierce,
         BlockDamage,
-        DPS
+        DPS,
+        Normal,
+        Percentage,
+        CritDamage,
+        Time,
+        LongTermConsciousness,
+        MarkTarget,
+        Summon,
+        DamagePerSecond = DPS
     }
 }

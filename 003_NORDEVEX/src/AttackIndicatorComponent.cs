@@ -11,7 +11,8 @@ namespace NORDEVEX
     {
         public enum IndicatorType
         {
-            Circle, Line, Path, Flash
+            Circle, Line, Path, Flash,
+            Overlap
         }
         
         /// <summary>

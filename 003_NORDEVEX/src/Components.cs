@@ -164,6 +164,7 @@ namespace NORDEVEX
         GroundSlamJump,
         RandomizeSpawnEntity,
         RandomizeAttackProjectile,
+        Nil = None,
     }
 
     [GenerateAuthoringComponent]

@@ -46,6 +46,7 @@ namespace NORDEVEX
         /// All is 1|2|4, so update it whenever a flag is added.
         /// </summary>
         All             =   7u,
+        Status = StatusEffect,
     }
 
     public enum DebuffDomainFunction : uint

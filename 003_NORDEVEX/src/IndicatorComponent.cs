@@ -65,6 +65,8 @@ namespace NORDEVEX
         /// <summary>
         /// Shaders expect Gauss to be 19.
         /// </summary>
-        Gauss           // 19
+        Gauss,           // 19
+        linear = Linear,
+        EaseOutBack = BackOut
     }
 }

@@ -105,7 +105,14 @@ namespace NORDEVEX
         Curve,
         Return,
         Circlic,
-        Physics
+        Physics,
+        Arc,
+        FollowCurveOrbit,
+        Bezier,
+        None,
+        CurveTypeOrientTowardDirection,
+        TRIDENT,
+        Line = Straight
     }
 
     /// <summary>
@@ -117,7 +124,13 @@ namespace NORDEVEX
         CrossbowTornado,
         Throwing,
         IceCrossbow,
-        Flail
+        Flail,
+        Arrow,
+        WhenDestroyOnWallTouch,
+        ENABLE,
+        DISABLE,
+        KeepTrailOptimized_2,
+        RandomSinOptimized_2
     }
 
     /// <summary>
@@ -128,6 +141,12 @@ namespace NORDEVEX
         Immediately = 0,
         ParticleSystem,
         InvokeEvent,
-        ParticleSystemKeepTrail
+        ParticleSystemKeepTrail,
+        Destroy,
+        DestroyOnWallTouch,
+        EXPLOSION,
+        Clear,
+        Distance,
+        CallbackOverOutRange
     }
 }

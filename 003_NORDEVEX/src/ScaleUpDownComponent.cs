@@ -50,6 +50,7 @@ namespace NORDEVEX
     {
         Distortion,
         Pulse,
-        ScaleSize
+        ScaleSize,
+        ScaleUp
     }
 }

@@ -63,5 +63,8 @@ namespace NORDEVEX
         /// The prop will spinning and stop at the certain degree in next turn
         /// </summary>
         RotateByDegrees,
+        Spin,
+        ControlSpin,
+        RotateOrigin,
     }
 }

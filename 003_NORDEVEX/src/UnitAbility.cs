@@ -24,6 +24,7 @@ namespace NORDEVEX
         UponDeath = 1,
         OutOfSight = 2,
         None = 3,
+        FrameReady = 4,
     }
 
 

@@ -780,7 +780,7 @@ namespace NORDEVEX
                 slashRot *= Quaternion.Euler(0, 0, offsetRotationMatrixSlam);
             }
             
-            var pivotTranslation = originLoc + _sweepParams.curveConfigurationCached.pivotTranslation;
+            var pivotTranslation = originLoc + (float3)_sweepParams.curveConfigurationCached.pivotTranslation;
             if (!isSweep)
             {
                 // The slam pivot height comes from range, not from the hero, so the pivot height
@@ -822,7 +822,7 @@ namespace NORDEVEX
             var multRot = (rot * Vector3.forward);
             // The trail sits a fraction of the anchor distance forward of the origin; its height
             // is fixed per swing type, not taken from the weapon.
-            var posTrail = originLoc + multRot * (delta * _distanceForwardTrail);
+            var posTrail = (Vector3)originLoc + multRot * (delta * _distanceForwardTrail);
             
             if (isSweep)
             {

@@ -73,7 +73,8 @@ namespace NORDEVEX
         FinalBossChargeWithWeapon = 5,
         Punch = 6,
         FinalBossThrustFollowDirection_2_Start = 7,
-        FinalBossThrustFollowDirection_2_End = 8
+        FinalBossThrustFollowDirection_2_End = 8,
+        SlashThenThrust = 9
     }
 
     /// <summary>
@@ -84,7 +85,9 @@ namespace NORDEVEX
     {
         Anticipate = 0,
         Attack = 1,
-        Finish = 2
+        Finish = 2,
+        Start = 3,
+        Appear = 4
     }
 
     /// <summary>
@@ -115,7 +118,8 @@ namespace NORDEVEX
     {
         Shot = 0,
         Thrown = 1,
-        BurstShot = 2
+        BurstShot = 2,
+        Burst = BurstShot
     }
 
     /// <summary>
@@ -124,6 +128,7 @@ namespace NORDEVEX
     public enum ScatterShotBonusMode
     {
         Double = 0,
+        BonusProjectiles = 1,
     }
 
     public enum ShotsPerAttackBonusMode
@@ -148,7 +153,9 @@ namespace NORDEVEX
     public enum TriggerPattern
     {
         Every_N_Hit = 0,
-        Chance = 1
+        Chance = 1,
+        Cyclical = 2,
+        Chronological = 3
     }
 
     /// <summary>
@@ -160,7 +167,8 @@ namespace NORDEVEX
         Slash = 1,
         Thrust = 2,
         DownwardSlash = 3,
-        Whirlwind = 4
+        Whirlwind = 4,
+        None = 5
     }
 
     /// <summary>

@@ -417,7 +417,7 @@ namespace NORDEVEX{
             // run out.
             if (targets.Length!=0 && !isThrowingFlameVfx)
             {
-                flameThrowSFXId = _soundPlayer.PlayControllableSFXSound(GameSoundID.RangedWeaponFlameThrow, true);
+                flameThrowSFXId = _soundPlayer.PlayControllableSFXSound(GameSoundID.RangedWeaponFlameThrow, true, 0f, 0f);
                 isThrowingFlameVfx = true;
             }
             //create entity

@@ -176,7 +176,7 @@ namespace NORDEVEX
             {
                 var enemyPosition = target.Value.position;
 
-                _proximityProvider.AddProximitySpot(enemyPosition, weight: 1, 0, GetCooldown());
+                _proximityProvider.AddProximitySpot(enemyPosition, 1, 0, GetCooldown());
 
                 Attack(enemyPosition);
 

@@ -484,7 +484,7 @@ namespace NORDEVEX
                 }
             }
 
-            var target = _targetFinder.FindInitialTarget(currentPrioritySpotPriority, attackRange: protoAttackRange);
+            var target = _targetFinder.FindInitialTarget(currentPrioritySpotPriority, 0, protoAttackRange);
             if (target.HasValue)
             {
                 var targetPos = target.Value.position;
@@ -902,9 +902,9 @@ namespace NORDEVEX
                 }
             }
 
-            // In Setup mode, the curve parameter tweens from anticipateStart down to 0 using the
+            // In Tween mode, the curve parameter tweens from anticipateStart down to 0 using the
             // anticipate ease. Otherwise the anticipate curve maps 0..1 onto the curve parameter.
-            if (slashTimingProfile.anticipateMode == AnimationCurveBlendMode.Setup)
+            if (slashTimingProfile.anticipateMode == TimingProfile.TimingMode.Tween)
             {
                 sequence.Append(
                     DOTween.To(() => slashTimingProfile.anticipateStart, UpdateWeaponOnCurve,
@@ -963,7 +963,7 @@ namespace NORDEVEX
             // The blend from the mounting slot to the curve runs together with the anticipate
             // phase. Its length is the fade time when one is set, or the anticipate time
             // otherwise.
-            if (slashTimingProfile.blendMode == AnimationCurveBlendMode.Setup)
+            if (slashTimingProfile.blendMode == TimingProfile.TimingMode.Tween)
             {
                 sequence.Join(blender.DoBlendWeight(1f, 0f, hideSpeed).SetEase(slashTimingProfile.anticipateEase));
             }
@@ -1026,7 +1026,7 @@ namespace NORDEVEX
             {
                 SetTrailScale(scaleTrailInfo);
                 // attack weapon entity
-                if (slashTimingProfile.attackMode == AnimationCurveBlendMode.Setup)
+                if (slashTimingProfile.attackMode == TimingProfile.TimingMode.Tween)
                 {
                     sequence.Append(DOTween.To(() => 0f, UpdateWeaponOnCurve, 1f, slashTimingProfile.attackSpeed)
                         .SetEase(slashTimingProfile.attackEase));

@@ -57,7 +57,7 @@ namespace NORDEVEX
 
         public override void ProcOnHit(ProcPoint procPoint)
         {
-            var nearestTargetsAroundLocation = _proximityProvider.NearestTargetsAroundLocation(procPoint.position, 0, attackRadius);
+            var nearestTargetsAroundLocation = _proximityProvider.NearestTargetsAroundLocation(procPoint.position, 0, attackRadius, 1);
             Vector3 position;
             if (nearestTargetsAroundLocation.Length > 0)
             {

@@ -12,6 +12,7 @@ namespace NORDEVEX
             Dissolve,
             ScaleDissolve,
             BlendBack,
+            Setup,
         }
 
         public enum TimingMode

@@ -403,7 +403,7 @@ namespace NORDEVEX
             var targetAttack = _heroPositionProvider.TargetPosition3;
             targetAttack.y = posyWhirlAttack;
 
-            var curveTransform = Matrix4x4.TRS(targetAttack + curveConfiguration.pivotTranslation, slashRot, Vector3.one);
+            var curveTransform = Matrix4x4.TRS(targetAttack + (float3)curveConfiguration.pivotTranslation, slashRot, Vector3.one);
             var worldPos = curveTransform.MultiplyPoint3x4(curvePoint);
             
             var curveLookAt = slashLookAtCurve.Sample(x);

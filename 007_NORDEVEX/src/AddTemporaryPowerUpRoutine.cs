@@ -13,7 +13,7 @@ namespace NORDEVEX
     {
         public int duration = 1;
 
-        public PowerUpStatID powerupStatID = PowerUpStatID.MaxHealth;
+        public PowerUpStatID powerupStatID = PowerUpStatID.MaxHealthBouns;
 
         public override void Do(float t)
         {

@@ -102,8 +102,8 @@ namespace NORDEVEX
             Color colorTextStatValue = _tooltipStyle.colorTextStatValue;
             Color colorTextStatBonus = _tooltipStyle.colorTextStatBonus;
             var isCondition = a > baseBombCount;
-            var defaultValue = $"<color=#{global::RGUtility.ColorToHex(colorTextStatValue)}>{baseBombCount}</color>";
-            string baseValue = baseBombCount == a ? defaultValue: $"<color=#{global::RGUtility.ColorToHex(isCondition ? colorNegative:colorTextStatBonus)}>{a}</color> | {defaultValue}";
+            var defaultValue = $"<color=#{(global::RGUtility.ColorToHex(colorTextStatValue))}>{baseBombCount}</color>";
+            string baseValue = baseBombCount == a ? defaultValue: $"<color=#{(global::RGUtility.ColorToHex(isCondition ? colorNegative:colorTextStatBonus))}>{a}</color> | {defaultValue}";
             var luckValue = TranslationUtil.GetTermTranslationSafe(global::I2TermsUtility.GetPowerup(PowerUpStatID.Luck.ToString()));
             // Luck needed per extra bomb; e.g. 0.1 gives 10, and 0 would divide to infinity.
             var luckUnit = 1/luckToBombCountMultiplier;
@@ -131,8 +131,8 @@ namespace NORDEVEX
             // higher than the current one, floored.
             var explosionDamage = Mathf.FloorToInt(damageBase + damageMultiplier * (_levelSpawner.CurrentLevelData.level + 2) * (1 + _gameStateProvider.CurrentDifficultyModifier.enemyHealthModifier));
             var triggerDamage = Mathf.FloorToInt((damageBase + damageMultiplier * (_levelSpawner.CurrentLevelData.level + 2)) * (1 - Mathf.Clamp(heroDamageReductionPercentage, 0, 100)/100f));
-            var failStr =$"<color=#{global::RGUtility.ColorToHex(triggerDamage == 0? _tooltipStyle.colorTextStatValue: _tooltipStyle.colorPanelTextStatValueNegative)}>{triggerDamage}</color>";
-            var successStr = $"<color=#{global::RGUtility.ColorToHex(explosionDamage == 0? _tooltipStyle.colorTextStatValue: _tooltipStyle.colorTextStatBonus)}>{explosionDamage}</color>";
+            var failStr =$"<color=#{(global::RGUtility.ColorToHex(triggerDamage == 0? _tooltipStyle.colorTextStatValue: _tooltipStyle.colorPanelTextStatValueNegative))}>{triggerDamage}</color>";
+            var successStr = $"<color=#{(global::RGUtility.ColorToHex(explosionDamage == 0? _tooltipStyle.colorTextStatValue: _tooltipStyle.colorTextStatBonus))}>{explosionDamage}</color>";
             text = text.Replace("{0}", failStr).Replace("{1}", successStr);
             return text;
         }

@@ -64,7 +64,7 @@ namespace NORDEVEX
             string tagSuffix = (mode == StatDisplayMode.Percent || mode == StatDisplayMode.DecimalToPercent) ? "%" : "";
             // Zero counts as negative and gets the negative colour with no plus sign.
             Color usingColor = powerup.value > 0 ? positiveColor : negativeColor;
-            return $"<color=#{global::RGUtility.ColorToHex(usingColor)}>{(powerup.value > 0 ? "+" : "")}{powerup.value}{tagSuffix}</color> {powerName}";
+            return $"<color=#{(global::RGUtility.ColorToHex(usingColor))}>{(powerup.value > 0 ? "+" : "")}{powerup.value}{tagSuffix}</color> {powerName}";
         }
     }
 }

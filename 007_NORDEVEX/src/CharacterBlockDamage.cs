@@ -29,7 +29,7 @@ namespace NORDEVEX
             bool removeSuffix = Powerup.GetSuffix(powerUpStatID) == "%";
             isTranslate = true;
             // Percent stats below magnitude 1 are shown scaled by 100; e.g. 0.15 shows as 15%.
-            return TranslationUtil.GetTermTranslationSafe("BEHAVIOR_CharacterBlockDamage").Replace("{0}", $"<color=#{global::RGUtility.ColorToHex(usingColor)}>{(value > 0 ? "+" : "")}{(Mathf.Abs(value) < 1 && removeSuffix ? Mathf.RoundToInt(value * 100) : value)}{Powerup.GetSuffix(powerUpStatID)} {statStr}</color>");
+            return TranslationUtil.GetTermTranslationSafe("BEHAVIOR_CharacterBlockDamage").Replace("{0}", $"<color=#{(global::RGUtility.ColorToHex(usingColor))}>{(value > 0 ? "+" : "")}{(Mathf.Abs(value) < 1 && removeSuffix ? Mathf.RoundToInt(value * 100) : value)}{Powerup.GetSuffix(powerUpStatID)} {statStr}</color>");
         }
     }
 }

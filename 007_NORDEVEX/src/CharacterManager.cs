@@ -378,6 +378,8 @@ namespace NORDEVEX
 
         public event Action eventShieldUpdated;
 
+        public event Action eventCharacterBonusRuntimeUpdate;
+
         public event Action<int> eventCharacterLifeLeech;
 
         public event Action<HealthRestorationSource, int> eventCharacterHealed;
@@ -1033,8 +1035,9 @@ namespace NORDEVEX
 
                     if (dynamicPowerUp.dynamicPowerUpResolver.resolverRuntime)
                     {
-                        _bonusPowerUpRuntimeProvider.DynamicResolverRunTime.Add(placedItem.InstancedItem,
-                            dynamicPowerUp.dynamicPowerUpResolver);
+                        // One runtime resolver per item: a second one replaces the first instead of throwing.
+                        _bonusPowerUpRuntimeProvider.DynamicResolverRunTime[placedItem.InstancedItem] =
+                            dynamicPowerUp.dynamicPowerUpResolver;
                     }
 
                     if (dynamicPowerUp.dynamicPowerUpResolver.ModifyCharacterStat &&
@@ -5468,12 +5471,14 @@ namespace NORDEVEX
 
         public void EmitCharacterBonusRuntimeUpdate()
         {
-            // This runs only for its side effect of refreshing the armor and dodge conversion
-            // entries in _resolveDynamicRuntime. The return values are discarded.
+            // Refreshes the armor and dodge conversion entries in _resolveDynamicRuntime (the
+            // return values are discarded), then tells listeners the runtime bonuses changed.
             foreach (var iPowerID in resolverItemDynamicPowerUpIDs)
             {
                 ResolveItemDynamicPowerUp(iPowerID);
             }
+
+            eventCharacterBonusRuntimeUpdate?.Invoke();
         }
         
         private void TestTitaniteBreak(GameObject titaniteBreakPrefab, float timeInvincibleHero)

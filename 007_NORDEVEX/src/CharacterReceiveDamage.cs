@@ -32,7 +32,7 @@ namespace NORDEVEX
             isTranslate = true;
             // Same percent scaling as CharacterBlockDamage; the {1} slot shows the duration in
             // seconds.
-            return TranslationUtil.GetTermTranslationSafe("BEHAVIOR_CharacterReceiveDamage").Replace("{0}", $"<color=#{global::RGUtility.ColorToHex(usingColor)}>{(value > 0 ? "+" : "")}{(Mathf.Abs(value) < 1 && removeSuffix ? Mathf.RoundToInt(value * 100) : value)}{Powerup.GetSuffix(powerUpStatID)} {statStr}</color>").Replace("{1}", duration + "s");
+            return TranslationUtil.GetTermTranslationSafe("BEHAVIOR_CharacterReceiveDamage").Replace("{0}", $"<color=#{(global::RGUtility.ColorToHex(usingColor))}>{(value > 0 ? "+" : "")}{(Mathf.Abs(value) < 1 && removeSuffix ? Mathf.RoundToInt(value * 100) : value)}{Powerup.GetSuffix(powerUpStatID)} {statStr}</color>").Replace("{1}", duration + "s");
         }
     }
 }

@@ -30,7 +30,7 @@ namespace NORDEVEX
             if (type == ReceiveDamageBelow1HPType.ConvertTitaniteToLife && (statProvider.MetaCurrencyInRun > 0 && statProvider.MetaCurrencyInRun >= amountTitanite))
             {
                 characterActor.RemoveMetaCurrency(amountTitanite);
-                characterActor.SetInvulnerability(timeInvincibleHero);
+                characterActor.SetInvulnerability(timeInvincibleHero, true, false);
                 callback?.Invoke();
                 CreateTitaniteBreak();
             }
@@ -50,7 +50,7 @@ namespace NORDEVEX
             if (tooltipStyle == null) return "";
             isTranslate = true;
             if (type == ReceiveDamageBelow1HPType.ConvertTitaniteToLife)
-                return TranslationUtil.GetTermTranslationSafe("BEHAVIOR_CharacterReceiveDamageBelow1HP_ConvertTitaniteToLife").Replace("{0}", $"<color=#{global::RGUtility.ColorToHex(tooltipStyle.colorPanelTextStatValueNegative)}>{amountTitanite}</color>");
+                return TranslationUtil.GetTermTranslationSafe("BEHAVIOR_CharacterReceiveDamageBelow1HP_ConvertTitaniteToLife").Replace("{0}", $"<color=#{(global::RGUtility.ColorToHex(tooltipStyle.colorPanelTextStatValueNegative))}>{amountTitanite}</color>");
             return description;
         }
     }

@@ -430,9 +430,11 @@ public partial class DataManager : MonoBehaviour
 
         foreach (var itemID in _unlockItems)
         {
-            // Enum.Parse throws on a saved name that no longer matches an ItemID, unlike the
-            // TryParse used in the overload above.
-            var itemUnlock = System.Enum.Parse<ItemID>(itemID);
+            // A saved name that no longer matches an ItemID is skipped, as in the overload above.
+            if (!System.Enum.TryParse<ItemID>(itemID, out var itemUnlock))
+            {
+                continue;
+            }
 
             var itemsUnlockWithTagItem = _inventoryItemManifest.items
                 .FindAll(item => item.HasTag(itemTag) && item.ItemID == itemUnlock);

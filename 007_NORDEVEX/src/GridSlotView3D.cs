@@ -135,7 +135,7 @@ namespace NORDEVEX
             // A new block discards every property set before this call.
             _mpb = new MaterialPropertyBlock();
             _meshRenderer = backgroundTransform.GetComponent<MeshRenderer>();
-            _inventoryDragDropManager = CoreLifetimeScope.SharedContainer.Resolve<InventoryDragDropManager>();
+            _inventoryDragDropManager = (InventoryDragDropManager)CoreLifetimeScope.SharedContainer.Resolve<IInventoryDragDropHandler>();
             _inventoryManager = CoreLifetimeScope.SharedContainer.Resolve<IInventoryManager>();
             _cursorManager = CoreLifetimeScope.SharedContainer.Resolve<ICursorManager>();
             _inventoryTemporary = CoreLifetimeScope.SharedContainer.Resolve<IInventoryTemporary>();

@@ -129,7 +129,7 @@ namespace NORDEVEX {
                 if (targetGrid.IsValidGridPosition(testGridPos)) {
                     if (targetGrid.IsItemPlaceable(placedItem.ItemData, testGridPos, _direction) && !revert) {
                         Debug.Log($"Will Drop Object at {testGridPos}");
-                        targetGrid.PlaceItem(instancedItem, testGridPos, _direction);
+                        targetGrid.PlaceItem(instancedItem, testGridPos, _direction, false);
                         placed = true;
                     } else {
                         Debug.Log($"[Cannot Drop!] Drop Object at {testGridPos}");
@@ -140,7 +140,7 @@ namespace NORDEVEX {
             // A failed or reverted drop puts the item back at its original origin and direction,
             // undoing any rotation made while dragging.
             if (!placed || revert) {
-                sourceInventoryGrid.PlaceItem(instancedItem, placedItem.GridOrigin, placedItem.Direction);
+                sourceInventoryGrid.PlaceItem(instancedItem, placedItem.GridOrigin, placedItem.Direction, false);
             } else {
                 if (targetGrid != null) {
                     targetGrid.EmitGridUpdated();

@@ -25,6 +25,14 @@ namespace NORDEVEX
         public bool useRenderProfile;
         public ItemRenderProfile RenderProfile;
 
+        [Header("Shop model")]
+        public Vector3 offsetPosition;
+        public Vector3 offsetRotation;
+        public Vector3 scale = Vector3.one;
+        public Vector3 lightOffsetPosition;
+        public Vector3 lightOffsetRotation;
+        public bool useEmission;
+
         [Header("Shop")]
         public List<TieredValue> prices = new List<TieredValue>();
         public float inflationRate;
@@ -55,16 +63,32 @@ namespace NORDEVEX
 
         [Header("Description")]
         public bool hasDescription;
-        [TextArea] public string description;
+        public string description;
         public bool hasDescriptionInGame;
-        [TextArea] public string descriptionInGame;
+        public string descriptionInGame;
         public List<InforDescriptionInGame> descriptionInGames = new List<InforDescriptionInGame>();
         public bool hasTermsDescription;
         public List<DescriptionTerms> descriptionTermsList = new List<DescriptionTerms>();
+        public bool hasStatInGame;
+        public List<PowerUpStatID> statInGames = new List<PowerUpStatID>();
+        // The native resolvers' own descriptions are left out of the tooltip.
+        public bool isNativeResolversDes;
 
         public bool HasTag(ItemTag tag)
         {
             return tags.Contains(tag);
+        }
+
+        // The ids of the item's tags, for the tooltip.
+        public List<string> ListKeyTag()
+        {
+            var keys = new List<string>();
+            foreach (var tag in tags)
+            {
+                if (tag != null) keys.Add(tag.Id);
+            }
+
+            return keys;
         }
 
         public bool HasCombinationRules => combinationData != null && combinationData.rules != null && combinationData.rules.Count > 0;

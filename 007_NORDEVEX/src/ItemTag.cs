@@ -13,6 +13,8 @@ namespace NORDEVEX
     {
         public string _id;
         public int value;
+        // Bit of a meta tag (melee, ranged ...) in kill masks.
+        public int maskValue;
         public List<Powerup> setBonuses;
         public bool haveDynamicSecondaryDamage;
         public DynamicSecondaryDamageData dynamicSecondaryDamageData;

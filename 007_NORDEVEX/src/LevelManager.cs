@@ -249,10 +249,9 @@ namespace NORDEVEX
                 else
                     _currentLevelData = levelDataManifest.GetLevelData(currentLevel);
             });
-            // Unity's integer Range excludes the maximum, so y itself is never picked unless x ==
-            // y.
+            // Unity's integer Range excludes the maximum, so y + 1 makes y itself a possible count.
             numberChest = UnityEngine.Random.Range(_currentLevelData.chestData.numbersChest.x,
-                _currentLevelData.chestData.numbersChest.y);
+                _currentLevelData.chestData.numbersChest.y + 1);
             currentNumberChest = 0;
             _uRandom = URandom.CreateSeeded();
             // The barrel bonus adds extra planned chests here and also raises the live cap in

@@ -1052,7 +1052,7 @@ namespace NORDEVEX
                 .piecesPrefabData;
             foreach (var prefab in list)
             {
-                if (prefab.prefab != null || prefab.haveMorePrefabs != false || list.Count != 0)
+                if (prefab.haveMorePrefabs ? prefab.prefabs != null && prefab.prefabs.Count != 0 : prefab.prefab != null)
                 {
                     chanceTable.AddRange(prefab.chance, list.IndexOf(prefab));
                 }
@@ -1187,7 +1187,7 @@ namespace NORDEVEX
             var list = mapPiecesData.GetPieceDataByID(wallId).GetPiecePrefabDataSet(dataSetID).piecesPrefabData;
             foreach (var prefab in list)
             {
-                if (prefab.prefab != null || prefab.haveMorePrefabs != false || list.Count != 0)
+                if (prefab.haveMorePrefabs ? prefab.prefabs != null && prefab.prefabs.Count != 0 : prefab.prefab != null)
                 {
                     chanceTable.AddRange(prefab.chance, list.IndexOf(prefab));
                 }
@@ -1380,7 +1380,7 @@ namespace NORDEVEX
             // Floor
             foreach (var prefab in list)
             {
-                if (prefab.prefab != null || prefab.haveMorePrefabs != false || list.Count != 0)
+                if (prefab.haveMorePrefabs ? prefab.prefabs != null && prefab.prefabs.Count != 0 : prefab.prefab != null)
                 {
                     if (prefab.placePositions.Contains(PlacePosition.Center))
                     {
@@ -1851,7 +1851,7 @@ namespace NORDEVEX
             var list = mapPiecesData.GetPieceDataByID(deepID).GetPiecePrefabDataSet(dataSetID).piecesPrefabData;
             foreach (var prefab in list)
             {
-                if (prefab.prefab != null || prefab.haveMorePrefabs != false || list.Count != 0)
+                if (prefab.haveMorePrefabs ? prefab.prefabs != null && prefab.prefabs.Count != 0 : prefab.prefab != null)
                 {
                     chanceTable.AddRange(prefab.chance, list.IndexOf(prefab));
                 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using NORDEVEX;
+using Unity.Collections;
 using UnityEngine;
 
 // Global helpers shared by the whole game.
@@ -36,8 +37,136 @@ public static class RGUtility
         }
     }
 
+    // A random point on the ground plane around origin, between minRadius and maxRadius from it.
+    public static Vector3 RandomPositionNearby(Vector3 origin, float maxRadius, float minRadius = 0f)
+    {
+        var angle = Random.Range(0f, 2f * Mathf.PI);
+        var radius = Random.Range(minRadius, maxRadius);
+        return origin + new Vector3(Mathf.Cos(angle) * radius, 0f, Mathf.Sin(angle) * radius);
+    }
+
     public static Vector3Int ToRounded(this Vector3 vector)
     {
         return Vector3Int.RoundToInt(vector);
+    }
+
+    // One random entry of list (default when it is empty).
+    public static T Pick<T>(this IList<T> list, URandom uRandom = null)
+    {
+        if (list == null || list.Count == 0) return default;
+        return list[uRandom != null ? uRandom.Next(0, list.Count) : Random.Range(0, list.Count)];
+    }
+
+    // "RRGGBB" for rich-text colour tags.
+    public static string ColorToHex(this Color color)
+    {
+        Color32 c = color;
+        return $"{c.r:X2}{c.g:X2}{c.b:X2}";
+    }
+
+    // One power-up per stat, values summed, in first-seen order.
+    public static List<Powerup> MergePowerUps(this List<Powerup> powerUps)
+    {
+        var merged = new List<Powerup>();
+        foreach (var powerUp in powerUps)
+        {
+            var same = merged.Find(x => x.powerupStatID == powerUp.powerupStatID);
+            if (same != null) same.value += powerUp.value;
+            else merged.Add(new Powerup { powerupStatID = powerUp.powerupStatID, value = powerUp.value });
+        }
+
+        return merged;
+    }
+
+    public static List<ItemPowerUp> MergePowerUps(this List<ItemPowerUp> powerUps)
+    {
+        var merged = new List<ItemPowerUp>();
+        foreach (var powerUp in powerUps)
+        {
+            var same = merged.Find(x => x.itemStatID == powerUp.itemStatID);
+            if (same != null) same.value += powerUp.value;
+            else merged.Add(new ItemPowerUp { itemStatID = powerUp.itemStatID, value = powerUp.value });
+        }
+
+        return merged;
+    }
+
+    // True with probability chance (0..1).
+    public static bool Chancef(float chance)
+    {
+        return Random.value < chance;
+    }
+
+    public static T Pick<T>(this NativeList<T> list) where T : unmanaged
+    {
+        return list.PickIndex(out _);
+    }
+
+    public static T PickIndex<T>(this NativeList<T> list, out int index) where T : unmanaged
+    {
+        index = list.Length > 0 ? Random.Range(0, list.Length) : -1;
+        return index >= 0 ? list[index] : default;
+    }
+
+    // Up to count distinct entries of list in random order.
+    public static List<T> RandomTake<T>(this NativeList<T> list, int count, URandom uRandom) where T : unmanaged
+    {
+        var pool = new List<T>(list.Length);
+        foreach (var item in list) pool.Add(item);
+        return uRandom.RandomPick(pool, count);
+    }
+
+    // In place, every order equally likely.
+    public static void Shuffle<T>(URandom uRandom, List<T> list)
+    {
+        for (var i = list.Count - 1; i > 0; i--)
+        {
+            var j = uRandom.Next(0, i + 1);
+            (list[i], list[j]) = (list[j], list[i]);
+        }
+    }
+
+    // Each component drawn between -jitter and +jitter of that component.
+    public static Vector3 RandomJitter(Vector3 jitter)
+    {
+        return new Vector3(Random.Range(-jitter.x, jitter.x), Random.Range(-jitter.y, jitter.y), Random.Range(-jitter.z, jitter.z));
+    }
+
+    // The index-th of count directions spread evenly over an arc (degrees) centred on direction,
+    // turning around the Y axis. One direction is the direction itself.
+    public static Vector3 SpreadedDirectionInArc(this Vector3 direction, float arc, int index, int count)
+    {
+        if (count <= 1) return direction;
+        var angle = -arc * 0.5f + arc * index / (count - 1);
+        return Quaternion.Euler(0f, angle, 0f) * direction;
+    }
+
+    // Seconds until the last particle of the object's main particle system (its own, or the first
+    // in its children) dies: the emission duration plus the start lifetime.
+    public static float GetMainParticleDuration(this GameObject gameObject, float defaultDuration = 0f)
+    {
+        var particle = gameObject.GetComponent<ParticleSystem>() ?? gameObject.GetComponentInChildren<ParticleSystem>();
+        if (particle == null) return defaultDuration;
+        var main = particle.main;
+        return main.duration + main.startLifetime.constant;
+    }
+
+    // Sets the start colour to original with every alpha multiplied by alpha, so repeated calls
+    // scale from the original rather than from the last value.
+    public static void InterpolateStartColorAlpha(this ParticleSystem particleSystem, ParticleSystem.MinMaxGradient original, float alpha)
+    {
+        var color = original;
+        color.colorMin = new Color(original.colorMin.r, original.colorMin.g, original.colorMin.b, original.colorMin.a * alpha);
+        color.colorMax = new Color(original.colorMax.r, original.colorMax.g, original.colorMax.b, original.colorMax.a * alpha);
+        if (original.gradient != null)
+        {
+            var alphaKeys = original.gradient.alphaKeys;
+            for (var i = 0; i < alphaKeys.Length; i++) alphaKeys[i].alpha *= alpha;
+            color.gradient = new Gradient();
+            color.gradient.SetKeys(original.gradient.colorKeys, alphaKeys);
+        }
+
+        var main = particleSystem.main;
+        main.startColor = color;
     }
 }

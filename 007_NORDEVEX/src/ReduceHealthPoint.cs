@@ -14,7 +14,8 @@ namespace NORDEVEX
             var characterStatProvider = CoreLifetimeScope.SharedContainer.Resolve<ICharacterStatProvider>();
             var characterActor = CoreLifetimeScope.SharedContainer.Resolve<ICharacterActor>();
             var hpChange = characterStatProvider.MaxHealth * t1 / 100f;
-            characterActor.ReduceHealthPoint(hpChange);
+            // ReduceHealthPoint sets health to its argument, so it is given what remains.
+            characterActor.ReduceHealthPoint(characterStatProvider.Health - hpChange);
         }
     }
 }

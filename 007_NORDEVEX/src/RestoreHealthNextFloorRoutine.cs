@@ -19,7 +19,7 @@ namespace NORDEVEX
 
 			float amount = Mathf.Max(0f, characterStatProvider.CharacterStat.GetStatByID(powerUpStatID));
 				
-			characterActor.RestoreHealthpoint(amount, playVFX: false, playSFX: false, restorationSource: HealthRestorationSource.HolyRelic);
+			characterActor.RestoreHealthpoint(amount, sfx: false, spawnNumberOnChanges: false, source: HealthRestorationSource.HolyRelic);
 		}
 		
 		public override string Description()

@@ -149,7 +149,7 @@ namespace NORDEVEX
          /// Uses the Fadeout entry's duration and easing; without it the method returns and the
          /// callback is never invoked.
          /// </summary>
-         public void TransitionOut(int volumeIndex, Action callbackAction)
+         public void TransitionOut(int volumeIndex, Action callbackAction = null)
          {
             var effect = effects.Find(x => x.effectID == TransitionEffect.Fadeout);
             if (effect == null)

@@ -297,8 +297,8 @@ namespace NORDEVEX
         }
 
         /// <summary>
-        /// Keeps the old hero's position and rotation when one exists. Note that
-        /// reloadAtPreviousPosition is not read: the old pose is reused whenever a hero exists.
+        /// With reloadAtPreviousPosition, the new hero takes the old hero's position and rotation
+        /// when one exists; otherwise it spawns at the default pose.
         /// </summary>
         public void ReloadCharacter(bool emitCharacterLoadEvent, bool destroyCurrentHero = true,
             bool reloadAtPreviousPosition = false)
@@ -310,8 +310,11 @@ namespace NORDEVEX
             // absent and the new one spawns at the origin.
             if (_hero)
             {
-                spawnPosition = _hero.transform.position;
-                spawnRotation = _hero.transform.rotation;
+                if (reloadAtPreviousPosition)
+                {
+                    spawnPosition = _hero.transform.position;
+                    spawnRotation = _hero.transform.rotation;
+                }
 
                 if (destroyCurrentHero)
                 {
@@ -843,7 +846,7 @@ namespace NORDEVEX
 
             WorldContainer.EnableSystems();
             _masterStateMachine.ChangeState(MasterGameState.MainGame);
-            // The hero respawns at its previous pose, without raising OnCharacterLoaded.
+            // The hero respawns at the default pose, without raising OnCharacterLoaded.
             ReloadCharacter(false);
             
             OnRunStart?.Invoke();

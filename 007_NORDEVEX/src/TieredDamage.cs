@@ -19,6 +19,13 @@ namespace NORDEVEX
 
         public bool HasAdditionalScale => additionalScaleList != null && additionalScaleList.Count > 0;
 
+        public TieredDamage Clone()
+        {
+            var clone = (TieredDamage)MemberwiseClone();
+            clone.additionalScaleList = additionalScaleList != null ? new List<AdditionalScaleTieredDamage>(additionalScaleList) : null;
+            return clone;
+        }
+
         public CompactTieredDamage CloneMinimal()
         {
             return new CompactTieredDamage

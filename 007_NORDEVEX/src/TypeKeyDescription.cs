@@ -62,6 +62,7 @@ namespace NORDEVEX
         /// <summary>
         /// Append new keys at the end so existing ordinals stay stable.
         /// </summary>
-        TERMS_Cold
+        TERMS_Cold,
+        RULE_Description
     }
 }

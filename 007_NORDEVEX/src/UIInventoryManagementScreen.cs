@@ -308,7 +308,7 @@ namespace NORDEVEX
             _gameStateProvider = CoreLifetimeScope.SharedContainer.Resolve<IGameStateProvider>();
             _characterActor = CoreLifetimeScope.SharedContainer.Resolve<ICharacterActor>();
             _characterStatProvider = CoreLifetimeScope.SharedContainer.Resolve<ICharacterStatProvider>();
-            _dragDropHandler = CoreLifetimeScope.SharedContainer.Resolve<InventoryDragDropManager>();
+            _dragDropHandler = CoreLifetimeScope.SharedContainer.Resolve<IInventoryDragDropHandler>();
             _weaponStatProvider = CoreLifetimeScope.SharedContainer.Resolve<IWeaponStatProvider>();
             _viewModeManager = CoreLifetimeScope.SharedContainer.Resolve<IViewModeManager>();
             _cursorSetterManager = CoreLifetimeScope.SharedContainer.Resolve<ICursorSetterManager>();
@@ -354,7 +354,7 @@ namespace NORDEVEX
                 _hadDeactiveLevelUp = false;
             });
             feedbackLevelUpDeactivate.Events.OnPlay.AddListener(() => { _hadDeactiveLevelUp = true; });
-            feedbackLevelUpDeactivate.Events.OnPlay.AddListener(() => { _hadDeactiveLevelUp = false; });
+            feedbackLevelUpDeactivate.Events.OnComplete.AddListener(() => { _hadDeactiveLevelUp = false; });
 
             _levelUpProvider.Hide();
             promptContainer.gameObject.SetActive(false);

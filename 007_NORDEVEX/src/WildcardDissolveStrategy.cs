@@ -270,7 +270,7 @@ namespace NORDEVEX
                     oldItemGraphics.rotation, placedItem.transform.parent);
                 itemCollection.RemoveItem(placedItem);
                 
-                var newPlacedItem = itemCollection.PlaceItemWithResult(new InstancedItem(newItemInfo.itemData, newItemInfo.itemRarity), newItemInfo.insertPosition, newItemInfo.itemDir);
+                var newPlacedItem = itemCollection.PlaceItemWithResult(new InstancedItem(newItemInfo.itemData, newItemInfo.itemRarity), newItemInfo.insertPosition, newItemInfo.itemDir, true);
                 var newMeshRenderer = newPlacedItem.GetComponentInChildren<MeshRenderer>();
                 // The new item stays hidden until the old one has faded, and its grid colour is
                 // held back until then as well.
@@ -320,7 +320,7 @@ namespace NORDEVEX
                     Destroy(oldItemVfx);
                 });
                 
-                var newItem = itemCollection.PlaceItemWithResult(new InstancedItem(newItemInfo.itemData, newItemInfo.itemRarity), newItemInfo.insertPosition, newItemInfo.itemDir);
+                var newItem = itemCollection.PlaceItemWithResult(new InstancedItem(newItemInfo.itemData, newItemInfo.itemRarity), newItemInfo.insertPosition, newItemInfo.itemDir, true);
                 var newMeshRenderer = newItem.GetComponentInChildren<MeshRenderer>();
                 newMeshRenderer.enabled = false;
 

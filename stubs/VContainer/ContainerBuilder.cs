@@ -20,7 +20,7 @@ namespace VContainer
             return registrationBuilder;
         }
 
-        public IObjectResolver Build() => new Container(builders.Where(b => !b.Skipped).Select(b => b.Build()));
+        public IObjectResolver Build() => new Container(builders.Select(b => b.Build()));
     }
 
     // One registration: what is made (an instance given, or a type built through its constructor), how long it lives,
@@ -31,7 +31,6 @@ namespace VContainer
         internal readonly Lifetime Lifetime;
         internal readonly object Instance;
         internal readonly List<Type> InterfaceTypes = new List<Type>();
-        internal bool Skipped;   // a null instance: VContainer would throw; here it is left out and resolving it throws
 
         public RegistrationBuilder(Type implementationType, Lifetime lifetime)
         {
@@ -42,11 +41,9 @@ namespace VContainer
         internal RegistrationBuilder(object instance, Type declaredType)
         {
             Instance = instance;
-            ImplementationType = instance?.GetType() ?? declaredType;
+            ImplementationType = instance.GetType();   // a null instance throws, as in VContainer
             Lifetime = Lifetime.Singleton;
-            Skipped = instance == null;
-            if (Skipped) UnityEngine.Debug.LogWarning($"VContainer: RegisterInstance<{declaredType.Name}> got null; not registered");
-            else AddInterfaceType(declaredType);
+            AddInterfaceType(declaredType);
         }
 
         public RegistrationBuilder As<TInterface>() => As(typeof(TInterface));
@@ -66,7 +63,7 @@ namespace VContainer
 
         void AddInterfaceType(Type t)
         {
-            if (!Skipped && !t.IsAssignableFrom(ImplementationType))
+            if (!t.IsAssignableFrom(ImplementationType))
                 throw new VContainerException(t, $"{ImplementationType} is not assignable from {t}");
             if (!InterfaceTypes.Contains(t)) InterfaceTypes.Add(t);
         }

@@ -152,10 +152,9 @@ namespace NORDEVEX.DungeonGenerator.GeneratorNode
                                                 {
                                                     if (_finalizeData is MainRoomFinalizeData mainRoomFinalize)
                                                     {
-                                                        // Obstacle coordinates are shifted by AdditionSize
-                                                        // on both axes, so the obstacle grid is offset from
-                                                        // room cell coordinates.
-                                                        mainRoomFinalize.SetCellObstacle(new Vector2Int(newPosition.x, newPosition.y) + new Vector2Int(finalizeData.AdditionSize, finalizeData.AdditionSize));
+                                                        // newPosition is already in full-map coordinates,
+                                                        // like the obstacle grid.
+                                                        mainRoomFinalize.SetCellObstacle(new Vector2Int(newPosition.x, newPosition.y));
                                                     }
                                                 }
 

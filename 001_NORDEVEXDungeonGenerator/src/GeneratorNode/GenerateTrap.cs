@@ -381,7 +381,7 @@ namespace NORDEVEX.DungeonGenerator.GeneratorNode
 
                                             if (trapData.isObstacle && _finalizeData is MainRoomFinalizeData mainRoomFinalizeData)
                                             {
-                                                mainRoomFinalizeData.SetCellObstacle(new Vector2Int(cellPosProp.x, cellPosProp.y) + new Vector2Int(finalizeData.AdditionSize, finalizeData.AdditionSize));
+                                                mainRoomFinalizeData.SetCellObstacle(new Vector2Int(cellPosProp.x, cellPosProp.y));
                                             }
 
                                             _finalizeData.SetCellData((int)cellPosProp.x, (int)cellPosProp.y, cell);

@@ -4,6 +4,7 @@ namespace NORDEVEX.Collector
     /// Serialized by value. Implicit members count up from the last explicit one, so inserting
     /// shifts every later member until the next explicit value.
     /// </summary>
+    // The names the callers send are aliases of the declared events they match one to one; ENEMY_KILLED stays apart (CharacterManager sends it on overheal).
     public enum CollectorEventType
     {
         None,
@@ -178,6 +179,49 @@ namespace NORDEVEX.Collector
         /// <summary>
         /// Implicit value 1052, one past Stat_AttackNullifyCount. It is not the number of members.
         /// </summary>
-        TotalCount
+        TotalCount,
+        ENEMY_KILLED,
+        WAVE_COMPLETED_WITH_X_WAVES_TAKES_NO_DAMAGE,
+        CREATE_X_SETBONUS,
+        PLAYER_BROKE,
+        KillEnemyWithProjectile,
+        KillEnemyWithLongRangedNonProjectileWeapon,
+        RatGate,
+        SetItemFromGrid,
+        ANY_KILL_COMBO,
+        TIME_ALLTIME,
+        DODGED = Dodged,
+        LIFESTEAL = Lifesteal,
+        KillEnemy = DefeatEnemies,
+        KillElite = DefeatElites,
+        KillSuccubus = DefeatSuccubusElite,
+        KillWithStatusEffect = DefeatEnemiesWithStatusEffect,
+        StatusInflict = InflictStatusEffect,
+        KillWhileStationary = DefeatEnemiesWhileNotMoving,
+        EquippedSameKindOfWeapon = EquipSameWeapons,
+        EquippedDifferentKindOfWeapon = EquipDifferentWeapons,
+        ItemPurchased = BuyItem,
+        EARNED_GOLD = EarnGold,
+        TOOK_DAMAGE = TakeDamage,
+        REGAINED_HEALTH_POINTS = HealHealthPoint,
+        LEVELED_UP = LevelUp,
+        BUY_WITH_GOLD = SpentGold,
+        RangeDamage = RangedDamage,
+        Floor = ReachFloor,
+        CompleteRun = RunVictory,
+        CompleteRunWithCharacter = RunVictoryWithChar,
+        SetDifficulty = RunVictoryWithDifficulty,
+        SetMaxWeaponsInSlot = RunVictoryWithWeaponCount,
+        SetAllWeaponOfRarity = RunVictoryWithWeaponsSameRarity,
+        DestroyFinalBoss = DefeatFinalBossAtDifficulty,
+        PLAYER_BLOCKED_DAMAGE = BlockWithShield,
+        NoWeaponBoughtThisFloor = NoWeaponsBoughtOnFloor,
+        WAVE_COMPLETED_WITHOUT_TAKING_DAMAGE = NoDamageTakenInFloor,
+        WAVE_NEW_REACH_WITH_LESS_10_GOLD = LessThanTenGoldEnterFloor,
+        WAVE_COMPLETED_WITHOUT_MOVING = NoMovementOnFloor,
+        WAVE_COMPLETED_WITHOUT_DASHING = NoDashOnFloor,
+        WAVE_COMPLETED_WITHOUT_LEVELING = NoLevelUpOnFloor,
+        WAVE_COMPLETED_WITH_LESS_THAN_50PERCENT_HP = EndFloorWithLessThanHalfHeath,
+        WAVE_COMPLETED_WITHOUT_WEAPON = NoWeaponOnFloor
     }
 }

@@ -742,9 +742,16 @@ namespace NORDEVEX.DungeonGenerator
                         return setRule.environmentEffectData[index].themeRuleType;
                     }
                     return ThemeRuleType.None;
+                case 9:
+                    if (setRule.colorRuleData.Count > 0)
+                    {
+                        var index = Random.Range(0, setRule.colorRuleData.Count);
+                        return setRule.colorRuleData[index].themeRuleType;
+                    }
+                    return ThemeRuleType.None;
             }
 
-            // Ids outside 1..8, including 9 for the colour theme, fall back to the wall list.
+            // Ids outside 1..9 fall back to the wall list.
             if (setRule.wallRuleData.Count > 0)
             {
                 var index = Random.Range(0, setRule.wallRuleData.Count);
@@ -2172,9 +2179,9 @@ namespace NORDEVEX.DungeonGenerator
         private void GenerateEnvironmentFX()
         {
             // _finalizeData is cleared by ClearMap, so no effects are spawned unless a build
-            // completed.
+            // completed; a theme roll that picked nothing leaves no effect list.
             var data = _finalizeData;
-            if (data != null)
+            if (data != null && data.EnvironmentEffectConfigs != null)
             {
                 foreach (var fx in data.EnvironmentEffectConfigs)
                 {
@@ -2321,7 +2328,7 @@ namespace NORDEVEX.DungeonGenerator
                                         0,
                                         new float3(obstacleData.radius * 2, 0, 0),
                                         Vector3.zero,
-                                        BlockShape.Square);
+                                        BlockShape.Circle);
                                     break;
                             }
                         }
@@ -2492,13 +2499,11 @@ namespace NORDEVEX.DungeonGenerator
                                 var posDebug2 = new Vector3(targetPosition.x, 0, targetPosition.z) + new Vector3(size.x, 0, +size.z) / 2;
                                 var posDebug3 = new Vector3(targetPosition.x, 0, targetPosition.z) + new Vector3(-size.x, 0, -size.z) / 2;
                                 var posDebug4 = new Vector3(targetPosition.x, 0, targetPosition.z) + new Vector3(-size.x, 0, +size.z) / 2;
-                                // Accepts the point when both right-hand corner x values are at or
-                                // below it and its z lies between the lower and upper corner z
-                                // values. Corner 1 is (+x, -z), corner 2 is (+x, +z) and corner 3
-                                // is (-x, -z), each a half-size step from the stored centre.
-                                // Example: centre (10, 0, 10), obstacle size (1, 1, 1) and tile
-                                // size 4 give corners at x 12 and z 8..12.
-                                if (posDebug1.x <= pos.x && posDebug2.x <= pos.x && posDebug3.z <= pos.z && pos.z <= posDebug1.z)
+                                // Accepts the point when it lies between the (-x, -z) corner 3
+                                // and the (+x, +z) corner 2, each a half-size step from the stored
+                                // centre. Example: centre (10, 0, 10), obstacle size (1, 1, 1) and
+                                // tile size 4 give the box x 8..12, z 8..12.
+                                if (posDebug3.x <= pos.x && pos.x <= posDebug2.x && posDebug3.z <= pos.z && pos.z <= posDebug2.z)
                                 {
                                     return true;
                                 }
@@ -2565,7 +2570,7 @@ namespace NORDEVEX.DungeonGenerator
 
             // The snapshot file is named after the current master state plus a GUID, so captures
             // do not overwrite each other.
-            string path = Application.persistentDataPath + "''" + nameFile + ".snap";
+            string path = Application.persistentDataPath + "/" + nameFile + ".snap";
             Debug.LogError($"Captured Memory Profiler : {path}");
             UnityEngine.Profiling.Memory.Experimental.MemoryProfiler.TakeSnapshot(path, delegate(string fileName, bool e)
             {

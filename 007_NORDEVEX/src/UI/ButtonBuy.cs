@@ -53,7 +53,7 @@ namespace NORDEVEX.UI
         {
             _inventoryManager = CoreLifetimeScope.SharedContainer.Resolve<IInventoryManager>();
             _shopItem3DProvider = CoreLifetimeScope.SharedContainer.Resolve<IShopItem3DProvider>();
-            _cursorManager = CoreLifetimeScope.SharedContainer.Resolve<CursorManager>();
+            _cursorManager = (CursorManager)CoreLifetimeScope.SharedContainer.Resolve<ICursorManager>();
             _inventoryMovement = CoreLifetimeScope.SharedContainer.Resolve<IInventoryMovement>();
             // Paired with the unsubscribe in OnDestroy, so the manager keeps no handler of a
             // destroyed button.
@@ -155,7 +155,7 @@ namespace NORDEVEX.UI
         }
         public void MouseDown(int mouse)
         {
-            if (_inventoryMovement.CurrentUIShopItem3D==null || _inventoryMovement.CurrentUIShopItem3D != _uiItemToolTip3D)
+            if (_inventoryMovement.CurrentUIShopItem3D==null || _inventoryMovement.CurrentUIShopItem3D != _uiShopItem3D)
             {
                 if (!_uiItemToolTip3D.IsTempItem)
                 {

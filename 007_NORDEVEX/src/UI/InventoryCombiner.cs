@@ -426,9 +426,9 @@ namespace NORDEVEX.UI
             }
 
             // The next tier is capped at the maximum, e.g. Rare + 1 becomes Epic, while Epic + 1
-            // stays Epic.
-            var nextRarity = _combiningItem.InstancedItem.Rarity + 1 < MaximumCombinableRarity()
-                ? _combiningItem.InstancedItem.Rarity + 1
+            // stays Epic. Based on BaseRarity, like the price in GetPriceCombine.
+            var nextRarity = _combiningItem.InstancedItem.BaseRarity + 1 < MaximumCombinableRarity()
+                ? _combiningItem.InstancedItem.BaseRarity + 1
                 : MaximumCombinableRarity();
             InstancedItem nextInstance = new InstancedItem(_combiningItem.ItemData, nextRarity);
             if (_inventoryManager.CheckCanPurchaseItem(nextInstance, false))
@@ -454,8 +454,7 @@ namespace NORDEVEX.UI
 
                 if (_gameStateProvider.GameConfig.enableItemCombining)
                 {
-                    // Price is based on BaseRarity + 1, while the purchase check uses Rarity + 1,
-                    // so the two can differ when they are not equal.
+                    // Price is based on BaseRarity + 1, as is the purchase check.
                     var nextRarity = _combiningItem.InstancedItem.BaseRarity + 1 < MaximumCombinableRarity()
                         ? _combiningItem.InstancedItem.BaseRarity + 1
                         : MaximumCombinableRarity();

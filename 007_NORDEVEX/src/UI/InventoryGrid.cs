@@ -204,7 +204,9 @@ namespace NORDEVEX.UI
         public virtual void Initialization()
         {
             if (_initialized)
-                _initialized = true;
+                return;
+
+            _initialized = true;
         }
 
         protected virtual void Awake()

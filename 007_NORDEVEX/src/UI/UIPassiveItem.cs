@@ -54,18 +54,18 @@ namespace NORDEVEX.UI
                 _stateProvider = CoreLifetimeScope.SharedContainer.Resolve<IGameStateProvider>();
             this.PassiveData = passive;
 
-            // Each call adds another listener, so calling SetupPassive more than once runs
-            // PerformUpgrade several times per click.
+            // The listener is removed first, so setting up again still runs PerformUpgrade once
+            // per click.
+            upgradeButton.onClick.RemoveListener(PerformUpgrade);
             upgradeButton.onClick.AddListener(PerformUpgrade);
             upgradeLevelContainer.ClearChildren();
+            listUpgradeLevels.Clear();
             // One pip per level up to maxLevel; pip i is lit when upgradeLevel > i. Example: level
             // 2 of 5 lights pips 0 and 1.
             for (int i = 0; i < passive.maxLevel; i++)
             {
                 UIUpgradeLevel levelInstance = Instantiate(upgradeLevelPrefab, upgradeLevelContainer);
                 levelInstance.IsOn = upgradeLevel > i;
-                // Pips from a previous setup stay in this list even though ClearChildren removed
-                // their objects.
                 listUpgradeLevels.Add(levelInstance);
             }
             UpdatePrice();
@@ -101,9 +101,7 @@ namespace NORDEVEX.UI
             else
             {
                 textPrice.text = price.ToString();
-                // transform is always non-null here, so its implicit bool conversion makes this
-                // SetActive(true).
-                upgradeButton.gameObject.SetActive(transform);
+                upgradeButton.gameObject.SetActive(true);
             }
             UpdateText();
             UpdateNextRank();

@@ -192,7 +192,7 @@ namespace NORDEVEX.UI
             var description = LocalizationManager.GetTermTranslation("UI_PopUp_Message_ExitToMenu");
             // On confirm, the screen is swapped to the main menu while the transition-in covers
             // it, then the transition-out runs.
-            popupManager.ShowPopUpConfirm(description, onConfirm: () =>
+            popupManager.ShowPopUpConfirm(description, OnConfirm: () =>
             {
                 // After the final victory, confirming only unpauses and does not leave through
                 // this path.
@@ -206,19 +206,19 @@ namespace NORDEVEX.UI
                 // finishes.
                 _gameStateProvider.IsTransitioning = true;
 
-                _transitionManager.TransitionInDirection(transitionIn, durationIn, callback: () =>
+                _transitionManager.TransitionInDirection(transitionIn, durationIn, callbackAction: () =>
                 {
                     _rootTransform.gameObject.SetActive(false);
                     _pauseGame.UnpauseGame();
                     _gameStateProvider.GoToMainMenu();
                     _cursorManager.IsCharacterInitialized = false;
   
-                    _transitionManager.TransitionOutDirection(transitionOut, durationOut, callback: () =>
+                    _transitionManager.TransitionOutDirection(transitionOut, durationOut, callbackAction: () =>
                     {
                         _gameStateProvider.IsTransitioning = false;
-                    }, visibleAfterEffectDone: true);
-                }, playSound: false);
-            }, onClose: () =>
+                    });
+                });
+            }, Cancel: () =>
             {
                 if (uiSupportController != null)
                     uiSupportController.IsInteractive = true;

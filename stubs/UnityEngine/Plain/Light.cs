@@ -5,5 +5,6 @@ namespace UnityEngine
     {
         public float intensity { get; set; } = 1f;
         public float shadowStrength { get; set; } = 1f;
+        public Color color { get; set; } = Color.white;
     }
 }
