@@ -18,7 +18,7 @@ namespace NORDEVEX
     /// </summary>
     public abstract class BossController : MonoBehaviour,
         MMEventListener<MMGameEvent>,
-        ICaster
+        ICaster, ITransformProvider, ITargetProvider, IDamageProvider, IHealthProvider
     {
         public Vector3 Position
         {

@@ -12,9 +12,9 @@ namespace NORDEVEX
     {
         public readonly bool IsRequire;
         
-        public CasterProviderAttribute(bool isRequire = true)
+        public CasterProviderAttribute(bool isRequireLatest = true)
         {
-            IsRequire = isRequire;
+            IsRequire = isRequireLatest;
         }
     }
 }

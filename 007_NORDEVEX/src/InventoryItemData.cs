@@ -165,7 +165,7 @@ namespace NORDEVEX
         /// <summary>
         /// The entry of the rarity, else the nearest lower tier that has one, else defaultValue.
         /// </summary>
-        public static float GetTieredValue(List<TieredValue> values, ItemRarity rarity, float defaultValue)
+        public static float GetTieredValue(List<TieredValue> values, ItemRarity rarity, float defaultValue = 0f)
         {
             var value = FindTiered(values, rarity, x => x.tier);
             return value != null ? value.value : defaultValue;

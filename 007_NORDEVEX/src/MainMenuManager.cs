@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using DG.Tweening;
 using MoreMountains.Tools;
+using NORDEVEX.FSM;
 using UnityEngine;
 using SCPE;
 using UnityEngine.Events;

@@ -6,6 +6,10 @@ using UnityEngine;
 // Global helpers shared by the whole game.
 public static class RGUtility
 {
+    // The keyed tiered value of an item's secondary stats, as InventoryItemData.GetKeyedTieredValue.
+    public static bool GetKeyedTieredValue(this List<KeyedTieredValue> values, ItemRarity rarity, ItemStatID key, out float value)
+        => InventoryItemData.GetKeyedTieredValue(values, rarity, key, out value);
+
     // Up to count distinct entries of list in random order; list is left as it was.
     public static List<T> RandomPick<T>(this URandom uRandom, List<T> list, int count)
     {
