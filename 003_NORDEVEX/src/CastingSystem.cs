@@ -184,7 +184,7 @@ namespace NORDEVEX
                             entityManager.SetComponentData(victim.entity, new Flash { Value = 1f });
                         damageMap.TryGetValue(attack.itemInstanceID, out var dealt);
                         damageMap[attack.itemInstanceID] = dealt + damage;
-                        if (stat.health <= 0f && !move.keepAlive)
+                        if (stat.health <= 0f && !move.die)
                         {
                             move.die = true;
                             deaths.Add(new EnemyDeathData { enemyID = stat.enemyID, location = victim.position, exp = stat.discardExp ? 0 : stat.experience, isElite = move.isElite });

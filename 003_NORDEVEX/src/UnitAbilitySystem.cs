@@ -136,6 +136,7 @@ namespace NORDEVEX
                 switch (command.commandType)
                 {
                     case AbilityCommand.AbilityCommandID.SummonUnit:
+                    case AbilityCommand.AbilityCommandID.SpawnUnit:
                         _spawnerManager.ExecuteSummonCommand(command);
                         break;
                     case AbilityCommand.AbilityCommandID.SetSpeed:

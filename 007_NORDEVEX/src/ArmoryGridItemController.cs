@@ -23,6 +23,15 @@ namespace NORDEVEX
             _tooltipManager = CoreLifetimeScope.SharedContainer.Resolve<IArmoryRoomTooltipManager>();
         }
 
+        /// <summary>
+        /// Takes the place of the inventory controller on an item's model: same origin, same item.
+        /// </summary>
+        public void TakeOver(GridItemController source)
+        {
+            originTransform = source.OriginTransform;
+            PlacedItem = source.PlacedItem;
+        }
+
         protected override void OnMouseEnter()
         {
             if (Item == null || !_screen.CanMove) return;

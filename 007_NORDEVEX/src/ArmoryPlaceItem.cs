@@ -20,6 +20,23 @@ namespace NORDEVEX
         public Requirement Requirement => _requirement;
         public bool FixedTier => _itemData.tierSetting.fixedTierItem;
 
+        /// <summary>
+        /// The item's model comes with the inventory's GridItemController; on the table it is
+        /// replaced by an ArmoryGridItemController, so the mouse works the armory way.
+        /// </summary>
+        public override void Setup(InventoryItemData itemData, InstancedItem instancedItem, InventoryGrid inventoryGrid, Vector2Int gridOrigin,
+            Vector3 positionOffset, Dir direction)
+        {
+            base.Setup(itemData, instancedItem, inventoryGrid, gridOrigin, positionOffset, direction);
+            if (_itemController != null && !(_itemController is ArmoryGridItemController))
+            {
+                var armoryController = _itemController.gameObject.AddComponent<ArmoryGridItemController>();
+                armoryController.TakeOver(_itemController);
+                Destroy(_itemController);
+                _itemController = armoryController;
+            }
+        }
+
         public void SetLockState(bool isLocked, Requirement requirement)
         {
             _isLocked = isLocked;

@@ -1588,10 +1588,12 @@ namespace NORDEVEX
                 case DynamicStatID.ItemRarityCount:
                     return inventoryGrid.AllInstancedItems().Count(x => x.Rarity == perk.rarityValue);
                 case DynamicStatID.EnemiesKilled:
+                case DynamicStatID.KillCountAsDamage:
                     return _dpsTracker.KillCount;
                 case DynamicStatID.Overheal:
                     return _overheal;
                 case DynamicStatID.HowOftenHitted:
+                case DynamicStatID.DamageTakenAsDamage:
                     return _takeDamaged;
                 default:
                     return 0f;
@@ -1665,11 +1667,15 @@ namespace NORDEVEX
                 case DynamicStatID.InventoryUnlockedEmptyCellCount:
                     return inventoryGrid.Grid.AllCellsWhere(x => !x.IsLocked && !x.HasPlacedItem).Count();
                 case DynamicStatID.CategoryWeaponCount:
+                case DynamicStatID.ItemCountByCategory:
                     return inventoryGrid.AllInstancedItems()
                         .Count(x =>
                             x.ItemData != null &&
                             x.ItemData.HasTag(dyncPowerup.weaponCategory));
                 case DynamicStatID.PowerupRatioScale:
+                case DynamicStatID.ValuePowerUpStat:
+                case DynamicStatID.UsingSecondaryStatID:
+                case DynamicStatID.Widening:
                     if (dyncPowerup.secondaryValue == 0f)
                     {
                         return 0f;
@@ -1694,9 +1700,12 @@ namespace NORDEVEX
                 case DynamicStatID.ItemRarityCount:
                     return SolveRarityRelatedPowerup(dyncPowerup, null);
                 case DynamicStatID.EnemiesKilled:
+                case DynamicStatID.KillCountAsDamage:
                     return _dpsTracker.KillCount;
                 case DynamicStatID.Overheal:
                     return _overheal;
+                case DynamicStatID.DamageTakenAsDamage:
+                    return _takeDamaged;
                 default:
                     return 0f;
             }

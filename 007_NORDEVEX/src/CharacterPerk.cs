@@ -55,6 +55,8 @@ public class CharacterPerk
         AOEAttack,
         AOEFeastStatus,
         StasisMiracle,
+        DODGE_HEALER = OverhealBehavior,
+        GOLD_TO_HP_CONVERT = FractionGoldToHp,
     }
 
     public PerkType perkType;

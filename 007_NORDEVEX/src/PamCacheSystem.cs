@@ -90,12 +90,6 @@ namespace NORDEVEX
        
     }
 
-    public enum PamTransitionMode
-    {
-        Dissolve,
-        Blend
-    }
-
     public abstract class PamWeaponElement
     {
         protected PamWeaponElement()

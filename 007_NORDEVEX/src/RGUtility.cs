@@ -41,6 +41,8 @@ public static class RGUtility
         }
     }
 
+    public static RectTransform GetAsRect(this Transform transform) => transform as RectTransform;
+
     // A random point on the ground plane around origin, between minRadius and maxRadius from it.
     public static Vector3 RandomPositionNearby(Vector3 origin, float maxRadius, float minRadius = 0f)
     {

@@ -21,7 +21,6 @@ namespace NORDEVEX.UI
 		[SerializeField] private GameObject gridPlaceItemPrefab;
 		[SerializeField] private GridSlotView3D gridCellPrefab;
 		[SerializeField] private Vector3 gridCellSize = Vector3.one;
-		[SerializeField] private Vector3 itemScale = Vector3.one;
 		[SerializeField] private int distanceFromInventory = -3;
 		[SerializeField] private float rangeDrop = 1f;
 		[SerializeField] private float timeWaitBeforeTransitionScene = 1f;
@@ -310,9 +309,10 @@ namespace NORDEVEX.UI
 			var itemObject = Instantiate(gridPlaceItemPrefab, data.transform);
 			itemObject.name = "Temporary_" + item.ItemData.name;
 			itemObject.transform.localPosition = Vector3.zero;
-			var temporaryItem = itemObject.GetComponent<UIInventoryTemporaryItem>() ?? itemObject.AddComponent<UIInventoryTemporaryItem>();
+			var temporaryItem = itemObject.GetComponent<UIInventoryTemporaryItem>();
+			if (temporaryItem == null) temporaryItem = itemObject.AddComponent<UIInventoryTemporaryItem>();
 			temporaryItem.Setup(item, PositionGridOrigin(index));
-			itemObject.GetComponentInChildren<UIShopItem3D>().SetItem(item, scale == Vector3.zero ? itemScale : scale, true);
+			itemObject.GetComponentInChildren<UIShopItem3D>().SetItem(item, scale, true);
 
 			data.item = itemObject;
 			_temporaryPositionData[index] = data;

@@ -204,7 +204,7 @@ namespace NORDEVEX.UI
             int width = data.width, height = data.height;
             Dir dir = height >= width ? Dir.Right : Dir.Up;
             Transform temporaryPositon = _inventoryTemporary.TemporaryPositionData[_inventoryTemporary.CurrentTemporaryPosition].transform;
-            float cellSize = _inventoryTemporary.GridCellSize;
+            float cellSize = _inventoryTemporary.GridCellSize.x;
             Vector3 anchor = Vector3.zero;
             Vector3 position = temporaryPositon.TransformPoint(anchor);
             Vector3 scale = temporaryPositon.transform.localScale;

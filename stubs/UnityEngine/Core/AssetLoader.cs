@@ -307,11 +307,24 @@ namespace UnityEngine
                     else if (IsPlainClass(t)) v = Cloner.Create(t);
                     f.SetValue(target, v);
                 }
-                if (v is IList list) { foreach (var e in list) if (e != null && IsPlainClass(e.GetType())) FillDefaults(e, depth + 1); }
+                if (v is IList list)
+                {
+                    for (int i = 0; i < list.Count; i++)
+                    {
+                        var e = list[i];
+                        if (e == null || !(IsPlainClass(e.GetType()) || IsPlainStruct(e.GetType()))) continue;
+                        FillDefaults(e, depth + 1);
+                        if (e.GetType().IsValueType) list[i] = e;   // a struct element is filled as a copy
+                    }
+                }
                 else if (v != null && IsPlainClass(t)) FillDefaults(v, depth + 1);
+                else if (v != null && IsPlainStruct(t)) { FillDefaults(v, depth + 1); f.SetValue(target, v); }
             }
             (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
+
+        // A [Serializable] struct of the game's or a package's data (its lists and classes get filled too).
+        static bool IsPlainStruct(Type t) => t.IsValueType && !t.IsPrimitive && !t.IsEnum && t.IsSerializable;
 
         static bool IsPlainClass(Type t) => t.IsClass && !t.IsAbstract && t != typeof(string) && !t.IsArray
             && !typeof(Object).IsAssignableFrom(t) && !typeof(IList).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t);
