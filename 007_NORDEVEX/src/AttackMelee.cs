@@ -1,6 +1,7 @@
 using UnityEngine;
 using Unity.Mathematics;
 using NodeCanvas.Framework;
+using VContainer;
 
 namespace NORDEVEX
 {

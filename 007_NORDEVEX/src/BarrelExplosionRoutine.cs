@@ -1,6 +1,7 @@
 using UnityEngine;
 using NORDEVEX;
 using NORDEVEX.UI;
+using VContainer;
 
 namespace NORDEVEX
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using NORDEVEX;
+using VContainer;
 
 /// <summary>
 /// Reference-counts feature requests by instance ID. A feature type is enabled when its first

@@ -9,6 +9,7 @@ using Unity.Transforms;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Random = UnityEngine.Random;
+using VContainer;
 
 namespace NORDEVEX
 {

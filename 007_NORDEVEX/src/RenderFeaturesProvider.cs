@@ -4,6 +4,7 @@ using System.Reflection;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using NORDEVEX;
+using VContainer;
 
 public class RenderFeaturesProvider : IFeatureProvider
 {

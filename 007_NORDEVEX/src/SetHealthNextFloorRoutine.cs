@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using VContainer;
 
 namespace NORDEVEX {
 	[CreateAssetMenu(menuName = "Database/Stage/SetHealthNextFloorRoutine")]

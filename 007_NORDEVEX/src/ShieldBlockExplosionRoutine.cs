@@ -1,6 +1,7 @@
 using Unity.Entities;
 using Unity.Transforms;
 using UnityEngine;
+using VContainer;
 
 namespace NORDEVEX
 {

@@ -3,6 +3,7 @@ using NORDEVEX.UI;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Rendering;
+using VContainer;
 
 namespace NORDEVEX
 {

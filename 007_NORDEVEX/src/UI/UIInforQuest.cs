@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using NORDEVEX.Collector;
+using VContainer;
 
 namespace NORDEVEX.UI
 {
