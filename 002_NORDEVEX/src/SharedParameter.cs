@@ -8,6 +8,14 @@ namespace NORDEVEX
     public class SharedParameterBase : ScriptableObject
     {
     }
+
+    /// <summary>
+    /// A parameter asset holding one value that every object referencing the asset shares.
+    /// </summary>
+    public class SharedParameter<T> : SharedParameterBase
+    {
+        public T value;
+    }
     
     [CreateAssetMenu(menuName = "SharedParameter/Vector2Parameter")]
     public class SharedVector2Parameter : SharedParameter<Vector2>

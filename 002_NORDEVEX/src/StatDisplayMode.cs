@@ -21,6 +21,6 @@ namespace NORDEVEX
         StatWithSuffixPercentAndFixedPrecision,
         OpacityFilled,
         Percent = Percentage,
-        Float2DP = Float
+        Float2DP = StatWithSuffixPercentAndFixedPrecision
     }
 }

@@ -318,10 +318,11 @@ namespace NORDEVEX
                             }
                         }
 
-                        // Only after the hero is beyond radius does the trap sink back.
+                        // Only after the hero is out of the trap's shape does the trap sink back
+                        // (a circle test here would sink a Diamond trap at the corners it rises at).
                         // triggerAdditionalAction is set once the reverse animation reaches frame
                         // 0, which ends further reverse steps until the trap rises again.
-                        if (distance > dataAccess.radius)
+                        if (!triggerWithTraps)
                         {
                             if (!tc.triggerAdditionalAction)
                             {

@@ -589,7 +589,7 @@ namespace NORDEVEX
             }
         }
 
-        protected virtual void SlashAttack(Vector3 position, Entity attackEntity)
+        protected virtual void SlashAttack(Vector3 position, Entity attackEntity = default)
         {
             _activeTriggers.Clear();
             _activeTriggers.AddRange(triggers);

@@ -27,7 +27,7 @@ namespace NORDEVEX
         private ISoundPlayer _soundPlayer;
         private IGameStateProvider _gameStateProvider;
         private IHeroMovementProvider _heroMovementProvider;
-        private Unity.VisualScripting.Sequence _sequence;
+        private DG.Tweening.Sequence _sequence;
 
         private void Start()
         {

@@ -44,11 +44,11 @@ namespace NORDEVEX
         public float enemyAmount;
         public float eliteCount;
         public float areaOfEffect;
-        public float attackNullifyCount;
-        public float goldStart;
+        public int attackNullifyCount;
+        public int goldStart;
         public float barrelsBonus;
         public int revival;
-        public float freeRoll;
+        public int freeRoll;
         public float pickupRange;
         public float dashCooldown;
         public float weaponTierStartingBonus;
@@ -186,6 +186,9 @@ namespace NORDEVEX
             switch (id)
             {
                 case PowerUpStatID.Revival: return revival;
+                case PowerUpStatID.FreeRoll: return freeRoll;
+                case PowerUpStatID.AttackNullifyCount: return attackNullifyCount;
+                case PowerUpStatID.GoldStart: return goldStart;
                 case PowerUpStatID.None: return 0f;
                 default:
                     ref var field = ref Field(id, out var found);
@@ -199,6 +202,9 @@ namespace NORDEVEX
             switch (id)
             {
                 case PowerUpStatID.Revival: revival = Mathf.RoundToInt(value); return;
+                case PowerUpStatID.FreeRoll: freeRoll = Mathf.RoundToInt(value); return;
+                case PowerUpStatID.AttackNullifyCount: attackNullifyCount = Mathf.RoundToInt(value); return;
+                case PowerUpStatID.GoldStart: goldStart = Mathf.RoundToInt(value); return;
                 case PowerUpStatID.None: return;
                 default:
                     ref var field = ref Field(id, out var found);
@@ -245,10 +251,7 @@ namespace NORDEVEX
                 case PowerUpStatID.EnemyAmount: return ref enemyAmount;
                 case PowerUpStatID.EliteCount: return ref eliteCount;
                 case PowerUpStatID.AreaOfEffect: return ref areaOfEffect;
-                case PowerUpStatID.AttackNullifyCount: return ref attackNullifyCount;
-                case PowerUpStatID.GoldStart: return ref goldStart;
                 case PowerUpStatID.AdditionBarrelsCount: return ref barrelsBonus;
-                case PowerUpStatID.FreeRoll: return ref freeRoll;
                 case PowerUpStatID.PickupRange: return ref pickupRange;
                 case PowerUpStatID.DashCooldown: return ref dashCooldown;
                 case PowerUpStatID.weaponTierStartingBonus: return ref weaponTierStartingBonus;

@@ -196,7 +196,7 @@ namespace NORDEVEX
             // level bound.
             Spawner.SpawnEntity(projectilePrefab, position, rotation)
                 .SetDelayClean(travelTime + aliveAfterDoneDuration)
-                .SafeSetComponentData<EnemyProjectileComponent>(epc =>
+                .SafeSetComponentData<EnemyProjectileComponent>((ref EnemyProjectileComponent epc) =>
                 {
                     epc.damage = dmg;
                     epc.speed = cacheSpeed;
@@ -298,19 +298,19 @@ namespace NORDEVEX
             var prefab = settings.prefabs.Pick();
             Spawner.SpawnEntity(prefab, pos, rot)
                 .SetDelayClean(settings.lifeTime)
-                .SafeSetComponentData<NonUniformScale>(scale =>
+                .SafeSetComponentData<NonUniformScale>((ref NonUniformScale scale) =>
                 {
                     scale.Value = scaleValue;
                 })
-                .SafeSetComponentData<AlbedoColorComponent>(ac =>
+                .SafeSetComponentData<AlbedoColorComponent>((ref AlbedoColorComponent ac) =>
                 {
                     ac.Value = colorValue;
                 })
-                .SafeSetComponentData<FrameControlComponent>(fc =>
+                .SafeSetComponentData<FrameControlComponent>((ref FrameControlComponent fc) =>
                 {
                     fc.trackSpeeds.y = trackSpeedY;
                 })
-                .SafeSetComponentData<LifeTimeComponent>(lt =>
+                .SafeSetComponentData<LifeTimeComponent>((ref LifeTimeComponent lt) =>
                 {
                     lt.lifetime = settings.lifeTime;
                     lt.totalLifetime = settings.lifeTime;

@@ -216,8 +216,7 @@ namespace NORDEVEX
                 Vector3 spawnPos = GetSpawnPosition();
                 for(int i = 0; i < shots; ++i)
                 {
-                    SpawnProjectile(Entity.Null, spawnPos, targetPosition, i, shots,
-                        projectileToEnemy: true, delayTime: false);
+                    SpawnProjectile(Entity.Null, spawnPos, targetPosition, i, shots);
                 }
 
                 if(rangedController)

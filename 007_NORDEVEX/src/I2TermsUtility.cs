@@ -26,7 +26,7 @@ public static class I2TermsUtility
         return "StatusEffect_" + statusEffectID;
     }
 
-    public static string GetTermItemName(InventoryItemData itemData)
+    public static string GetTermItemName(this InventoryItemData itemData)
     {
         return (itemData is InventoryWeaponData ? "Weapon_" : "Item_") + itemData.ItemID + "_Name";
     }

@@ -6,6 +6,10 @@ using UnityEngine;
 // Global helpers shared by the whole game.
 public static class RGUtility
 {
+    // The four neighbours of a grid cell, and the four diagonal ones.
+    public static readonly Vector2Int[] Directions4 = { Vector2Int.up, Vector2Int.right, Vector2Int.down, Vector2Int.left };
+    public static readonly Vector2Int[] Directions4Diagonal = { new Vector2Int(1, 1), new Vector2Int(1, -1), new Vector2Int(-1, -1), new Vector2Int(-1, 1) };
+
     // The keyed tiered value of an item's secondary stats, as InventoryItemData.GetKeyedTieredValue.
     public static bool GetKeyedTieredValue(this List<KeyedTieredValue> values, ItemRarity rarity, ItemStatID key, out float value)
         => InventoryItemData.GetKeyedTieredValue(values, rarity, key, out value);
@@ -39,6 +43,24 @@ public static class RGUtility
             if (immediate) Object.DestroyImmediate(child);
             else Object.Destroy(child);
         }
+    }
+
+    // The first descendant named name, nearest levels first (null when there is none).
+    public static Transform FindDeepChild(Transform parent, string name)
+    {
+        var queue = new Queue<Transform>();
+        queue.Enqueue(parent);
+        while (queue.Count > 0)
+        {
+            var current = queue.Dequeue();
+            foreach (Transform child in current)
+            {
+                if (child.name == name) return child;
+                queue.Enqueue(child);
+            }
+        }
+
+        return null;
     }
 
     public static RectTransform GetAsRect(this Transform transform) => transform as RectTransform;
@@ -103,6 +125,12 @@ public static class RGUtility
         return Random.value < chance;
     }
 
+    // True with probability chance given in percent (0..100).
+    public static bool Chance(float chance)
+    {
+        return Random.value * 100f < chance;
+    }
+
     public static T Pick<T>(this NativeList<T> list) where T : unmanaged
     {
         return list.PickIndex(out _);
@@ -132,6 +160,36 @@ public static class RGUtility
         }
     }
 
+    // The list itself, shuffled in place.
+    public static List<T> ShuffleList<T>(URandom uRandom, List<T> list)
+    {
+        Shuffle(uRandom, list);
+        return list;
+    }
+
+    // Every cell of the width x height rectangle starting at (x, y), each once, in random order.
+    public static IEnumerable<Vector2Int> RandomIterate(int x, int y, int width, int height, URandom uRandom)
+    {
+        var cells = new List<Vector2Int>(width * height);
+        for (var i = x; i < x + width; i++)
+        for (var j = y; j < y + height; j++)
+            cells.Add(new Vector2Int(i, j));
+        return ShuffleList(uRandom, cells);
+    }
+
+    // Sets the layer of this object only, not of its children.
+    public static void SetLayer(this GameObject gameObject, int layer)
+    {
+        gameObject.layer = layer;
+    }
+
+    // Sets the layer of this object and of all its descendants.
+    public static void SetLayerRecursively(GameObject gameObject, int layer)
+    {
+        gameObject.layer = layer;
+        foreach (Transform child in gameObject.transform) SetLayerRecursively(child.gameObject, layer);
+    }
+
     // Each component drawn between -jitter and +jitter of that component.
     public static Vector3 RandomJitter(Vector3 jitter)
     {
@@ -145,6 +203,14 @@ public static class RGUtility
         if (count <= 1) return direction;
         var angle = -arc * 0.5f + arc * index / (count - 1);
         return Quaternion.Euler(0f, angle, 0f) * direction;
+    }
+
+    // All count directions of SpreadedDirectionInArc, in order.
+    public static Vector3[] MultipleDirectionInArc(this Vector3 direction, float arc, int count)
+    {
+        var directions = new Vector3[count];
+        for (var i = 0; i < count; i++) directions[i] = direction.SpreadedDirectionInArc(arc, i, count);
+        return directions;
     }
 
     // Seconds until the last particle of the object's main particle system (its own, or the first
@@ -174,5 +240,64 @@ public static class RGUtility
 
         var main = particleSystem.main;
         main.startColor = color;
+    }
+
+    public static void SetEmissionRateOverTime(this ParticleSystem particleSystem, float rate)
+    {
+        var emission = particleSystem.emission;
+        emission.rateOverTime = rate;
+    }
+
+    // Colour over lifetime with every alpha set to alpha (the colours are kept).
+    public static void SetAlphaColorOverLifetime(this ParticleSystem particleSystem, float alpha)
+    {
+        var colorOverLifetime = particleSystem.colorOverLifetime;
+        colorOverLifetime.color = WithAlpha(colorOverLifetime.color, alpha, false);
+    }
+
+    public static void SetAlphaColorOverLifetime(this ParticleSystem[] particleSystems, float alpha)
+    {
+        foreach (var particleSystem in particleSystems) particleSystem.SetAlphaColorOverLifetime(alpha);
+    }
+
+    // Colour over lifetime set to original with every alpha multiplied by alpha.
+    public static void InterpolateColorOverLifetime(this ParticleSystem particleSystem, ParticleSystem.MinMaxGradient original, float alpha)
+    {
+        var colorOverLifetime = particleSystem.colorOverLifetime;
+        colorOverLifetime.color = WithAlpha(original, alpha, true);
+    }
+
+    // The trail's colour over its length with every alpha set to 1 - oneMinusAlpha.
+    public static void SetTrailColor(ParticleSystem particleSystem, float oneMinusAlpha)
+    {
+        var trails = particleSystem.trails;
+        trails.colorOverTrail = WithAlpha(trails.colorOverTrail, 1f - oneMinusAlpha, false);
+    }
+
+    public static void SetAlphaColorOverLifeTimeOnTrails(ParticleSystem particleSystem, float alpha)
+    {
+        var trails = particleSystem.trails;
+        trails.colorOverLifetime = WithAlpha(trails.colorOverLifetime, alpha, false);
+    }
+
+    // A copy of color whose alphas are set to alpha, or multiplied by it when multiply is true.
+    private static ParticleSystem.MinMaxGradient WithAlpha(ParticleSystem.MinMaxGradient color, float alpha, bool multiply)
+    {
+        var result = color;
+        var min = color.colorMin;
+        var max = color.colorMax;
+        min.a = multiply ? min.a * alpha : alpha;
+        max.a = multiply ? max.a * alpha : alpha;
+        result.colorMin = min;
+        result.colorMax = max;
+        if (color.gradient != null)
+        {
+            var alphaKeys = color.gradient.alphaKeys;
+            for (var i = 0; i < alphaKeys.Length; i++) alphaKeys[i].alpha = multiply ? alphaKeys[i].alpha * alpha : alpha;
+            result.gradient = new Gradient();
+            result.gradient.SetKeys(color.gradient.colorKeys, alphaKeys);
+        }
+
+        return result;
     }
 }

@@ -188,6 +188,22 @@ namespace NORDEVEX
             return coroutine;
         }
 
+        /// <summary>
+        /// Runs the routines side by side as safe coroutines; ends when every one of them has ended.
+        /// </summary>
+        public IEnumerator ParallelCoroutine(params IEnumerator[] routines)
+        {
+            var running = routines.Length;
+            foreach (var routine in routines) StartSafeCoroutine(Track(routine));
+            while (running > 0) yield return null;
+
+            IEnumerator Track(IEnumerator routine)
+            {
+                yield return routine;
+                running--;
+            }
+        }
+
         private void KillSafeTweens()
         {
             foreach (var tween in _safeTweens)

@@ -343,7 +343,7 @@ namespace NORDEVEX
                         prop.transform.name          = propData.name + " " + worldPos;
                         if (propData.modColor && _handler != null)
                         {
-                            _handler.ProcessProp(prop, ref propData);
+                            _handler.ProcessProp(prop, in propData);
                         }
                     }
 

@@ -525,7 +525,7 @@ namespace NORDEVEX
         /// </summary>
         IEnumerator LevelVictoryRoutine()
         {
-            SoundManager.Instance.PlayUISound(global::GameSoundID.UICheckpoint);
+            SoundManager.Instance.PlayUISound(GameSoundID.UICheckpoint);
 
             uiLevelVictory.Show();
 

@@ -706,7 +706,7 @@ namespace NORDEVEX
             }
         }
 
-        private void SetUpTrapComponentV2(Entity entity, PropData propData)
+        private void SetUpTrapComponentV2(Entity entity, DungeonGenerator.PropData propData)
         {
             var trapEntity = Entity.Null;
             //First case: Spikes which are single
@@ -861,7 +861,7 @@ namespace NORDEVEX
                     int id = trapSound.soundId;
                     // Here false pauses and true (below) resumes, going by how the two handlers
                     // pass it.
-                    _soundPlayer.PauseSound(id, pauseOrUnpause: false);
+                    _soundPlayer.PauseSound(id, isUnpause: false);
                 }
             }
         }
@@ -873,7 +873,7 @@ namespace NORDEVEX
                 if (soundDict.TryGetValue(sound.Key, out TrapSound trapSound))
                 {
                     int id = trapSound.soundId;
-                    _soundPlayer.PauseSound(id, pauseOrUnpause: true);
+                    _soundPlayer.PauseSound(id, isUnpause: true);
                 }
             }
         }

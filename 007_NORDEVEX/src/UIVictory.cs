@@ -192,7 +192,7 @@ namespace NORDEVEX
                         break;
                 }
             }
-            _ = DataManager.Instance.SaveDifficulty(new DifficultyCharacterData());
+            DataManager.Instance.SaveDifficulty(new DifficultyCharacterData());
         }
         
         void ProcessDifficulty()
@@ -204,7 +204,7 @@ namespace NORDEVEX
             };
             // Records one above the completed difficulty ID as the character's maxDifficulty; the
             // save is not awaited.
-            _ = DataManager.Instance.SaveDifficulty(difficultyCharacterData);
+            DataManager.Instance.SaveDifficulty(difficultyCharacterData);
 
             int material1 = _gameStateProvider.CurrentDifficultyModifier.completionReward.material1;
             // Grants the difficulty's material1 completion reward as meta currency.

@@ -1,4 +1,4 @@
-// Stand-in for DOTween's enums (DG.Tweening: Ease, LoopType, ShakeRandomnessMode), in DOTween's order.
+// Stand-in for DOTween's enums (DG.Tweening: Ease, LoopType, RotateMode, ShakeRandomnessMode), in DOTween's order.
 namespace DG.Tweening
 {
     public enum Ease
@@ -10,6 +10,8 @@ namespace DG.Tweening
     }
 
     public enum LoopType { Restart, Yoyo, Incremental }
+
+    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
 
     public enum ShakeRandomnessMode { Full, Harmonic }
 }

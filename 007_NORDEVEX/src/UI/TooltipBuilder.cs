@@ -132,6 +132,15 @@ namespace NORDEVEX.UI
             builder.AddDisplayModeLine(header, finalValue, finalValue - baseValue, showDelta, displayMode);
         }
 
+        // The same for a weapon's secondary stats: the tiered values are those keyed statID.
+        public static void AppendDetailedStatLine(string header, StatDisplayMode displayMode, TooltipBuilder builder, List<KeyedTieredValue> keyedValues,
+            InstancedItem instancedItem, List<ItemPowerUp> statPowerUps, ItemStatID statID, bool showDelta, IWeaponStatProvider weaponStatProvider,
+            WeaponStatType statType)
+        {
+            AppendDetailedStatLine(header, displayMode, builder, keyedValues?.Find(x => x.key == statID)?.values, instancedItem, statPowerUps,
+                statID, showDelta, weaponStatProvider, statType);
+        }
+
         /// <summary>
         /// Adds a line for an item stat that has no tiers: the item's own value plus the given
         /// power-ups on statID, named by the stat's term. Nothing is added when it is zero.

@@ -30,7 +30,7 @@ namespace NORDEVEX.UI
             this.UnselectAllButtons();
             if (_listButton.Count > 0)
             {
-                activeID = (T)_listButton[0].Type;
+                activeID = (T)(object)_listButton[0].Type;
                 _listButton[0].SelectButton(colorSelect);
                 for (int i = 0; i < _listButton.Count; i++)
                 {
@@ -45,14 +45,14 @@ namespace NORDEVEX.UI
 
         private void OnButtonHovered(UIButtonTypeItemList button, int index)
         {
-            OnTabHovered?.Invoke((T)button.Type);
+            OnTabHovered?.Invoke((T)(object)button.Type);
         }
 
         private void OnNewTabActivated(UIButtonTypeItemList button, int index)
         {
             // Clicking the active tab again does nothing and raises no event.
             if(activeIndex == index) return;
-            activeID = (T)button.Type;
+            activeID = (T)(object)button.Type;
             activeIndex = index;
             this.UpdateSelectedButton(activeID);
             OnActiveTabChanged?.Invoke(activeID);

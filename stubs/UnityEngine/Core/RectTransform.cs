@@ -56,6 +56,15 @@ namespace UnityEngine
             else
                 sizeDelta = new Vector2(sizeDeltaField.x, size - (anchorMaxField.y - anchorMinField.y) * pr.height);
         }
+        // Bottom-left, top-left, top-right, bottom-right of rect, in world space.
+        public void GetWorldCorners(Vector3[] fourCornersArray)
+        {
+            var r = rect;
+            fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
+            fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
+            fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
+            fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
+        }
         public void ForceUpdateRectTransforms() { }
     }
 }

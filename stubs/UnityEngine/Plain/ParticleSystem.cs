@@ -29,6 +29,8 @@ namespace UnityEngine
         Vector3 m_ShapeScale = Vector3.one;
         bool m_ColorOverLifetimeEnabled;
         MinMaxGradient m_ColorOverLifetime = new MinMaxGradient(Color.white);
+        bool m_TrailsEnabled;
+        MinMaxGradient m_TrailColorOverLifetime = new MinMaxGradient(Color.white), m_TrailColorOverTrail = new MinMaxGradient(Color.white);
         [NonSerialized] bool playing;
         [NonSerialized] float startTime;
 
@@ -36,6 +38,7 @@ namespace UnityEngine
         public EmissionModule emission => new EmissionModule(this);
         public ShapeModule shape => new ShapeModule(this);
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
+        public TrailModule trails => new TrailModule(this);
 
         [Obsolete("startColor property is deprecated. Use main.startColor instead.", false)]
         public Color startColor { get => m_StartColor.color; set => m_StartColor = value; }
@@ -109,6 +112,15 @@ namespace UnityEngine
             internal ColorOverLifetimeModule(ParticleSystem ps) { this.ps = ps; }
             public bool enabled { get => ps.m_ColorOverLifetimeEnabled; set => ps.m_ColorOverLifetimeEnabled = value; }
             public MinMaxGradient color { get => ps.m_ColorOverLifetime; set => ps.m_ColorOverLifetime = value; }
+        }
+
+        public struct TrailModule
+        {
+            readonly ParticleSystem ps;
+            internal TrailModule(ParticleSystem ps) { this.ps = ps; }
+            public bool enabled { get => ps.m_TrailsEnabled; set => ps.m_TrailsEnabled = value; }
+            public MinMaxGradient colorOverLifetime { get => ps.m_TrailColorOverLifetime; set => ps.m_TrailColorOverLifetime = value; }
+            public MinMaxGradient colorOverTrail { get => ps.m_TrailColorOverTrail; set => ps.m_TrailColorOverTrail = value; }
         }
 
         public struct MinMaxCurve
