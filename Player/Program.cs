@@ -65,6 +65,7 @@ public static class Program
             {
                 Console.WriteLine($"bad argument: {e.Message}");
             }
+            if (Application.quitRequested) return 0;   // the game called Application.Quit
         }
         return 0;
     }

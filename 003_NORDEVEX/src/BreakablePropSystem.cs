@@ -70,7 +70,6 @@ namespace NORDEVEX
             var container = CoreLifetimeScope.SharedContainer;
             _soundPlayer = container.Resolve<ISoundPlayer>();
             _gameStateProvider = container.Resolve<IGameStateProvider>();
-            _breakablePlotter = container.Resolve<IBreakablePlotter>();
             _breakableEntityProvider = container.Resolve<IBreakableEntityProvider>();
             _breakablePropManager = container.Resolve<IBreakablePropManager>();
             _levelLayoutProvider = container.Resolve<ILevelLayoutProvider>();

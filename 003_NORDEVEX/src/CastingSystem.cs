@@ -17,8 +17,8 @@ namespace NORDEVEX
     ///   UnitStatComponent.health, flashes it and knocks it back from forceOrigin by force;
     /// - at 0 health marks the unit dead (UnitMoveComponent.die, cleaned by UCCleanSystem) and
     ///   records an EnemyDeathData (experience) and an EnemyKilledData;
-    /// - counts a passthrough: past numberPassThrough (unless alwayPassthrough) the attack is
-    ///   discarded (destroyed at the end of the frame);
+    /// - spends one of the attack's passthroughCount: a hit with none left (unless alwayPassthrough)
+    ///   discards the attack (destroyed at the end of the frame);
     /// - with hasProc, adds a ProcPoint for the weapon instance (itemInstanceID).
     /// After the pass, on the main thread: ICharacterActor gets the damage by instance id
     /// (UpdateDamageStatistics), the hit count (UpdateHitStatistic), the experience
@@ -211,14 +211,13 @@ namespace NORDEVEX
 
                     passed++;
                     attack.isHit = true;
-                    if (!attack.alwayPassthrough && !(isCrit && attack.passthroughOnCrit) && passed > attack.numberPassThrough)
+                    if (!attack.alwayPassthrough && !(isCrit && attack.passthroughOnCrit) && --attack.passthroughCount < 0)
                     {
                         attack.discard = true;
                         break;
                     }
                 }
                 _passthrough[attackEntity] = passed;
-                attack.passthroughCount = passed;
                 entityManager.SetComponentData(attackEntity, attack);
                 if (attack.discard && attack.useDiscardAtk == false) ecb.DestroyEntity(attackEntity);
             }

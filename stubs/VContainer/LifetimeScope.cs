@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace VContainer.Unity
 {
+    [DefaultExecutionOrder(-5000)]
     public class LifetimeScope : MonoBehaviour
     {
         public bool autoRun = true;

@@ -193,7 +193,7 @@ public class EcsTests
         var first = Enemy(em, 3, 4);
         var second = Enemy(em, 6, 10);
         var third = Enemy(em, 9, 10);
-        var shot = Shot(em, new AttackComponent { damage = 4, hitEnemies = true, numberPassThrough = 1 });
+        var shot = Shot(em, new AttackComponent { damage = 4, hitEnemies = true, passthroughCount = 1 });
 
         Host.Frames(70);
         Assert.False(em.Exists(shot));

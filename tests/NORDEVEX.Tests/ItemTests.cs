@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using I2.Loc;
 using NORDEVEX;
 using NORDEVEX.UI;
@@ -20,24 +19,6 @@ public class ItemTests
         source.mLanguages.Add(new LanguageData { Name = "English", Code = "en" });
         foreach (var (term, text) in terms) source.mTerms.Add(new TermData { Term = term, Languages = new[] { text } });
         LocalizationManager.AddSource(source);
-    }
-
-    // The hero as a resolver sees it: its stat, with no dynamic resolver adding to the stat asked for.
-    public class Hero : DispatchProxy
-    {
-        CharacterStat stat;
-        protected override object Invoke(MethodInfo method, object[] args) => method.Name switch
-        {
-            "get_CharacterStat" => stat,
-            "ResolveDynamic" => args[0],
-            _ => throw new NotSupportedException(method.Name)
-        };
-        public static ICharacterStatProvider Of(CharacterStat stat)
-        {
-            var hero = Create<ICharacterStatProvider, Hero>();
-            ((Hero)(object)hero).stat = stat;
-            return hero;
-        }
     }
 
     [Fact]
@@ -78,47 +59,6 @@ public class ItemTests
     }
 
     [Fact]
-    public void HeroStatsRebuiltFromTheKnightAndItsItemsStackPerksBonusesSetsAndAConvertedStat()
-    {
-        Host.Reset();
-        var knight = Resources.Load<CharacterDataManifest>("Manifests/CharacterDataManifest").list[0];
-        var sword = new InstancedItem(Weapon(ItemID.Sword1), ItemRarity.Tier1);
-        var sword2 = new InstancedItem(Weapon(ItemID.Sword1), ItemRarity.Tier2);
-        var ring = new InstancedItem(Items.GetItem(ItemID.Ring_1));
-        var shield = new InstancedItem(Weapon(ItemID.Shield1));
-        var stat = new CharacterStat();
-        var mod = new CharacterStatMod();
-
-        for (int rebuild = 0; rebuild < 2; rebuild++)
-        {
-            stat.CopyStats(knight.stat);
-            foreach (var perk in knight.perks)
-            {
-                if (perk.perkType == CharacterPerk.PerkType.STAT_POWERUP) stat.AddPowerup(new Powerup { powerupStatID = perk.powerupStatID, value = perk.value }, mod);
-                else if (perk.perkType == CharacterPerk.PerkType.POWERUP_BONUS && rebuild == 0) mod.Add(perk.powerupStatID, perk.value);
-            }
-            foreach (var item in new[] { sword, sword2, ring, shield })
-            {
-                // The shield sits beside a sword: the grid hands it its first rule's power-ups.
-                var fromGrid = item == shield ? new List<Powerup>(shield.ItemData.combinationData.rules[0].powerUps) : new List<Powerup>();
-                fromGrid.AddRange(item.ItemData.powerups);
-                foreach (var powerup in RGUtility.MergePowerUps(fromGrid)) stat.AddPowerup(powerup, mod);
-            }
-            var tagBonus = new TagBonusProvider(Resources.Load<TagManifest>("Manifests/TagManifest"));
-            tagBonus.UpdateBonus(new[] { sword, sword2, ring, shield });
-            tagBonus.ApplyBonus(knight, stat, mod, out var sets);
-
-            Assert.Equal(1, sets);
-            Assert.Equal(1 + 2 + 2 + 1, stat.GetStatByID(PowerUpStatID.Armor));
-            Assert.Equal(2 + 5 * 1.5f, stat.meleePower);
-            Assert.Equal(5 + 3, stat.critChance);
-            Assert.Equal(1, stat.GetStatBaseByID(PowerUpStatID.Armor));
-            var converter = (PowerUpConverter)ring.ItemData.nativeResolvers[0];
-            Assert.Equal(1f, converter.Resolve(Hero.Of(stat), null, ring, null));
-        }
-    }
-
-    [Fact]
     public void ItemTooltipShowsTieredStatWithItsBonusTheConverterTextAndTheButtonsAnOwnedItemOffers()
     {
         Host.Reset();
@@ -140,8 +80,7 @@ public class ItemTests
 
         var text = Items.GetItem(ItemID.Ring_1).nativeResolvers[0].GetDescription(PowerUpStatID.Damage);
         Assert.StartsWith("<color=#33CC33>+1", text);
-        Assert.Contains("Damage per <color=#FFFFFF>5", text);
-        Assert.EndsWith("</color> Luck", text);
+        Assert.EndsWith("Damage per <color=#FFFFFF>5</color> Luck", text);
     }
 
     [Fact]

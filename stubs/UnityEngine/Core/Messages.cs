@@ -27,7 +27,7 @@ namespace UnityEngine
         public static int Order(Type type)
         {
             if (orders.TryGetValue(type, out var o)) return o;
-            var a = type.GetCustomAttribute<DefaultExecutionOrder>(false);
+            var a = type.GetCustomAttribute<DefaultExecutionOrder>(true);
             return orders[type] = a?.order ?? 0;
         }
 
