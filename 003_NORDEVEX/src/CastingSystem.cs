@@ -184,7 +184,11 @@ namespace NORDEVEX
                             entityManager.SetComponentData(victim.entity, new Flash { Value = 1f });
                         damageMap.TryGetValue(attack.itemInstanceID, out var dealt);
                         damageMap[attack.itemInstanceID] = dealt + damage;
-                        if (stat.health <= 0f && !move.die)
+                        var killed = stat.health <= 0f && !move.die;
+                        // The hit leeches with the attack's life-steal chance, raised by its on-kill bonus.
+                        if (random.NextFloat() < attack.lifesteal + (killed ? attack.extraLifeStealOnKill : 0f))
+                            lifeSteal.Add(new LifeStealData { instanceID = attack.itemInstanceID });
+                        if (killed)
                         {
                             move.die = true;
                             deaths.Add(new EnemyDeathData { enemyID = stat.enemyID, location = victim.position, exp = stat.discardExp ? 0 : stat.experience, isElite = move.isElite });
