@@ -90,6 +90,8 @@ namespace NORDEVEX
             }
 
             DataManager.Instance.UpdateDifficultyModifier(GameStateProvider.CurrentDifficultyModifier);
+            // The hub's music and floor label listen for this.
+            MMGameEvent.Trigger("EnterStartZone");
         }
 
         private void SelectCharacter(CharacterSelectSlot slot)

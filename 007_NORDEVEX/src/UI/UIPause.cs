@@ -128,8 +128,9 @@ namespace NORDEVEX.UI
             else
             {
                 // During the main-menu transition the panel is left as it is; the transition
-                // callback closes it.
-                if(gameStateMachine.IsState(StateID.Transition))
+                // callback closes it. So it is while the exit confirmation (PopUp) is open: hiding
+                // here would also hide that popup.
+                if(gameStateMachine.IsState(StateID.Transition) || stateID == StateID.PopUp)
                 {
                     return;
                 }

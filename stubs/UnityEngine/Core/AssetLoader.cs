@@ -101,6 +101,7 @@ namespace UnityEngine
             {
                 var type = FindType((string)c["type"]);
                 if (type == null) { Debug.LogError($"Resources/{ctx.Path}.json: unknown component type '{c["type"]}'"); continue; }
+                if (!typeof(Component).IsAssignableFrom(type)) { Debug.LogError($"Resources/{ctx.Path}.json: '{c["type"]}' is {type.FullName}, not a component"); continue; }
                 Component comp;
                 if (typeof(Transform).IsAssignableFrom(type)) comp = go.transform;
                 else

@@ -195,7 +195,10 @@ namespace UnityEngine
                     Messages.Start(mb);
                 }
             while (Time.NextFixedStep())
+            {
                 Call(list, "FixedUpdate");
+                Physics.Step();
+            }
             Time.EndFixedSteps();
             Call(list, "Update");
             foreach (var d in delayedDestroys.Where(d => d.time <= Time.time).ToList())
@@ -259,6 +262,7 @@ namespace UnityEngine
             AssetLoader.Clear();
             InputState.Clear();
             Time.Reset();
+            Physics.ClearContacts();
             foreach (var hook in ResetHooks.ToArray()) hook();
         }
 

@@ -41,6 +41,15 @@ namespace UnityEngine
             return null;
         }
 
+        // A message with one argument (OnTriggerEnter(Collider) ...).
+        public static void Send(object target, string name, object arg)
+        {
+            var m = FindMethod(target.GetType(), name, 1);
+            if (m == null) return;
+            try { m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, new[] { arg }, null); }
+            catch (Exception e) { Log(e, target as Object); }
+        }
+
         public static void Log(Exception e, Object context = null)
         {
             if (e is TargetInvocationException t && t.InnerException != null) e = t.InnerException;

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine's 3D physics (Unity engine): colliders and rigidbodies keep their values; queries test rays against colliders' world boxes.
+// Stand-in for UnityEngine's 3D physics (Unity engine): colliders and rigidbodies keep their values; queries test rays against colliders' world boxes;
+// each physics step sends OnTrigger*/OnCollision* for colliders whose world boxes overlap.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,6 +9,8 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         // The world-space box around the collider's shape; empty when disabled or inactive, as in Unity.
         public Bounds bounds
         {
@@ -46,6 +49,7 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
+        public bool isKinematic { get; set; }
     }
 
     public class Collision
@@ -74,6 +78,57 @@ namespace UnityEngine
 
     public static class Physics
     {
+        static Dictionary<(Collider, Collider), bool> contacts = new Dictionary<(Collider, Collider), bool>();
+
+        // One physics step (the host calls it after each FixedUpdate), Unity's rules: a pair with a trigger and at least one
+        // rigidbody gets OnTriggerEnter/Stay/Exit; two solid colliders with a non-kinematic rigidbody get OnCollisionEnter/Stay/Exit.
+        // Both objects (and the objects of their rigidbodies) get the message, disabled scripts included. A pair that ends because
+        // a collider was disabled or destroyed gets no Exit, as in Unity.
+        internal static void Step()
+        {
+            var all = Object.FindObjectsOfType<Collider>().Where(c => c.enabled && c.bounds.size != Vector3.zero).ToArray();
+            var boxes = all.Select(c => c.bounds).ToArray();
+            var bodies = all.Select(c => c.attachedRigidbody).ToArray();
+            var now = new Dictionary<(Collider, Collider), bool>();
+            for (int i = 0; i < all.Length; i++)
+                for (int j = i + 1; j < all.Length; j++)
+                {
+                    if (bodies[i] == null && bodies[j] == null || bodies[i] != null && bodies[i] == bodies[j]) continue;
+                    bool trigger = all[i].isTrigger || all[j].isTrigger;
+                    if (!trigger && !(bodies[i] != null && !bodies[i].isKinematic || bodies[j] != null && !bodies[j].isKinematic)) continue;
+                    if (!boxes[i].Intersects(boxes[j])) continue;
+                    var key = all[i].GetInstanceID() < all[j].GetInstanceID() ? (all[i], all[j]) : (all[j], all[i]);
+                    now[key] = trigger;
+                }
+            var before = contacts;
+            contacts = now;
+            foreach (var p in now)
+                Contact(p.Key.Item1, p.Key.Item2, p.Value, before.ContainsKey(p.Key) ? "Stay" : "Enter");
+            foreach (var p in before)
+                if (!now.ContainsKey(p.Key) && Alive(p.Key.Item1) && Alive(p.Key.Item2))
+                    Contact(p.Key.Item1, p.Key.Item2, p.Value, "Exit");
+        }
+
+        internal static void ClearContacts() => contacts.Clear();
+
+        static bool Alive(Collider c) => c != null && c.enabled && c.gameObject.activeInHierarchy;
+
+        static void Contact(Collider a, Collider b, bool trigger, string phase)
+        {
+            Notify(a, b, trigger, phase);
+            if (Alive(a) && Alive(b)) Notify(b, a, trigger, phase);
+        }
+
+        static void Notify(Collider self, Collider other, bool trigger, string phase)
+        {
+            object arg = trigger ? other : new Collision { collider = other };
+            var name = (trigger ? "OnTrigger" : "OnCollision") + phase;
+            var body = self.attachedRigidbody;
+            foreach (var go in body != null && body.gameObject != self.gameObject ? new[] { self.gameObject, body.gameObject } : new[] { self.gameObject })
+                foreach (var mb in go.GetComponents<MonoBehaviour>())
+                    if (!mb.destroyed) Messages.Send(mb, name, arg);
+        }
+
         public static bool Raycast(Ray ray, out RaycastHit hitInfo)
         {
             hitInfo = default;
