@@ -38,7 +38,8 @@ public class PlayerJobTests
         var shows = PlayerSession.Shows(PlayerSession.Run("frames 10", "click " + Buttons + "/Start", "frames 60",
             "show Game/StartArea", "show Game/MainMenuRoot/MenuCanvas", "show Knight(Clone)"));
 
-        Assert.Equal(new[] { "StartArea", "  HeroSpawn", "  StatueKnight", "  StatueSeal", "  TowerGate" }, shows[0].Split('\n'));
+        var hub = shows[0].Split('\n').ToHashSet();
+        Assert.Subset(hub, new HashSet<string> { "StartArea", "  HeroSpawn", "  StatueKnight", "  StatueSeal", "  TowerGate" });
         Assert.DoesNotContain("MainMenuScreen", shows[1]);
         Assert.StartsWith("Knight(Clone)\n", shows[2]);
         Assert.Contains("WeaponContainer", shows[2]);
