@@ -22,7 +22,7 @@ public partial class DataManager : MonoBehaviour
     private GlobalGameData _globalGameData;
     private List<StarterSelectionData> _starterSelectionDatas;
     private List<DifficultyCharacterData> _difficultyCharacterDatas;
-    private bool _armoryUnlocked = true;
+    private bool _armoryUnlocked;
     private bool _monolithActivated;
     private int _keyGuideCount;
     private List<GlobalPassiveUpgrade> _passiveUpgrades;
@@ -519,9 +519,9 @@ public partial class DataManager : MonoBehaviour
     #region Save/Load
 
     /// <summary>
-    /// The first block loads four values together; if any load throws, all four reset to defaults,
-    /// including values that had already loaded. The key-guide count is not reset in the catch and
-    /// keeps whatever it held. The remaining lists load in separate methods so one bad key does not
+    /// The first block loads five values together; if any load throws, the other four reset to
+    /// defaults, including values that had already loaded. The key-guide count is not reset in the
+    /// catch and keeps whatever it held. The remaining lists load in separate methods so one bad key does not
     /// clear the others.
     /// </summary>
     private void LoadData(bool migrate)
@@ -530,6 +530,7 @@ public partial class DataManager : MonoBehaviour
         {
             _globalGameData = ES3.Load(saveKeyGameData, new GlobalGameData());
             _monolithActivated = ES3.Load(saveKeyMonolith, false);
+            _armoryUnlocked = ES3.Load(saveKeyArmory, false);
             _passiveUpgrades = ES3.Load(saveKeyPassiveUpgrades, new List<GlobalPassiveUpgrade>());
 
             _keyGuideCount = ES3.Load(saveKeyKeyGuide, 0);
@@ -538,6 +539,7 @@ public partial class DataManager : MonoBehaviour
         {
             _globalGameData = new GlobalGameData();
             _monolithActivated = false;
+            _armoryUnlocked = false;
             _passiveUpgrades = new List<GlobalPassiveUpgrade>();
 
             Debug.LogError("DataManager LoadData exception " + e);

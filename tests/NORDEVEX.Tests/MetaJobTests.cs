@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using NORDEVEX;
+using NORDEVEX.Collector;
+using Steamworks;
+using UnityEngine;
+using Xunit;
+
+// The jobs between runs: passive upgrades, the armory, achievements and the developer keys of a non-release build.
+public class MetaJobTests
+{
+    const string Start = "click Game/MainMenuRoot/MenuCanvas/MainMenuScreen/Buttons/Start";
+    const string Prompt = "Game/Canvas/EntranceArmory";
+    static readonly string[] ToArmoryGate = new[] { "frames 10", Start, "frames 60" }.Concat(Enumerable.Repeat("press Left Vertical-", 16)).Append("frames 20").ToArray();
+
+    static GlobalGameData Materials => DataManager.Instance.GlobalGameData;
+
+    // Player's session with the shipped GameConfig set to a release or a non-release build, as a build of either kind ships it.
+    static string RunBuild(bool release, params string[] commands)
+    {
+        Host.Reset();
+        Resources.Load<GameConfig>("GameConfig").isReleaseBuild = release;
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try { Program.Run(new StringReader(string.Join("\n", commands)), true); }
+        finally { Console.SetOut(console); }
+        return output.ToString();
+    }
+
+    // No screen of the game opens UIUpgradeCharacter (ScreenManager only ever shows the main menu), so the job runs from DataManager.
+    [Fact]
+    public void PassiveUpgradesSpendMaterial1PerLevelStopAtMaxLevelAndTheRefundPaysEverythingBackAfterARestart()
+    {
+        Host.Reset();
+        FlowScope.NewSaveFolder();
+        var data = FlowScope.BootDataManager();
+        data.AddMaterial(80, 0);
+
+        data.UpgradePassive(PassiveID.MaxHealth);
+        data.UpgradePassive(PassiveID.MaxHealth);
+        Assert.Equal(50, Materials.material1);
+        data.UpgradePassive(PassiveID.Damage);
+        data.UpgradePassive(PassiveID.Damage);   // 30 asked, 35 held
+        data.UpgradePassive(PassiveID.MaxHealth);  // 40 asked, 5 held: refused
+        Assert.Equal(5, Materials.material1);
+        Assert.Equal(2, data.GetCurrentUpgradeLevel(PassiveID.MaxHealth));
+        Assert.Equal(2, data.GetCurrentUpgradeValue(PassiveID.MaxHealth));
+
+        data.AddMaterial(100, 0);
+        data.UpgradePassive(PassiveID.MaxHealth);
+        data.UpgradePassive(PassiveID.MaxHealth);   // maxed: nothing more is taken
+        Assert.Equal(65, Materials.material1);
+        Assert.Equal(-1, data.GetUpgradePrice(PassiveID.MaxHealth));
+
+        Host.Reset();
+        data = FlowScope.BootDataManager();
+        Assert.Equal(3, data.GetCurrentUpgradeLevel(PassiveID.MaxHealth));
+        Assert.Equal(2, data.GetCurrentUpgradeLevel(PassiveID.Damage));
+        data.RefundUpgradePassive();
+        Assert.Equal(65 + 70 + 45, Materials.material1);
+        Assert.Equal(0, data.GetCurrentUpgradeLevel(PassiveID.MaxHealth));
+
+        Host.Reset();
+        data = FlowScope.BootDataManager();
+        Assert.Empty(data.PassiveUpgrades);
+        Assert.Equal(180, Materials.material1);
+    }
+
+    [Fact]
+    public void TheHubsArmoryGateStaysShutWithoutMaterial2ThenOpensForOneAndStaysOpenAfterARestart()
+    {
+        PlayerSession.NewSaveFolder();
+        var shows = PlayerSession.Shows(RunBuild(false, ToArmoryGate.Concat(new[] {
+            "show " + Prompt, "press EnterGate", "frames 20", "show " + Prompt,
+            "key Period", "press EnterGate", "frames 30", "show " + Prompt, "show Game/Canvas/HUD/MetaCurrency" }).ToArray()));
+
+        Assert.StartsWith("EntranceArmory", shows[0]);
+        Assert.StartsWith("EntranceArmory", shows[1]);
+        Assert.Equal("", shows[2]);
+        Assert.Contains("Material1  \"100\"\n  Material2  \"99\"", shows[3]);
+        Assert.True(UnityEngine.Object.FindObjectOfType<StartAreaManager>().EnteredArmory);
+
+        PlayerSession.Run("frames 10");
+        Assert.True(DataManager.Instance.IsArmoryUnlocked);
+        Assert.True(DataManager.Instance.TryUnlockArmory());
+        Assert.Equal(99, Materials.material2);
+    }
+
+    [Fact]
+    public void AnArmoryLockedItemStaysOutOfTheUnlockedListUntilUnlockedAndTheUnlockIsSaved()
+    {
+        Host.Reset();
+        FlowScope.NewSaveFolder();
+        var data = FlowScope.BootDataManager();
+        Assert.False(data.IsItemUnlocked(ItemID.Ring_1));
+        Assert.True(data.IsItemUnlocked(ItemID.Sword1));
+        Assert.DoesNotContain(ItemID.Ring_1, data.GetAllItemUnlock());
+
+        data.UnlockItem(ItemID.Ring_1);
+        data.UnlockItem(ItemID.Ring_1);
+        Host.Reset();
+        data = FlowScope.BootDataManager();
+        Assert.True(data.IsItemUnlocked(ItemID.Ring_1));
+        Assert.Single(data.GetAllItemUnlock(), ItemID.Ring_1);
+    }
+
+    // Steam's client is not there in the stand-in, so the test marks the game's SteamManager initialised, as a running client would.
+    [Fact]
+    public void CompletedConditionsShowTheirToastsOneAfterAnotherAndCompleteTheirSteamAchievements()
+    {
+        PlayerSession.NewSaveFolder();
+        PlayerSession.Run("frames 10");
+        var steam = UnityEngine.Object.FindObjectOfType<SteamManager>();
+        typeof(SteamManager).GetField("m_bInitialized", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(steam, true);
+
+        CollectorManager.Instance.ProcessEvent(new CollectorEvent { eventType = CollectorEventType.KillEnemy, value = 20 });
+        var toast = Host.FindByPath("Game/Canvas/CompletedAchievement(Clone)").GetComponent<NORDEVEX.UI.UICompletedAchievement>();
+        var name = toast.transform.Find("Name").GetComponent<TMPro.TextMeshProUGUI>();
+        Host.Frames(30);
+        Assert.True(toast.IsShowing);
+        var first = name.text;
+        Host.Frames(220);
+        Assert.True(toast.IsShowing);
+        Assert.NotEqual(first, name.text);
+        Host.Frames(220);
+        Assert.False(toast.IsShowing);
+
+        Assert.True(SteamUserStats.GetAchievement("ACH_KILL_20", out var killed20) && killed20);
+        Assert.True(SteamUserStats.GetAchievement("ACH_KILL_10_FLOOR", out var killed10) && killed10);
+    }
+
+    [Fact]
+    public void DeveloperKeysChangeMaterialsOnlyInANonReleaseBuild()
+    {
+        PlayerSession.NewSaveFolder();
+        RunBuild(true, "frames 10", "key Period", "frames 2");
+        Assert.Equal(0, Materials.material1);
+
+        var shown = PlayerSession.Shows(RunBuild(false, "frames 10", Start, "frames 60", "key Period", "key Period", "key Comma", "frames 2",
+            "show Game/Canvas/HUD/MetaCurrency")).Single();
+        Assert.Contains("Material1  \"100\"\n  Material2  \"100\"", shown);
+        Assert.Equal(100, Materials.material2);
+    }
+}

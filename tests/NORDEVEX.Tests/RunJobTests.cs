@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using NORDEVEX;
+using NORDEVEX.FSM;
+using Unity.Entities;
+using UnityEngine;
+using VContainer;
+using Xunit;
+
+// The run-side jobs as a user plays them: the scene as Player/ loads it, driven with the commands typed into Player.
+// Like a user watching the screen, a test types its next command only once the last one has run (Play reads the
+// commands lazily), so a floor is played until it has ended rather than for a fixed number of frames.
+public class RunJobTests
+{
+    const string Shop = "Game/Canvas/InventoryManagementScreen";
+    const string Map = "show Game/Managers/LevelManager/Map Transform";
+
+    sealed class Prompt : TextReader
+    {
+        readonly IEnumerator<string> commands;
+        public Prompt(IEnumerator<string> commands) => this.commands = commands;
+        public override string ReadLine() => commands.MoveNext() ? commands.Current : null;
+    }
+
+    static string Play(IEnumerable<string> commands)
+    {
+        Host.Reset();
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        using var e = commands.GetEnumerator();
+        try { Program.Run(new Prompt(e), true); }
+        finally { Console.SetOut(console); }
+        return output.ToString();
+    }
+
+    // Menu -> Start -> hub, walk up to the tower gate and enter it.
+    static IEnumerable<string> ToHub() => new[] { "frames 10", "click Game/MainMenuRoot/MenuCanvas/MainMenuScreen/Buttons/Start", "frames 60" };
+    static IEnumerable<string> IntoTheGate() => ToHub().Concat(Enumerable.Repeat("press Left Vertical+", 16)).Concat(new[] { "frames 2", "press EnterGate" });
+
+    static IEnumerable<string> FramesUntil(Func<bool> done, int limit)
+    {
+        for (int n = 0; n < limit && !done(); n += 30) yield return "frames 30";
+    }
+
+    static T Get<T>() => CoreLifetimeScope.SharedContainer.Resolve<T>();
+    static int EnemiesAlive() => World.DefaultGameObjectInjectionWorld.EntityManager.CreateEntityQuery(typeof(UnitMoveComponent)).CalculateEntityCount();
+    static bool Shown(string path) => Host.FindByPath(path)?.activeInHierarchy == true;
+    static bool InState(StateID id) => GameStateMachine.Instance.IsState(id);
+    static int Kills() => UnityEngine.Object.FindObjectOfType<DPSTracker>().KillCount;
+    static string MapShown(string output) => PlayerSession.Shows(output).Last();
+
+    [Fact]
+    public void WalkingIntoTheKnightStatueSelectsTheKnightAndSwapsInAFreshHeroWhereItStands()
+    {
+        PlayerSession.NewSaveFolder();
+        CharacterData before = null;
+        Hero hubHero = null;
+        IEnumerable<string> Script()
+        {
+            foreach (var c in ToHub()) yield return c;
+            before = DataManager.Instance.SelectedCharacter;
+            hubHero = UnityEngine.Object.FindObjectOfType<Hero>();
+            for (int i = 0; i < 16; i++) yield return "press Left Horizontal-";
+            yield return "frames 2";
+        }
+        Play(Script());
+
+        Assert.Null(before);
+        Assert.Same(Resources.Load<CharacterData>("Manifests/Characters/Knight"), DataManager.Instance.SelectedCharacter);
+        var hero = Assert.Single(UnityEngine.Object.FindObjectsOfType<Hero>());
+        Assert.NotSame(hubHero, hero);
+        Assert.True(hero.transform.position.x < -1f, $"hero at {hero.transform.position}, not at the statue");
+    }
+
+    [Fact]
+    public void EnteringTheGateStartsTheRunOnFloorZeroWithItsGeneratedMapAndPutsTheHubAway()
+    {
+        PlayerSession.NewSaveFolder();
+        var output = Play(IntoTheGate().Concat(FramesUntil(() => Get<ILevelSpawner>().IsLevelStarted, 300)).Append(Map));
+
+        Assert.Equal(MasterGameState.MainGame, Get<MasterGameStateMachine>().CurrentState);
+        Assert.True(InState(StateID.Normal));
+        Assert.Equal(0, Get<ILevelSpawner>().CurrentLevel);
+        Assert.True(Get<ILevelSpawner>().IsLevelStarted);
+        Assert.Same(Resources.Load<CharacterData>("Manifests/Characters/Knight"), DataManager.Instance.SelectedCharacter);
+        Assert.False(Shown("Game/StartArea"));
+        Assert.Contains(" Floor FloorTile ", MapShown(output));
+        Assert.Contains(" Elevator Elevator ", MapShown(output));
+    }
+
+    [Fact]
+    public void OnAFloorTheWavesSpawnEnemiesAndTheSwordsKillsAreCountedAndGiveExperience()
+    {
+        PlayerSession.NewSaveFolder();
+        int seen = 0;
+        IEnumerable<string> Script()
+        {
+            foreach (var c in IntoTheGate()) yield return c;
+            foreach (var c in FramesUntil(() => Kills() > 0, 3000)) { yield return c; seen = Math.Max(seen, EnemiesAlive()); }
+        }
+        Play(Script());
+
+        Assert.True(seen > 0, "no enemy was spawned");
+        Assert.True(Kills() > 0, "no enemy was killed");
+        var hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
+        Assert.True(hero.Experience > 0 || hero.CharacterLevel > 1, "the kills gave no experience");
+    }
+
+    [Fact]
+    public void ClearingTheFloorsWavesWinsItAndOpensTheShopWithItsNextFloorButton()
+    {
+        PlayerSession.NewSaveFolder();
+        var output = Play(IntoTheGate().Concat(FramesUntil(() => Shown(Shop), 6000)).Append("show " + Shop + "/BtnNextLevel"));
+
+        Assert.True(InState(StateID.InventoryManagement));
+        Assert.Equal(MasterGameState.MainGame, Get<MasterGameStateMachine>().CurrentState);
+        Assert.Equal(0, Get<ILevelSpawner>().CurrentLevel);
+        Assert.True(Kills() > 0);
+        Assert.Equal(0, EnemiesAlive());
+        Assert.Equal("BtnNextLevel\n  Label  \"Next Floor\"", PlayerSession.Shows(output).Single().TrimEnd());
+    }
+
+    [Fact]
+    public void NextFloorInTheShopLoadsFloorOneWithANewMapAndSpawnsItsWaves()
+    {
+        PlayerSession.NewSaveFolder();
+        IEnumerable<string> Script()
+        {
+            foreach (var c in IntoTheGate().Concat(FramesUntil(() => Shown(Shop), 6000))) yield return c;
+            yield return "click " + Shop + "/BtnNextLevel";
+            foreach (var c in FramesUntil(() => EnemiesAlive() > 0, 600)) yield return c;
+            yield return Map;
+        }
+        var output = Play(Script());
+
+        Assert.Equal(1, Get<ILevelSpawner>().CurrentLevel);
+        Assert.True(Get<ILevelSpawner>().IsLevelStarted);
+        Assert.True(InState(StateID.Normal));
+        Assert.False(Shown(Shop));
+        Assert.True(EnemiesAlive() > 0);
+        Assert.Contains(" Floor FloorTile ", MapShown(output));
+    }
+
+    [Fact]
+    public void AGainPastSeveralLevelsLevelsUpOncePerThresholdCarriesTheRestAndPastTheTableRepeatsItsLastRow()
+    {
+        PlayerSession.NewSaveFolder();
+        Play(IntoTheGate().Concat(FramesUntil(() => Get<ILevelSpawner>().IsLevelStarted, 300)));
+        var hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
+        Assert.Equal(1, hero.CharacterLevel);
+        Assert.Equal(0, hero.Experience);
+        float health = hero.Health, maxHealth = hero.MaxHealth;
+
+        hero.AddExperience(10 + 20 + 35 + 55 + 80 + 110 + 110 + 7);   // the table's six rows, its last row again, and 7
+
+        Assert.Equal(8, hero.CharacterLevel);
+        Assert.Equal(7, hero.Experience, 3);
+        Assert.Equal(health + 7, hero.Health);
+        Assert.Equal(maxHealth + 7, hero.MaxHealth);
+    }
+}
