@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using NORDEVEX;
+using NORDEVEX.UI;
+using UnityEngine;
+using Xunit;
+
+// The shop and bag between floors as a user plays them in Player: the floor is won, the shop shows its offers,
+// the reroll button rolls new ones for gold, and an offer's buy button puts the item in the bag.
+public class ShopJobTests
+{
+    const string Screen = "Game/Canvas/InventoryManagementScreen";
+    const string Offers = "Game/Canvas/ShopItem3DPosition";
+
+    sealed class Prompt : TextReader
+    {
+        readonly IEnumerator<string> commands;
+        public Prompt(IEnumerator<string> commands) => this.commands = commands;
+        public override string ReadLine() => commands.MoveNext() ? commands.Current : null;
+    }
+
+    static string Play(IEnumerable<string> commands)
+    {
+        Host.Reset();
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        using var e = commands.GetEnumerator();
+        try { Program.Run(new Prompt(e), true); }
+        finally { Console.SetOut(console); }
+        return output.ToString();
+    }
+
+    static IEnumerable<string> ToTheShop()
+    {
+        yield return "frames 10";
+        yield return "click Game/MainMenuRoot/MenuCanvas/MainMenuScreen/Buttons/Start";
+        yield return "frames 60";
+        for (int i = 0; i < 16; i++) yield return "press Left Vertical+";
+        yield return "frames 2";
+        yield return "press EnterGate";
+        for (int n = 0; n < 6000 && Host.FindByPath(Screen)?.activeInHierarchy != true; n += 30) yield return "frames 30";
+    }
+
+    // "Bow1(Clone) 12g": each offer's model and the price on its buy button, as `show` prints them.
+    static List<string> OffersShown(string show)
+    {
+        var lines = show.Split('\n').Select(l => l.Trim()).ToList();
+        var offers = new List<string>();
+        for (int i = 0; i < lines.Count; i++)
+            if (lines[i] == "Container") offers.Add(lines[i + 1] + " " + lines.Skip(i).First(l => l.StartsWith("Price")).Split('"')[1]);
+        return offers;
+    }
+
+    static SuperInventoryGrid Bag => Host.FindByPath(Screen + "/InventoryGrid").GetComponent<SuperInventoryGrid>();
+    static int Gold => UnityEngine.Object.FindObjectOfType<CharacterManager>().Gold;
+
+    [Fact]
+    public void AfterAFloorTheShopShowsPricedOffersRerollChargesGoldForNewOnesAndBuyingPutsTheItemInTheBag()
+    {
+        PlayerSession.NewSaveFolder();
+        int goldBeforeBuy = 0, price = 0, bagBefore = 0;
+        ItemID bought = default;
+        IEnumerable<string> Script()
+        {
+            foreach (var c in ToTheShop()) yield return c;
+            yield return "show " + Offers;
+            yield return "show " + Screen + "/Gold";
+            yield return "click " + Screen + "/BtnRoll";
+            yield return "frames 2";
+            yield return "show " + Offers;
+            yield return "show " + Screen + "/Gold";
+            // Player has no pointer over 3D colliders: the press on the first offer's buy button is
+            // given as the mouse message Unity would send it (ButtonBuy.OnMouseDown -> MouseDown(0)).
+            var offer = Host.FindByPath(Offers).GetComponentsInChildren<UIShopItem3D>().First();
+            goldBeforeBuy = Gold;
+            price = Host.FindByPath(Screen).GetComponent<UIInventoryManagementScreen>().GetBuyPrice(offer.InstancedItem);
+            bought = offer.InstancedItem.ItemData.ItemID;
+            bagBefore = Bag.AllPlacedItems().Count();
+            offer.GetComponentInChildren<ButtonBuy>().MouseDown(0);
+            yield return "frames 2";
+            yield return "show " + Screen + "/Gold";
+        }
+        var shows = PlayerSession.Shows(Play(Script()));
+
+        var first = OffersShown(shows[0]);
+        var rolled = OffersShown(shows[2]);
+        Assert.NotEmpty(first);
+        Assert.All(first.Concat(rolled), o => Assert.Matches(@"^(Sword1|Bow1|Shield1|Ring_1|PotionHealth)(\(Clone\))? \d+g$", o));
+        int gold = int.Parse(shows[1].Split('"')[1]), afterRoll = int.Parse(shows[3].Split('"')[1]);
+        Assert.Equal(gold - 2, afterRoll);   // the first paid reroll on floor 0 costs the table's base cost
+        Assert.Equal(afterRoll - price, int.Parse(shows[4].Split('"')[1]));
+        Assert.Equal(goldBeforeBuy - price, Gold);
+        Assert.Equal(bagBefore + 1, Bag.AllPlacedItems().Count());
+        Assert.Contains(Bag.AllPlacedItems(), p => p.ItemData.ItemID == bought);
+        Assert.Equal(rolled.Count - 1, Host.FindByPath(Offers).GetComponentsInChildren<UIShopItem3D>().Length);
+    }
+}
