@@ -14,9 +14,18 @@ public class CombineTests
     static InventoryItemManifest Items => Resources.Load<InventoryItemManifest>("Manifests/InventoryItemManifest");
 
     // The shop's combiner with what its Initialization resolves and the assets the scene gives it (the combine panel is
-    // not built); item combining on, as the --enableCombining launch option sets it.
+    // not built), the bag's highlighter drawing its pins; item combining on, as the --enableCombining launch option sets it.
     static InventoryCombiner Combiner(ShopScene shop)
     {
+        var highlighter = (InventoryHighlighter)shop.Bag.InventoryHighlighter;
+        ShopScene.Set(highlighter, "targetInventory", shop.Bag);
+        ShopScene.Set(highlighter, "highlightPrefab", Resources.Load<GameObject>("Scene/Blank"));
+        ShopScene.Set(highlighter, "highlightCellPrefab", Resources.Load<GameObject>("Scene/Blank"));
+        ShopScene.Set(highlighter, "renderMaterial", Resources.Load<Material>("Weapons/WeaponMaterial"));
+        ShopScene.Set(highlighter, "_initialized", false);
+        highlighter.Initialization();
+        Host.Frame();
+
         var config = ScriptableObject.CreateInstance<GameConfig>();
         config.enableItemCombining = true;
         var state = (Fake<IGameStateProvider>)(object)CoreLifetimeScope.SharedContainer.Resolve<IGameStateProvider>();

@@ -1,4 +1,4 @@
-// Stand-in for URP (UnityEngine.Rendering.Universal): pipeline asset, renderer data and features, ColorAdjustments, DecalProjector; values kept.
+// Stand-in for URP (UnityEngine.Rendering.Universal): pipeline asset, renderer data (UniversalRendererData) and features, ColorAdjustments, DecalProjector; values kept.
 using System.Collections.Generic;
 
 namespace UnityEngine.Rendering.Universal
@@ -16,6 +16,8 @@ namespace UnityEngine.Rendering.Universal
         public List<ScriptableRendererFeature> rendererFeatures => m_RendererFeatures;
         public void SetDirty() { }
     }
+
+    public class UniversalRendererData : ScriptableRendererData { }
 
     public abstract class ScriptableRendererFeature : ScriptableObject
     {

@@ -7,7 +7,7 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve : IEquatable<AnimationCurve>
     {
-        readonly List<Keyframe> m_Curve = new List<Keyframe>();
+        List<Keyframe> m_Curve = new List<Keyframe>();
 
         public AnimationCurve(params Keyframe[] keys)
         {
