@@ -138,8 +138,8 @@ namespace NORDEVEX.UI
                 uiStatPanel.HideAnimated(() =>
                 {
                     // The hide animation may finish after the root was already deactivated, for
-                    // example by ActionSettings.
-                    if(_rootTransform.gameObject.activeSelf)
+                    // example by ActionSettings, or after Pause was entered again and reshowed it.
+                    if(_rootTransform.gameObject.activeSelf && !gameStateMachine.IsState(StateID.Pause))
                     {
                         popupManager.Hide();
                         _rootTransform.gameObject.SetActive(false);
