@@ -15,6 +15,6 @@ namespace NORDEVEX
 		Spike4,
 		RockBreak,
 		IcicleBreak,
-		SpikesA = Spikes
+		SpikesA = Spike4
 	}
 }

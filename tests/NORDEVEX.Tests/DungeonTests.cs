@@ -154,7 +154,8 @@ public class DungeonTests
         typeof(TAGameManager).GetField("_worldContainer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(TAGameManager.Instance, new WorldContainer(null, null, null));
         new GameObject("AutoSpawnManager").AddComponent<AutoSpawnManager>();
         var gen = Object.Instantiate(Resources.Load<GameObject>("Map/V1/MapGenerator")).GetComponent<MapGenerator>();
-        TestLifetimeScope.Start(gen, stage.Object, Fake<ISpawnPropManager>.Make().Object, Fake<IEntityPropProvider>.Make().Object,
+        TestLifetimeScope.Start(gen, stage.Object, Fake<ISpawnPropManager>.Make().Object,
+            Fake<IEntityPropProvider>.Make().With("ConvertEntity", Unity.Entities.World.DefaultGameObjectInjectionWorld.EntityManager.CreateEntity(typeof(Unity.Transforms.Translation), typeof(Unity.Transforms.Rotation), typeof(Unity.Transforms.LocalToWorld))).Object,
             Fake<IChestSpawner>.Make().Object, Fake<ILightEffectManager>.Make().Object, Fake<ILevelSpawner>.Make().Object);
         TAGameManager.Instance.eventEcsWorldCreated();
         Assert.True(gen.Initialized);
@@ -177,7 +178,7 @@ public class DungeonTests
         Assert.Same(Objects("Elevator")[0].gameObject, stage.Values["ElevatorController"]);
         var under = Enumerable.Range(0, 2).SelectMany(x => Enumerable.Range(0, 2).Select(y => elevator + new Vector3Int(x, y, 0)));
         Assert.Equal(Sorted(Enumerable.Range(0, 10).SelectMany(i => Enumerable.Range(0, 8).Select(j => new Vector3Int(i, j, 0)))),
-            Sorted(Placed("FloorTile").Concat(Placed("FloorTileCracked")).Concat(under)));
+            Sorted(Placed("FloorTile").Concat(Placed("FloorTileCracked")).Concat(Placed("SpikeTrap")).Concat(under)));
 
         var door = Assert.Single(Placed("Door"));
         Assert.True(door.z == 0 && (door.x == 0 && door.y is >= 2 and <= 6 || door.y == 0 && door.x is >= 2 and <= 8));

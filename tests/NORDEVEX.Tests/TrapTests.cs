@@ -1,6 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using NORDEVEX;
+using Unity.Collections;
+using Unity.Entities;
+using Unity.Mathematics;
+using Unity.Transforms;
+using VContainer;
 using UnityEngine;
 using Xunit;
 
@@ -20,5 +25,53 @@ public class TrapTests
 
         Assert.Equal(new HashSet<int> { 2, 3, 4 }, rolls);
         Assert.Equal(7, manifest.GetTrapCount(9));
+    }
+
+    sealed class Prompt : System.IO.TextReader
+    {
+        readonly IEnumerator<string> commands;
+        public Prompt(IEnumerator<string> commands) => this.commands = commands;
+        public override string ReadLine() => commands.MoveNext() ? commands.Current : null;
+    }
+
+    [Fact]
+    public void AFloorsSpikeTrapsAreSetUpSunkAndOneRisesWhenTheHeroStandsNearIt()
+    {
+        PlayerSession.NewSaveFolder();
+        var em = World.DefaultGameObjectInjectionWorld.EntityManager;
+        Entity[] traps = null;
+        float before = 0;
+        IEnumerable<string> Script()
+        {
+            yield return "frames 10";
+            yield return "click Game/MainMenuRoot/MenuCanvas/MainMenuScreen/Buttons/Start";
+            yield return "frames 60";
+            for (int i = 0; i < 16; i++) yield return "press Left Vertical+";
+            yield return "frames 2";
+            yield return "press EnterGate";
+            for (int n = 0; n < 300 && !CoreLifetimeScope.SharedContainer.Resolve<ILevelSpawner>().IsLevelStarted; n += 30) yield return "frames 30";
+            em = World.DefaultGameObjectInjectionWorld.EntityManager;
+            traps = em.CreateEntityQuery(typeof(TrapComponent)).ToEntityArray(Allocator.Temp).ToArray();
+            if (traps.Length == 0) yield break;
+            before = em.GetComponentData<Translation>(traps[0]).Value.y;
+            // Range is measured flat from the trap's +2,+2 point.
+            var spot = em.GetComponentData<Translation>(traps[0]).Value + new float3(2, 0, 2);
+            CoreLifetimeScope.SharedContainer.Resolve<IHeroPositionProvider>().SetTargetPosition(new Vector3(spot.x, 0, spot.z));
+            yield return "frames 30";
+        }
+        Host.Reset();
+        var console = System.Console.Out;
+        System.Console.SetOut(new System.IO.StringWriter());
+        using (var e = Script().GetEnumerator())
+            try { Program.Run(new Prompt(e), true); }
+            finally { System.Console.SetOut(console); }
+
+        Assert.NotEmpty(traps);
+        Assert.All(traps, t => Assert.Equal(TrapID.Spikes, em.GetComponentData<TrapComponent>(t).trapID));
+        Assert.Equal(-1f, before, 3);
+        Assert.Equal(TrapState.Move, em.GetComponentData<TrapComponent>(traps[0]).currentState);
+        Assert.Equal(0f, em.GetComponentData<Translation>(traps[0]).Value.y, 3);
+        var far = traps.OrderBy(t => math.distance(em.GetComponentData<Translation>(t).Value, em.GetComponentData<Translation>(traps[0]).Value)).Last();
+        Assert.Equal(-1f, em.GetComponentData<Translation>(far).Value.y, 3);
     }
 }
