@@ -54,6 +54,7 @@ public class ShopJobTests
         return offers;
     }
 
+    static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
     static SuperInventoryGrid Bag => Host.FindByPath(Screen + "/InventoryGrid").GetComponent<SuperInventoryGrid>();
     static int Gold => UnityEngine.Object.FindObjectOfType<CharacterManager>().Gold;
 
@@ -72,14 +73,12 @@ public class ShopJobTests
             yield return "frames 2";
             yield return "show " + Offers;
             yield return "show " + Screen + "/Gold";
-            // Player has no pointer over 3D colliders: the press on the first offer's buy button is
-            // given as the mouse message Unity would send it (ButtonBuy.OnMouseDown -> MouseDown(0)).
             var offer = Host.FindByPath(Offers).GetComponentsInChildren<UIShopItem3D>().First();
             goldBeforeBuy = Gold;
             price = Host.FindByPath(Screen).GetComponent<UIInventoryManagementScreen>().GetBuyPrice(offer.InstancedItem);
             bought = offer.InstancedItem.ItemData.ItemID;
             bagBefore = Bag.AllPlacedItems().Count();
-            offer.GetComponentInChildren<ButtonBuy>().MouseDown(0);
+            yield return "click " + PathOf(offer.GetComponentInChildren<ButtonBuy>().transform);
             yield return "frames 2";
             yield return "show " + Screen + "/Gold";
         }

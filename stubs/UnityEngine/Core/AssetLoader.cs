@@ -92,14 +92,14 @@ namespace UnityEngine
         static GameObject BuildObject(JObject json, Context ctx, List<(object, JObject)> fields)
         {
             var comps = (json["components"] as JArray)?.OfType<JObject>().ToList() ?? new List<JObject>();
-            bool rect = comps.Any(c => FindType((string)c["type"]) is Type t && typeof(RectTransform).IsAssignableFrom(t));
+            bool rect = comps.Any(c => FindType((string)c["type"], typeof(Component)) is Type t && typeof(RectTransform).IsAssignableFrom(t));
             var go = new GameObject((string)json["name"] ?? "GameObject", false, rect);
             if (json["active"] != null) go.activeSelfField = (bool)json["active"];
             if (json["tag"] != null) go.tag = (string)json["tag"];
             if (json["layer"] != null) go.layer = (int)json["layer"];
             foreach (var c in comps)
             {
-                var type = FindType((string)c["type"]);
+                var type = FindType((string)c["type"], typeof(Component)) ?? FindType((string)c["type"]);
                 if (type == null) { Debug.LogError($"Resources/{ctx.Path}.json: unknown component type '{c["type"]}'"); continue; }
                 if (!typeof(Component).IsAssignableFrom(type)) { Debug.LogError($"Resources/{ctx.Path}.json: '{c["type"]}' is {type.FullName}, not a component"); continue; }
                 Component comp;
@@ -127,10 +127,13 @@ namespace UnityEngine
         static int assemblyCount;
 
         // A type by full name ("A.B", nested "A+B" or "A.B") or simple name, across the loaded assemblies; the game's first.
-        public static Type FindType(string name)
+        // A type by full or short name; within narrows a short name that several namespaces share (a component
+        // list's "BoxCollider" is UnityEngine's, not Unity.Physics').
+        public static Type FindType(string name, Type within = null)
         {
             if (string.IsNullOrEmpty(name)) return null;
-            if (types.TryGetValue(name, out var t)) return t;
+            var key = within == null ? name : name + "|" + within.FullName;
+            if (types.TryGetValue(key, out var t)) return t;
             if (allTypes == null) try { Assembly.Load("NORDEVEX"); } catch (Exception) { }
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
             if (allTypes == null || assemblies.Length != assemblyCount)
@@ -141,9 +144,10 @@ namespace UnityEngine
                     .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null); } })
                     .Where(x => !x.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)).ToList();
             }
-            t = allTypes.FirstOrDefault(x => x.FullName == name) ?? allTypes.FirstOrDefault(x => x.FullName?.Replace('+', '.') == name)
-                ?? allTypes.FirstOrDefault(x => x.Name == name);
-            if (t != null) types[name] = t;
+            var fits = allTypes.Where(x => within == null || within.IsAssignableFrom(x)).ToList();
+            t = fits.FirstOrDefault(x => x.FullName == name) ?? fits.FirstOrDefault(x => x.FullName?.Replace('+', '.') == name)
+                ?? fits.FirstOrDefault(x => x.Name == name);
+            if (t != null) types[key] = t;
             return t;
         }
 
@@ -271,7 +275,7 @@ namespace UnityEngine
             Object target = t.gameObject;
             if (o["component"] != null)
             {
-                var ct = FindType((string)o["component"]) ?? throw new InvalidDataException($"unknown component type '{o["component"]}'");
+                var ct = FindType((string)o["component"], typeof(Component)) ?? throw new InvalidDataException($"unknown component type '{o["component"]}'");
                 target = t.gameObject.GetComponent(ct);
                 if (target == null) throw new InvalidDataException($"'{path}' has no {ct.Name}");
             }

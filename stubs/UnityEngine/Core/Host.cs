@@ -277,6 +277,12 @@ namespace UnityEngine
         public static bool ActionUp(string a) => InputState.Up(a);
         public static Vector2 PointerPosition { get; set; }
 
+        // A left click on the object at path: IPointerClickHandler gets OnPointerClick; an object with an enabled Collider
+        // also gets Unity's mouse messages for the pointer moving onto it, pressing and releasing (OnMouseExit to the object
+        // the last click was on, then OnMouseEnter/Over, OnMouseDown/Over with the button down, OnMouseUpAsButton/Up/Over
+        // with it up), sent as Unity does to all its MonoBehaviours. The pointer stays where PointerPosition puts it.
+        static GameObject hovered;
+
         public static bool Click(string path)
         {
             var go = FindByPath(path);
@@ -289,6 +295,32 @@ namespace UnityEngine
                 try { h.OnPointerClick(new PointerEventData(EventSystem.current) { position = PointerPosition }); }
                 catch (Exception e) { Messages.Log(e, c); }
             }
+            if (!go.components.Any(c => c is Collider col && col.enabled && !c.destroyed)) return any;
+            bool Mouse(GameObject target, string message)
+            {
+                bool handled = false;
+                foreach (var mb in target.components.OfType<MonoBehaviour>().ToArray())
+                    if (!mb.destroyed && Messages.FindMethod(mb.GetType(), message) != null) { handled = true; Messages.Send(mb, message); }
+                return handled;
+            }
+            if (hovered != go)
+            {
+                if (hovered != null && !hovered.destroyed) Mouse(hovered, "OnMouseExit");
+                hovered = go;
+                any |= Mouse(go, "OnMouseEnter");
+            }
+            any |= Mouse(go, "OnMouseOver");
+            InputState.Hold(KeyCode.Mouse0, true);
+            try
+            {
+                any |= Mouse(go, "OnMouseDown");
+                any |= Mouse(go, "OnMouseOver");
+                InputState.Hold(KeyCode.Mouse0, false);
+                any |= Mouse(go, "OnMouseUpAsButton");
+                any |= Mouse(go, "OnMouseUp");
+                any |= Mouse(go, "OnMouseOver");
+            }
+            finally { InputState.Release(KeyCode.Mouse0); }
             return any;
         }
     }
@@ -312,5 +344,8 @@ namespace UnityEngine
         }
         public static void EndFrame() { last.Clear(); last.UnionWith(down); down.Clear(); up.Clear(); }
         public static void Clear() { pending.Clear(); down.Clear(); up.Clear(); last.Clear(); }
+        // Host.Click's press inside a frame: down while held, then up once let go; Release forgets both.
+        public static void Hold(object key, bool held) { if (held) down.Add(key); else { down.Remove(key); up.Add(key); } }
+        public static void Release(object key) { down.Remove(key); up.Remove(key); }
     }
 }
