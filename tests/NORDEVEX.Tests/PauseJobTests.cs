@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using NORDEVEX;
 using NORDEVEX.FSM;
@@ -18,25 +17,6 @@ public class PauseJobTests
     const string Confirm = "Game/Canvas/ConfirmPopup";
     const string Settings = "Game/Canvas/Settings";
     const string Menu = "Game/MainMenuRoot/MenuCanvas/MainMenuScreen";
-
-    sealed class Prompt : TextReader
-    {
-        readonly IEnumerator<string> commands;
-        public Prompt(IEnumerator<string> commands) => this.commands = commands;
-        public override string ReadLine() => commands.MoveNext() ? commands.Current : null;
-    }
-
-    static string Play(IEnumerable<string> commands)
-    {
-        Host.Reset();
-        var console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        using var e = commands.GetEnumerator();
-        try { Program.Run(new Prompt(e), true); }
-        finally { Console.SetOut(console); }
-        return output.ToString();
-    }
 
     // Menu -> Start -> hub, walk into the tower gate, play until floor 0 has started and its first enemy is out.
     static IEnumerable<string> ToHub() => new[] { "frames 10", "click " + Menu + "/Buttons/Start", "frames 60" };
@@ -77,7 +57,7 @@ public class PauseJobTests
             yield return "click " + Buttons + "Resume";
             yield return "frames 30";
         }
-        Play(Script());
+        PlayerSession.Play(Script());
 
         Assert.Equal(StateID.Normal, State());
         Assert.Equal(1f, Time.timeScale);
@@ -90,7 +70,7 @@ public class PauseJobTests
     public void PauseGameRightAfterResumeShowsThePauseScreenAgainThoughItsHideWasStillRunning()
     {
         PlayerSession.NewSaveFolder();
-        Play(Paused().Concat(new[] { "click " + Buttons + "Resume", "frames 3", "press Pause Game", "frames 30" }));
+        PlayerSession.Play(Paused().Concat(new[] { "click " + Buttons + "Resume", "frames 3", "press Pause Game", "frames 30" }));
 
         Assert.Equal((StateID.Pause, 0f), (State(), Time.timeScale));
         Assert.True(Shown(Pause));
@@ -111,7 +91,7 @@ public class PauseJobTests
             yield return "click " + Settings + "/Back";
             yield return "frames 30";
         }
-        Play(Script());
+        PlayerSession.Play(Script());
 
         Assert.False(Shown(Settings));
         Assert.True(Shown(Pause));
@@ -134,7 +114,7 @@ public class PauseJobTests
             yield return "click " + Confirm + "/Main/Yes";
             yield return "frames 60";
         }
-        var output = Play(Script());
+        var output = PlayerSession.Play(Script());
 
         // The question in the shipped config's language, Korean: "Exit to the main menu? This run will be lost."
         Assert.Equal("Message  \"메인 메뉴로 나가시겠습니까? 이번 도전은 사라집니다.\"", PlayerSession.Shows(output).Single().TrimEnd());
@@ -167,7 +147,7 @@ public class PauseJobTests
                 Assert.Equal((StateID.Pause, 0f, MasterGameState.MainGame), (State(), Time.timeScale, Master()));
             }
         }
-        Play(Script());
+        PlayerSession.Play(Script());
 
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<Hero>());
         Assert.True(EnemiesAlive() > 0);
@@ -190,7 +170,7 @@ public class PauseJobTests
             yield return "press Back";
             yield return "frames 30";
         }
-        Play(Script());
+        PlayerSession.Play(Script());
 
         Assert.Equal((StateID.Normal, 1f), (State(), Time.timeScale));
         Assert.False(Shown(Pause));
@@ -200,7 +180,7 @@ public class PauseJobTests
     public void PauseGameInTheHubDoesNothing()
     {
         PlayerSession.NewSaveFolder();
-        Play(ToHub().Concat(new[] { "press Pause Game", "frames 30" }));
+        PlayerSession.Play(ToHub().Concat(new[] { "press Pause Game", "frames 30" }));
 
         Assert.Equal(MasterGameState.StartArea, Master());
         Assert.Equal((StateID.Normal, 1f), (State(), Time.timeScale));
@@ -222,7 +202,7 @@ public class PauseJobTests
             foreach (var c in IntoTheRun()) yield return c;
             yield return "frames 120";
         }
-        Play(Script());
+        PlayerSession.Play(Script());
 
         Assert.Equal(MasterGameState.MainGame, Master());
         Assert.Equal(StateID.Normal, State());

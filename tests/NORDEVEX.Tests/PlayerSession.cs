@@ -27,6 +27,27 @@ public static class PlayerSession
         return output.ToString();
     }
 
+    // Like Run, but a command is taken only once the last one has run (Program.Run reads them lazily), so a script
+    // can decide its next step from the state the last one left.
+    public static string Play(IEnumerable<string> commands)
+    {
+        Host.Reset();
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        using var e = commands.GetEnumerator();
+        try { Program.Run(new Prompt(e), true); }
+        finally { Console.SetOut(console); }
+        return output.ToString();
+    }
+
+    sealed class Prompt : TextReader
+    {
+        readonly IEnumerator<string> commands;
+        public Prompt(IEnumerator<string> commands) => this.commands = commands;
+        public override string ReadLine() => commands.MoveNext() ? commands.Current : null;
+    }
+
     // What each `show` printed, in order: the lines after its echo up to the next command.
     public static List<string> Shows(string output)
     {

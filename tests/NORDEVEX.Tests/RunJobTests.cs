@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using NORDEVEX;
 using NORDEVEX.FSM;
@@ -16,25 +15,6 @@ public class RunJobTests
 {
     const string Shop = "Game/Canvas/InventoryManagementScreen";
     const string Map = "show Game/Managers/LevelManager/Map Transform";
-
-    sealed class Prompt : TextReader
-    {
-        readonly IEnumerator<string> commands;
-        public Prompt(IEnumerator<string> commands) => this.commands = commands;
-        public override string ReadLine() => commands.MoveNext() ? commands.Current : null;
-    }
-
-    static string Play(IEnumerable<string> commands)
-    {
-        Host.Reset();
-        var console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        using var e = commands.GetEnumerator();
-        try { Program.Run(new Prompt(e), true); }
-        finally { Console.SetOut(console); }
-        return output.ToString();
-    }
 
     // Menu -> Start -> hub, walk up to the tower gate and enter it.
     static IEnumerable<string> ToHub() => new[] { "frames 10", "click Game/MainMenuRoot/MenuCanvas/MainMenuScreen/Buttons/Start", "frames 60" };
@@ -66,7 +46,7 @@ public class RunJobTests
             for (int i = 0; i < 16; i++) yield return "press Left Horizontal-";
             yield return "frames 2";
         }
-        Play(Script());
+        PlayerSession.Play(Script());
 
         Assert.Null(before);
         Assert.Same(Resources.Load<CharacterData>("Manifests/Characters/Knight"), DataManager.Instance.SelectedCharacter);
@@ -79,7 +59,7 @@ public class RunJobTests
     public void EnteringTheGateStartsTheRunOnFloorZeroWithItsGeneratedMapAndPutsTheHubAway()
     {
         PlayerSession.NewSaveFolder();
-        var output = Play(IntoTheGate().Concat(FramesUntil(() => Get<ILevelSpawner>().IsLevelStarted, 300)).Append(Map));
+        var output = PlayerSession.Play(IntoTheGate().Concat(FramesUntil(() => Get<ILevelSpawner>().IsLevelStarted, 300)).Append(Map));
 
         Assert.Equal(MasterGameState.MainGame, Get<MasterGameStateMachine>().CurrentState);
         Assert.True(InState(StateID.Normal));
@@ -101,7 +81,7 @@ public class RunJobTests
             foreach (var c in IntoTheGate()) yield return c;
             foreach (var c in FramesUntil(() => Kills() > 0, 3000)) { yield return c; seen = Math.Max(seen, EnemiesAlive()); }
         }
-        Play(Script());
+        PlayerSession.Play(Script());
 
         Assert.True(seen > 0, "no enemy was spawned");
         Assert.True(Kills() > 0, "no enemy was killed");
@@ -113,7 +93,7 @@ public class RunJobTests
     public void ClearingTheFloorsWavesWinsItAndOpensTheShopWithItsNextFloorButton()
     {
         PlayerSession.NewSaveFolder();
-        var output = Play(IntoTheGate().Concat(FramesUntil(() => Shown(Shop), 6000)).Append("show " + Shop + "/BtnNextLevel"));
+        var output = PlayerSession.Play(IntoTheGate().Concat(FramesUntil(() => Shown(Shop), 6000)).Append("show " + Shop + "/BtnNextLevel"));
 
         Assert.True(InState(StateID.InventoryManagement));
         Assert.Equal(MasterGameState.MainGame, Get<MasterGameStateMachine>().CurrentState);
@@ -134,7 +114,7 @@ public class RunJobTests
             foreach (var c in FramesUntil(() => EnemiesAlive() > 0, 600)) yield return c;
             yield return Map;
         }
-        var output = Play(Script());
+        var output = PlayerSession.Play(Script());
 
         Assert.Equal(1, Get<ILevelSpawner>().CurrentLevel);
         Assert.True(Get<ILevelSpawner>().IsLevelStarted);
@@ -148,7 +128,7 @@ public class RunJobTests
     public void AGainPastSeveralLevelsLevelsUpOncePerThresholdCarriesTheRestAndPastTheTableRepeatsItsLastRow()
     {
         PlayerSession.NewSaveFolder();
-        Play(IntoTheGate().Concat(FramesUntil(() => Get<ILevelSpawner>().IsLevelStarted, 300)));
+        PlayerSession.Play(IntoTheGate().Concat(FramesUntil(() => Get<ILevelSpawner>().IsLevelStarted, 300)));
         var hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
         Assert.Equal(1, hero.CharacterLevel);
         Assert.Equal(0, hero.Experience);

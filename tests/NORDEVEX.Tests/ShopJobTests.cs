@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using NORDEVEX;
 using NORDEVEX.UI;
@@ -13,25 +12,6 @@ public class ShopJobTests
 {
     const string Screen = "Game/Canvas/InventoryManagementScreen";
     const string Offers = "Game/Canvas/ShopItem3DPosition";
-
-    sealed class Prompt : TextReader
-    {
-        readonly IEnumerator<string> commands;
-        public Prompt(IEnumerator<string> commands) => this.commands = commands;
-        public override string ReadLine() => commands.MoveNext() ? commands.Current : null;
-    }
-
-    static string Play(IEnumerable<string> commands)
-    {
-        Host.Reset();
-        var console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        using var e = commands.GetEnumerator();
-        try { Program.Run(new Prompt(e), true); }
-        finally { Console.SetOut(console); }
-        return output.ToString();
-    }
 
     static IEnumerable<string> ToTheShop()
     {
@@ -82,7 +62,7 @@ public class ShopJobTests
             yield return "frames 2";
             yield return "show " + Screen + "/Gold";
         }
-        var shows = PlayerSession.Shows(Play(Script()));
+        var shows = PlayerSession.Shows(PlayerSession.Play(Script()));
 
         var first = OffersShown(shows[0]);
         var rolled = OffersShown(shows[2]);

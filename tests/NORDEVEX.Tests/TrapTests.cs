@@ -27,13 +27,6 @@ public class TrapTests
         Assert.Equal(7, manifest.GetTrapCount(9));
     }
 
-    sealed class Prompt : System.IO.TextReader
-    {
-        readonly IEnumerator<string> commands;
-        public Prompt(IEnumerator<string> commands) => this.commands = commands;
-        public override string ReadLine() => commands.MoveNext() ? commands.Current : null;
-    }
-
     [Fact]
     public void AFloorsSpikeTrapsAreSetUpSunkAndOneRisesWhenTheHeroStandsNearIt()
     {
@@ -59,12 +52,7 @@ public class TrapTests
             CoreLifetimeScope.SharedContainer.Resolve<IHeroPositionProvider>().SetTargetPosition(new Vector3(spot.x, 0, spot.z));
             yield return "frames 30";
         }
-        Host.Reset();
-        var console = System.Console.Out;
-        System.Console.SetOut(new System.IO.StringWriter());
-        using (var e = Script().GetEnumerator())
-            try { Program.Run(new Prompt(e), true); }
-            finally { System.Console.SetOut(console); }
+        PlayerSession.Play(Script());
 
         Assert.NotEmpty(traps);
         Assert.All(traps, t => Assert.Equal(TrapID.Spikes, em.GetComponentData<TrapComponent>(t).trapID));
