@@ -21,9 +21,7 @@ namespace Cinemachine
 
         public Mode m_ConfineMode;
         public Collider m_BoundingVolume;
-        public bool m_ConfineScreenEdges = true;
         public float m_Damping;
 
-        public void InvalidatePathCache() { }
     }
 }

@@ -68,6 +68,5 @@ namespace DG.Tweening
         public void DOPlay() => tween?.Play();
         public void DOPause() => tween?.Pause();
         public void DORewind() => tween?.Rewind();
-        public void DORestart() => tween?.Restart();
     }
 }

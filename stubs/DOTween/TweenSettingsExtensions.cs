@@ -57,16 +57,6 @@ namespace DG.Tweening
         public static Sequence Join(this Sequence s, Tween t) => CanInsert(s, t) ? Insert(s, t, s.lastTweenInsertTime) : s;
         public static Sequence Insert(this Sequence s, float atPosition, Tween t) => CanInsert(s, t) ? Insert(s, t, atPosition) : s;
 
-        public static Sequence Prepend(this Sequence s, Tween t)
-        {
-            if (!CanInsert(s, t)) return s;
-            if (t.loops == -1) t.loops = 1;
-            float shift = t.delay + t.duration * t.loops;
-            s.duration += shift;
-            foreach (var o in s.sequencedObjs) { o.sequencedPosition += shift; o.sequencedEndPosition += shift; }
-            return Insert(s, t, 0f);
-        }
-
         public static Sequence AppendInterval(this Sequence s, float interval)
         {
             if (s == null || !s.active || s.creationLocked) return s;

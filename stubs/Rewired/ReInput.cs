@@ -36,8 +36,6 @@ namespace Rewired
         {
             public readonly Keyboard Keyboard = new Keyboard { name = "Keyboard" };
             public readonly Mouse Mouse = new Mouse { name = "Mouse" };
-            public IList<Joystick> Joysticks => new List<Joystick>();
-            public int joystickCount => 0;
             public Controller GetLastActiveController() => Keyboard;
         }
     }
@@ -60,7 +58,6 @@ namespace Rewired
 
         public bool GetButton(string actionName) => Positive(Known(actionName));
         public bool GetButtonDown(string actionName) { Known(actionName); return Host.ActionDown(actionName) || Host.ActionDown(actionName + "+"); }
-        public bool GetButtonUp(string actionName) { Known(actionName); return Host.ActionUp(actionName) || Host.ActionUp(actionName + "+"); }
         public bool GetNegativeButton(string actionName) => Host.ActionHeld(Known(actionName) + "-");
         public float GetAxis(string actionName) => GetAxisRaw(actionName);
         public float GetAxisRaw(string actionName) => (GetButton(actionName) ? 1f : 0f) - (GetNegativeButton(actionName) ? 1f : 0f);

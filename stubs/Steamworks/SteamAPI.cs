@@ -14,8 +14,6 @@ namespace Steamworks
     public static class SteamAPI
     {
         public static bool Init() => false;
-        public static bool RestartAppIfNecessary(AppId_t unOwnAppID) => false;
-        public static bool IsSteamRunning() => false;
         public static void RunCallbacks() { }
         public static void Shutdown() { }
     }

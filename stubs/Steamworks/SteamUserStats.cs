@@ -16,7 +16,6 @@ namespace Steamworks
             return true;
         }
         public static bool SetAchievement(string pchName) { achieved.Add(pchName); return true; }
-        public static bool ClearAchievement(string pchName) { achieved.Remove(pchName); return true; }
         public static bool StoreStats() => true;
         public static bool ResetAllStats(bool bAchievementsToo)
         {

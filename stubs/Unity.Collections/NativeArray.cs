@@ -94,12 +94,6 @@ namespace Unity.Collections
             Buffer.MemoryCopy(src.m_Buffer, dst.m_Buffer, (long)dst.m_Length * Unsafe.SizeOf<T>(), (long)src.m_Length * Unsafe.SizeOf<T>());
         }
 
-        public NativeArray<T> GetSubArray(int start, int length)
-        {
-            if (start < 0 || length < 0 || start + length > m_Length) throw new ArgumentOutOfRangeException(nameof(start), $"sub array range {start}-{start + length - 1} is outside the range of the native array 0-{m_Length - 1}");
-            return NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<T>((byte*)m_Buffer + (long)start * Unsafe.SizeOf<T>(), length, Allocator.None);
-        }
-
         public Enumerator GetEnumerator() => new Enumerator(ref this);
         IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -114,15 +114,6 @@ namespace Unity.Collections
             data->Length--;
         }
 
-        public void RemoveAtSwapBack(int index)
-        {
-            var data = Data;
-            if ((uint)index >= (uint)data->Length) throw new IndexOutOfRangeException($"Index {index} is out of range in NativeList of '{data->Length}' Length.");
-            T* p = (T*)data->Ptr;
-            p[index] = p[data->Length - 1];
-            data->Length--;
-        }
-
         public void Clear() => Data->Length = 0;
 
         public void Resize(int length, NativeArrayOptions options)

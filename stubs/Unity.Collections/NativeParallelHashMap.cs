@@ -81,14 +81,6 @@ namespace Unity.Collections
             return result;
         }
 
-        public NativeArray<TValue> GetValueArray(Allocator allocator)
-        {
-            var result = new NativeArray<TValue>(D.Map.Count, allocator, NativeArrayOptions.UninitializedMemory);
-            int i = 0;
-            foreach (var value in D.Map.Values) result[i++] = value;
-            return result;
-        }
-
         public void Dispose()
         {
             D.Map.Clear();

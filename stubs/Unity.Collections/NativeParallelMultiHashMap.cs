@@ -40,7 +40,6 @@ namespace Unity.Collections
 
         public void Add(TKey key, TValue item) => D.Add(key, item);
         public bool ContainsKey(TKey key) => D.Map.ContainsKey(key);
-        public int CountValuesForKey(TKey key) => D.Map.TryGetValue(key, out var list) ? list.Count : 0;
 
         public int Remove(TKey key)
         {
@@ -107,6 +106,5 @@ namespace Unity.Collections
         internal TKey key;
         internal int NextEntryIndex;
         internal int EntryIndex;
-        public int GetEntryIndex() => EntryIndex;
     }
 }

@@ -14,7 +14,6 @@ namespace Unity.Entities
     {
         internal readonly bool isReadOnly;
         internal ComponentTypeHandle(bool isReadOnly) { this.isReadOnly = isReadOnly; }
-        public bool IsReadOnly => isReadOnly;
         public void Update(SystemBase system) { }
     }
 
@@ -63,7 +62,6 @@ namespace Unity.Entities
     {
         internal ChunkBatch batch;
         public int Count => batch == null ? 0 : 1;
-        public int ChunkEntityCount => Count;
         public bool Has<T>(ComponentTypeHandle<T> typeHandle) where T : struct, IComponentData => batch.store.TryStore(typeof(T))?.Has(batch.entityIndex) == true;
         public bool Has<T>(BufferTypeHandle<T> typeHandle) where T : struct, IBufferElementData => batch.store.TryStore(typeof(T))?.Has(batch.entityIndex) == true;
         public NativeArray<T> GetNativeArray<T>(ComponentTypeHandle<T> typeHandle) where T : struct, IComponentData

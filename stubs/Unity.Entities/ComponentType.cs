@@ -17,7 +17,6 @@ namespace Unity.Entities
         public static ComponentType Exclude<T>() => new ComponentType(typeof(T), AccessMode.Exclude);
         public static ComponentType Exclude(Type type) => new ComponentType(type, AccessMode.Exclude);
         public static implicit operator ComponentType(Type type) => new ComponentType(type);
-        public Type GetManagedType() => Type;
         public bool Equals(ComponentType other) => Type == other.Type && AccessModeType == other.AccessModeType;
         public override bool Equals(object obj) => obj is ComponentType c && Equals(c);
         public override int GetHashCode() => Type?.GetHashCode() ?? 0;

@@ -157,14 +157,10 @@ namespace Unity.Entities
         internal void Begin(ConversionContext ctx) { context = ctx; }
         internal void RunConversion() { OnCreate(); OnUpdate(); OnDestroy(); }
 
-        public World DstWorld => context.Settings.DestinationWorld;
         public EntityManager DstEntityManager => context.Dst;
         public BlobAssetStore BlobAssetStore => context.Settings.BlobAssetStore;
         public Entity GetPrimaryEntity(UnityEngine.Object uo) => uo == null ? Entity.Null : context.Primary(uo);
         public Entity GetPrimaryEntity(Component c) => GetPrimaryEntity((UnityEngine.Object)c);
-        public bool HasPrimaryEntity(UnityEngine.Object uo) => GetPrimaryEntity(uo) != Entity.Null;
-        public void DeclareReferencedPrefab(GameObject prefab) { if (prefab != null) context.AddHierarchy(prefab); }
-        public Entity CreateAdditionalEntity(UnityEngine.Object uo) => DstEntityManager.CreateEntity();
         internal IEnumerable<GameObject> ConvertingObjects => context.order.ToArray();
     }
 

@@ -59,8 +59,6 @@ namespace Unity.Entities
         public void SetComponent<T>(Entity e, T component) where T : struct, IComponentData => Add((m, map) => m.SetComponentData(Real(e, map), Fix(component, map)));
         public void RemoveComponent<T>(Entity e) => Add((m, map) => m.RemoveComponent<T>(Real(e, map)));
         public void RemoveComponent(Entity e, ComponentType componentType) => Add((m, map) => m.RemoveComponent(Real(e, map), componentType));
-        public void AddSharedComponent<T>(Entity e, T component) where T : struct, ISharedComponentData => Add((m, map) => m.AddSharedComponentData(Real(e, map), component));
-        public void SetSharedComponent<T>(Entity e, T component) where T : struct, ISharedComponentData => Add((m, map) => m.SetSharedComponentData(Real(e, map), component));
         public void AppendToBuffer<T>(Entity e, T element) where T : struct, IBufferElementData =>
             Add((m, map) =>
             {

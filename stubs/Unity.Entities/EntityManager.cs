@@ -252,7 +252,6 @@ namespace Unity.Entities
                 else S.GetStore(typeof(Disabled)).AddDefault(e.Index);
             }
         }
-        public bool GetEnabled(Entity entity) => !S.Has(entity, typeof(Disabled));
         public void SetName(Entity entity, string name) { S.Check(entity); S.names[entity.Index] = name; }
         public string GetName(Entity entity) => S.names.TryGetValue(entity.Index, out var n) ? n : "";
 

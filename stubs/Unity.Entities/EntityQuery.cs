@@ -28,16 +28,9 @@ namespace Unity.Entities
         internal IEnumerable<Entity> Entities() => Match().Select(store.EntityAt).ToArray();
 
         public int CalculateEntityCount() => Match().Length;
-        public int CalculateEntityCountWithoutFiltering() => CalculateEntityCount();
         public bool IsEmpty => Match().Length == 0;
-        public bool IsEmptyIgnoreFilter => IsEmpty;
 
         public NativeArray<Entity> ToEntityArray(Allocator allocator) => new NativeArray<Entity>(Entities().ToArray(), allocator);
-        public NativeArray<T> ToComponentDataArray<T>(Allocator allocator) where T : struct, IComponentData
-        {
-            var s = store.Data<T>();
-            return new NativeArray<T>(Match().Select(i => s.Ref(i)).ToArray(), allocator);
-        }
 
         public T GetSingleton<T>() where T : struct, IComponentData => store.Data<T>().Ref(GetSingletonEntity().Index);
         public void SetSingleton<T>(T value) where T : struct, IComponentData => store.Data<T>().Ref(GetSingletonEntity().Index) = value;

@@ -37,15 +37,10 @@ namespace Unity.Entities
         public ForEachLambdaJobDescription WithNone<T1>() => With(ref none, typeof(T1));
         public ForEachLambdaJobDescription WithNone<T1, T2>() => With(ref none, typeof(T1), typeof(T2));
         public ForEachLambdaJobDescription WithNone<T1, T2, T3>() => With(ref none, typeof(T1), typeof(T2), typeof(T3));
-        public ForEachLambdaJobDescription WithEntityQueryOptions(EntityQueryOptions options) { this.options = options; return this; }
         public ForEachLambdaJobDescription WithReadOnly<T>(T capturedVariable) => this;
-        public ForEachLambdaJobDescription WithDisposeOnCompletion<T>(T capturedVariable) => this;
-        public ForEachLambdaJobDescription WithNativeDisableParallelForRestriction<T>(T capturedVariable) => this;
-        public ForEachLambdaJobDescription WithNativeDisableContainerSafetyRestriction<T>(T capturedVariable) => this;
         public ForEachLambdaJobDescription WithBurst() => this;
         public ForEachLambdaJobDescription WithoutBurst() => this;
         public ForEachLambdaJobDescription WithName(string name) => this;
-        public ForEachLambdaJobDescription WithStructuralChanges() => this;
         public ForEachLambdaJobDescription ForEach(Delegate codeToRun) { lambda = codeToRun; return this; }
 
         public void Run() => Execute();

@@ -18,7 +18,6 @@ namespace Unity.Entities
         public World World => world;
         public EntityManager EntityManager => world.EntityManager;
         public ref TimeData Time => ref world.Time;
-        public EntityQuery[] EntityQueries => queries.ToArray();
 
         internal void CreateInstance(World w)
         {
@@ -80,22 +79,17 @@ namespace Unity.Entities
             AddQuery(new EntityQuery(world.store, QueryDesc.From(componentTypes)));
         protected internal EntityQuery GetEntityQuery(params EntityQueryDesc[] queryDesc) => AddQuery(EntityQuery.FromDescs(world.store, queryDesc));
         public void RequireForUpdate(EntityQuery query) { if (!required.Contains(query)) required.Add(query); }
-        public void RequireSingletonForUpdate<T>() => RequireForUpdate(GetEntityQuery(typeof(T)));
 
         // Singletons
         public T GetSingleton<T>() where T : struct, IComponentData => GetEntityQuery(typeof(T)).GetSingleton<T>();
         public void SetSingleton<T>(T value) where T : struct, IComponentData => GetEntityQuery(typeof(T)).SetSingleton(value);
         public Entity GetSingletonEntity<T>() => GetEntityQuery(typeof(T)).GetSingletonEntity();
-        public bool HasSingleton<T>() => GetEntityQuery(typeof(T)).CalculateEntityCount() == 1;
 
         // Type handles and lookups
         public ComponentTypeHandle<T> GetComponentTypeHandle<T>(bool isReadOnly = false) where T : struct, IComponentData => new ComponentTypeHandle<T>(isReadOnly);
         public EntityTypeHandle GetEntityTypeHandle() => default;
-        public BufferTypeHandle<T> GetBufferTypeHandle<T>(bool isReadOnly = false) where T : struct, IBufferElementData => default;
         public ComponentDataFromEntity<T> GetComponentDataFromEntity<T>(bool isReadOnly = false) where T : struct, IComponentData =>
             new ComponentDataFromEntity<T>(world.store);
-        public BufferFromEntity<T> GetBufferFromEntity<T>(bool isReadOnly = false) where T : struct, IBufferElementData =>
-            new BufferFromEntity<T>(world.store);
     }
 
     public abstract class SystemBase : ComponentSystemBase
@@ -133,7 +127,6 @@ namespace Unity.Entities
             dirty = true;
         }
         public void RemoveSystemFromUpdateList(ComponentSystemBase sys) { if (systems.Remove(sys)) dirty = true; }
-        public void SortSystems() { dirty = true; SortIfDirty(); }
 
         protected override void OnUpdate()
         {
@@ -195,7 +188,6 @@ namespace Unity.Entities
     [UpdateAfter(typeof(BeginSimulationEntityCommandBufferSystem))]
     public class FixedStepSimulationSystemGroup : ComponentSystemGroup
     {
-        public float Timestep { get; set; } = 1f / 60f;
     }
 
     [UpdateInGroup(typeof(SimulationSystemGroup), OrderLast = true)]

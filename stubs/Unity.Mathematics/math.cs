@@ -15,9 +15,6 @@ namespace Unity.Mathematics
         public const float PI2 = TAU;
         public const float TODEGREES = 57.29577951308232f;
         public const float TORADIANS = 0.017453292519943296f;
-        public const float EPSILON = 1.1920928955078125e-7f;
-        public const float INFINITY = float.PositiveInfinity;
-        public const float NAN = float.NaN;
         public const float FLT_MIN_NORMAL = 1.175494351e-38f;
 
         // component-wise helpers
@@ -114,7 +111,6 @@ namespace Unity.Mathematics
         public static float4 select(float4 a, float4 b, bool c) => c ? b : a;
         public static int countbits(int x) => BitOperations.PopCount((uint)x);
         public static int countbits(uint x) => BitOperations.PopCount(x);
-
 
         public static float dot(float x, float y) => x * y;
         public static float dot(float2 x, float2 y) => x.x * y.x + x.y * y.y;

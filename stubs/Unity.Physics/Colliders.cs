@@ -34,7 +34,6 @@ namespace Unity.Physics
     {
         public CollisionResponsePolicy CollisionResponse;
         public float Friction;
-        public float Restitution;
         public static readonly Material Default = new Material { CollisionResponse = CollisionResponsePolicy.Collide, Friction = 0.5f };
     }
 
@@ -54,9 +53,6 @@ namespace Unity.Physics
         public ColliderType Type => m_Header.Type;
         public CollisionType CollisionType => m_Header.CollisionType;
         public CollisionFilter Filter { get => m_Header.Filter; set => m_Header.Filter = value; }
-        public CollisionFilter GetCollisionFilter() => m_Header.Filter;
-        public void SetCollisionFilter(CollisionFilter filter) => m_Header.Filter = filter;
-        public void SetCollisionResponse(CollisionResponsePolicy response) => m_Header.Material.CollisionResponse = response;
 
         /// <summary>Signed distance from a point in collider space to the shape's surface.</summary>
         internal unsafe float Distance(float3 p)

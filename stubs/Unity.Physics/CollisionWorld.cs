@@ -158,20 +158,6 @@ namespace Unity.Physics
         }
 
         /// <summary>Bodies whose surface is within radius of the point.</summary>
-        public bool OverlapSphere(float3 position, float radius, ref NativeList<DistanceHit> outHits, CollisionFilter filter)
-        {
-            bool any = false;
-            for (int i = 0; i < NumBodies; i++)
-            {
-                if (!Usable(i, filter)) continue;
-                var d = Sdf(m_Bodies[i], position, 0f);
-                if (d > radius) continue;
-                var n = Normal(m_Bodies[i], position, 0f);
-                outHits.Add(new DistanceHit { Distance = d, Fraction = radius > 0f ? d / radius : 0f, Position = position - n * d, SurfaceNormal = n, RigidBodyIndex = i, Entity = m_Bodies[i].Entity });
-                any = true;
-            }
-            return any;
-        }
     }
 
     public struct PhysicsWorld : IDisposable
@@ -179,11 +165,6 @@ namespace Unity.Physics
         public CollisionWorld CollisionWorld;
         public NativeArray<RigidBody> Bodies => CollisionWorld.Bodies;
         public int NumBodies => CollisionWorld.NumBodies;
-        public int GetRigidBodyIndex(Entity entity)
-        {
-            for (int i = 0; i < NumBodies; i++) if (Bodies[i].Entity == entity) return i;
-            return -1;
-        }
         public bool CastRay(RaycastInput input, out RaycastHit closestHit) => CollisionWorld.CastRay(input, out closestHit);
         public bool CastCollider(ColliderCastInput input, out ColliderCastHit closestHit) => CollisionWorld.CastCollider(input, out closestHit);
         public void Dispose() => CollisionWorld.Dispose();

@@ -15,7 +15,6 @@ namespace Unity.Physics
     {
         public float InverseMass;
         public float3 InverseInertia;
-        public float AngularExpansionFactor;
         public bool IsKinematic => math.all(new float4(InverseMass, InverseInertia) == float4.zero);
 
         public static PhysicsMass CreateKinematic() => new PhysicsMass();

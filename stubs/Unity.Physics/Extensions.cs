@@ -7,7 +7,5 @@ namespace Unity.Physics.Extensions
     {
         public static void ApplyLinearImpulse(ref this PhysicsVelocity velocityData, in PhysicsMass massData, in float3 impulse) =>
             velocityData.Linear += impulse * massData.InverseMass;
-        public static void ApplyAngularImpulse(ref this PhysicsVelocity velocityData, in PhysicsMass massData, in float3 impulse) =>
-            velocityData.Angular += impulse * massData.InverseInertia;
     }
 }

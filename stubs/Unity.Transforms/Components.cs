@@ -21,7 +21,6 @@ namespace Unity.Transforms
 
     public struct LocalToParent : IComponentData { public float4x4 Value; }
     public struct Parent : IComponentData { public Entity Value; }
-    public struct PreviousParent : ISystemStateComponentData { public Entity Value; }
 
     [InternalBufferCapacity(8)]
     public struct Child : IBufferElementData { public Entity Value; }

@@ -20,7 +20,6 @@ namespace UnityEngine.Events
         protected void Remove(Delegate call) => listeners.RemoveAll(d => d.Equals(call));
         protected Delegate[] Calls() => listeners.ToArray();
         public void RemoveAllListeners() => listeners.Clear();
-        public int GetPersistentEventCount() => m_PersistentCalls.m_Calls.Count;
 
         // The scene's calls: the target's public method of that name, with no argument or the event's one.
         protected void InvokePersistent(object[] args)

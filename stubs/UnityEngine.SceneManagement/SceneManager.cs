@@ -8,7 +8,6 @@ namespace UnityEngine.SceneManagement
         internal string sceneName;
         internal int index;
         public string name => sceneName;
-        public int buildIndex => index;
     }
 
     public static class SceneManager

@@ -22,12 +22,10 @@ namespace XNode
         public string fieldName { get; private set; }
         public Node node => _node;
         public IO direction => _direction;
-        public bool IsInput => _direction == IO.Input;
         public bool IsOutput => _direction == IO.Output;
         public Type ValueType => _valueType;
         public bool IsDynamic => _dynamic;
         public bool IsConnected => connections.Count != 0;
-        public int ConnectionCount => connections.Count;
 
         // The first connected port that still exists.
         public NodePort Connection
@@ -57,22 +55,6 @@ namespace XNode
         public object GetOutputValue() => _direction == IO.Input ? null : _node.GetValue(this);
         public object GetInputValue() => Connection?.GetOutputValue();
         public T GetInputValue<T>() => GetInputValue() is T value ? value : default;
-
-        public void Connect(NodePort port)
-        {
-            if (port == null) { Debug.LogWarning("Cannot connect to null port"); return; }
-            if (port == this) { Debug.LogWarning("Cannot connect port to self."); return; }
-            if (ConnectedTo(port)) { Debug.LogWarning("Port already connected. "); return; }
-            if (_direction == port._direction)
-            {
-                Debug.LogWarning("Cannot connect two " + (_direction == IO.Input ? "input" : "output") + " connections");
-                return;
-            }
-            connections.Add(new PortConnection(port));
-            if (!port.ConnectedTo(this)) port.connections.Add(new PortConnection(this));
-            _node.OnCreateConnection(this, port);
-            port._node.OnCreateConnection(this, port);
-        }
 
         internal void Bind(Node owner, IO io, Type valueType, bool dynamic)
         {

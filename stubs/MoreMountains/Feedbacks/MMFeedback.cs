@@ -57,9 +57,7 @@ namespace MoreMountains.Feedbacks
         public Modes Mode = Modes.Absolute;
         public Transform AnimateScaleTarget;
         public float AnimateScaleDuration = 0.2f;
-        public float RemapCurveZero = 1f;
         public float RemapCurveOne = 2f;
-        public Vector3 DestinationScale = new Vector3(0.5f, 0.5f, 0.5f);
 
         public override float FeedbackDuration { get => AnimateScaleDuration; set => AnimateScaleDuration = value; }
 

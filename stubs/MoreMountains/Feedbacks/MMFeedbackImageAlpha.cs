@@ -9,7 +9,6 @@ namespace MoreMountains.Feedbacks
         public Image BoundImage;
         public Modes Mode = Modes.OverTime;
         public float Duration = 0.2f;
-        public float CurveRemapZero;
         public float CurveRemapOne = 1f;
 
         public override float FeedbackDuration { get => Mode == Modes.Instant ? 0f : Duration; set => Duration = value; }

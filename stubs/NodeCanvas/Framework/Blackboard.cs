@@ -16,9 +16,6 @@ namespace NodeCanvas.Framework
             => varName != null && bb.variables.TryGetValue(varName, out var v) ? v : null;
         public static Variable<T> GetVariable<T>(this IBlackboard bb, string varName) => GetVariable(bb, varName) as Variable<T>;
 
-        public static T GetVariableValue<T>(this IBlackboard bb, string varName)
-            => GetVariable(bb, varName) is Variable v ? Variable.ConvertTo<T>(v.value) : default;
-
         public static Variable AddVariable(this IBlackboard bb, string varName, Type type)
         {
             var v = (Variable)Activator.CreateInstance(typeof(Variable<>).MakeGenericType(type));

@@ -11,8 +11,6 @@ namespace UnityEngine
         Vector2 anchorMinField = new Vector2(0.5f, 0.5f), anchorMaxField = new Vector2(0.5f, 0.5f);
         Vector2 pivotField = new Vector2(0.5f, 0.5f), sizeDeltaField = new Vector2(100f, 100f);
 
-        public Vector2 anchorMin { get => anchorMinField; set { anchorMinField = value; hasChanged = true; } }
-        public Vector2 anchorMax { get => anchorMaxField; set { anchorMaxField = value; hasChanged = true; } }
         public Vector2 pivot { get => pivotField; set { pivotField = value; hasChanged = true; } }
         public Vector2 sizeDelta { get => sizeDeltaField; set { sizeDeltaField = value; hasChanged = true; } }
 
@@ -65,6 +63,5 @@ namespace UnityEngine
             fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
             fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
         }
-        public void ForceUpdateRectTransforms() { }
     }
 }

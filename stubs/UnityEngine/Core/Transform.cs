@@ -78,7 +78,6 @@ namespace UnityEngine
             for (var t = this; t != null; t = t.parentField) if (ReferenceEquals(t, p)) return true;
             return false;
         }
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
 
         List<Transform> Siblings => parentField != null ? parentField.children : null;
         public int GetSiblingIndex() => Siblings != null ? Siblings.IndexOf(this) : Host.RootIndex(go);
@@ -90,7 +89,6 @@ namespace UnityEngine
             s.Insert(Mathf.Clamp(index, 0, s.Count), this);
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive = true)
@@ -133,7 +131,6 @@ namespace UnityEngine
                 return parentField != null ? parentField.localToWorldMatrix * m : m;
             }
         }
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
         // Conversions between local and world space
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
@@ -149,7 +146,6 @@ namespace UnityEngine
             return Unscale(Quaternion.Inverse(localRot) * (v - localPos), localScl);
         }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public Vector3 TransformVector(Vector3 v)
         {
             var r = localRot * Vector3.Scale(localScl, v);

@@ -38,13 +38,6 @@ namespace UnityEngine
             m_Distance = -Vector3.Dot(m_Normal, inPoint);
         }
 
-        public void Set3Points(Vector3 a, Vector3 b, Vector3 c)
-        {
-            m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
-            m_Distance = -Vector3.Dot(m_Normal, a);
-        }
-
-        public void Flip() { m_Normal = -m_Normal; m_Distance = -m_Distance; }
         public void Translate(Vector3 translation) { m_Distance += Vector3.Dot(m_Normal, translation); }
 
         public Vector3 ClosestPointOnPlane(Vector3 point)
@@ -55,7 +48,6 @@ namespace UnityEngine
 
         public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
         public bool GetSide(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance > 0f;
-        public bool SameSide(Vector3 inPt0, Vector3 inPt1) => GetSide(inPt0) == GetSide(inPt1);
 
         public bool Raycast(Ray ray, out float enter)
         {

@@ -99,16 +99,6 @@ namespace UnityEngine
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
         }
 
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            angle = 2.0f * (float)Math.Acos(Mathf.Clamp(q.w, -1f, 1f));
-            float s = (float)Math.Sqrt(Math.Max(0.0, 1.0 - q.w * q.w));
-            if (angle < Vector3.kEpsilon || s < 0.00001f) { angle = 0f; axis = Vector3.right; return; }
-            axis = new Vector3(q.x / s, q.y / s, q.z / s);
-            angle *= Mathf.Rad2Deg;
-        }
-
         // Unity applies Euler angles in the order Z, X, Y (rotation = Ry * Rx * Rz).
         public static Quaternion Euler(float x, float y, float z)
         {
@@ -171,8 +161,6 @@ namespace UnityEngine
             Vector3 c = Vector3.Cross(from, to);
             return Normalize(new Quaternion(c.x, c.y, c.z, 1f + dot));
         }
-
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
 
         public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 

@@ -133,14 +133,6 @@ namespace UnityEngine
 
         public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) => -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
 
-        public static void OrthoNormalize(ref Vector3 normal, ref Vector3 tangent)
-        {
-            normal = Normalize(normal);
-            if (normal == zero) normal = right;
-            tangent = ProjectOnPlane(tangent, normal).normalized;
-            if (tangent.sqrMagnitude < kEpsilon) tangent = OrthoNormalVectorFast(normal);
-        }
-
         // Any unit vector perpendicular to the unit vector n (Unity's OrthoNormalVectorFast).
         internal static Vector3 OrthoNormalVectorFast(Vector3 n)
         {

@@ -39,13 +39,6 @@ namespace UnityEngine
             return serializer.Deserialize(r, type);
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json)) return;
-            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
-            using var r = new JsonTextReader(new StringReader(json));
-            serializer.Populate(r, objectToOverwrite);
-        }
     }
 
     // Unity's rules: public fields and [SerializeField] private ones (through base classes, stopping at the engine's
