@@ -1,7 +1,7 @@
 // Player: plays Unity's part for the game in a console. It loads the scene (the root prefabs that
 // Resources/Scene.json lists), runs frames, feeds input and prints what is on screen. No game logic.
 // Commands, one a line, from standard input or from the file given as the first argument:
-//   frames N | press ACTION | key KEYCODE | click PATH | show [PATH] | quit
+//   frames N | press ACTION | key KEYCODE | click PATH | rclick PATH | show [PATH] | quit
 using System;
 using System.IO;
 using System.Linq;
@@ -48,7 +48,8 @@ public static class Program
                         Host.Frame();
                         break;
                     case "click":
-                        if (!Host.Click(arg)) Console.WriteLine($"nothing to click at {arg}");
+                    case "rclick":
+                        if (!Host.Click(arg, parts[0] == "click" ? 0 : 1)) Console.WriteLine($"nothing to click at {arg}");
                         Host.Frame();
                         break;
                     case "show":
@@ -57,7 +58,7 @@ public static class Program
                     case "quit":
                         return 0;
                     default:
-                        Console.WriteLine($"unknown command: {parts[0]} (frames N, press ACTION, key KEYCODE, click PATH, show [PATH], quit)");
+                        Console.WriteLine($"unknown command: {parts[0]} (frames N, press ACTION, key KEYCODE, click PATH, rclick PATH, show [PATH], quit)");
                         break;
                 }
             }

@@ -1,12 +1,14 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using VContainer;
 
 namespace NORDEVEX
 {
     /// <summary>
-    /// The elevator of a floor. SetMove runs its arrival; OnReady fires once it has arrived, and
-    /// the stage controller forwards that as the stage's own OnReady.
+    /// The elevator of a floor, where the hero starts it. SetMove puts the hero on it and runs its
+    /// arrival; OnReady fires once it has arrived, and the stage controller forwards that as the
+    /// stage's own OnReady.
     /// </summary>
     public class ElevatorController : MonoBehaviour
     {
@@ -33,6 +35,7 @@ namespace NORDEVEX
         public void SetMove()
         {
             ResetData();
+            CoreLifetimeScope.SharedContainer.Resolve<IHeroPositionProvider>().SetTargetPosition(transform.position);
             _moveRoutine = StartCoroutine(MoveRoutine());
         }
 

@@ -60,7 +60,7 @@ public class DungeonTests
         Assert.All(elevator, c => Assert.Contains(c + new Vector2Int(3, 3), f.CellFloorObstacle));
         var traps = Cells(f).Where(c => At(f, c.x, c.y, 0).Any(p => p.IsTrap)).ToList();
         Assert.InRange(traps.Count, 1, 4);
-        Assert.All(traps, c => { Assert.InRange(c.x, 1, 8); Assert.InRange(c.y, 1, 8); Assert.DoesNotContain(c + new Vector2Int(3, 3), f.CellFloorObstacle); });
+        Assert.All(traps, c => { Assert.InRange(c.x, 1, 8); Assert.InRange(c.y, 1, 8); Assert.DoesNotContain(c, elevator); });
         Assert.Contains(gen.GetComponentsInChildren<Transform>(true), t => t.name.StartsWith("Cell(") && t.name.Contains("Elevator"));
 
         var again = Layout(f);

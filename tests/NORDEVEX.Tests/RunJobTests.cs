@@ -141,4 +141,15 @@ public class RunJobTests
         Assert.Equal(health + 7, hero.Health);
         Assert.Equal(maxHealth + 7, hero.MaxHealth);
     }
+
+    [Fact]
+    public void EnteringTheGateStartsTheHeroOnTheGeneratedFloorsElevator()
+    {
+        PlayerSession.NewSaveFolder();
+        PlayerSession.Play(IntoTheGate().Concat(FramesUntil(() => Get<ILevelSpawner>().IsLevelStarted, 300)).Append("frames 2"));
+
+        var elevator = Get<IStageController>().ElevatorController.transform.position;
+        var hero = UnityEngine.Object.FindObjectOfType<Hero>().transform.position;
+        Assert.True(Vector3.Distance(hero, elevator) < 0.01f, $"hero at {hero}, the floor's elevator at {elevator}");
+    }
 }

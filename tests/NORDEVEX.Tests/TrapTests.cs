@@ -62,4 +62,40 @@ public class TrapTests
         var far = traps.OrderBy(t => math.distance(em.GetComponentData<Translation>(t).Value, em.GetComponentData<Translation>(traps[0]).Value)).Last();
         Assert.Equal(-1f, em.GetComponentData<Translation>(far).Value.y, 3);
     }
+
+    [Fact]
+    public void AV2FloorsTrapTilesBecomeTrapEntitiesThatTheTrapManagerSetsUpSunk()
+    {
+        PlayerSession.NewSaveFolder();
+        var em = World.DefaultGameObjectInjectionWorld.EntityManager;
+        Entity[] traps = null;
+        int tiles = 0;
+        IEnumerable<string> Script()
+        {
+            yield return "frames 10";
+            yield return "click Game/MainMenuRoot/MenuCanvas/MainMenuScreen/Buttons/Start";
+            yield return "frames 60";
+            for (int i = 0; i < 16; i++) yield return "press Left Vertical+";
+            yield return "frames 2";
+            yield return "press EnterGate";
+            var levels = CoreLifetimeScope.SharedContainer.Resolve<ILevelSpawner>();
+            for (int n = 0; n < 300 && !levels.IsLevelStarted; n += 30) yield return "frames 30";
+            // Floor 3 (level 2) is a V2 floor: cleared as the shop does and loaded as Next Floor does.
+            levels.ClearLevel();
+            levels.LoadLevel(2);
+            yield return "frames 2";
+            var f = CoreLifetimeScope.SharedContainer.Resolve<NORDEVEX.DungeonGenerator.IMapGeneratorV2>().FinalizeData;
+            for (int x = 0; x < f.WidthRoom; x++)
+                for (int y = 0; y < f.LenghtRoom; y++)
+                    if (f.GetCellInRoomData(x, y, out var cell) && cell.PropDataByHeight.TryGetValue(0, out var h)) tiles += h.propData.Count(p => p.IsTrap);
+            em = World.DefaultGameObjectInjectionWorld.EntityManager;
+            traps = em.CreateEntityQuery(typeof(TrapComponent)).ToEntityArray(Allocator.Temp).ToArray();
+        }
+        PlayerSession.Play(Script());
+
+        Assert.True(CoreLifetimeScope.SharedContainer.Resolve<ILevelSpawner>().UseMapGeneratorV2);
+        Assert.InRange(tiles, 1, 4);
+        Assert.Equal(tiles, traps.Length);
+        Assert.All(traps, t => Assert.Equal(-1f, em.GetComponentData<Translation>(t).Value.y, 3));
+    }
 }

@@ -14,8 +14,10 @@ namespace NORDEVEX.FSM
     {
         public static GameStateMachine Instance;
 
+        // Normal may be entered again: a restarted run loads its first floor on entering Normal
+        // while the master state change has already forced it.
         public GameState stateNormal = new GameState(StateID.Normal,
-            StateID.Pause, StateID.LevelVictoryWait, StateID.Victory, StateID.GameOver);
+            StateID.Normal, StateID.Pause, StateID.LevelVictoryWait, StateID.Victory, StateID.GameOver);
         public GameState statePause = new GameState(StateID.Pause,
             StateID.Normal, StateID.PopUp, StateID.GameOver);
         public GameState popupState = new GameState(StateID.PopUp,

@@ -62,11 +62,11 @@ namespace NORDEVEX.UI
                 transform.localRotation = Quaternion.Euler(0f, itemData.GetRotationAngle(direction), 0f);
             }
 
-            _itemController = GetComponentInChildren<GridItemController>();
+            _itemController = GetComponentInChildren<GridItemController>(true);
             if (_itemController == null && itemData.gridPrefab != null)
             {
                 Instantiate(itemData.gridPrefab, transform);
-                _itemController = GetComponentInChildren<GridItemController>();
+                _itemController = GetComponentInChildren<GridItemController>(true);
             }
 
             if (_itemController != null)

@@ -263,6 +263,8 @@ namespace UnityEngine
             InputState.Clear();
             Time.Reset();
             Physics.ClearContacts();
+            PointerPosition = default;
+            hovered = null;
             foreach (var hook in ResetHooks.ToArray()) hook();
         }
 
@@ -277,13 +279,15 @@ namespace UnityEngine
         public static bool ActionUp(string a) => InputState.Up(a);
         public static Vector2 PointerPosition { get; set; }
 
-        // A left click on the object at path: IPointerClickHandler gets OnPointerClick; an object with an enabled Collider
-        // also gets Unity's mouse messages for the pointer moving onto it, pressing and releasing (OnMouseExit to the object
-        // the last click was on, then OnMouseEnter/Over, OnMouseDown/Over with the button down, OnMouseUpAsButton/Up/Over
-        // with it up), sent as Unity does to all its MonoBehaviours. The pointer stays where PointerPosition puts it.
+        // A click (button 0 left, 1 right) on the object at path: IPointerClickHandler gets OnPointerClick; an object with an
+        // enabled Collider also gets the pointer, moved a frame before to the middle of the collider as the main camera sees it, and Unity's
+        // mouse messages for the pointer moving onto it (OnMouseExit to the object the last click was on, then
+        // OnMouseEnter/Over), and for a left click pressing and releasing (OnMouseDown/Over with the button down,
+        // OnMouseUpAsButton/Up/Over with it up); a right click is down during one OnMouseOver, as Unity sends no
+        // OnMouseDown/Up for it. The messages go as Unity sends them, to all the object's MonoBehaviours.
         static GameObject hovered;
 
-        public static bool Click(string path)
+        public static bool Click(string path, int button = 0)
         {
             var go = FindByPath(path);
             if (go == null || !go.activeInHierarchy) return false;
@@ -292,10 +296,18 @@ namespace UnityEngine
             {
                 if (!(c is IPointerClickHandler h) || c.destroyed || (c is Behaviour b && !b.isActiveAndEnabled)) continue;
                 any = true;
-                try { h.OnPointerClick(new PointerEventData(EventSystem.current) { position = PointerPosition }); }
+                try { h.OnPointerClick(new PointerEventData(EventSystem.current) { position = PointerPosition, button = (PointerEventData.InputButton)button }); }
                 catch (Exception e) { Messages.Log(e, c); }
             }
-            if (!go.components.Any(c => c is Collider col && col.enabled && !c.destroyed)) return any;
+            var collider = go.components.OfType<Collider>().FirstOrDefault(col => col.enabled && !col.destroyed);
+            if (collider == null) return any;
+            var at = Camera.main != null ? (Vector2)Camera.main.WorldToScreenPoint(collider.bounds.center) : PointerPosition;
+            if (at != PointerPosition)
+            {
+                PointerPosition = at;   // the pointer moves there first, and the game sees it move for a frame
+                Frame();
+                if (!go.activeInHierarchy) return any;
+            }
             bool Mouse(GameObject target, string message)
             {
                 bool handled = false;
@@ -310,17 +322,19 @@ namespace UnityEngine
                 any |= Mouse(go, "OnMouseEnter");
             }
             any |= Mouse(go, "OnMouseOver");
-            InputState.Hold(KeyCode.Mouse0, true);
+            var key = KeyCode.Mouse0 + button;
+            InputState.Hold(key, true);
             try
             {
+                if (button != 0) return Mouse(go, "OnMouseOver") | any;
                 any |= Mouse(go, "OnMouseDown");
                 any |= Mouse(go, "OnMouseOver");
-                InputState.Hold(KeyCode.Mouse0, false);
+                InputState.Hold(key, false);
                 any |= Mouse(go, "OnMouseUpAsButton");
                 any |= Mouse(go, "OnMouseUp");
                 any |= Mouse(go, "OnMouseOver");
             }
-            finally { InputState.Release(KeyCode.Mouse0); }
+            finally { InputState.Release(key); }
             return any;
         }
     }
