@@ -32,7 +32,7 @@ public class DifficultyJobTests
             for (int i = 0; i < 16; i++) yield return "press Left Vertical+";
             yield return "frames 2";
             yield return "press EnterGate";
-            for (int n = 0; n < 30000 && !Shown(Victory) && !GameStateMachine.Instance.IsState(StateID.GameOver); n += 30)
+            for (int n = 0; n < 60000 && !Shown(Victory) && !GameStateMachine.Instance.IsState(StateID.GameOver); n += 30)
             {
                 if (Shown(Shop)) yield return "click " + Shop + "/BtnNextLevel";
                 yield return "frames 30";

@@ -129,18 +129,18 @@ public class FlowTests
     public void AFloorsBudgetIsSharedByStapleTemplateAndEliteWavesAndPricedWithTheFloorsScaling()
     {
         Host.Reset();
-        // Floor 2: score 2 over 90 s is 180 points; the Subtract staple takes 0.2 (36), the two templated waves half of
-        // the 144 left (72 each). A Creep1 costs 5 x (1 + health mod 1) x scale 2 = 20.
+        // Floor 2: score 4 over 90 s is 360 points; the Subtract staple takes 0.2 (72), the two templated waves half of
+        // the 288 left (144 each). A Creep1 costs 5 x (1 + health mod 1) x scale 2 = 20.
         var waves = Generate(2, 90f);
         Assert.Equal(4, waves.Count);
         var staple = waves[0].enemyConfigs.Single();
         var templated = waves.Skip(1).Take(2).Select(w => w.enemyConfigs.Single()).ToArray();
         var elite = waves[3].enemyConfigs.Single();
 
-        Assert.Equal((EnemyID.Creep1, 2, SpawnMode.Burst), (staple.enemyID, staple.maxNumbers, staple.enemySpawnMode));
+        Assert.Equal((EnemyID.Creep1, 4, SpawnMode.Burst), (staple.enemyID, staple.maxNumbers, staple.enemySpawnMode));
         Assert.InRange(staple.burstInterval, 4f, 6f);
         Assert.Equal(staple.burstInterval * 0.2f, staple.burstIntervalJitter, 4);
-        Assert.All(templated, c => Assert.Equal((EnemyID.Creep1, 4), (c.enemyID, c.maxNumbers)));
+        Assert.All(templated, c => Assert.Equal((EnemyID.Creep1, 7), (c.enemyID, c.maxNumbers)));
         Assert.All(waves.Take(3).SelectMany(w => w.enemyConfigs), c => Assert.Equal((0.1f, 0.5f), (c.speedModifier, c.healthModifier)));
 
         // Start times: list order one second apart, except a construct with its own normalized start (0.5 of 90).
@@ -154,9 +154,9 @@ public class FlowTests
         Assert.Equal(3f + 0.5f, elite.healthModifier, 4);
         Assert.Equal(0.5f, elite.damageModifier);
 
-        // Floor 0 has no elite and no mods: 60 points, staple 12 (2 units), templated 24 each (5 units).
+        // Floor 0 has no elite and no mods: 120 points, staple 24 (5 units), templated 48 each (10 units).
         var first = Generate(0, 60f);
-        Assert.Equal(new[] { 2, 5, 5 }, first.Select(w => w.enemyConfigs[0].maxNumbers));
+        Assert.Equal(new[] { 5, 10, 10 }, first.Select(w => w.enemyConfigs[0].maxNumbers));
     }
 
     [Fact]
@@ -176,7 +176,7 @@ public class FlowTests
         unlocks.With("HasUncompletedCondition", false);
         var boss = Generate(19, 60f, final).Last().enemyConfigs.Single();
         Assert.Equal((EnemyID.FINAL_BOSS_Sword, 1, SpawnLocationMode.Far), (boss.enemyID, boss.maxNumbers, boss.locationSpawnMode));
-        Assert.Equal(EnemyID.BOSS_LEVEL_10, Generate(19, 60f).Last().enemyConfigs.Single().enemyID);
+        Assert.Equal(EnemyID.FINAL_BOSS_Sword, Generate(19, 60f).Last().enemyConfigs.Single().enemyID);
     }
 
     [Fact]

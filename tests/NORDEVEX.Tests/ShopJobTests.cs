@@ -76,4 +76,33 @@ public class ShopJobTests
         Assert.Contains(Bag.AllPlacedItems(), p => p.ItemData.ItemID == bought);
         Assert.Equal(rolled.Count - 1, Host.FindByPath(Offers).GetComponentsInChildren<UIShopItem3D>().Length);
     }
+
+    [Fact]
+    public void RightClickOnABagItemOpensItsMenuWhoseSellButtonPaysTheSellPriceAndTakesTheItemOut()
+    {
+        PlayerSession.NewSaveFolder();
+        const string Sword = Screen + "/InventoryGrid/Items/Item_Sword1/Sword1(Clone)";
+        int goldBefore = 0, sellPrice = 0;
+        IEnumerable<string> Script()
+        {
+            foreach (var c in ToTheShop()) yield return c;
+            // The floor's level-up point is spent first; the bag takes no clicks until then.
+            yield return "click " + Screen + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
+            yield return "frames 60";
+            goldBefore = Gold;
+            sellPrice = Host.FindByPath(Screen).GetComponent<UIInventoryManagementScreen>().GetSellPrice(Bag.AllPlacedItems().Single(p => p.ItemData.ItemID == ItemID.Sword1).InstancedItem);
+            yield return "rclick " + Sword;
+            yield return "frames 2";
+            yield return "show Game/Canvas/ItemInfo/ContextMenu";
+            yield return "click Game/Canvas/ItemInfo/ContextMenu/Root/ContextMenuButton(Clone)";
+            yield return "frames 2";
+        }
+        var menu = PlayerSession.Shows(PlayerSession.Play(Script()))[0];
+
+        Assert.Contains("+" + sellPrice + "\"", menu);
+        Assert.True(sellPrice > 0);
+        Assert.Equal(goldBefore + sellPrice, Gold);
+        Assert.DoesNotContain(Bag.AllPlacedItems(), p => p.ItemData.ItemID == ItemID.Sword1);
+        Assert.Null(Host.FindByPath(Sword));
+    }
 }
