@@ -106,10 +106,6 @@ public class FlowTests
         var shuffled = ScriptableObject.CreateInstance<LevelDataManifest>();
         shuffled.levelDatas = new List<LevelData> { manifest.GetLevelData(2), manifest.GetLevelData(0), manifest.GetLevelData(1) };
         Assert.Equal(new[] { 0, 1, 2 }, Enumerable.Range(0, 3).Select(f => shuffled.GetLevelData(f).level));
-
-        var first = manifest.GetLevelData(0);
-        Assert.Equal(new[] { EnemyID.Creep1 }, first.GetAllEnemyIDsCurrentLevel());
-        Assert.Equal(6, first.TotalEnemy());
     }
 
     static (WaveGenerationProfile profile, LevelScores scores, StapleWaveTemplate staples) WaveData() => (

@@ -279,11 +279,11 @@ namespace UnityEngine
         public static bool ActionUp(string a) => InputState.Up(a);
         public static Vector2 PointerPosition { get; set; }
 
-        // A click (button 0 left, 1 right) on the object at path: IPointerClickHandler gets OnPointerClick; an object with an
-        // enabled Collider also gets the pointer, moved a frame before to the middle of the collider as the main camera sees it, and Unity's
-        // mouse messages for the pointer moving onto it (OnMouseExit to the object the last click was on, then
-        // OnMouseEnter/Over), and for a left click pressing and releasing (OnMouseDown/Over with the button down,
-        // OnMouseUpAsButton/Up/Over with it up); a right click is down during one OnMouseOver, as Unity sends no
+        // A click (button 0 left, 1 right) on the object at path: IPointerClickHandler gets OnPointerClick. An object with
+        // an enabled Collider also gets the pointer, moved a frame before to the middle of the collider as the main camera
+        // sees it, and Unity's mouse messages for the pointer moving onto it (OnMouseExit to the object the last click was
+        // on, then OnMouseEnter/Over); a left click then presses and releases (OnMouseDown/Over with the button down,
+        // OnMouseUpAsButton/Up/Over with it up), a right click is down during one OnMouseOver, as Unity sends no
         // OnMouseDown/Up for it. The messages go as Unity sends them, to all the object's MonoBehaviours.
         static GameObject hovered;
 
