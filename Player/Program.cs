@@ -1,6 +1,7 @@
 // Player: plays Unity's part for the game in a console. It loads the scene (the root prefabs that
-// Resources/Scene.json lists), runs frames, feeds input and prints what is on screen. No game logic.
-// Commands, one a line, from standard input or from the file given as the first argument:
+// Resources/Scene.json lists; with `--scene NAME`, those of Resources/Scenes/NAME.json, e.g. EA, the armory
+// exhibit editor), runs frames, feeds input and prints what is on screen. No game logic.
+// Commands, one a line, from standard input or from the file given as the first other argument:
 //   frames N | press ACTION | key KEYCODE | click PATH | rclick PATH | show [PATH] | quit
 using System;
 using System.IO;
@@ -13,15 +14,24 @@ public static class Program
 {
     static int Main(string[] args)
     {
-        string script = args.FirstOrDefault(a => !a.StartsWith("--"));
+        int at = Array.IndexOf(args, "--scene");
+        string scene = at >= 0 && at + 1 < args.Length ? args[at + 1] : null;
+        string script = args.Where((a, i) => !a.StartsWith("--") && (at < 0 || i != at + 1)).FirstOrDefault();
         TextReader input = script != null ? File.OpenText(script) : Console.In;
-        return Run(input, script != null || Console.IsInputRedirected);
+        return Run(input, script != null || Console.IsInputRedirected, scene);
     }
 
-    // Loads the scene and runs the commands of input; echo prints each command before its output.
-    public static int Run(TextReader input, bool echo)
+    // Loads the scene (the game's, or the named one) and runs the commands of input; echo prints each command
+    // before its output.
+    public static int Run(TextReader input, bool echo, string scene = null)
     {
-        var roots = Host.LoadScene(SceneRoots());
+        var paths = SceneRoots(scene);
+        if (paths == null)
+        {
+            Console.WriteLine($"no scene {scene}: Resources/Scenes/{scene}.json is missing");
+            return 1;
+        }
+        var roots = Host.LoadScene(paths);
         Console.WriteLine($"scene loaded: {roots.Length} root object(s)");
 
         string line;
@@ -71,11 +81,12 @@ public static class Program
         return 0;
     }
 
-    // The scene: Resources/Scene.json, {"roots": ["path/of/prefab", ...]}; no file is an empty scene.
-    static string[] SceneRoots()
+    // The scene: Resources/Scene.json, or Resources/Scenes/NAME.json for a named one, {"roots": ["path/of/prefab", ...]};
+    // no Scene.json is an empty scene, no file for a named scene is null.
+    static string[] SceneRoots(string scene)
     {
-        string file = Path.Combine(Host.ResourcesRoot, "Scene.json");
-        if (!File.Exists(file)) return Array.Empty<string>();
+        string file = Path.Combine(Host.ResourcesRoot, scene == null ? "Scene.json" : Path.Combine("Scenes", scene + ".json"));
+        if (!File.Exists(file)) return scene == null ? Array.Empty<string>() : null;
         using var doc = JsonDocument.Parse(File.ReadAllText(file));
         return doc.RootElement.GetProperty("roots").EnumerateArray().Select(e => e.GetString()).ToArray();
     }

@@ -144,4 +144,31 @@ public class MetaJobTests
         Assert.Contains("Material1  \"100\"\n  Material2  \"100\"", shown);
         Assert.Equal(100, Materials.material2);
     }
+
+    // The developer key J stands in for the quest that rewards the ring (its unlock condition); Period gives the materials.
+    [Fact]
+    public void TheArmoryTableShowsTheLockedRingAndItsRoundButtonPaysTheMaterialsAndSavesTheUnlock()
+    {
+        const string Room = "Game/Canvas/ArmoryRoom", Ring = Room + "/Root/ShopGrid/Items/Item_Ring_1";
+        PlayerSession.NewSaveFolder();
+        var shows = PlayerSession.Shows(RunBuild(false, ToArmoryGate.Concat(new[] { "key Period", "key J", "press EnterGate", "frames 30" })
+            .Concat(Enumerable.Repeat("press Left Vertical-", 24)).Concat(new[] {
+            "frames 20", "show Game/Canvas/EntranceArmoryTable", "press EnterGate", "frames 30", "show " + Ring,
+            "click " + Ring + "/Ring_1(Clone)", "frames 30", "show Game/Canvas/ItemInfo/Content", "show " + Room + "/RoundButton",
+            "click " + Room + "/RoundButton", "frames 10", "show " + Ring, "show " + Room + "/RoundButton", "show Game/Canvas/HUD/MetaCurrency",
+            "click " + Room + "/Root/Back", "frames 30", "show " + Room }).ToArray()));
+
+        Assert.StartsWith("EntranceArmoryTable", shows[0]);
+        Assert.StartsWith("Item_Ring_1\n  Lock", shows[1]);
+        Assert.Contains("10</color>", shows[2]);
+        Assert.Equal("RoundButton", shows[3]);
+        Assert.DoesNotContain("Lock", shows[4]);
+        Assert.Equal("", shows[5]);
+        Assert.Contains("Material1  \"90\"", shows[6]);
+        Assert.Equal("ArmoryRoom", shows[7].Trim());
+
+        PlayerSession.Run("frames 10");
+        Assert.True(DataManager.Instance.IsItemUnlocked(ItemID.Ring_1));
+        Assert.True(DataManager.Instance.HadActivateArmoryTable());
+    }
 }

@@ -177,11 +177,25 @@ public class PauseJobTests
     }
 
     [Fact]
-    public void PauseGameInTheHubDoesNothing()
+    public void PauseGameInTheHubOpensThePauseScreenAndBackClosesIt()
     {
         PlayerSession.NewSaveFolder();
-        PlayerSession.Play(ToHub().Concat(new[] { "press Pause Game", "frames 30" }));
+        bool shown = false;
+        StateID paused = default;
+        IEnumerable<string> Script()
+        {
+            foreach (var c in ToHub()) yield return c;
+            yield return "press Pause Game";
+            yield return "frames 30";
+            shown = Shown(Pause);
+            paused = State();
+            yield return "press Back";
+            yield return "frames 30";
+        }
+        PlayerSession.Play(Script());
 
+        Assert.True(shown);
+        Assert.Equal(StateID.Pause, paused);
         Assert.Equal(MasterGameState.StartArea, Master());
         Assert.Equal((StateID.Normal, 1f), (State(), Time.timeScale));
         Assert.False(Shown(Pause));

@@ -5,7 +5,7 @@ namespace NORDEVEX.EA
     /// <summary>
     /// Sits on a shelf's collider in the exhibit editor. A click on the shelf frames it (or marks
     /// a point once it is framed); a click on a weapon shown on the focused shelf selects that
-    /// weapon for editing.
+    /// weapon for editing. Shelves outside the editor lose it in ShelfArmory.SetupItem.
     /// </summary>
     public class MouseHandler : MonoBehaviour
     {
@@ -21,7 +21,7 @@ namespace NORDEVEX.EA
         private void OnMouseDown()
         {
             var eaManager = EAManager.Instance;
-            if (eaManager == null || _shelfArmory == null || !_shelfArmory.IsMouseHandle) return;
+            if (eaManager == null || _shelfArmory == null) return;
 
             if (eaManager.CurrentShelfArmory == _shelfArmory && eaManager.CameraMain != null
                 && Physics.Raycast(eaManager.CameraMain.ScreenPointToRay(Input.mousePosition), out var hit))
