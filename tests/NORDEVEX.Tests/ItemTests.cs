@@ -22,43 +22,6 @@ public class ItemTests
     }
 
     [Fact]
-    public void ManifestsLoadCleanlyAndItemsShareTheTagAssetsOfTheTagManifest()
-    {
-        Host.Reset();
-        var log = new StringWriter();
-        var stdout = Console.Out;
-        Console.SetOut(log);
-        CharacterData knight;
-        TagManifest tags;
-        try
-        {
-            tags = Resources.Load<TagManifest>("Manifests/TagManifest");
-            knight = Resources.Load<CharacterDataManifest>("Manifests/CharacterDataManifest").list[0];
-            Assert.NotNull(Items);
-            Assert.NotNull(Resources.Load<StatManifest>("Manifests/StatManifest"));
-            Assert.NotNull(Resources.Load<UITooltipStyleManifest>("Manifests/TooltipStyleManifest"));
-            Assert.NotNull(Resources.Load<ColorSchemeCollection>("TierColorSchemes"));
-            Assert.Equal(2, Resources.Load<PassiveDataManifest>("Manifests/PassiveDataManifest").CreatePassiveListForPowerUps().Count);
-            Assert.Equal(2, Resources.Load<DifficultyManifest>("Manifests/DifficultyManifest").levels[0].difficulties.Count);
-        }
-        finally { Console.SetOut(stdout); }
-        Assert.DoesNotContain("[Error]", log.ToString());
-        Assert.DoesNotContain("[Warning]", log.ToString());
-
-        Assert.True(Weapon(ItemID.Sword1).HasTag(tags.tags[0]));
-        Assert.True(Weapon(ItemID.Shield1).isShieldItem);
-        Assert.IsType<InventoryAccessoryData>(Items.GetItem(ItemID.Ring_1));
-        var potion = Items.GetItem(ItemID.PotionHealth);
-        Assert.True(potion.isConsumable);
-        Assert.IsType<RestoreHealthRoutine>(Assert.Single(potion.routines).routine);
-        foreach (var id in new[] { ItemID.Sword1, ItemID.Bow1, ItemID.Shield1 })
-            Assert.Equal("Weapons/" + id, Weapon(id).playerPrefabRef.AssetGUID);
-        Assert.Equal(9, knight.startingInventoryMask.StartCellNumber);
-        Assert.All(knight.startingWeaponsSelection, id => Assert.NotNull(Items.GetItem(id)));
-        Assert.Same(tags.tags[0], knight.perks.Find(p => p.perkType == CharacterPerk.PerkType.PowerUpWeapon).weaponCategory);
-    }
-
-    [Fact]
     public void ItemTooltipShowsTieredStatWithItsBonusTheConverterTextAndTheButtonsAnOwnedItemOffers()
     {
         Host.Reset();

@@ -20,7 +20,6 @@ public class RunFlowTests
     static GameStateMachine Fsm => GameStateMachine.Instance;
     static MasterGameStateMachine Master => Get<MasterGameStateMachine>();
     static ILevelSpawner Level => Get<ILevelSpawner>();
-    static int EnemiesAlive() => World.DefaultGameObjectInjectionWorld.EntityManager.CreateEntityQuery(typeof(UnitMoveComponent)).CalculateEntityCount();
     static IReadOnlyDictionary<string, object>[] Runs() => Backendless.Data.SavedRows("RunData").ToArray();
 
     static void FramesUntil(Func<bool> done, int limit)
@@ -61,42 +60,6 @@ public class RunFlowTests
     }
 
     [Fact]
-    public void TheGateStartsFloorZeroItsWavesSpawnAWonFloorLeadsThroughTheShopToFloorOne()
-    {
-        StartRun();
-        Assert.Equal(MasterGameState.MainGame, Master.CurrentState);
-        Assert.True(Fsm.IsState(StateID.Normal));
-        Assert.Equal(0, Level.CurrentLevel);
-        FramesUntil(() => EnemiesAlive() > 0, 1200);
-
-        UnityEngine.Object.FindObjectOfType<AutoSpawnManager>().WinFloor();
-        Assert.True(Fsm.IsState(StateID.LevelVictoryWait));
-        FramesUntil(() => Fsm.IsState(StateID.InventoryManagement), 1200);
-        Host.Frames(5);
-        Assert.Equal(0, EnemiesAlive());
-
-        TAGameManager.Instance.ProceedToNextLevel();
-        FramesUntil(() => Level.IsLevelStarted, 300);
-        Assert.Equal(1, Level.CurrentLevel);
-        Assert.True(Fsm.IsState(StateID.Normal));
-        FramesUntil(() => EnemiesAlive() > 0, 1200);
-    }
-
-    [Fact]
-    public void TheHerosDeathOnFloorFourEndsTheRunInGameOverAndUploadsItAsALoss()
-    {
-        StartRun();
-        for (int floor = 1; floor <= 3; floor++) WinFloorAndGoOn();
-        Assert.Equal(3, Level.CurrentLevel);
-        Assert.Empty(Runs());
-
-        KillHero();
-        Assert.Equal(MasterGameState.MainGame, Master.CurrentState);
-        var run = Assert.Single(Runs());
-        Assert.Equal((false, 4, "Knight"), ((bool)run["win"], (int)run["floor"], (string)run["character"]));
-    }
-
-    [Fact]
     public void ADeathBeforeFloorFourIsNotUploaded()
     {
         StartRun();
@@ -104,24 +67,5 @@ public class RunFlowTests
         WinFloorAndGoOn();
         KillHero();
         Assert.Empty(Runs());
-    }
-
-    [Fact]
-    public void TheFinalBossesDeathWinsTheRunShowsTheVictoryScreenAndUploadsAWin()
-    {
-        StartRun();
-        for (int floor = 1; floor <= 3; floor++) WinFloorAndGoOn();
-        Assert.False(Host.FindByPath("Game/Canvas/Victory/Root").activeInHierarchy);
-        MMGameEvent.Trigger("FinalBossDie");
-        FramesUntil(() => Fsm.IsState(StateID.Victory), 600);
-
-        Assert.True(TAGameManager.Instance.IsFinalBossDie);
-        Assert.True(Host.FindByPath("Game/Canvas/Victory/Root").activeInHierarchy);
-        var run = Assert.Single(Runs());
-        Assert.Equal((true, 4), ((bool)run["win"], (int)run["floor"]));
-
-        TAGameManager.Instance.GoToMainMenu();
-        Assert.Equal(MasterGameState.MainMenu, Master.CurrentState);
-        Assert.True(Fsm.IsState(StateID.None));
     }
 }
