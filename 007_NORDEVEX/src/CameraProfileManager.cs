@@ -61,9 +61,9 @@ namespace NORDEVEX
             TAGameManager.Instance.OnRunStart += OnRunStart;
             TAGameManager.Instance.OnRunEnd += OnRunEnd;
             TAGameManager.Instance.OnGoToMainMenuFromNonGame += OnRunEnd;
-            // The default profile is applied before the level services are resolved, so a clamping
-            // default would read a null layout provider here.
-            SetProfile(defaultCameraAngle, false);
+            // The chosen profile is applied before the level services are resolved, so a clamping
+            // one would read a null layout provider here.
+            SetProfile(ChosenCameraAngle, false);
 
             _levelLayoutProvider = CoreLifetimeScope.SharedContainer.Resolve<ILevelLayoutProvider>();
             _levelSpawner = CoreLifetimeScope.SharedContainer.Resolve<ILevelSpawner>();
@@ -93,6 +93,12 @@ namespace NORDEVEX
         }
         #endregion
         #region External Function
+        /// <summary>
+        /// The camera angle picked in the settings (UISettingsCameraAngle, loaded at boot), else
+        /// the default.
+        /// </summary>
+        VirtualCameraProfile ChosenCameraAngle => UI.UISettingsCameraAngle.value < profiles.Count ? profiles[UI.UISettingsCameraAngle.value] : defaultCameraAngle;
+
         public void SetProfile(VirtualCameraProfile profile, bool transition)
         {
             if (_transposer == null)
@@ -186,7 +192,7 @@ namespace NORDEVEX
         public void OnRunEnd()
         {
             this._isInRun = false;
-            SetProfile(defaultCameraAngle, false);
+            SetProfile(ChosenCameraAngle, false);
         }
 
         void OnLevelLoad()

@@ -1,4 +1,4 @@
-// Stand-in for TMPro.TMP_Dropdown and TMP_InputField (TextMeshPro package): options, values and events kept; the caption shows the chosen option; no list is drawn.
+// Stand-in for TMPro.TMP_Dropdown and TMP_InputField (TextMeshPro package): options, values and events kept; the caption shows the chosen option (refreshed at Start too); no list is drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -32,6 +32,12 @@ namespace TMPro
         public int value { get => m_Value; set => SetValue(value, true); }
 
         public void SetValueWithoutNotify(int input) => SetValue(input, false);
+
+        protected override void Start()
+        {
+            base.Start();
+            RefreshShownValue();
+        }
 
         void SetValue(int input, bool sendCallback)
         {
