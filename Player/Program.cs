@@ -4,6 +4,7 @@
 // Commands, one a line, from standard input or from the file given as the first other argument:
 //   frames N | press ACTION | key KEYCODE | click PATH | rclick PATH | show [PATH] | quit
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -91,6 +92,9 @@ public static class Program
         return doc.RootElement.GetProperty("roots").EnumerateArray().Select(e => e.GetString()).ToArray();
     }
 
+    const float DefaultFontSize = 36f;
+    static string Num(float f) => f.ToString("0.###", CultureInfo.InvariantCulture);
+
     static void Show(string path)
     {
         if (path == null)
@@ -103,12 +107,18 @@ public static class Program
         else Print(go, 0);
     }
 
+    // An object's line: its name, its scale when not 1, its texts, and a text's font size when not TextMeshPro's default.
     static void Print(GameObject go, int depth)
     {
         if (!go.activeInHierarchy) return;
         var sb = new StringBuilder().Append(' ', depth * 2).Append(go.name);
+        var s = go.transform.localScale;
+        if (s != Vector3.one) sb.Append("  scale ").Append(s.x == s.y && s.y == s.z ? Num(s.x) : $"({Num(s.x)}, {Num(s.y)}, {Num(s.z)})");
         foreach (var text in go.GetComponents<Component>().OfType<IHostText>())
+        {
             if (!string.IsNullOrEmpty(text.HostText)) sb.Append("  \"").Append(text.HostText.Replace("\n", "\\n")).Append('"');
+            if (text is TMPro.TMP_Text t && t.fontSize != DefaultFontSize) sb.Append("  size ").Append(Num(t.fontSize));
+        }
         Console.WriteLine(sb);
         foreach (Transform child in go.transform) Print(child.gameObject, depth + 1);
     }

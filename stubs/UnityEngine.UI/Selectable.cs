@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Selectable, Button, Toggle and Slider (Unity UI package): values and events kept; a click through the host's pointer presses them.
+// Stand-in for UnityEngine.UI.Selectable, Button, Toggle and Slider (Unity UI package): values and events kept; a click through the host's pointer presses a Button or Toggle (a Slider takes none).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using DG.Tweening;
 using TMPro;
 using UnityEngine;
@@ -7,7 +8,8 @@ namespace NORDEVEX.UI
     /// <summary>
     /// The credits panel of the main menu. On first show it lists the CreditsManifest: a title per
     /// section (term "UI_Credits_" + the category) and a line per member; translators read
-    /// "name (language)". It then scrolls the list up until Hide.
+    /// "name (language)". Every show translates the titles again, in the language then in use. It
+    /// then scrolls the list up until Hide.
     /// </summary>
     public class UICredits : MonoBehaviour
     {
@@ -20,6 +22,7 @@ namespace NORDEVEX.UI
         [SerializeField] private float scrollSpeed = 60f;
 
         private bool _built;
+        private readonly List<(TextMeshProUGUI text, TypeCredits type)> _titles = new List<(TextMeshProUGUI, TypeCredits)>();
         private bool _isShowing;
         private Vector2 _startPosition;
         private Tween _tween;
@@ -65,14 +68,21 @@ namespace NORDEVEX.UI
 
         private void Build()
         {
-            if (_built) return;
+            if (!_built) BuildList();
+            foreach (var (text, type) in _titles)
+            {
+                text.text = TranslationUtil.GetTermTranslationSafe("UI_Credits_" + type, type.ToString());
+            }
+        }
+
+        private void BuildList()
+        {
             _built = true;
             _startPosition = content.anchoredPosition;
             if (creditsManifest == null) return;
             foreach (var details in creditsManifest.list)
             {
-                var title = Instantiate(titlePrefab, content);
-                title.text = TranslationUtil.GetTermTranslationSafe("UI_Credits_" + details.typeCredits, details.typeCredits.ToString());
+                _titles.Add((Instantiate(titlePrefab, content), details.typeCredits));
                 foreach (var member in details.members)
                 {
                     Instantiate(memberPrefab, content).text = member;
