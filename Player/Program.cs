@@ -107,13 +107,14 @@ public static class Program
         else Print(go, 0);
     }
 
-    // An object's line: its name, its scale when not 1, its texts, and a text's font size when not TextMeshPro's default.
+    // An object's line: its name, a UI object's scale when not 1, its texts, and a text's font size when not TextMeshPro's
+    // default.
     static void Print(GameObject go, int depth)
     {
         if (!go.activeInHierarchy) return;
         var sb = new StringBuilder().Append(' ', depth * 2).Append(go.name);
         var s = go.transform.localScale;
-        if (s != Vector3.one) sb.Append("  scale ").Append(s.x == s.y && s.y == s.z ? Num(s.x) : $"({Num(s.x)}, {Num(s.y)}, {Num(s.z)})");
+        if (go.transform is RectTransform && s != Vector3.one) sb.Append("  scale ").Append(s.x == s.y && s.y == s.z ? Num(s.x) : $"({Num(s.x)}, {Num(s.y)}, {Num(s.z)})");
         foreach (var text in go.GetComponents<Component>().OfType<IHostText>())
         {
             if (!string.IsNullOrEmpty(text.HostText)) sb.Append("  \"").Append(text.HostText.Replace("\n", "\\n")).Append('"');

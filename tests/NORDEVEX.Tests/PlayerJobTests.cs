@@ -1,12 +1,13 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using Cinemachine;
 using Hellmade.Sound;
 using NORDEVEX;
-using TMPro;
+using NORDEVEX.UI;
 using UnityEngine;
-using VContainer;
 using Xunit;
 
 // The menu-side jobs as a user plays them: the scene as Player/ loads it, driven with the commands typed into Player.
@@ -45,31 +46,52 @@ public class PlayerJobTests
         Assert.Contains("WeaponContainer", shows[2]);
     }
 
+    // Gameplay: damage numbers off, Show DPS on; Graphics: the next resolution, windowed, the frame-rate cap on, the
+    // top-down camera. A restart shows them so and has them in force: the screen, the frame rate, the camera, the HUD's DPS.
     [Fact]
-    public void TurningDamageNumbersOffInTheGameplayTabIsSavedAndStillOffAfterARestart()
+    public void SettingsChangedByClicksAreSavedAndInForceAfterARestart()
     {
-        var dir = PlayerSession.NewSaveFolder();
-        string[] openGameplayTab = { "frames 10", "click " + Buttons + "/Options", "frames 10", "click " + Settings + "/Tabs/Gameplay", "frames 5" };
-        var first = PlayerSession.Shows(PlayerSession.Run(openGameplayTab.Concat(new[] {
-            "show " + Settings + "/Gameplay/ShowDamageNumber", "click " + Settings + "/Gameplay/ShowDamageNumber/Toggle", "frames 5",
-            "show " + Settings + "/Gameplay/ShowDamageNumber" }).ToArray()));
-        Assert.Contains("On  \"켜기\"", first[0]);
-        Assert.Contains("Off  \"끄기\"", first[1]);
-        Assert.Equal(0, SavedPrefs(dir).GetProperty("ShowDamageNumber").GetInt32());
+        PlayerSession.NewSaveFolder();
+        const string G = Settings + "/Graphics", P = Settings + "/Gameplay";
+        string[] open = { "frames 10", "click " + Buttons + "/Options", "frames 10" };
+        string[] showTabs = { "click " + Settings + "/Tabs/Gameplay", "frames 5", "show " + P, "click " + Settings + "/Tabs/Graphics", "frames 5", "show " + G };
+        var first = PlayerSession.Shows(PlayerSession.Run(open.Concat(showTabs).Concat(new[] {
+            "click " + Settings + "/Tabs/Gameplay", "frames 5", "click " + P + "/ShowDamageNumber/Toggle", "click " + P + "/ShowDPS/Toggle",
+            "click " + Settings + "/Tabs/Graphics", "frames 5", "click " + G + "/Resolution/Right", "click " + G + "/ScreenMode/Right",
+            "click " + G + "/FrameRateCap/Toggle", "click " + G + "/CameraAngle/Right", "frames 5" }).ToArray()));
+        Assert.Contains("ShowDPS\n    Label  \"DPS 표시\"\n    Toggle\n      Off", first[0]);
+        Assert.Contains("Quality\n    Label  \"품질\"\n    Dropdown\n      Caption  \"낮음\"", first[1]);
+        Assert.Contains("Caption  \"1920 x 1080\"", first[1]);
 
-        CastingSystem.showDamageNumber = true;   // a new process starts with the declared default
-        var restarted = PlayerSession.Shows(PlayerSession.Run(openGameplayTab.Append("show " + Settings + "/Gameplay/ShowDamageNumber").ToArray()));
-        Assert.Contains("Off  \"끄기\"", restarted.Single());
-        Assert.DoesNotContain("On  ", restarted.Single());
+        // A new process starts with the declared defaults, and without the screen-mode row's static language handler
+        // (subscribed once, never dropped) of the last one.
+        CastingSystem.showDamageNumber = true;
+        UISettingsScreenMode.OnChangeLanguage = null;
+        List<string> restarted;
+        try { restarted = PlayerSession.Shows(PlayerSession.Run(open.Concat(showTabs).Append("show Game/Canvas/HUD/Stats").ToArray())); }
+        finally { UISettingsScreenMode.OnChangeLanguage = null; }
+        Assert.Contains("ShowDPS\n    Label  \"DPS 표시\"\n    Toggle\n      On", restarted[0]);
+        Assert.Contains("ShowDamageNumber\n    Label  \"피해량 표시\"\n    Toggle\n      Off", restarted[0]);
+        foreach (var caption in new[] { "\"1600 x 900\"", "\"창 모드\"", "\"탑다운\"" }) Assert.Contains("Caption  " + caption, restarted[1]);
+        Assert.Contains("FrameRateCap\n    Label  \"프레임 제한\"\n    Toggle\n      On", restarted[1]);
+        Assert.Contains("Value  \"60 FPS\"", restarted[1]);
+        Assert.DoesNotContain("VSync", restarted[1]);
+        Assert.Equal((1600, 900, FullScreenMode.Windowed, 60), (Screen.width, Screen.height, Screen.fullScreenMode, Application.targetFrameRate));
+        var camera = Host.FindByPath("Game/TrackingCamera").GetComponent<CinemachineVirtualCamera>();
+        Assert.Equal(new Vector3(0, 16, -7.5f), camera.GetCinemachineComponent<CinemachineTransposer>().m_FollowOffset);
+        Assert.Contains("\n  Dps", restarted[2]);
     }
 
+    // The credits, first shown in Korean, are shown again after the switch.
     [Fact]
     public void LanguageLeftTwiceSkipsJapaneseWhichHasNoTermsAndSwitchesEveryLabelToEnglish()
     {
         var dir = PlayerSession.NewSaveFolder();
-        var shows = PlayerSession.Shows(PlayerSession.Run("frames 10", "click " + Buttons + "/Options", "frames 10",
+        var shows = PlayerSession.Shows(PlayerSession.Run("frames 10", "click " + Buttons + "/Credits", "frames 10", "press Back", "frames 30",
+            "click " + Buttons + "/Options", "frames 10",
             "click " + Settings + "/General/Language/Left", "frames 5", "show " + Settings,
-            "click " + Settings + "/General/Language/Left", "frames 5", "show " + Settings, "show " + Buttons + "/Start"));
+            "click " + Settings + "/General/Language/Left", "frames 5", "show " + Settings, "show " + Buttons + "/Start",
+            "click " + Settings + "/Back", "frames 30", "click " + Buttons + "/Credits", "frames 10", "show " + Menu + "/Credits"));
 
         Assert.Contains("日本語", shows[0]);
         Assert.Contains("Title  \"설정\"", shows[0]);
@@ -78,6 +100,8 @@ public class PlayerJobTests
         Assert.Contains("Back\n    Label  \"Back\"", shows[1]);
         Assert.Contains("Label  \"Start\"", shows[2]);
         Assert.Equal("English", SavedPrefs(dir).GetProperty("Language").GetString());
+        Assert.Contains("CreditsTitle(Clone)  \"Director\"", shows[3]);
+        Assert.DoesNotContain("디렉터", shows[3]);
     }
 
     [Fact]
@@ -116,30 +140,31 @@ public class PlayerJobTests
         Assert.DoesNotContain(music, a => a.Clip == Resources.Load<AudioClip>("Audio/MainMenuTheme") && a.IsPlaying);
     }
 
+    // The scene's SteamSupport (the item tooltip) as Player loads it: the shipped config keeps the tooltip's scale and
+    // fonts; the config's deck test switch on applies the handheld scale and font sizes.
     [Fact]
-    public void OffASteamDeckPanelsKeepTheirScaleAndFontsAndTheConfigsDeckTestFlagAppliesTheHandheldSizes()
+    public void TheConfigsSteamDeckSwitchScalesTheItemTooltipAndSetsItsFontSizes()
     {
         PlayerSession.NewSaveFolder();
-        PlayerSession.Run("frames 10");
-        var panel = new GameObject("DeckPanel");
-        panel.SetActive(false);
-        panel.transform.SetParent(Host.FindByPath("Game/Canvas").transform);
-        var text = new GameObject("Label").AddComponent<TextMeshProUGUI>();
-        text.fontSize = 36;
-        var support = panel.AddComponent<SteamSupport>();
-        ShopScene.Set(support, "isScaleObject", true);
-        ShopScene.Set(support, "scale", 0.8f);
-        ShopScene.Set(support, "isUpdateSizeText", true);
-        ShopScene.Set(support, "_steamSupportFontSizes", new List<SteamSupportFontSize> { new() { fontSize = 28, texts = new() { text } } });
-        panel.AddComponent<RectTransform>();
-        panel.SetActive(true);
-        Host.Frame();
-        Assert.Equal(Vector3.one, panel.transform.localScale);
-        Assert.Equal(36f, text.fontSize);
+        var tooltip = PlayerSession.Shows(PlayerSession.Run("frames 10", "show Game/Canvas/ItemInfo")).Single();
+        Assert.StartsWith("ItemInfo\n  Content\n    Tier\n    Description\n", tooltip);
 
-        CoreLifetimeScope.SharedContainer.Resolve<IGameStateProvider>().GameConfig.isTestSteamDeck = true;
-        support.UpdateObject();
-        Assert.Equal(new Vector3(0.8f, 0.8f, 0.8f), panel.transform.localScale);
-        Assert.Equal(28f, text.fontSize);
+        var shipped = Host.ResourcesRoot;
+        var deck = Path.Combine(Path.GetTempPath(), "t19-deck-" + Guid.NewGuid().ToString("N"));
+        foreach (var file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+        {
+            var to = Path.Combine(deck, Path.GetRelativePath(shipped, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(file, to);
+        }
+        var config = Path.Combine(deck, "GameConfig.json");
+        File.WriteAllText(config, File.ReadAllText(config).Replace("\"isTestSteamDeck\": false", "\"isTestSteamDeck\": true"));
+        try
+        {
+            Host.ResourcesRoot = deck;
+            tooltip = PlayerSession.Shows(PlayerSession.Run("frames 10", "show Game/Canvas/ItemInfo")).Single();
+        }
+        finally { Host.ResourcesRoot = shipped; }
+        Assert.StartsWith("ItemInfo  scale 0.8\n  Content\n    Tier  size 30\n    Description  size 30\n", tooltip);
     }
 }
