@@ -164,7 +164,7 @@ public class PlayerJobTests
             Host.ResourcesRoot = deck;
             tooltip = PlayerSession.Shows(PlayerSession.Run("frames 10", "show Game/Canvas/ItemInfo")).Single();
         }
-        finally { Host.ResourcesRoot = shipped; }
+        finally { Host.ResourcesRoot = shipped; Directory.Delete(deck, true); }
         Assert.StartsWith("ItemInfo  scale 0.8\n  Content\n    Tier  size 30\n    Description  size 30\n", tooltip);
     }
 }
