@@ -71,7 +71,8 @@ namespace NORDEVEX
 
         /// <summary>
         /// Called with the master state already at StartArea and no character selected, so the
-        /// hero spawned here is the default one.
+        /// hero spawned here is the default one; it becomes the selection, which leaving the hub
+        /// (for a run or the main menu) needs.
         /// </summary>
         public void LoadArea()
         {
@@ -82,6 +83,7 @@ namespace NORDEVEX
             if (areaRoot) areaRoot.SetActive(true);
 
             GameStateProvider.ReloadCharacter(true);
+            DataManager.Instance.SelectedCharacter = GameStateProvider.CurrentCharacterData;
             if (heroSpawnPoint)
             {
                 var heroPositionProvider = CoreLifetimeScope.SharedContainer.Resolve<IHeroPositionProvider>();
@@ -149,11 +151,6 @@ namespace NORDEVEX
                     if (!_isLoaded) return;
                     _isLoaded = false;
                     _enteredFloor = true;
-                    if (DataManager.Instance.SelectedCharacter == null)
-                    {
-                        DataManager.Instance.SelectedCharacter = GameStateProvider.CurrentCharacterData;
-                    }
-
                     if (areaRoot) areaRoot.SetActive(false);
                     GameStateProvider.StartRun();
                     break;

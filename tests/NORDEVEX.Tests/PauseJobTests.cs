@@ -201,6 +201,30 @@ public class PauseJobTests
         Assert.False(Shown(Pause));
     }
 
+    // The hub asks nothing before leaving (UIPause confirms only in a run): Main Menu goes straight back.
+    [Fact]
+    public void MainMenuFromThePauseScreenInTheHubShowsTheMainMenuAndANewSessionFromThereStartsARun()
+    {
+        PlayerSession.NewSaveFolder();
+        IEnumerable<string> Script()
+        {
+            foreach (var c in ToHub()) yield return c;
+            yield return "press Pause Game";
+            yield return "frames 30";
+            yield return "click " + Buttons + "MainMenu";
+            yield return "frames 60";
+            Assert.Equal(MasterGameState.MainMenu, Master());
+            Assert.True(Shown(Menu));
+            Assert.False(Shown(Pause));
+            foreach (var c in IntoTheRun()) yield return c;
+        }
+        var output = PlayerSession.Play(Script());
+
+        Assert.DoesNotContain("[Exception]", output);
+        Assert.Equal((MasterGameState.MainGame, StateID.Normal), (Master(), State()));
+        Assert.True(EnemiesAlive() > 0);
+    }
+
     [Fact]
     public void AfterLeavingARunForTheMainMenuANewRunStartsThroughTheHubOnFloorZero()
     {
