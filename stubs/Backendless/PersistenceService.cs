@@ -1,8 +1,10 @@
 // Stand-in for BackendlessAPI.Service.PersistenceService and BackendlessAPI.Data.IDataStore (Backendless .NET SDK): objects saved
 // into in-memory tables, one row per save (column names from [SetClientClassMemberName], plus "objectId" and "___class"),
-// answered at once through the callback. Stand-in only, for tests: Backendless.Data.SavedRows(table) lists a table's rows.
+// answered at once through the callback; each save is printed with its table and columns. Stand-in only, for tests:
+// Backendless.Data.SavedRows(table) lists a table's rows.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using BackendlessAPI.Async;
 using BackendlessAPI.Data;
@@ -46,6 +48,7 @@ namespace BackendlessAPI.Service
             row["objectId"] = id;
             row["___class"] = tableName;
             if (index >= 0) rows[index] = row; else rows.Add(row);
+            UnityEngine.Debug.Log($"[Backendless] {tableName} saved: " + string.Join(", ", row.Select(c => $"{c.Key}={c.Value}")));
             if (idMember is PropertyInfo ip && ip.CanWrite) ip.SetValue(entity, id);
             else if (idMember is FieldInfo fi) fi.SetValue(entity, id);
             return id;
