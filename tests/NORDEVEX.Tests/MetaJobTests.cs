@@ -30,43 +30,26 @@ public class MetaJobTests
         return output.ToString();
     }
 
-    // No screen of the game opens UIUpgradeCharacter (ScreenManager only ever shows the main menu), so the job runs from DataManager.
+    // The monolith west of the spawn opens the passive upgrades; down picks the first card (Max Health: 10, 20, 40 for +2, +2, +4
+    // Vitality), Select buys its next level. Period gives 100 of each material.
     [Fact]
-    public void PassiveUpgradesSpendMaterial1PerLevelStopAtMaxLevelAndTheRefundPaysEverythingBackAfterARestart()
+    public void TheMonolithsUpgradeScreenBuysMaxHealthUpToItsMaxLevelWithMaterial1AndTheNextRunsHeroHasIt()
     {
-        Host.Reset();
-        FlowScope.NewSaveFolder();
-        var data = FlowScope.BootDataManager();
-        data.AddMaterial(80, 0);
+        const string Upgrades = "Game/Canvas/UpgradeCharacter";
+        PlayerSession.NewSaveFolder();
+        var shows = PlayerSession.Shows(RunBuild(false, new[] { "frames 10", Start, "frames 60", "key Period" }
+            .Concat(Enumerable.Repeat("press Left Horizontal-", 37)).Concat(new[] { "frames 2", "press Left Vertical-" })
+            .Concat(Enumerable.Repeat("press Select", 4)).Concat(new[] { "frames 2", "show " + Upgrades + "/Items/PassiveItem(Clone)",
+            "show Game/Canvas/HUD/MetaCurrency", "click " + Upgrades + "/Back", "frames 2", "show " + Upgrades }).ToArray()));
 
-        data.UpgradePassive(PassiveID.MaxHealth);
-        data.UpgradePassive(PassiveID.MaxHealth);
-        Assert.Equal(50, Materials.material1);
-        data.UpgradePassive(PassiveID.Damage);
-        data.UpgradePassive(PassiveID.Damage);   // 30 asked, 35 held
-        data.UpgradePassive(PassiveID.MaxHealth);  // 40 asked, 5 held: refused
-        Assert.Equal(5, Materials.material1);
-        Assert.Equal(2, data.GetCurrentUpgradeLevel(PassiveID.MaxHealth));
-        Assert.Equal(2, data.GetCurrentUpgradeValue(PassiveID.MaxHealth));
+        Assert.StartsWith("PassiveItem(Clone)\n  Name  \"최대 체력\"\n  Description  \"최대 체력 <color=#66FF66>+4HP</color>\"", shows[0]);
+        Assert.DoesNotContain("UpgradeButton", shows[0]);
+        Assert.Contains("Material1  \"30\"", shows[1]);
+        Assert.Equal("", shows[2]);
 
-        data.AddMaterial(100, 0);
-        data.UpgradePassive(PassiveID.MaxHealth);
-        data.UpgradePassive(PassiveID.MaxHealth);   // maxed: nothing more is taken
-        Assert.Equal(65, Materials.material1);
-        Assert.Equal(-1, data.GetUpgradePrice(PassiveID.MaxHealth));
-
-        Host.Reset();
-        data = FlowScope.BootDataManager();
-        Assert.Equal(3, data.GetCurrentUpgradeLevel(PassiveID.MaxHealth));
-        Assert.Equal(2, data.GetCurrentUpgradeLevel(PassiveID.Damage));
-        data.RefundUpgradePassive();
-        Assert.Equal(65 + 70 + 45, Materials.material1);
-        Assert.Equal(0, data.GetCurrentUpgradeLevel(PassiveID.MaxHealth));
-
-        Host.Reset();
-        data = FlowScope.BootDataManager();
-        Assert.Empty(data.PassiveUpgrades);
-        Assert.Equal(180, Materials.material1);
+        var run = PlayerSession.Shows(PlayerSession.Run(new[] { "frames 10", Start, "frames 60" }.Concat(Enumerable.Repeat("press Left Vertical+", 16))
+            .Concat(new[] { "frames 2", "press EnterGate", "frames 300", "press Pause Game", "frames 2", "show Game/Canvas/Pause/Root/StatPanel/Content" }).ToArray()));
+        Assert.StartsWith("Content\n  StatValue(Clone)\n    Name  \"활력\"\n    Value  \"124\"", run.Single());
     }
 
     [Fact]
@@ -83,7 +66,8 @@ public class MetaJobTests
         Assert.Contains("Material1  \"100\"\n  Material2  \"99\"", shows[3]);
         Assert.True(UnityEngine.Object.FindObjectOfType<StartAreaManager>().EnteredArmory);
 
-        PlayerSession.Run("frames 10");
+        var hub = PlayerSession.Shows(PlayerSession.Run("frames 10", Start, "frames 60", "show Game/Canvas/HUD/MetaCurrency")).Single();
+        Assert.Contains("Material1  \"100\"\n  Material2  \"99\"", hub);
         Assert.True(DataManager.Instance.IsArmoryUnlocked);
         Assert.True(DataManager.Instance.TryUnlockArmory());
         Assert.Equal(99, Materials.material2);
