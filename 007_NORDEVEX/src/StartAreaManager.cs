@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using MoreMountains.Tools;
+using NORDEVEX.UI;
 using UnityEngine;
 using VContainer;
 
@@ -8,7 +9,9 @@ namespace NORDEVEX
     /// <summary>
     /// The hub between runs. LoadArea shows the area and spawns the hero at its spawn point.
     /// Walking into a character statue selects that character (when unlocked) and swaps the hero
-    /// in place; walking into the seal statue steps the difficulty to the next unlocked one.
+    /// in place; walking into the seal statue steps the difficulty to the next unlocked one and
+    /// shows it on the difficulty panel until the hero steps off; walking into the monolith opens
+    /// the passive upgrades (GameConfig.useUIUpgrade), where the hero stands until their Back.
     /// The "EnterGate" event of the tower gate starts the run with the chosen character.
     /// </summary>
     public class StartAreaManager : MonoBehaviour, IStartAreaManager, MMEventListener<MMGameEvent>
@@ -18,6 +21,9 @@ namespace NORDEVEX
         [SerializeField] private List<CharacterSelectSlot> characterSlots = new List<CharacterSelectSlot>();
         [SerializeField] private StatueSealController difficultyStatue;
         [SerializeField] private DifficultyManifest difficultyManifest;
+        [SerializeField] private UIDifficultyInfoPanel difficultyInfoPanel;
+        [SerializeField] private MonolithController monolith;
+        [SerializeField] private UIUpgradeCharacter upgradeScreen;
 
         private IGameStateProvider _gameStateProvider;
         private IUnlockStatusProvider _unlockStatusProvider;
@@ -52,7 +58,20 @@ namespace NORDEVEX
                 difficultyStatue.eventOnTrigger += (isEnter, action, _) =>
                 {
                     if (isEnter && action == HeroActions.StatueSeal) SelectNextDifficulty();
+                    if (!difficultyInfoPanel) return;
+                    // The panel builds its lines while it is shown, so it opens first.
+                    if (isEnter) difficultyInfoPanel.gameObject.SetActive(true);
+                    difficultyInfoPanel.UpdateData(isEnter ? GameStateProvider.CurrentDifficultyModifier : null);
                 };
+            }
+
+            if (monolith && upgradeScreen)
+            {
+                monolith.eventOnTrigger += (isEnter, action, _) =>
+                {
+                    if (isEnter && action == HeroActions.Monolith) OpenUpgradeScreen();
+                };
+                upgradeScreen.OnHide += () => CharacterActor.IsMovementLocked = false;
             }
         }
 
@@ -68,6 +87,8 @@ namespace NORDEVEX
 
         private IGameStateProvider GameStateProvider =>
             _gameStateProvider ??= CoreLifetimeScope.SharedContainer.Resolve<IGameStateProvider>();
+
+        private ICharacterActor CharacterActor => CoreLifetimeScope.SharedContainer.Resolve<ICharacterActor>();
 
         /// <summary>
         /// Called with the master state already at StartArea and no character selected, so the
@@ -111,6 +132,13 @@ namespace NORDEVEX
 
             DataManager.Instance.SelectedCharacter = characterData;
             GameStateProvider.ReloadCharacter(true, true, true);
+        }
+
+        private void OpenUpgradeScreen()
+        {
+            if (!_isLoaded || !GameStateProvider.GameConfig.useUIUpgrade) return;
+            CharacterActor.IsMovementLocked = true;
+            upgradeScreen.Show();
         }
 
         /// <summary>

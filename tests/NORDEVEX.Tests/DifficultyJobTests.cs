@@ -44,12 +44,18 @@ public class DifficultyJobTests
             yield return "frames 60";
             foreach (var c in Walk("+")) yield return c;
             yield return "frames 2";
+            yield return "show Game/Canvas/HUD/Difficulty";
+            yield return "show Game/Canvas/DifficultyInfo";
         }
-        PlayerSession.Play(Script());
+        var shows = PlayerSession.Shows(PlayerSession.Play(Script()));
 
         Assert.Equal(DifficultyID.Tier0, fresh);
         Assert.Equal(DifficultyID.Tier0, won);
         Assert.Equal(DifficultyID.Tier1, DataManager.Instance.SelectedDifficultyModifier.difficultyID);
+        // Shown in the configured Korean: "Hard" on the HUD, and on the statue's panel its reward and what it changes.
+        Assert.Equal("Difficulty\n  Text  \"어려움\"", shows[0].TrimEnd());
+        Assert.StartsWith("DifficultyInfo\n  Title  \"어려움\"\n  Content\n    TooltipLine(Clone)  \"도전 완료 보상:", shows[1]);
+        Assert.Contains("TooltipLine(Clone)  \"적이 더 강해집니다\"\n    TooltipLine(Clone)  \"새로운 정예 적이 등장합니다\"", shows[1]);
         var hero = CoreLifetimeScope.SharedContainer.Resolve<IGameStateProvider>().CurrentCharacterData.characterID;
         var saved = ES3.Load("characterProgress", new List<DifficultyCharacterData>());
         Assert.Equal(DifficultyID.Tier1, saved.Find(x => x.characterID == hero).maxDifficulty);

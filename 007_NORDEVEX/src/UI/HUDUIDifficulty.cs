@@ -17,6 +17,20 @@ namespace NORDEVEX.UI
         private void Awake()
         {
             _gameStateProvider = CoreLifetimeScope.SharedContainer.Resolve<IGameStateProvider>();
+            DataManager.Instance.OnDifficultyUpdate += OnDifficultyUpdate;
+        }
+
+        private void OnDestroy()
+        {
+            if (DataManager.Instance != null) DataManager.Instance.OnDifficultyUpdate -= OnDifficultyUpdate;
+        }
+
+        /// <summary>
+        /// A difficulty chosen in the hub (entering it, the seal statue) shows here.
+        /// </summary>
+        private void OnDifficultyUpdate(DifficultyModifierData difficulty)
+        {
+            SetVisibility(true);
         }
 
         /// <summary>

@@ -54,6 +54,8 @@ namespace NORDEVEX.UI
             container.ClearChildren();
             _itemList.Clear();
             if (manifest == null) return;
+            // A card reads its passive when enabled, so the cards are enabled once set up.
+            container.gameObject.SetActive(false);
             foreach (var passive in manifest.list)
             {
                 var item = Instantiate(passiveItemPrefab, container);
@@ -65,6 +67,7 @@ namespace NORDEVEX.UI
                 };
                 _itemList.Add(item);
             }
+            container.gameObject.SetActive(true);
         }
 
         private void OnPassiveUpdated(PassiveID passiveID)
@@ -93,7 +96,7 @@ namespace NORDEVEX.UI
             if (_isConfirming) return;
             _isConfirming = true;
             var popUpManager = CoreLifetimeScope.SharedContainer.Resolve<IPopUpManager>();
-            popUpManager.ShowPopUpConfirm("UI_PopUp_Message_Refund",
+            popUpManager.ShowPopUpConfirm(TranslationUtil.GetTermTranslationSafe("UI_PopUp_Message_Refund"),
                 OnConfirm: () =>
                 {
                     _isConfirming = false;
