@@ -45,6 +45,7 @@ public class PauseJobTests
         IEnumerable<string> Script()
         {
             foreach (var c in Paused()) yield return c;
+            yield return "show " + Pause + "/StatPanel/Content";
             runTime = RunTime();
             heroAt = UnityEngine.Object.FindObjectOfType<Hero>().transform.position;
             foreach (var c in Enumerable.Repeat("press Left Vertical+", 20)) yield return c;
@@ -57,8 +58,11 @@ public class PauseJobTests
             yield return "click " + Buttons + "Resume";
             yield return "frames 30";
         }
-        PlayerSession.Play(Script());
+        var stats = PlayerSession.Shows(PlayerSession.Play(Script())).Single();
 
+        // A row per stat of the StatManifest, the first the hero's vitality (its max health).
+        Assert.Equal(Resources.Load<StatManifest>("Manifests/StatManifest").list.Sum(g => g.listStat.Count), stats.Split("StatValue(Clone)").Length - 1);
+        Assert.StartsWith($"Content\n  StatValue(Clone)\n    Name  \"활력\"\n    Value  \"{Mathf.Floor(CharacterManager.Instance.MaxHealth)}\"", stats);
         Assert.Equal(StateID.Normal, State());
         Assert.Equal(1f, Time.timeScale);
         Assert.False(Shown(Pause));
