@@ -32,8 +32,9 @@ public class RunJobTests
     static int Kills() => UnityEngine.Object.FindObjectOfType<DPSTracker>().KillCount;
     static string MapShown(string output) => PlayerSession.Shows(output).Last();
 
+    // Entering the hub selects its hero (the default Knight), so the Knight's statue, the only one, has nothing to swap.
     [Fact]
-    public void WalkingIntoTheKnightStatueSelectsTheKnightAndSwapsInAFreshHeroWhereItStands()
+    public void EnteringTheHubSelectsTheKnightAndWalkingIntoItsStatueKeepsTheSameHero()
     {
         PlayerSession.NewSaveFolder();
         CharacterData before = null;
@@ -48,10 +49,11 @@ public class RunJobTests
         }
         PlayerSession.Play(Script());
 
-        Assert.Null(before);
-        Assert.Same(Resources.Load<CharacterData>("Manifests/Characters/Knight"), DataManager.Instance.SelectedCharacter);
+        var knight = Resources.Load<CharacterData>("Manifests/Characters/Knight");
+        Assert.Same(knight, before);
+        Assert.Same(knight, DataManager.Instance.SelectedCharacter);
         var hero = Assert.Single(UnityEngine.Object.FindObjectsOfType<Hero>());
-        Assert.NotSame(hubHero, hero);
+        Assert.Same(hubHero, hero);
         Assert.True(hero.transform.position.x < -1f, $"hero at {hero.transform.position}, not at the statue");
     }
 
