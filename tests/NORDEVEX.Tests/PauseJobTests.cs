@@ -45,6 +45,7 @@ public class PauseJobTests
         IEnumerable<string> Script()
         {
             foreach (var c in Paused()) yield return c;
+            yield return "show " + Pause + "/StatPanel/Content";
             runTime = RunTime();
             heroAt = UnityEngine.Object.FindObjectOfType<Hero>().transform.position;
             foreach (var c in Enumerable.Repeat("press Left Vertical+", 20)) yield return c;
@@ -57,8 +58,11 @@ public class PauseJobTests
             yield return "click " + Buttons + "Resume";
             yield return "frames 30";
         }
-        PlayerSession.Play(Script());
+        var stats = PlayerSession.Shows(PlayerSession.Play(Script())).Single();
 
+        // A row per stat of the StatManifest, the first the hero's vitality (its max health).
+        Assert.Equal(Resources.Load<StatManifest>("Manifests/StatManifest").list.Sum(g => g.listStat.Count), stats.Split("StatValue(Clone)").Length - 1);
+        Assert.StartsWith($"Content\n  StatValue(Clone)\n    Name  \"활력\"\n    Value  \"{Mathf.Floor(CharacterManager.Instance.MaxHealth)}\"", stats);
         Assert.Equal(StateID.Normal, State());
         Assert.Equal(1f, Time.timeScale);
         Assert.False(Shown(Pause));
@@ -199,6 +203,30 @@ public class PauseJobTests
         Assert.Equal(MasterGameState.StartArea, Master());
         Assert.Equal((StateID.Normal, 1f), (State(), Time.timeScale));
         Assert.False(Shown(Pause));
+    }
+
+    // The hub asks nothing before leaving (UIPause confirms only in a run): Main Menu goes straight back.
+    [Fact]
+    public void MainMenuFromThePauseScreenInTheHubShowsTheMainMenuAndANewSessionFromThereStartsARun()
+    {
+        PlayerSession.NewSaveFolder();
+        IEnumerable<string> Script()
+        {
+            foreach (var c in ToHub()) yield return c;
+            yield return "press Pause Game";
+            yield return "frames 30";
+            yield return "click " + Buttons + "MainMenu";
+            yield return "frames 60";
+            Assert.Equal(MasterGameState.MainMenu, Master());
+            Assert.True(Shown(Menu));
+            Assert.False(Shown(Pause));
+            foreach (var c in IntoTheRun()) yield return c;
+        }
+        var output = PlayerSession.Play(Script());
+
+        Assert.DoesNotContain("[Exception]", output);
+        Assert.Equal((MasterGameState.MainGame, StateID.Normal), (Master(), State()));
+        Assert.True(EnemiesAlive() > 0);
     }
 
     [Fact]
