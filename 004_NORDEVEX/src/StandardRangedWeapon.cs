@@ -129,7 +129,7 @@ namespace NORDEVEX
             {
                 if (weaponTransform != null)
                 {
-                    return weaponTransform.GetComponentInChildren<RangedWeaponControllerBase>();
+                    return weaponTransform.GetComponentInChildren<RangedWeaponControllerBase>(true);
                 }
                 
                 return null;
