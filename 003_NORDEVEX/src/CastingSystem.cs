@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
+using Unity.Physics;
 using Unity.Transforms;
 using VContainer;
 
@@ -11,7 +12,8 @@ namespace NORDEVEX
     /// Turns the hero's attacks into hits. Every live attack entity (AttackComponent +
     /// Translation) is compared, brute force, with every live enemy and, when it hits breakables,
     /// with every intact breakable prop: a hit is an enemy within the enemy's hit distance plus the
-    /// attack's radius (half its largest scale, 0.5 unscaled). An attack hits each enemy once
+    /// attack's radius (half its largest scale, 0.5 unscaled), or within its hit distance of the
+    /// attack's collider when it has one (a beam, an explosion). An attack hits each enemy once
     /// (EntityHit), or again after hitTimer when it is multihit. A hit:
     /// - rolls crit and super crit, deals the damage (scaled by damageTakenMod) to the enemy's
     ///   UnitStatComponent.health, flashes it and knocks it back from forceOrigin by force;
@@ -19,7 +21,8 @@ namespace NORDEVEX
     ///   records an EnemyDeathData (experience) and an EnemyKilledData;
     /// - spends one of the attack's passthroughCount: a hit with none left (unless alwayPassthrough)
     ///   discards the attack (destroyed at the end of the frame);
-    /// - with hasProc, adds a ProcPoint for the weapon instance (itemInstanceID).
+    /// - with a proc for the weapon's proc handler (hasProc, procData.useProcHandler), adds a ProcPoint for
+    ///   the weapon instance (itemInstanceID); a status-effect proc (a burning patch's) does not.
     /// After the pass, on the main thread: ICharacterActor gets the damage by instance id
     /// (UpdateDamageStatistics), the hit count (UpdateHitStatistic), the experience
     /// (AddExperienceBatch), the kills (UpdateKillStatistic) and the proc points
@@ -84,6 +87,16 @@ namespace NORDEVEX
             return 0.5f;
         }
 
+        // An attack with a collider (a beam's box, an explosion's area) reaches a victim whose hit distance touches the
+        // collider, measured in the attack's plane.
+        static bool InShape(EntityManager entityManager, Entity attack, float3 attackPos, Victim victim)
+        {
+            var rotation = entityManager.HasComponent<Rotation>(attack) ? entityManager.GetComponentData<Rotation>(attack).Value : quaternion.identity;
+            var point = math.mul(math.inverse(rotation), new float3(victim.position.x, attackPos.y, victim.position.z) - attackPos);
+            return entityManager.GetComponentData<PhysicsCollider>(attack).Value.Value.CalculateDistance(
+                new PointDistanceInput { Position = point, MaxDistance = victim.hitDistance, Filter = CollisionFilter.Default }, out _);
+        }
+
         protected override void OnUpdate()
         {
             DamageNumbers.Clear();
@@ -134,11 +147,12 @@ namespace NORDEVEX
             {
                 var attack = attackData;
                 var radius = AttackRadius(entityManager, attackEntity);
+                var hasShape = entityManager.HasComponent<PhysicsCollider>(attackEntity) && entityManager.GetComponentData<PhysicsCollider>(attackEntity).IsValid;
                 _passthrough.TryGetValue(attackEntity, out var passed);
                 foreach (var victim in victims)
                 {
                     if (victim.isBreakable ? !attack.hitBreakables && attack.hitEnemies : !attack.hitEnemies && attack.hitBreakables) continue;
-                    if (math.distance(attackPos.xz, victim.position.xz) > victim.hitDistance + radius) continue;
+                    if (hasShape ? !InShape(entityManager, attackEntity, attackPos, victim) : math.distance(attackPos.xz, victim.position.xz) > victim.hitDistance + radius) continue;
                     if (!entityManager.Exists(victim.entity)) continue;
                     // One hit per attack and victim; multihit attacks hit again after hitTimer.
                     if (_hitStamps.TryGetValue((attackEntity, victim.entity), out var stamp)
@@ -203,7 +217,7 @@ namespace NORDEVEX
 
                     if (showDamageNumber)
                         DamageNumbers.Add(new DamageNumberData { damage = (uint)math.max(0f, math.floor(damage + 0.5f)), location = victim.position, direction = direction.xz, crit = isCrit, superCrit = isSuperCrit });
-                    if (attack.hasProc)
+                    if (attack.hasProc && attack.procData.useProcHandler)
                     {
                         procPoints.Add(new ProcPoint
                         {

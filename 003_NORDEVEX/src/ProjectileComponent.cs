@@ -144,9 +144,10 @@ namespace NORDEVEX
         ParticleSystemKeepTrail,
         Destroy,
         DestroyOnWallTouch,
-        EXPLOSION,
         Clear,
         Distance,
-        CallbackOverOutRange
+        // Explode at the end of range: the clean-distance event the explosion behaviours listen to.
+        EXPLOSION = InvokeEvent,
+        CallbackOverOutRange = InvokeEvent
     }
 }

@@ -86,7 +86,7 @@ namespace NORDEVEX
             _heroPositionProvider = CoreLifetimeScope.SharedContainer.Resolve<IHeroPositionProvider>();
             standardRangedWeapon.OnBeginAction += HandleBeginAction;
             standardRangedWeapon.OnEndAction   += HandleEndAction;
-            var meshRenderer = GetComponentInChildren<MeshRenderer>();
+            var meshRenderer = GetComponentInChildren<MeshRenderer>(true);
             if (!meshRenderer)
             {
                 // Falls back to a skinned mesh when no static mesh renderer exists; if neither

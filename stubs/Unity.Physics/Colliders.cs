@@ -87,6 +87,14 @@ namespace Unity.Physics
             }
         }
 
+        /// <summary>Whether a point in collider space lies within MaxDistance of the shape (inside counts as 0).</summary>
+        public bool CalculateDistance(PointDistanceInput input, out DistanceHit closestHit)
+        {
+            var d = math.max(0f, Distance(input.Position));
+            closestHit = new DistanceHit { Distance = d };
+            return CollisionFilter.IsCollisionEnabled(input.Filter, Filter) && d <= input.MaxDistance;
+        }
+
         /// <summary>Points on and in the shape, used to sweep it (collider casts): each point with the returned radius.</summary>
         internal unsafe float3[] SamplePoints(out float radius)
         {
@@ -117,6 +125,8 @@ namespace Unity.Physics
             }
         }
     }
+
+    public struct PointDistanceInput { public float3 Position; public float MaxDistance; public CollisionFilter Filter; }
 
     public struct SphereGeometry { public float3 Center; public float Radius; }
     public struct BoxGeometry { public float3 Center; public quaternion Orientation; public float3 Size; public float BevelRadius; }

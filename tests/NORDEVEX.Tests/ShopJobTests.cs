@@ -67,7 +67,8 @@ public class ShopJobTests
         var first = OffersShown(shows[0]);
         var rolled = OffersShown(shows[2]);
         Assert.NotEmpty(first);
-        Assert.All(first.Concat(rolled), o => Assert.Matches(@"^(Sword1|Bow1|Shield1|Ring_1|PotionHealth)(\(Clone\))? \d+g$", o));
+        var items = Resources.Load<InventoryItemManifest>("Manifests/InventoryItemManifest").items.Select(i => i.ItemID.ToString());
+        Assert.All(first.Concat(rolled), o => Assert.Matches(@"^(" + string.Join("|", items) + @")(\(Clone\))? \d+g$", o));
         int gold = int.Parse(shows[1].Split('"')[1]), afterRoll = int.Parse(shows[3].Split('"')[1]);
         Assert.Equal(gold - 2, afterRoll);   // the first paid reroll on floor 0 costs the table's base cost
         Assert.Equal(afterRoll - price, int.Parse(shows[4].Split('"')[1]));
