@@ -106,13 +106,14 @@ namespace NORDEVEX
         Return,
         Circlic,
         Physics,
-        Arc,
         FollowCurveOrbit,
         Bezier,
         None,
         CurveTypeOrientTowardDirection,
         TRIDENT,
-        Line = Straight
+        Line = Straight,
+        // A thrown flask's arc: the physics flight that reports its ground hit.
+        Arc = Physics
     }
 
     /// <summary>

@@ -50,6 +50,7 @@ namespace UnityEngine
     {
         public Vector3 velocity { get; set; }
         public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
     }
 
     public class Collision
