@@ -106,13 +106,14 @@ namespace NORDEVEX
         Return,
         Circlic,
         Physics,
-        Arc,
         FollowCurveOrbit,
         Bezier,
         None,
         CurveTypeOrientTowardDirection,
         TRIDENT,
-        Line = Straight
+        Line = Straight,
+        // A thrown flask's arc: the physics flight that reports its ground hit.
+        Arc = Physics
     }
 
     /// <summary>
@@ -144,9 +145,10 @@ namespace NORDEVEX
         ParticleSystemKeepTrail,
         Destroy,
         DestroyOnWallTouch,
-        EXPLOSION,
         Clear,
         Distance,
-        CallbackOverOutRange
+        // Explode at the end of range: the clean-distance event the explosion behaviours listen to.
+        EXPLOSION = InvokeEvent,
+        CallbackOverOutRange = InvokeEvent
     }
 }
