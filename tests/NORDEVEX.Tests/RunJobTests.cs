@@ -32,13 +32,15 @@ public class RunJobTests
     static int Kills() => UnityEngine.Object.FindObjectOfType<DPSTracker>().KillCount;
     static string MapShown(string output) => PlayerSession.Shows(output).Last();
 
-    // Entering the hub selects its hero (the default Knight), so the Knight's statue, the only one, has nothing to swap.
+    // Entering the hub selects its hero (the default Knight), so the Knight's statue has nothing to swap; the Ranger's statue,
+    // north-west of it, swaps the hero for the Ranger, with whose stats, perks (Dodge, Attack Speed per weapon, a Shield) and bag
+    // the run then starts.
     [Fact]
-    public void EnteringTheHubSelectsTheKnightAndWalkingIntoItsStatueKeepsTheSameHero()
+    public void TheHubSelectsTheKnightOnEntryAndTheRangersStatueStartsTheRunWithTheRanger()
     {
         PlayerSession.NewSaveFolder();
-        CharacterData before = null;
-        Hero hubHero = null;
+        CharacterData before = null, atKnight = null;
+        Hero hubHero = null, knightHero = null;
         IEnumerable<string> Script()
         {
             foreach (var c in ToHub()) yield return c;
@@ -46,15 +48,35 @@ public class RunJobTests
             hubHero = UnityEngine.Object.FindObjectOfType<Hero>();
             for (int i = 0; i < 16; i++) yield return "press Left Horizontal-";
             yield return "frames 2";
+            atKnight = DataManager.Instance.SelectedCharacter;
+            knightHero = Assert.Single(UnityEngine.Object.FindObjectsOfType<Hero>());
+            // On north past the gate's west side into the Ranger's statue, then east into the gate.
+            foreach (var (action, n) in new[] { ("Horizontal-", 18), ("Vertical+", 40), ("Horizontal-", 15), ("Horizontal+", 40) })
+                for (int i = 0; i < n; i++) yield return "press Left " + action;
+            yield return "frames 2";
+            yield return "press EnterGate";
+            foreach (var c in FramesUntil(() => Get<ILevelSpawner>().IsLevelStarted, 300)) yield return c;
+            yield return "frames 2";
         }
         PlayerSession.Play(Script());
 
         var knight = Resources.Load<CharacterData>("Manifests/Characters/Knight");
         Assert.Same(knight, before);
-        Assert.Same(knight, DataManager.Instance.SelectedCharacter);
-        var hero = Assert.Single(UnityEngine.Object.FindObjectsOfType<Hero>());
-        Assert.Same(hubHero, hero);
-        Assert.True(hero.transform.position.x < -1f, $"hero at {hero.transform.position}, not at the statue");
+        Assert.Same(knight, atKnight);
+        Assert.Same(hubHero, knightHero);
+        Assert.True(knightHero.transform.position.x < -1f, $"hero at {knightHero.transform.position}, not at the statue");
+
+        var ranger = Resources.Load<CharacterData>("Manifests/Characters/Ranger");
+        Assert.Same(ranger, DataManager.Instance.SelectedCharacter);
+        Assert.True(Get<ILevelSpawner>().IsLevelStarted);
+        var hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
+        Assert.Same(ranger, hero.CharacterData);
+        var bag = Host.FindByPath("Game/Canvas/InventoryManagementScreen/InventoryGrid").GetComponent<NORDEVEX.UI.InventoryGrid>();
+        Assert.Equal(new[] { ItemID.Bow1, ItemID.PotionHealth, ItemID.Shield1 }, bag.AllInstancedItems().Select(x => x.ItemData.ItemID).OrderBy(x => x.ToString()));
+        Assert.Equal(90f, hero.Health);
+        Assert.Equal(10f, hero.CharacterStat.GetStatByID(PowerUpStatID.DodgeChance));     // 5 and the perk's 5
+        Assert.Equal(10f, hero.CharacterStat.GetStatByID(PowerUpStatID.AttackSpeed));     // 5 for each of the two weapons
+        Assert.Equal(2f, hero.CharacterStat.GetStatByID(PowerUpStatID.Armor));            // the Shield's
     }
 
     [Fact]
