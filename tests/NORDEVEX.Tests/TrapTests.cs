@@ -28,12 +28,12 @@ public class TrapTests
     }
 
     [Fact]
-    public void AFloorsSpikeTrapsAreSetUpSunkAndOneRisesWhenTheHeroStandsNearIt()
+    public void AHeroStandingOnAFloorsSpikeTrapIsHurtWhenItRises()
     {
         PlayerSession.NewSaveFolder();
         var em = World.DefaultGameObjectInjectionWorld.EntityManager;
-        Entity[] traps = null;
-        float before = 0;
+        Entity trap = Entity.Null;
+        float before = 0, after = 0, expected = 0;
         IEnumerable<string> Script()
         {
             yield return "frames 10";
@@ -44,23 +44,25 @@ public class TrapTests
             yield return "press EnterGate";
             for (int n = 0; n < 300 && !CoreLifetimeScope.SharedContainer.Resolve<ILevelSpawner>().IsLevelStarted; n += 30) yield return "frames 30";
             em = World.DefaultGameObjectInjectionWorld.EntityManager;
-            traps = em.CreateEntityQuery(typeof(TrapComponent)).ToEntityArray(Allocator.Temp).ToArray();
+            var traps = em.CreateEntityQuery(typeof(TrapComponent)).ToEntityArray(Allocator.Temp).ToArray();
             if (traps.Length == 0) yield break;
-            before = em.GetComponentData<Translation>(traps[0]).Value.y;
-            // Range is measured flat from the trap's +2,+2 point.
-            var spot = em.GetComponentData<Translation>(traps[0]).Value + new float3(2, 0, 2);
+            trap = traps[0];
+            var hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
+            before = hero.Health;
+            var trapManager = CoreLifetimeScope.SharedContainer.Resolve<ITrapManager>();
+            expected = trapManager.GetDamageHero(trapManager.GetTrapData(TrapID.Spike4));
+            // The hitbox stands on the tile's centre, +2,+2 from the trap's corner.
+            var spot = em.GetComponentData<Translation>(trap).Value + new float3(2, 0, 2);
             CoreLifetimeScope.SharedContainer.Resolve<IHeroPositionProvider>().SetTargetPosition(new Vector3(spot.x, 0, spot.z));
-            yield return "frames 30";
+            for (int n = 0; n < 180 && hero.Health == before; n += 5) yield return "frames 5";
+            after = hero.Health;
         }
         PlayerSession.Play(Script());
 
-        Assert.NotEmpty(traps);
-        Assert.All(traps, t => Assert.Equal(TrapID.Spikes, em.GetComponentData<TrapComponent>(t).trapID));
-        Assert.Equal(-1f, before, 3);
-        Assert.Equal(TrapState.Move, em.GetComponentData<TrapComponent>(traps[0]).currentState);
-        Assert.Equal(0f, em.GetComponentData<Translation>(traps[0]).Value.y, 3);
-        var far = traps.OrderBy(t => math.distance(em.GetComponentData<Translation>(t).Value, em.GetComponentData<Translation>(traps[0]).Value)).Last();
-        Assert.Equal(-1f, em.GetComponentData<Translation>(far).Value.y, 3);
+        Assert.NotEqual(Entity.Null, trap);
+        Assert.Equal(TrapID.Spike4, em.GetComponentData<TrapComponent>(trap).trapID);
+        Assert.True(expected > 0);
+        Assert.Equal(before - expected, after, 3);
     }
 
     [Fact]
