@@ -3,7 +3,7 @@
 // Translation/Rotation/LocalToWorld (+NonUniformScale when scaled), Parent/LocalToParent and Child links, a LinkedEntityGroup on
 // the root, Disabled on inactive objects and Prefab on all of them when the root is an asset (not in the scene). Then:
 // ParticleSystem(Renderer) become component objects (shared with the GameObject, not cloned per instance), UnityEngine
-// BoxCollider/Rigidbody become Unity.Physics components, ComponentDataAuthoring carriers add their data, every
+// BoxCollider/Rigidbody/PhysicsBodyAuthoring become Unity.Physics components, ComponentDataAuthoring carriers add their data, every
 // IConvertGameObjectToEntity runs, and every GameObjectConversionSystem in the loaded assemblies runs once.
 using System;
 using System.Collections.Generic;
@@ -126,6 +126,7 @@ namespace Unity.Entities
                     if (c is ParticleSystem || c is ParticleSystemRenderer) ctx.Dst.AddComponentObject(e, c);
                     else if (c is UnityEngine.BoxCollider box) PhysicsConversion.Box(ctx.Dst, e, box);
                     else if (c is Rigidbody body) PhysicsConversion.Body(ctx.Dst, e, body);
+                    else if (c is Unity.Physics.Authoring.PhysicsBodyAuthoring authored) PhysicsConversion.Body(ctx.Dst, e, authored);
                 }
             }
             foreach (var go in ctx.order.ToArray())
@@ -202,6 +203,17 @@ namespace Unity.Entities
             em.AddComponentData(e, kinematic ? PhysicsMass.CreateKinematic() : PhysicsMass.CreateDynamic(mass));
             em.AddComponentData(e, new PhysicsDamping { Linear = Get(body, "drag", 0f), Angular = Get(body, "angularDrag", 0.05f) });
             if (!Get(body, "useGravity", true)) em.AddComponentData(e, new PhysicsGravityFactor { Value = 0f });
+            if (!em.HasComponent<PhysicsWorldIndex>(e)) em.AddSharedComponentData(e, new PhysicsWorldIndex());
+        }
+
+        // Unity's PhysicsBodyConversionSystem: a static body stays a plain collider; a gravity factor other than 1 is stored.
+        public static void Body(EntityManager em, Entity e, Unity.Physics.Authoring.PhysicsBodyAuthoring body)
+        {
+            if (body.MotionType == Unity.Physics.Authoring.BodyMotionType.Static) return;
+            bool kinematic = body.MotionType == Unity.Physics.Authoring.BodyMotionType.Kinematic;
+            em.AddComponentData(e, new PhysicsVelocity());
+            em.AddComponentData(e, kinematic ? PhysicsMass.CreateKinematic() : PhysicsMass.CreateDynamic(body.Mass));
+            if (kinematic || body.GravityFactor != 1f) em.AddComponentData(e, new PhysicsGravityFactor { Value = kinematic ? 0f : body.GravityFactor });
             if (!em.HasComponent<PhysicsWorldIndex>(e)) em.AddSharedComponentData(e, new PhysicsWorldIndex());
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for Unity.Physics.Systems (Unity Physics 0.51): BuildPhysicsWorld collects the bodies, StepPhysicsWorld integrates
-// velocities (gravity on dynamic bodies, damping) into Translation/Rotation; there is no contact solver.
+// velocities (gravity on dynamic bodies, damping) into Translation/Rotation; a falling dynamic body comes to rest on the first
+// static collider (one with no velocity) below it; there is no other contact solving.
 using System.Collections.Generic;
 using Unity.Collections;
 using Unity.Entities;
@@ -80,7 +81,14 @@ namespace Unity.Physics.Systems
                     em.SetComponentData(e, v);
                 }
                 var t = em.GetComponentData<Translation>(e);
-                t.Value += v.Linear * dt;
+                var next = t.Value + v.Linear * dt;
+                if (dynamic && v.Linear.y < 0f && Ground(em, t.Value, next, out var ground))
+                {
+                    next = ground;
+                    v.Linear.y = 0f;
+                    em.SetComponentData(e, v);
+                }
+                t.Value = next;
                 em.SetComponentData(e, t);
                 if (em.HasComponent<Rotation>(e) && math.lengthsq(v.Angular) > 0f)
                 {
@@ -91,6 +99,24 @@ namespace Unity.Physics.Systems
                     em.SetComponentData(e, r);
                 }
             }
+        }
+
+        bool Ground(EntityManager em, float3 from, float3 to, out float3 point)
+        {
+            point = to;
+            var hits = new NativeList<RaycastHit>(4, Allocator.Temp);
+            var world = World.GetOrCreateSystem<BuildPhysicsWorld>().PhysicsWorld.CollisionWorld;
+            world.CastRay(new RaycastInput { Start = from, End = to, Filter = CollisionFilter.Default }, ref hits);
+            var best = float.MaxValue;
+            foreach (var hit in hits)
+            {
+                if (hit.Fraction >= best || em.HasComponent<PhysicsVelocity>(hit.Entity)
+                    || world.Bodies[hit.RigidBodyIndex].Collider.Value.m_Header.Material.CollisionResponse == CollisionResponsePolicy.RaiseTriggerEvents) continue;
+                best = hit.Fraction;
+                point = hit.Position;
+            }
+            hits.Dispose();
+            return best != float.MaxValue;
         }
     }
 

@@ -152,4 +152,54 @@ public class RunJobTests
         var hero = UnityEngine.Object.FindObjectOfType<Hero>().transform.position;
         Assert.True(Vector3.Distance(hero, elevator) < 0.01f, $"hero at {hero}, the floor's elevator at {elevator}");
     }
+    static Entity[] Breakables(bool chests)
+    {
+        var em = World.DefaultGameObjectInjectionWorld.EntityManager;
+        return em.CreateEntityQuery(typeof(BreakablePropComponent)).ToEntityArray(Unity.Collections.Allocator.Temp).ToArray()
+            .Where(e => !em.HasComponent<Prefab>(e) && em.GetComponentData<BreakablePropComponent>(e).isChest == chests).ToArray();
+    }
+
+    static int GoldCoins()
+    {
+        var em = World.DefaultGameObjectInjectionWorld.EntityManager;
+        return em.CreateEntityQuery(typeof(AttractorComponent)).ToEntityArray(Unity.Collections.Allocator.Temp).ToArray()
+            .Count(e => !em.HasComponent<Prefab>(e) && em.GetComponentData<AttractorComponent>(e).attractorType == AttractorType.Gold);
+    }
+
+    // The chest falls from above onto the floor; the hero standing by it swings at it (chests come first) until it breaks
+    // into the drop rules' gold, whose coins fly to the hero and are counted (a floor's gold comes only from pickups).
+    [Fact]
+    public void AChestFallsOntoTheFloorAndTheHerosSwordOpensItIntoGoldThatThePickupGives()
+    {
+        PlayerSession.NewSaveFolder();
+        var em = World.DefaultGameObjectInjectionWorld.EntityManager;
+        Entity chest = Entity.Null;
+        float landed = 0;
+        int gold = 0;
+        bool opened = false;
+        CharacterManager hero = null;
+        IEnumerable<string> Script()
+        {
+            foreach (var c in IntoTheGate().Concat(FramesUntil(() => Breakables(true).Length > 0, 1200))) yield return c;
+            em = World.DefaultGameObjectInjectionWorld.EntityManager;
+            chest = Breakables(true).FirstOrDefault();
+            if (chest == Entity.Null) yield break;
+            yield return "frames 90";
+            var at = em.GetComponentData<Unity.Transforms.Translation>(chest).Value;
+            landed = at.y;
+            hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
+            gold = hero.Gold;
+            Get<IHeroPositionProvider>().SetTargetPosition(new Vector3(at.x + 1, 0, at.z));
+            for (int n = 0; n < 600 && em.Exists(chest) && !em.GetComponentData<BreakablePropComponent>(chest).isBroken; n += 10) yield return "frames 10";
+            opened = em.Exists(chest) && em.GetComponentData<BreakablePropComponent>(chest).isBroken;
+            yield return "frames 60";
+        }
+        PlayerSession.Play(Script());
+
+        Assert.NotEqual(Entity.Null, chest);
+        Assert.InRange(landed, 0f, 1f);
+        Assert.True(opened, "the chest was not opened");
+        Assert.InRange(hero.Gold - gold, 3, 6);
+        Assert.Equal(0, GoldCoins());
+    }
 }
