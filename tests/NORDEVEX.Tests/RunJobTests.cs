@@ -166,40 +166,66 @@ public class RunJobTests
             .Count(e => !em.HasComponent<Prefab>(e) && em.GetComponentData<AttractorComponent>(e).attractorType == AttractorType.Gold);
     }
 
-    // The chest falls from above onto the floor; the hero standing by it swings at it (chests come first) until it breaks
-    // into the drop rules' gold, whose coins fly to the hero and are counted (a floor's gold comes only from pickups).
+    // The hero is put beside a breakable and its sword swings at it (chests and props are targets) until it breaks;
+    // 60 frames later the loot's coins have flown to the hero. A floor's gold comes only from pickups.
+    static IEnumerable<string> BreakBesideTheHero(Entity prop, Action<bool, int> done)
+    {
+        var em = World.DefaultGameObjectInjectionWorld.EntityManager;
+        var at = em.GetComponentData<Unity.Transforms.Translation>(prop).Value;
+        var gold = UnityEngine.Object.FindObjectOfType<CharacterManager>().Gold;
+        Get<IHeroPositionProvider>().SetTargetPosition(new Vector3(at.x + 1, 0, at.z));
+        for (int n = 0; n < 600 && em.Exists(prop) && !em.GetComponentData<BreakablePropComponent>(prop).isBroken; n += 10) yield return "frames 10";
+        var broken = em.Exists(prop) && em.GetComponentData<BreakablePropComponent>(prop).isBroken;
+        yield return "frames 60";
+        done(broken, UnityEngine.Object.FindObjectOfType<CharacterManager>().Gold - gold);
+    }
+
+    // A chest falls from above onto the floor during the floor's chest window and opens into the drop rules' gold.
     [Fact]
     public void AChestFallsOntoTheFloorAndTheHerosSwordOpensItIntoGoldThatThePickupGives()
     {
         PlayerSession.NewSaveFolder();
-        var em = World.DefaultGameObjectInjectionWorld.EntityManager;
         Entity chest = Entity.Null;
         float landed = 0;
-        int gold = 0;
         bool opened = false;
-        CharacterManager hero = null;
+        int gold = 0;
         IEnumerable<string> Script()
         {
             foreach (var c in IntoTheGate().Concat(FramesUntil(() => Breakables(true).Length > 0, 1200))) yield return c;
-            em = World.DefaultGameObjectInjectionWorld.EntityManager;
             chest = Breakables(true).FirstOrDefault();
             if (chest == Entity.Null) yield break;
             yield return "frames 90";
-            var at = em.GetComponentData<Unity.Transforms.Translation>(chest).Value;
-            landed = at.y;
-            hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
-            gold = hero.Gold;
-            Get<IHeroPositionProvider>().SetTargetPosition(new Vector3(at.x + 1, 0, at.z));
-            for (int n = 0; n < 600 && em.Exists(chest) && !em.GetComponentData<BreakablePropComponent>(chest).isBroken; n += 10) yield return "frames 10";
-            opened = em.Exists(chest) && em.GetComponentData<BreakablePropComponent>(chest).isBroken;
-            yield return "frames 60";
+            landed = World.DefaultGameObjectInjectionWorld.EntityManager.GetComponentData<Unity.Transforms.Translation>(chest).Value.y;
+            foreach (var c in BreakBesideTheHero(chest, (b, g) => (opened, gold) = (b, g))) yield return c;
         }
         PlayerSession.Play(Script());
 
         Assert.NotEqual(Entity.Null, chest);
         Assert.InRange(landed, 0f, 1f);
         Assert.True(opened, "the chest was not opened");
-        Assert.InRange(hero.Gold - gold, 3, 6);
+        Assert.InRange(gold, 3, 6);
+        Assert.Equal(0, GoldCoins());
+    }
+
+    // The floor places breakable props (Map/SpawnPropData); one the hero breaks drops gold that is picked up.
+    [Fact]
+    public void AFloorsBreakablePropsBreakUnderTheSwordAndDropGoldThatIsPickedUp()
+    {
+        PlayerSession.NewSaveFolder();
+        int placed = 0, gold = 0;
+        bool broken = false;
+        IEnumerable<string> Script()
+        {
+            foreach (var c in IntoTheGate().Concat(FramesUntil(() => Get<ILevelSpawner>().IsLevelStarted, 300))) yield return c;
+            placed = Breakables(false).Length;
+            if (placed == 0) yield break;
+            foreach (var c in BreakBesideTheHero(Breakables(false)[0], (b, g) => (broken, gold) = (b, g))) yield return c;
+        }
+        PlayerSession.Play(Script());
+
+        Assert.InRange(placed, 1, 5);
+        Assert.True(broken, "the prop was not broken");
+        Assert.InRange(gold, 3, 6);
         Assert.Equal(0, GoldCoins());
     }
 }
