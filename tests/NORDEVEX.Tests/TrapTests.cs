@@ -66,12 +66,12 @@ public class TrapTests
     }
 
     [Fact]
-    public void AV2FloorsTrapTilesBecomeTrapEntitiesThatTheTrapManagerSetsUpSunk()
+    public void AV2FloorsTrapTilesBecomeTrapEntitiesSetUpSunkAndItsCornersHoldDecor()
     {
         PlayerSession.NewSaveFolder();
         var em = World.DefaultGameObjectInjectionWorld.EntityManager;
         Entity[] traps = null;
-        int tiles = 0;
+        int tiles = 0, decorCells = 0, decorObjects = 0;
         IEnumerable<string> Script()
         {
             yield return "frames 10";
@@ -90,6 +90,10 @@ public class TrapTests
             for (int x = 0; x < f.WidthRoom; x++)
                 for (int y = 0; y < f.LenghtRoom; y++)
                     if (f.GetCellInRoomData(x, y, out var cell) && cell.PropDataByHeight.TryGetValue(0, out var h)) tiles += h.propData.Count(p => p.IsTrap);
+            for (int x = 0; x < f.WidthMap; x++)
+                for (int y = 0; y < f.LenghtMap; y++)
+                    if (f.GetCellData(x, y, out var cell) && cell.PropDataByHeight.TryGetValue(0, out var h)) decorCells += h.decorData.Count(d => d.propID == NORDEVEX.DungeonGenerator.PropID.Decor);
+            decorObjects = UnityEngine.Object.FindObjectsOfType<Transform>().Count(t => t.name.Contains(" - Statue - "));
             em = World.DefaultGameObjectInjectionWorld.EntityManager;
             traps = em.CreateEntityQuery(typeof(TrapComponent)).ToEntityArray(Allocator.Temp).ToArray();
         }
@@ -99,5 +103,7 @@ public class TrapTests
         Assert.InRange(tiles, 1, 4);
         Assert.Equal(tiles, traps.Length);
         Assert.All(traps, t => Assert.Equal(-1f, em.GetComponentData<Translation>(t).Value.y, 3));
+        Assert.InRange(decorCells, 1, 4);
+        Assert.Equal(decorCells, decorObjects);
     }
 }
