@@ -113,7 +113,7 @@ public class DungeonTests
         Assert.Equal(ThemeType.Default, theme5);
         Assert.Same(Resources.Load<TrapConfig>("Map/TrapConfig"), traps5);
         Assert.Equal(ThemeRuleType.Default, Assert.Single(Assert.Single(rules5).floorRuleData).themeRuleType);
-        Assert.Equal(ThemeRuleType.MayWall, Assert.Single(rules5[0].decorRuleData).themeRuleType);
+        Assert.Equal(ThemeRuleType.MayWall, Assert.Single(rules5[0].wallDepthRuleData).themeRuleType);
 
         var f = Build(gen, 2, theme5, rules5, traps5);
         Assert.True(gen.IsDefaultMap);
