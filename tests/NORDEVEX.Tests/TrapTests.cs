@@ -54,7 +54,8 @@ public class TrapTests
             // The hitbox stands on the tile's centre, +2,+2 from the trap's corner.
             var spot = em.GetComponentData<Translation>(trap).Value + new float3(2, 0, 2);
             CoreLifetimeScope.SharedContainer.Resolve<IHeroPositionProvider>().SetTargetPosition(new Vector3(spot.x, 0, spot.z));
-            for (int n = 0; n < 180 && hero.Health == before; n += 5) yield return "frames 5";
+            // A spike rises every cooldown + actionTime (about 3.2 s) and its hitbox lasts 0.5 s.
+            for (int n = 0; n < 360 && hero.Health == before; n += 5) yield return "frames 5";
             after = hero.Health;
         }
         PlayerSession.Play(Script());
