@@ -176,4 +176,73 @@ public class RunJobTests
         var hero = UnityEngine.Object.FindObjectOfType<Hero>().transform.position;
         Assert.True(Vector3.Distance(hero, elevator) < 0.01f, $"hero at {hero}, the floor's elevator at {elevator}");
     }
+    static Entity[] Breakables(bool chests)
+    {
+        var em = World.DefaultGameObjectInjectionWorld.EntityManager;
+        return em.CreateEntityQuery(typeof(BreakablePropComponent)).ToEntityArray(Unity.Collections.Allocator.Temp).ToArray()
+            .Where(e => !em.HasComponent<Prefab>(e) && em.GetComponentData<BreakablePropComponent>(e).isChest == chests).ToArray();
+    }
+
+    // The hero is put beside a breakable and its sword swings at it (chests and props are targets) until it breaks;
+    // 60 frames later the loot's coins have flown to the hero. A floor's gold comes only from pickups (3 to 6 coins of
+    // 1 a break; another breakable hit nearby may add its own).
+    static IEnumerable<string> BreakBesideTheHero(Entity prop, Action<bool, int> done)
+    {
+        var em = World.DefaultGameObjectInjectionWorld.EntityManager;
+        var at = em.GetComponentData<Unity.Transforms.Translation>(prop).Value;
+        var gold = UnityEngine.Object.FindObjectOfType<CharacterManager>().Gold;
+        Get<IHeroPositionProvider>().SetTargetPosition(new Vector3(at.x + 1, 0, at.z));
+        for (int n = 0; n < 240 && em.Exists(prop) && !em.GetComponentData<BreakablePropComponent>(prop).isBroken; n += 10) yield return "frames 10";
+        // Broken by the sword, not by the floor's end (which breaks what is left and draws the pickups in).
+        var broken = em.Exists(prop) && em.GetComponentData<BreakablePropComponent>(prop).isBroken && !Get<IGameStateProvider>().IsEndOfLevelState;
+        yield return "frames 60";
+        done(broken, UnityEngine.Object.FindObjectOfType<CharacterManager>().Gold - gold);
+    }
+
+    // A chest falls from above onto the floor during the floor's chest window and opens into the drop rules' gold.
+    [Fact]
+    public void AChestFallsOntoTheFloorAndTheHerosSwordOpensItIntoGoldThatThePickupGives()
+    {
+        PlayerSession.NewSaveFolder();
+        Entity chest = Entity.Null;
+        float landed = 0;
+        bool opened = false;
+        int gold = 0;
+        IEnumerable<string> Script()
+        {
+            foreach (var c in IntoTheGate().Concat(FramesUntil(() => Breakables(true).Length > 0, 1200))) yield return c;
+            chest = Breakables(true).FirstOrDefault();
+            if (chest == Entity.Null) yield break;
+            yield return "frames 70";
+            landed = World.DefaultGameObjectInjectionWorld.EntityManager.GetComponentData<Unity.Transforms.Translation>(chest).Value.y;
+            foreach (var c in BreakBesideTheHero(chest, (b, g) => (opened, gold) = (b, g))) yield return c;
+        }
+        PlayerSession.Play(Script());
+
+        Assert.NotEqual(Entity.Null, chest);
+        Assert.InRange(landed, 0f, 1f);
+        Assert.True(opened, "the chest was not opened");
+        Assert.True(gold >= 3, $"the hero picked up {gold} gold");
+    }
+
+    // The floor places breakable props (Map/SpawnPropData); one the hero breaks drops gold that is picked up.
+    [Fact]
+    public void AFloorsBreakablePropsBreakUnderTheSwordAndDropGoldThatIsPickedUp()
+    {
+        PlayerSession.NewSaveFolder();
+        int placed = 0, gold = 0;
+        bool broken = false;
+        IEnumerable<string> Script()
+        {
+            foreach (var c in IntoTheGate().Concat(FramesUntil(() => Get<ILevelSpawner>().IsLevelStarted, 300))) yield return c;
+            placed = Breakables(false).Length;
+            if (placed == 0) yield break;
+            foreach (var c in BreakBesideTheHero(Breakables(false)[0], (b, g) => (broken, gold) = (b, g))) yield return c;
+        }
+        PlayerSession.Play(Script());
+
+        Assert.InRange(placed, 1, 7);
+        Assert.True(broken, "the prop was not broken");
+        Assert.True(gold >= 3, $"the hero picked up {gold} gold");
+    }
 }
