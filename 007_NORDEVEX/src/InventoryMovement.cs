@@ -116,9 +116,15 @@ namespace NORDEVEX
                 StartCoroutine(DelayMove(timeDelayMovement));
             }
 
+            // UsingKey swallows the Select that ended a keyboard drop, and clears on the next frame
+            // without that press.
             if (UIGetInputRewired.Instance.GetButtonDown("Select") && !_usingKey)
             {
                 Select(state);
+            }
+            else
+            {
+                _usingKey = false;
             }
         }
 
