@@ -79,13 +79,13 @@ namespace NORDEVEX
             return tags.Contains(tag);
         }
 
-        // The ids of the item's tags, for the tooltip.
+        // The term keys of the item's tags ("Item_Tag_" + id), which the tooltip translates.
         public List<string> ListKeyTag()
         {
             var keys = new List<string>();
             foreach (var tag in tags)
             {
-                if (tag != null) keys.Add(tag.Id);
+                if (tag != null) keys.Add(I2TermsUtility.GetItemTag(tag.Id));
             }
 
             return keys;
