@@ -77,7 +77,13 @@ namespace NORDEVEX
             }
             else
             {
-                StoppedDragging(_draggingItem.InventoryGrid, _draggingItem, revert, out _, out _, true, false);
+                var grid = _draggingItem.InventoryGrid;
+                StoppedDragging(grid, _draggingItem, revert, out _, out _, true, false);
+                // The keys lifted the item: free the tooltip the highlighter locked then (the
+                // mouse's button-up does it for a mouse drag) and highlight the cell again, as a
+                // shop item's drop does.
+                CoreLifetimeScope.SharedContainer.Resolve<IInventoryTooltipManager>().LockTooltip(null, false);
+                grid.InventoryHighlighter.OnHighlightCell();
             }
         }
 

@@ -94,8 +94,8 @@ public class EndJobTests
                         yield return "click " + Shop + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
                         yield return "frames 60";
                     }
-                    yield return "rclick " + Shop + "/InventoryGrid/Items/Item_Sword1/Sword1(Clone)";
-                    yield return "click Game/Canvas/ItemInfo/ContextMenu/Root/ContextMenuButton(Clone)";
+                    yield return "rclick " + Shop + "/InventoryGrid/Items/Item_Sword1_0_0/Sword1(Clone)";
+                    yield return "click Game/Canvas/ItemInfo/ContextMenu/Root/Sell";
                 }
                 yield return "click " + Shop + "/BtnNextLevel";
             }

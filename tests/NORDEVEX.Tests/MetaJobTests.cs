@@ -149,7 +149,7 @@ public class MetaJobTests
     [Fact]
     public void TheArmoryTableShowsTheLockedRingAndItsRoundButtonPaysTheMaterialsAndSavesTheUnlock()
     {
-        const string Room = "Game/Canvas/ArmoryRoom", Ring = Room + "/Root/ShopGrid/Items/Item_Ring_1";
+        const string Room = "Game/Canvas/ArmoryRoom", Ring = Room + "/Root/ShopGrid/Items/Item_Ring_1_0_0";
         PlayerSession.NewSaveFolder();
         var shows = PlayerSession.Shows(RunBuild(false, ToArmoryGate.Concat(new[] { "key Period", "key J", "press EnterGate", "frames 30" })
             .Concat(Enumerable.Repeat("press Left Vertical-", 24)).Concat(new[] {
@@ -159,7 +159,7 @@ public class MetaJobTests
             "click " + Room + "/Root/Back", "frames 30", "show " + Room }).ToArray()));
 
         Assert.StartsWith("EntranceArmoryTable", shows[0]);
-        Assert.StartsWith("Item_Ring_1\n  Lock", shows[1]);
+        Assert.StartsWith("Item_Ring_1_0_0\n  Lock", shows[1]);
         Assert.Contains("10</color>", shows[2]);
         Assert.Equal("RoundButton", shows[3]);
         Assert.DoesNotContain("Lock", shows[4]);

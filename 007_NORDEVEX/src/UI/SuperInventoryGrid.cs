@@ -154,7 +154,7 @@ namespace NORDEVEX.UI
 
             var placedItem = InstantiateGridPlacedItem();
             placedItem.Setup(item.ItemData, item, this, placeObjectOrigin, ItemLocalPosition(item.ItemData, placeObjectOrigin, dir), dir);
-            placedItem.gameObject.name = "Item_" + item.ItemData.name;
+            NameByOrigin(placedItem);
             _placedItems.Add(placedItem);
 
             ApplyTierColor(placedItem);
@@ -192,12 +192,13 @@ namespace NORDEVEX.UI
         {
         }
 
-        // Moves the item back onto its origin and direction (after the grid grew) and recolours
-        // its cells for its tier (after an upgrade).
+        // Moves the item back onto its origin and direction (after the grid grew), names it by the
+        // new origin, and recolours its cells for its tier (after an upgrade).
         public override void RefreshPlacedItem(GridPlacedItem item)
         {
             item.transform.localPosition = ItemLocalPosition(item.ItemData, item.GridOrigin, item.Direction);
             item.transform.localRotation = Quaternion.Euler(0f, item.ItemData.GetRotationAngle(item.Direction), 0f);
+            NameByOrigin(item);
 
             ApplyTierColor(item);
             foreach (var gridPosition in item.GetGridPositionList())
@@ -240,6 +241,12 @@ namespace NORDEVEX.UI
         public override void ScaleInventoryGrid(float value)
         {
             transform.localScale = Vector3.one * value;
+        }
+
+        // "Item_Sword1_2_0": the kind and the origin cell, so two items of one kind are told apart.
+        private static void NameByOrigin(GridPlacedItem item)
+        {
+            item.gameObject.name = $"Item_{item.ItemData.name}_{item.GridOrigin.x}_{item.GridOrigin.y}";
         }
 
         private Vector3 ItemLocalPosition(InventoryItemData itemData, Vector2Int gridOrigin, Dir dir)

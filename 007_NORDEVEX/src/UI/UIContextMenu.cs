@@ -63,6 +63,7 @@ namespace NORDEVEX.UI
             foreach (var type in buttons)
             {
                 var button = Instantiate(buttonPrefab, container != null ? container : Root.transform);
+                button.name = type.ToString();
                 switch (type)
                 {
                     case TooltipBuilder.ContextButton.Sell:
