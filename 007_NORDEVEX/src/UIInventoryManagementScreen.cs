@@ -996,6 +996,37 @@ namespace NORDEVEX
         }
 
         /// <summary>
+        /// A consumable the player puts in the bag is used at once: its routines run, then it
+        /// dissolves by its strategy (which animates and removes it) or is removed, between the
+        /// grid's animation start and end.
+        /// </summary>
+        private void ConsumeItem(PlacedItem placedItem)
+        {
+            if (!placedItem || !placedItem.ItemData.isConsumable)
+            {
+                return;
+            }
+
+            foreach (var routine in placedItem.ItemData.routines)
+            {
+                if (routine.routine != null)
+                {
+                    routine.routine.Do(routine.value);
+                }
+            }
+
+            if (placedItem.ItemData.customConsumeDissolve)
+            {
+                CoreLifetimeScope.SharedContainer.Resolve<IInventoryDissolver>().Dissolve(characterInventoryGrid, placedItem);
+                return;
+            }
+
+            characterInventoryGrid.StartAnimation();
+            characterInventoryGrid.RemoveItem(placedItem);
+            characterInventoryGrid.EndAnimation(placedItem);
+        }
+
+        /// <summary>
         /// Consumables can ask to end their animation in a state of their own choosing. All other
         /// items return to item management.
         /// </summary>
@@ -1201,7 +1232,7 @@ namespace NORDEVEX
         public void PlaceItem(InstancedItem item, Vector2Int placeObjectOrigin, Dir dir, bool emit)
         {
            
-            characterInventoryGrid.PlaceItem(item, placeObjectOrigin, dir, emit, true);
+            ConsumeItem(characterInventoryGrid.PlaceItemWithResult(item, placeObjectOrigin, dir, emit, true));
 
             ProcessEquipWeapon(true);
         }
@@ -1235,7 +1266,7 @@ namespace NORDEVEX
             {
                 var shopLevel = Mathf.Max(0, _levelSpawner.CurrentLevel);
                 item.AcquiredAtFloor = shopLevel;
-                characterInventoryGrid.PlaceItem(item, coord.position, coord.dir, true, true);
+                ConsumeItem(characterInventoryGrid.PlaceItemWithResult(item, coord.position, coord.dir, true, true));
                 ProcessEquipWeapon(true);
                 
                 return true;
