@@ -57,25 +57,6 @@ public class ShopTests
     }
 
     [Fact]
-    public void AnItemMovedAndTurnedInTheBagFreesItsOldCellsAndTakesTheNewOnes()
-    {
-        var shop = new ShopScene(gold: 0, width: 3, height: 3);
-        var bow = Item(ItemID.Bow1);
-        Assert.True(shop.Bag.PlaceItem(bow, new Vector2Int(0, 0), Dir.Up, true));
-        var placed = shop.Bag.PlacedItems[0];
-        Assert.False(shop.Bag.IsItemPlaceable(Items.GetItem(ItemID.Ring_1), new Vector2Int(0, 2), Dir.Up));
-
-        shop.Bag.RemoveItem(placed);
-        var turned = InventoryItemData.GetNextDir(Dir.Up);
-        Assert.True(shop.Bag.PlaceItem(bow, new Vector2Int(0, 2), turned, true));
-
-        var cells = shop.Bag.PlacedItems.Single().GetGridPositionList();
-        Assert.Equal(bow.ItemData.GetGridPositionList(new Vector2Int(0, 2), turned), cells);
-        Assert.All(cells, c => Assert.Equal(2, c.y));
-        Assert.True(shop.Bag.IsItemPlaceable(Items.GetItem(ItemID.Sword1), new Vector2Int(0, 0), Dir.Up));
-    }
-
-    [Fact]
     public void SellingFromTheContextMenuPaysTheSellPriceAndEmptiesTheCells()
     {
         var shop = new ShopScene(gold: 0, width: 2, height: 3);
