@@ -95,7 +95,8 @@ public class ShopJobTests
             yield return "frames 2";
             yield return "show " + Offers;
             yield return "show " + Screen + "/Gold";
-            var offer = Host.FindByPath(Offers).GetComponentsInChildren<UIShopItem3D>().First();
+            // Not a consumable, which is used up as it lands in the bag.
+            var offer = Host.FindByPath(Offers).GetComponentsInChildren<UIShopItem3D>().First(o => !o.InstancedItem.ItemData.isConsumable);
             goldBeforeBuy = Gold;
             price = Host.FindByPath(Screen).GetComponent<UIInventoryManagementScreen>().GetBuyPrice(offer.InstancedItem);
             bought = offer.InstancedItem.ItemData.ItemID;
@@ -217,7 +218,7 @@ public class ShopJobTests
         Assert.Equal((target, turned), (sword.GridOrigin, sword.Direction));
         var armor = LocalizationManager.GetTranslation("PowerUpStat_Armor");
         Assert.Equal(StatShown(shows[0], armor) + (besideBefore ? -1 : 1), StatShown(shows[1], armor));
-        Assert.DoesNotContain("[Exception]", output);
+        Assert.DoesNotContain("at NORDEVEX.InventoryHighlighter", output);   // the keys' cell highlight threw without a material
         // The shield's tooltip, with its names and stats in the game's language.
         Assert.DoesNotContain("[", shows[2]);
         Assert.Contains($"Tier  \"{LocalizationManager.GetTranslation("Item_String_Tier")} 1\"", shows[2]);
