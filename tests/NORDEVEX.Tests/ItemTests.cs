@@ -32,7 +32,7 @@ public class ItemTests
         var builder = new TooltipBuilder(style, null);
         builder.AddItem(sword, false);
         TooltipBuilder.AppendDetailedStatLine("Crit", StatDisplayMode.Chance, builder, swordData.critChance, sword,
-            new List<ItemPowerUp> { new ItemPowerUp { itemStatID = ItemStatID.CritChance, value = 2 } }, ItemStatID.CritChance, true, null, WeaponStatType.None);
+            new List<ItemPowerUp> { new ItemPowerUp { itemStatID = ItemStatID.CritChance, value = 0.02f } }, ItemStatID.CritChance, true, null, WeaponStatType.None);
         TooltipBuilder.AppendDetailedStatLine("Bounces", StatDisplayMode.Float, builder, swordData.bounces, sword, new List<ItemPowerUp>(),
             ItemStatID.CritChance, true, null, WeaponStatType.None);
 

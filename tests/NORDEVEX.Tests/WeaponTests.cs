@@ -54,8 +54,8 @@ public class WeaponTests
                 .With("GetWeaponAttackSpeed", (Func<object[], object>)(a => Tiered(a, w => w.attackSpeed, 1f)))
                 .With("GetWeaponCooldownShield", (Func<object[], object>)(a => Tiered(a, w => w.attackSpeed, 1f)))
                 .With("GetWeaponRange", (Func<object[], object>)(a => Tiered(a, w => w.range, 1f)))
-                .With("GetWeaponCritChance", (Func<object[], object>)(a => Tiered(a, w => w.critChance, 0f) / 100f))
-                .With("GetWeaponCritModifier", (Func<object[], object>)(a => Tiered(a, w => w.critModifier, 100f) / 100f))
+                .With("GetWeaponCritChance", (Func<object[], object>)(a => Tiered(a, w => w.critChance, 0f)))
+                .With("GetWeaponCritModifier", (Func<object[], object>)(a => Tiered(a, w => w.critModifier, 1f)))
                 .With("GetWeaponPowerUps", (Func<object[], object>)(a => { a[1] = PowerUps; return null; }));
 
             var heroPosition = Fake<IHeroPositionProvider>.Make().With("TargetPosition3", float3.zero);

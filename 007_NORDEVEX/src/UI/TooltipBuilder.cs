@@ -207,7 +207,8 @@ namespace NORDEVEX.UI
             switch (displayMode)
             {
                 case StatDisplayMode.Chance:
-                    return FormatNumber(value) + "%";
+                    // Chances are fractions shown times 100, as UIShopItem3D shows them: 0.05 is 5%.
+                    return FormatNumber(value * 100) + "%";
                 case StatDisplayMode.Percentage:
                     return Mathf.RoundToInt(value) + "%";
                 case StatDisplayMode.Time:
