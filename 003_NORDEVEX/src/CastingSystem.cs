@@ -12,7 +12,7 @@ namespace NORDEVEX
     /// Translation) is compared, brute force, with every live enemy and, when it hits breakables,
     /// with every intact breakable prop: a hit is an enemy within the enemy's hit distance plus the
     /// attack's radius (half its largest scale, 0.5 unscaled). An attack hits each enemy once
-    /// (EntityHit), or again after hitTimer when it is multihit. A hit:
+    /// (EntityHit) while it stays live, or again after hitTimer when it is multihit. A hit:
     /// - rolls crit and super crit, deals the damage (scaled by damageTakenMod) to the enemy's
     ///   UnitStatComponent.health, flashes it and knocks it back from forceOrigin by force;
     /// - at 0 health marks the unit dead (UnitMoveComponent.die, cleaned by UCCleanSystem) and
@@ -90,15 +90,6 @@ namespace NORDEVEX
             if (!_resolved) return;
             var entityManager = EntityManager;
             var now = Time.ElapsedTime;
-            foreach (var key in new List<(Entity attack, Entity victim)>(_hitStamps.Keys))
-            {
-                if (!entityManager.Exists(key.attack) || !entityManager.Exists(key.victim)) _hitStamps.Remove(key);
-            }
-            foreach (var key in new List<Entity>(_passthrough.Keys))
-            {
-                if (!entityManager.Exists(key)) _passthrough.Remove(key);
-            }
-
             var victims = new List<Victim>();
             Entities.ForEach((Entity entity, ref UnitMoveComponent move, ref UnitStatComponent stat, ref Translation translation) =>
             {
@@ -117,6 +108,18 @@ namespace NORDEVEX
                 if (attack.discard || attack.isStartDeactive) return;
                 attacks.Add((entity, attack, translation.Value));
             }).WithoutBurst().Run();
+            // An attack that is not live this frame (gone, discarded, or disabled between the swings of
+            // a melee weapon, whose entity stays) forgets whom it hit: its next swing hits them again.
+            var live = new HashSet<Entity>();
+            foreach (var attack in attacks) live.Add(attack.entity);
+            foreach (var key in new List<(Entity attack, Entity victim)>(_hitStamps.Keys))
+            {
+                if (!live.Contains(key.attack) || !entityManager.Exists(key.victim)) _hitStamps.Remove(key);
+            }
+            foreach (var key in new List<Entity>(_passthrough.Keys))
+            {
+                if (!live.Contains(key)) _passthrough.Remove(key);
+            }
             if (attacks.Count == 0 || victims.Count == 0) return;
 
             var ecb = _endSimCmdBufferSystem.CreateCommandBuffer();

@@ -53,7 +53,7 @@ public class WeaponTests
                 .With("GetWeaponDamage", (Func<object[], object>)(a => InventoryItemData.GetTieredDamage(((InventoryWeaponData)a[0]).damage, (ItemRarity)a[1]).baseDamage))
                 .With("GetWeaponAttackSpeed", (Func<object[], object>)(a => Tiered(a, w => w.attackSpeed, 1f)))
                 .With("GetWeaponCooldownShield", (Func<object[], object>)(a => Tiered(a, w => w.attackSpeed, 1f)))
-                .With("GetWeaponRange", (Func<object[], object>)(a => Tiered(a, w => w.range, 1f)))
+                .With("GetWeaponRange", (Func<object[], object>)(a => Tiered(a, w => w.range, 20f) * 0.1f))
                 .With("GetWeaponCritChance", (Func<object[], object>)(a => Tiered(a, w => w.critChance, 0f)))
                 .With("GetWeaponCritModifier", (Func<object[], object>)(a => Tiered(a, w => w.critModifier, 1f)))
                 .With("GetWeaponPowerUps", (Func<object[], object>)(a => { a[1] = PowerUps; return null; }));
