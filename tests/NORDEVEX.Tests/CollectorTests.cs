@@ -63,10 +63,5 @@ public class CollectorTests
         collector.ProcessEvent(reachFloor);
         Assert.False(collector.HasUncompletedCondition(CollectorEventType.ReachFloor));
         Assert.Equal(15, DataManager.Instance.GlobalGameData.material1);
-
-        Assert.True(collector.HasUncompletedCondition(CollectorEventType.RatGate));
-        collector.ProcessEvent(new CollectorEvent { eventType = CollectorEventType.RatGate, value = 1 });
-        Assert.False(collector.HasUncompletedCondition(CollectorEventType.RatGate));
-        Assert.Equal(1, DataManager.Instance.GlobalGameData.material2);
     }
 }

@@ -2,37 +2,66 @@ using System.Collections.Generic;
 using System.Linq;
 using BackendlessAPI;
 using NORDEVEX;
+using NORDEVEX.BossNewSystem;
+using NORDEVEX.Collector;
 using NORDEVEX.FSM;
-using Unity.Collections;
-using Unity.Entities;
+using NORDEVEX.UI;
 using UnityEngine;
 using VContainer;
 using Xunit;
 
-// The end of a run as a user plays it with Player's commands: every floor played until its shop opens, Next Floor,
-// the last floor (the boss floor) won, the victory screen, and its Main Menu button.
+// The end of a run as a user plays it with Player's commands: every floor played until its shop opens, in the shop
+// the level-up points spent and what the gold pays for bought (weapons first), Next Floor, the last floor's final boss
+// fought and beaten, the victory screen, and its Main Menu button.
 public class EndJobTests
 {
     const string Shop = "Game/Canvas/InventoryManagementScreen";
+    const string Offers = "Game/Canvas/ShopItem3DPosition";
     const string Victory = "Game/Canvas/Victory/Root";
     const string MainMenu = "Game/MainMenuRoot/MenuCanvas/MainMenuScreen";
 
     static bool Shown(string path) => Host.FindByPath(path)?.activeInHierarchy == true;
     static T Get<T>() => CoreLifetimeScope.SharedContainer.Resolve<T>();
+    static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
-    static bool BossSpawned()
+    // In a shop the level-up points are spent, then the swords and bows that the gold pays for are bought; with none
+    // of them offered the offers are rolled again, a few times at most, while the gold pays a roll and a bow.
+    const int RollAndBow = 2 + 12;
+    static IEnumerable<string> Shopping()
     {
-        var em = World.DefaultGameObjectInjectionWorld.EntityManager;
-        return em.CreateEntityQuery(typeof(UnitStatComponent)).ToEntityArray(Allocator.Temp)
-            .Any(e => em.GetComponentData<UnitStatComponent>(e).enemyID == EnemyID.FINAL_BOSS_Sword);
+        for (int i = 0; i < 5 && Shown(Shop + "/LevelUp/Panel"); i++)
+        {
+            yield return "click " + Shop + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
+            yield return "frames 60";
+        }
+        var screen = Host.FindByPath(Shop).GetComponent<UIInventoryManagementScreen>();
+        for (int roll = 0; roll < 4; roll++)
+        {
+            var weapons = Host.FindByPath(Offers).GetComponentsInChildren<UIShopItem3D>()
+                .Where(o => o.InstancedItem.ItemData is InventoryWeaponData w && !w.isShieldItem).ToList();
+            if (!weapons.Any(o => screen.GetBuyPrice(o.InstancedItem) <= CharacterManager.Instance.Gold))
+            {
+                if (CharacterManager.Instance.Gold < RollAndBow) yield break;
+                yield return "click " + Shop + "/BtnRoll";
+                yield return "frames 2";
+                continue;
+            }
+            foreach (var offer in weapons.Where(o => screen.GetBuyPrice(o.InstancedItem) <= CharacterManager.Instance.Gold))
+            {
+                yield return "click " + PathOf(offer.GetComponentInChildren<ButtonBuy>().transform);
+                yield return "frames 2";
+            }
+            yield break;
+        }
     }
 
     [Fact]
-    public void PlayingEachFloorAndNextFloorMeetsTheBossOnFloorTwentyWhoseWinEndsTheRunRecordsTheWinAndMainMenuGoesBackToTheMenu()
+    public void AKnightBuyingInTheShopsPlaysEveryFloorBeatsTheFinalBossOnFloorTwentyTheWinIsRecordedAndPaysMaterial2AndMainMenuGoesBack()
     {
         PlayerSession.NewSaveFolder();
-        bool victoryShown = false, gameOver = false, boss = false;
-        int floor = -1;
+        bool victoryShown = false, gameOver = false;
+        FinalBossController boss = null;
+        int floor = -1, weapons = 0;
         IEnumerable<string> Script()
         {
             yield return "frames 10";
@@ -43,13 +72,19 @@ public class EndJobTests
             yield return "press EnterGate";
             for (int n = 0; n < 60000 && !Shown(Victory) && !gameOver; n += 30)
             {
-                boss = boss || Get<ILevelSpawner>().CurrentLevel == 19 && BossSpawned();
-                if (Shown(Shop)) yield return "click " + Shop + "/BtnNextLevel";
+                if (Shown(Shop))
+                {
+                    foreach (var c in Shopping()) yield return c;
+                    yield return "click " + Shop + "/BtnNextLevel";
+                }
                 yield return "frames 30";
+                boss ??= UnityEngine.Object.FindObjectOfType<FinalBossController>();
                 gameOver = GameStateMachine.Instance.IsState(StateID.GameOver);
             }
             victoryShown = Shown(Victory);
             floor = Get<ILevelSpawner>().CurrentLevel;
+            weapons = UnityEngine.Object.FindObjectsOfType<StandardMeleeWeapon>().Count(w => w is not BossMeleeWeapon)
+                      + UnityEngine.Object.FindObjectsOfType<StandardRangedWeapon>().Length;
             yield return "click " + Victory + "/Buttons/MainMenu";
             yield return "frames 30";
         }
@@ -58,7 +93,12 @@ public class EndJobTests
         Assert.False(gameOver, "the hero died on floor " + (floor + 1));
         Assert.True(victoryShown);
         Assert.Equal(19, floor);
-        Assert.True(boss, "no boss on the last floor");
+        Assert.True(weapons > 1, "nothing was bought");
+        Assert.NotNull(boss);
+        Assert.Equal(19, Get<ILevelSpawner>().CurrentLevel);
+        // Material2 comes from the final boss's defeat; no condition that nothing raises holds the boss back.
+        Assert.Equal(1, DataManager.Instance.GlobalGameData.material2);
+        Assert.False(Get<IUnlockStatusProvider>().HasUncompletedCondition(CollectorEventType.RatGate));
         var run = Assert.Single(Backendless.Data.SavedRows("RunData"));
         Assert.True((bool)run["win"]);
         Assert.Equal(MasterGameState.MainMenu, Get<MasterGameStateMachine>().CurrentState);

@@ -119,9 +119,12 @@ namespace NodeCanvas.Framework
     {
         public enum EnableAction { EnableBehaviour, DoNothing }
         public enum DisableAction { DisableBehaviour, PauseBehaviour, DoNothing }
+        // Manual: only the owner's script ticks the graph (BehaviourTreeOwner.Tick), not the owner's Update.
+        public enum UpdateMode { NormalUpdate, LateUpdate, FixedUpdate, Manual }
 
         public EnableAction enableAction = EnableAction.EnableBehaviour;
         public DisableAction disableAction = DisableAction.DisableBehaviour;
+        public UpdateMode updateMode = UpdateMode.NormalUpdate;
         [SerializeField] Blackboard _blackboard;
         [NonSerialized] Graph _instance;
 
@@ -162,7 +165,7 @@ namespace NodeCanvas.Framework
 
         protected void Update()
         {
-            if (isRunning && !isPaused) UpdateBehaviour();
+            if (isRunning && !isPaused && updateMode != UpdateMode.Manual) UpdateBehaviour();
         }
 
         protected void OnDestroy() => StopBehaviour();

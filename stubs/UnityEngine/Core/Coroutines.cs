@@ -107,6 +107,7 @@ namespace UnityEngine
                 bool more;
                 try { more = top.MoveNext(); }
                 catch (Exception e) { Messages.Log(e, c.owner); Finish(c); return; }
+                if (c.done) return;   // it stopped itself (StopCoroutine from inside)
                 if (!more) { c.stack.Pop(); continue; }
                 var y = top.Current;
                 if (y is IEnumerator nested) { c.stack.Push(nested); continue; }
