@@ -120,10 +120,17 @@ public class EndJobTests
         foreach (var c in UntilGameOver()) yield return c;
     }
 
+    // The closest an unarmed hero's creeps came to their hit distance (RunJobTests.Gaps), and the bag sword's tooltip.
+    static float closestGap;
+    static string swordTooltip;
+
     static IEnumerable<string> UntilGameOver()
     {
+        closestGap = float.MaxValue;
+        bool unarmed = false;
         for (int n = 0; n < 40000 && !GameStateMachine.Instance.IsState(StateID.GameOver); n += 30)
         {
+            if (unarmed) closestGap = RunJobTests.Gaps().Append(closestGap).Min();
             if (Shown(Shop))
             {
                 if (Get<ILevelSpawner>().CurrentLevel == 2)
@@ -135,7 +142,9 @@ public class EndJobTests
                         yield return "frames 60";
                     }
                     yield return "rclick " + Shop + "/InventoryGrid/Items/Item_Sword1/Sword1(Clone)";
+                    swordTooltip = string.Join("\n", Host.FindByPath("Game/Canvas/ItemInfo/Content").GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
                     yield return "click Game/Canvas/ItemInfo/ContextMenu/Root/ContextMenuButton(Clone)";
+                    unarmed = true;
                 }
                 yield return "click " + Shop + "/BtnNextLevel";
             }
@@ -162,6 +171,10 @@ public class EndJobTests
 
         Assert.InRange(floor, 3, 19);
         Assert.True(gameOverShown);
+        // The sword's crit chance, the weapon's 0.05 and the Knight's 5 points, shown as UIShopItem3D shows chances.
+        Assert.Contains("[ITEM_STAT_CRITCHANCE] <color=#FFFFFF>10%</color>", swordTooltip);
+        // The creeps walked up to the unarmed hero and stood at their hit distance, none inside it.
+        Assert.InRange(closestGap, -0.05f, 0.05f);
         var run = Assert.Single(Backendless.Data.SavedRows("RunData"));
         Assert.False((bool)run["win"]);
         Assert.Equal(floor + 1, (int)run["floor"]);

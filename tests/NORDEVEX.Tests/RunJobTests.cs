@@ -4,6 +4,7 @@ using System.Linq;
 using NORDEVEX;
 using NORDEVEX.FSM;
 using Unity.Entities;
+using Unity.Transforms;
 using UnityEngine;
 using VContainer;
 using Xunit;
@@ -71,20 +72,37 @@ public class RunJobTests
         Assert.Contains(" Elevator Elevator ", MapShown(output));
     }
 
+    // The creeps' distances to the hero less their hit distances: a creep walks up to its hit distance and stops there.
+    public static IEnumerable<float> Gaps()
+    {
+        var em = World.DefaultGameObjectInjectionWorld.EntityManager;
+        var hero = Get<IHeroPositionProvider>().TargetPosition3;
+        foreach (var e in em.CreateEntityQuery(typeof(UnitMoveComponent), typeof(Translation)).ToEntityArray(Unity.Collections.Allocator.Temp))
+            if (!em.GetComponentData<UnitMoveComponent>(e).die)
+                yield return Unity.Mathematics.math.distance(em.GetComponentData<Translation>(e).Value.xz, hero.xz) - em.GetComponentData<UnitMoveComponent>(e).hitDistance;
+    }
+
     [Fact]
-    public void OnAFloorTheWavesSpawnEnemiesAndTheSwordsKillsAreCountedAndGiveExperience()
+    public void OnAFloorTheWavesSpawnEnemiesThatKeepOutsideTheirHitDistanceAndTheSwordsKillsAreCountedAndGiveExperience()
     {
         PlayerSession.NewSaveFolder();
         int seen = 0;
+        float closest = float.MaxValue;
         IEnumerable<string> Script()
         {
             foreach (var c in IntoTheGate()) yield return c;
-            foreach (var c in FramesUntil(() => Kills() > 0, 3000)) { yield return c; seen = Math.Max(seen, EnemiesAlive()); }
+            for (int n = 0; n < 3000 && Kills() == 0; n += 5)
+            {
+                yield return "frames 5";
+                seen = Math.Max(seen, EnemiesAlive());
+                closest = Gaps().Append(closest).Min();
+            }
         }
         PlayerSession.Play(Script());
 
         Assert.True(seen > 0, "no enemy was spawned");
         Assert.True(Kills() > 0, "no enemy was killed");
+        Assert.True(closest > -0.05f, "a creep came " + -closest + " inside its hit distance");
         var hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
         Assert.True(hero.Experience > 0 || hero.CharacterLevel > 1, "the kills gave no experience");
     }

@@ -137,7 +137,7 @@ public class WeaponTests
     {
         var rig = new Rig();
         var sword = rig.Load<StandardMeleeWeapon>(ItemID.Sword1);
-        rig.Enemy(new float3(0, 0, 1.8f));
+        var enemy = rig.Enemy(new float3(0, 0, 1.8f));
 
         Host.Frame();
         var blade = sword.AttackEntity;
@@ -159,6 +159,12 @@ public class WeaponTests
         Assert.True(rig.Em.HasComponent<Disabled>(blade));
         Assert.False(sword.AttackTransform.gameObject.activeSelf);
         Assert.Single(rig.Mounting.CallsTo("ShowItem"));
+
+        // The blade's entity stays between swings; the next swing hits the same enemy again.
+        var health = rig.Em.GetComponentData<UnitStatComponent>(enemy).health;
+        Assert.True(health < 100);
+        for (int i = 0; i < 150 && rig.Em.GetComponentData<UnitStatComponent>(enemy).health == health; i++) Host.Frame();
+        Assert.True(rig.Em.GetComponentData<UnitStatComponent>(enemy).health < health);
     }
 
     [Fact]
