@@ -5,7 +5,8 @@ using UnityEngine;
 using VContainer;
 using Xunit;
 
-// Choosing the difficulty in the hub: a won run opens the next one, and the seal statue steps to it.
+// Choosing the difficulty in the hub: a won run (weapons bought in the shops, as in the victory test) opens the next
+// one, and the seal statue steps to it.
 public class DifficultyJobTests
 {
     const string Shop = "Game/Canvas/InventoryManagementScreen";
@@ -34,7 +35,11 @@ public class DifficultyJobTests
             yield return "press EnterGate";
             for (int n = 0; n < 60000 && !Shown(Victory) && !GameStateMachine.Instance.IsState(StateID.GameOver); n += 30)
             {
-                if (Shown(Shop)) yield return "click " + Shop + "/BtnNextLevel";
+                if (Shown(Shop))
+                {
+                    foreach (var c in EndJobTests.Shopping()) yield return c;
+                    yield return "click " + Shop + "/BtnNextLevel";
+                }
                 yield return "frames 30";
             }
             won = DataManager.Instance.SelectedDifficultyModifier?.difficultyID;

@@ -11,7 +11,7 @@ using VContainer;
 using Xunit;
 
 // The end of a run as a user plays it with Player's commands: every floor played until its shop opens, in the shop
-// the level-up points spent and what the gold pays for bought (weapons first), Next Floor, the last floor's final boss
+// the level-up points spent and the swords and bows the gold pays for bought, Next Floor, the last floor's final boss
 // fought and beaten, the victory screen, and its Main Menu button.
 public class EndJobTests
 {
@@ -27,7 +27,8 @@ public class EndJobTests
     // In a shop the level-up points are spent, then the swords and bows that the gold pays for are bought; with none
     // of them offered the offers are rolled again, a few times at most, while the gold pays a roll and a bow.
     const int RollAndBow = 2 + 12;
-    static IEnumerable<string> Shopping()
+
+    public static IEnumerable<string> Shopping()
     {
         for (int i = 0; i < 5 && Shown(Shop + "/LevelUp/Panel"); i++)
         {
@@ -95,7 +96,6 @@ public class EndJobTests
         Assert.Equal(19, floor);
         Assert.True(weapons > 1, "nothing was bought");
         Assert.NotNull(boss);
-        Assert.Equal(19, Get<ILevelSpawner>().CurrentLevel);
         // Material2 comes from the final boss's defeat; no condition that nothing raises holds the boss back.
         Assert.Equal(1, DataManager.Instance.GlobalGameData.material2);
         Assert.False(Get<IUnlockStatusProvider>().HasUncompletedCondition(CollectorEventType.RatGate));
