@@ -184,6 +184,7 @@ namespace NORDEVEX
                         : look;
                 }
             }).ScheduleParallel();
+            Dependency.Complete();
             cells.Dispose();
         }
     }
