@@ -172,7 +172,7 @@ public class EndJobTests
         Assert.InRange(floor, 3, 19);
         Assert.True(gameOverShown);
         // The sword's crit chance, the weapon's 0.05 and the Knight's 5 points, shown as UIShopItem3D shows chances.
-        Assert.Contains("[ITEM_STAT_CRITCHANCE] <color=#FFFFFF>10%</color>", swordTooltip);
+        Assert.Contains("치명타 확률 <color=#FFFFFF>10%</color>", swordTooltip);
         // The creeps walked up to the unarmed hero and stood at their hit distance, none inside it.
         Assert.InRange(closestGap, -0.05f, 0.05f);
         var run = Assert.Single(Backendless.Data.SavedRows("RunData"));
