@@ -132,7 +132,6 @@ namespace NORDEVEX
             var entityManager = EntityManager;
             while (_commandQueue.TryDequeue(out var command))
             {
-                if (!entityManager.Exists(command.entity)) continue;
                 switch (command.commandType)
                 {
                     case AbilityCommand.AbilityCommandID.SummonUnit:

@@ -1477,6 +1477,7 @@ namespace NORDEVEX
 
         public void IncreaseEliteKillCount(int c)
         {
+            _statisticTracker.AddEliteKillCount(c);
         }
 
         public void SpawnBossChest(Vector3 location)

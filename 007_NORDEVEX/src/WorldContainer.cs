@@ -56,6 +56,7 @@ namespace NORDEVEX
 
             BuildEnemyPrefabs();
             BuildAbilityCollections();
+            BuildAbilitySpawnItems();
 
             _isInitialized = true;
             Debug.Log($"ECS world ready: {_world.Systems.Count} systems, {enemiesEntityDict.Count} enemy prefabs");
@@ -91,7 +92,8 @@ namespace NORDEVEX
 
         /// <summary>
         /// Every enemy of the manifest is listed; those whose prefab the asset service loaded are
-        /// converted once into prefab entities that spawners instantiate.
+        /// converted once into prefab entities that spawners instantiate, with the enemy's
+        /// animation states when it has some.
         /// </summary>
         private void BuildEnemyPrefabs()
         {
@@ -104,8 +106,13 @@ namespace NORDEVEX
 
                 if (_assetService != null && _assetService.TryGetEnemyPrefab(enemyData.enemyID, out var prefab))
                 {
-                    enemiesEntityDict[enemyData.enemyID] =
-                        GameObjectConversionUtility.ConvertGameObjectHierarchy(prefab, settings);
+                    var entity = GameObjectConversionUtility.ConvertGameObjectHierarchy(prefab, settings);
+                    enemiesEntityDict[enemyData.enemyID] = entity;
+                    if (enemyData.animationData != null && _world.EntityManager.HasComponent<AnimationDataComponent>(entity))
+                        _world.EntityManager.SetComponentData(entity, new AnimationDataComponent
+                        {
+                            animationDataRef = _world.GetExistingSystem<AnimatorSystem>().GetAnimationDataDescription(enemyData.enemyID)
+                        });
                 }
             }
         }
@@ -148,6 +155,28 @@ namespace NORDEVEX
                 builder.Dispose();
                 _abilityBlobs.Add(blob);
                 unitAbilitySystem.abilityArrayHashMap[key] = blob;
+            }
+        }
+
+        /// <summary>
+        /// Fills UnitAbilitySystem's spawn item and projectile maps from
+        /// Manifests/AbilitySpawnItemManifest, keyed by spawn id; a projectile's template is its
+        /// converted prefab's EnemyProjectileComponent.
+        /// </summary>
+        private void BuildAbilitySpawnItems()
+        {
+            var unitAbilitySystem = _world.GetExistingSystem<UnitAbilitySystem>();
+            var manifest = Resources.Load<AbilitySpawnItemManifest>("Manifests/AbilitySpawnItemManifest");
+            if (unitAbilitySystem == null || manifest == null || manifest.list == null) return;
+
+            var settings = GameObjectConversionSettings.FromWorld(_world, _blobAssetStore);
+            var entityManager = _world.EntityManager;
+            foreach (var item in manifest.list)
+            {
+                var entity = item.prefab != null ? GameObjectConversionUtility.ConvertGameObjectHierarchy(item.prefab, settings) : Entity.Null;
+                unitAbilitySystem.itemHashMap[(int)item.spawnID] = new SpawnAbilityItemInfo { entity = entity, spawnInfo = item.spawnInfo };
+                if (entity != Entity.Null && entityManager.HasComponent<EnemyProjectileComponent>(entity))
+                    unitAbilitySystem.projectileHashMap[(int)item.spawnID] = entityManager.GetComponentData<EnemyProjectileComponent>(entity);
             }
         }
 

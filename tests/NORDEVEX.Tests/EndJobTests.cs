@@ -10,7 +10,7 @@ using VContainer;
 using Xunit;
 
 // The end of a run as a user plays it with Player's commands: every floor played until its shop opens, Next Floor,
-// the last floor (the boss floor) won, the victory screen, and its Main Menu button.
+// the last floor (the mini boss's floor) won, the victory screen, and its Main Menu button.
 public class EndJobTests
 {
     const string Shop = "Game/Canvas/InventoryManagementScreen";
@@ -20,22 +20,26 @@ public class EndJobTests
     static bool Shown(string path) => Host.FindByPath(path)?.activeInHierarchy == true;
     static T Get<T>() => CoreLifetimeScope.SharedContainer.Resolve<T>();
 
-    static bool BossSpawned()
-    {
-        var em = World.DefaultGameObjectInjectionWorld.EntityManager;
-        return em.CreateEntityQuery(typeof(UnitStatComponent)).ToEntityArray(Allocator.Temp)
-            .Any(e => em.GetComponentData<UnitStatComponent>(e).enemyID == EnemyID.FINAL_BOSS_Sword);
-    }
+    static EntityManager EM => World.DefaultGameObjectInjectionWorld.EntityManager;
+    static IEnumerable<Entity> Units() => EM.CreateEntityQuery(typeof(UnitStatComponent)).ToEntityArray(Allocator.Temp);
+
+    // The profile's mini boss, on a difficulty without the final boss.
+    static bool BossSpawned() => Units().Any(e => EM.GetComponentData<UnitStatComponent>(e) is var s && s.isBoss && s.enemyID == EnemyID.BOSS_LEVEL_10);
+
+    // An elite (the staple elite waves' from floor three) that has dashed by the elite movement system.
+    static bool EliteDashed() => Units().Any(e => EM.GetComponentData<UnitMoveComponent>(e).isElite
+        && EM.GetComponentData<UnitStatComponent>(e).enemyID == EnemyID.ELITE_Succubus_1 && EM.GetComponentData<EliteMovementComponent>(e).clampTravelDistance > 0);
 
     [Fact]
-    public void PlayingEachFloorAndNextFloorMeetsTheBossOnFloorTwentyWhoseWinEndsTheRunRecordsTheWinAndMainMenuGoesBackToTheMenu()
+    public void PlayingEachFloorAndNextFloorMeetsElitesAndTheMiniBossOnFloorTwentyWhoseWinEndsTheRunRecordsTheWinAndMainMenuGoesBackToTheMenu()
     {
         PlayerSession.NewSaveFolder();
-        bool victoryShown = false, gameOver = false, boss = false;
-        int floor = -1;
+        bool victoryShown = false, gameOver = false, boss = false, eliteDashed = false;
+        int floor = -1, eliteKills = 0;
         IEnumerable<string> Script()
         {
             yield return "frames 10";
+            UnityEngine.Object.FindObjectOfType<DPSTracker>().eventEliteKilled += n => eliteKills += n;
             yield return "click " + MainMenu + "/Buttons/Start";
             yield return "frames 60";
             for (int i = 0; i < 16; i++) yield return "press Left Vertical+";
@@ -44,6 +48,7 @@ public class EndJobTests
             for (int n = 0; n < 60000 && !Shown(Victory) && !gameOver; n += 30)
             {
                 boss = boss || Get<ILevelSpawner>().CurrentLevel == 19 && BossSpawned();
+                eliteDashed = eliteDashed || EliteDashed();
                 if (Shown(Shop)) yield return "click " + Shop + "/BtnNextLevel";
                 yield return "frames 30";
                 gameOver = GameStateMachine.Instance.IsState(StateID.GameOver);
@@ -59,6 +64,8 @@ public class EndJobTests
         Assert.True(victoryShown);
         Assert.Equal(19, floor);
         Assert.True(boss, "no boss on the last floor");
+        Assert.True(eliteDashed, "no elite dashed");
+        Assert.True(eliteKills > 0, "no elite's death was counted");
         var run = Assert.Single(Backendless.Data.SavedRows("RunData"));
         Assert.True((bool)run["win"]);
         Assert.Equal(MasterGameState.MainMenu, Get<MasterGameStateMachine>().CurrentState);

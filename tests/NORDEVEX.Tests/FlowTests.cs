@@ -125,34 +125,37 @@ public class FlowTests
     public void AFloorsBudgetIsSharedByStapleTemplateAndEliteWavesAndPricedWithTheFloorsScaling()
     {
         Host.Reset();
-        // Floor 2: score 4 over 90 s is 360 points; the Subtract staple takes 0.2 (72), the two templated waves half of
-        // the 288 left (144 each). A Creep1 costs 5 x (1 + health mod 1) x scale 2 = 20.
+        // Floor 2: score 4 over 90 s is 360 points; the Subtract staple takes 0.2 (72), the five templated waves their
+        // shares (0.3, 0.2, 0.2, 0.15, 0.15) of the 288 left. A Creep1 costs 5 x (1 + health mod 1) x scale 2 = 20, the
+        // skeleton mage, weird bird and necromancer 8 x 2 x 2 = 32.
         var waves = Generate(2, 90f);
-        Assert.Equal(4, waves.Count);
+        Assert.Equal(7, waves.Count);
         var staple = waves[0].enemyConfigs.Single();
-        var templated = waves.Skip(1).Take(2).Select(w => w.enemyConfigs.Single()).ToArray();
-        var elite = waves[3].enemyConfigs.Single();
+        var templated = waves.Skip(1).Take(5).Select(w => w.enemyConfigs.Single()).ToArray();
+        var elite = waves[6].enemyConfigs.Single();
 
         Assert.Equal((EnemyID.Creep1, 4, SpawnMode.Burst), (staple.enemyID, staple.maxNumbers, staple.enemySpawnMode));
         Assert.InRange(staple.burstInterval, 4f, 6f);
         Assert.Equal(staple.burstInterval * 0.2f, staple.burstIntervalJitter, 4);
-        Assert.All(templated, c => Assert.Equal((EnemyID.Creep1, 7), (c.enemyID, c.maxNumbers)));
-        Assert.All(waves.Take(3).SelectMany(w => w.enemyConfigs), c => Assert.Equal((0.1f, 0.5f), (c.speedModifier, c.healthModifier)));
+        Assert.Equal(new[] { (EnemyID.Creep1, 4), (EnemyID.Creep1, 3), (EnemyID.SkeletonMage, 2), (EnemyID.WeirdBird_1, 1), (EnemyID.SkeletonNecromancer_1, 1) },
+            templated.Select(c => (c.enemyID, c.maxNumbers)));
+        Assert.All(waves.Take(6).SelectMany(w => w.enemyConfigs), c => Assert.Equal((0.1f, 0.5f), (c.speedModifier, c.healthModifier)));
 
         // Start times: list order one second apart, except a construct with its own normalized start (0.5 of 90).
-        Assert.Equal(new[] { 0f, 1f, 45f, 3f }, waves.Select(w => w.timeStart));
-        Assert.Equal(new[] { 89f, 88f, 44f }, waves.Take(3).Select(w => w.enemyConfigs[0].spawnDuration));
+        Assert.Equal(new[] { 0f, 1f, 45f, 3f, 4f, 5f, 6f }, waves.Select(w => w.timeStart));
+        Assert.Equal(new[] { 89f, 88f, 44f, 86f, 85f, 84f }, waves.Take(6).Select(w => w.enemyConfigs[0].spawnDuration));
 
-        // The elite keeps one unit and stacks the floor's score mods on the elite defaults.
+        // The elite is the profile's, keeps one unit and stacks the floor's score mods on the elite defaults.
         Assert.True(elite.isElite);
-        Assert.Equal((1, 1f), (elite.maxNumbers, elite.spawnDuration));
+        Assert.Equal((EnemyID.ELITE_Succubus_1, 1, 1f), (elite.enemyID, elite.maxNumbers, elite.spawnDuration));
         Assert.Equal(0.2f + 0.1f, elite.speedModifier, 4);
         Assert.Equal(3f + 0.5f, elite.healthModifier, 4);
         Assert.Equal(0.5f, elite.damageModifier);
 
-        // Floor 0 has no elite and no mods: 120 points, staple 24 (5 units), templated 48 each (10 units).
+        // Floor 0 has no elite and no mods: 120 points, staple 24 (5 units), the templated waves 28.8, 19.2, 19.2, 14.4
+        // and 14.4 of the 96 left.
         var first = Generate(0, 60f);
-        Assert.Equal(new[] { 5, 10, 10 }, first.Select(w => w.enemyConfigs[0].maxNumbers));
+        Assert.Equal(new[] { 5, 6, 4, 2, 2, 2 }, first.Select(w => w.enemyConfigs[0].maxNumbers));
     }
 
     [Fact]
@@ -164,15 +167,16 @@ public class FlowTests
         var final = ScriptableObject.CreateInstance<DifficultyModifierData>();
         final.isFinalBoss = true;
 
-        Assert.Equal(4, Generate(18, 60f, final).Count);
-        Assert.Equal(5, Generate(19, 60f, final).Count);
+        Assert.Equal(7, Generate(18, 60f, final).Count);
+        Assert.Equal(8, Generate(19, 60f, final).Count);
         Assert.Equal(EnemyID.IsDummy, Generate(19, 60f, final).Last().enemyConfigs.Single().enemyID);
         Assert.Equal(CollectorEventType.RatGate, unlocks.CallsTo("HasUncompletedCondition").Last()[0]);
 
         unlocks.With("HasUncompletedCondition", false);
         var boss = Generate(19, 60f, final).Last().enemyConfigs.Single();
         Assert.Equal((EnemyID.FINAL_BOSS_Sword, 1, SpawnLocationMode.Far), (boss.enemyID, boss.maxNumbers, boss.locationSpawnMode));
-        Assert.Equal(EnemyID.FINAL_BOSS_Sword, Generate(19, 60f).Last().enemyConfigs.Single().enemyID);
+        // A difficulty without the final boss gets the profile's mini boss.
+        Assert.Equal(EnemyID.BOSS_LEVEL_10, Generate(19, 60f).Last().enemyConfigs.Single().enemyID);
     }
 
     [Fact]

@@ -95,21 +95,51 @@ public class RunJobTests
         Assert.Contains(" Elevator Elevator ", MapShown(output));
     }
 
+    static EntityManager EM => World.DefaultGameObjectInjectionWorld.EntityManager;
+    static IEnumerable<Entity> All<T>() => EM.CreateEntityQuery(typeof(T)).ToEntityArray(Unity.Collections.Allocator.Temp);
+    static int ProjectileID(AbilitySpawnID id) => World.DefaultGameObjectInjectionWorld.GetExistingSystem<UnitAbilitySystem>().projectileHashMap[(int)id].id;
+
+    // Floor one's template waves spawn creeps, a skeleton mage (projectile), a weird bird (dash) and a necromancer
+    // (special). The bird charges, the mage's bolt hits the hero for the mage's projectile damage, the necromancer
+    // summons skeletons and its ability collection turns it to fireballs; the sword's kills give experience.
     [Fact]
-    public void OnAFloorTheWavesSpawnEnemiesAndTheSwordsKillsAreCountedAndGiveExperience()
+    public void OnAFloorTheWavesSpawnEachKindThatActsAndTheSwordsKillsAreCountedAndGiveExperience()
     {
         PlayerSession.NewSaveFolder();
         int seen = 0;
+        bool charged = false, shotHit = false, summoned = false, fireball = false;
         IEnumerable<string> Script()
         {
             foreach (var c in IntoTheGate()) yield return c;
-            foreach (var c in FramesUntil(() => Kills() > 0, 3000)) { yield return c; seen = Math.Max(seen, EnemiesAlive()); }
+            var mage = EM.GetComponentData<UnitStatComponent>(TAGameManager.Instance.enemiesEntityDict[EnemyID.SkeletonMage]).damageProjectile;
+            for (int n = 0; n < 1200 && !(Kills() > 0 && charged && shotHit && summoned && fireball); n += 30)
+            {
+                yield return "frames 30";
+                seen = Math.Max(seen, EnemiesAlive());
+                foreach (var e in All<UnitStatComponent>())
+                {
+                    var id = EM.GetComponentData<UnitStatComponent>(e).enemyID;
+                    summoned |= id == EnemyID.SkeletonSmall_1;
+                    charged |= id == EnemyID.WeirdBird_1 && EM.GetComponentData<UnitMoveComponent>(e).charging
+                        && EM.GetComponentData<ChargeComponent>(e).chargeBehaviour == UnitChargeBehaviour.ChargeForward;
+                }
+                foreach (var shot in All<EnemyProjectileComponent>().Select(e => EM.GetComponentData<EnemyProjectileComponent>(e)))
+                {
+                    shotHit |= shot.id == ProjectileID(AbilitySpawnID.SkeletonMage_Projectile) && shot.isCollided && shot.damage == mage;
+                    fireball |= shot.id == ProjectileID(AbilitySpawnID.SkeletonNecromancer_DarkFireball_Projectile);
+                }
+            }
         }
         PlayerSession.Play(Script());
 
         Assert.True(seen > 0, "no enemy was spawned");
+        Assert.True(charged, "no weird bird charged");
+        Assert.True(shotHit, "no skeleton mage's bolt hit the hero");
+        Assert.True(summoned, "the necromancer summoned no skeleton");
+        Assert.True(fireball, "the necromancer's collection gave it no fireball");
         Assert.True(Kills() > 0, "no enemy was killed");
         var hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
+        Assert.True(hero.Health < hero.MaxHealth, "the hero took no damage");
         Assert.True(hero.Experience > 0 || hero.CharacterLevel > 1, "the kills gave no experience");
     }
 
