@@ -6,13 +6,15 @@ using NORDEVEX.BossNewSystem;
 using NORDEVEX.Collector;
 using NORDEVEX.FSM;
 using NORDEVEX.UI;
+using Unity.Collections;
+using Unity.Entities;
 using UnityEngine;
 using VContainer;
 using Xunit;
 
 // The end of a run as a user plays it with Player's commands: every floor played until its shop opens, in the shop
 // the level-up points spent and the swords and bows the gold pays for bought, Next Floor, the last floor's final boss
-// fought and beaten, the victory screen, and its Main Menu button.
+// fought and beaten (elites met on the way), the victory screen, and its Main Menu button.
 public class EndJobTests
 {
     const string Shop = "Game/Canvas/InventoryManagementScreen";
@@ -23,6 +25,12 @@ public class EndJobTests
     static bool Shown(string path) => Host.FindByPath(path)?.activeInHierarchy == true;
     static T Get<T>() => CoreLifetimeScope.SharedContainer.Resolve<T>();
     static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+    static EntityManager EM => World.DefaultGameObjectInjectionWorld.EntityManager;
+
+    // An elite (the staple elite waves' from floor three) that has dashed by the elite movement system.
+    static bool EliteDashed() => EM.CreateEntityQuery(typeof(UnitStatComponent)).ToEntityArray(Allocator.Temp).Any(e => EM.GetComponentData<UnitMoveComponent>(e).isElite
+        && EM.GetComponentData<UnitStatComponent>(e).enemyID == EnemyID.ELITE_Succubus_1 && EM.GetComponentData<EliteMovementComponent>(e).clampTravelDistance > 0);
 
     // In a shop the level-up points are spent, then the swords and bows that the gold pays for are bought; with none
     // of them offered the offers are rolled again, a few times at most, while the gold pays a roll and a bow.
@@ -60,12 +68,13 @@ public class EndJobTests
     public void AKnightBuyingInTheShopsPlaysEveryFloorBeatsTheFinalBossOnFloorTwentyTheWinIsRecordedAndPaysMaterial2AndMainMenuGoesBack()
     {
         PlayerSession.NewSaveFolder();
-        bool victoryShown = false, gameOver = false;
+        bool victoryShown = false, gameOver = false, eliteDashed = false;
         FinalBossController boss = null;
-        int floor = -1, weapons = 0;
+        int floor = -1, weapons = 0, eliteKills = 0;
         IEnumerable<string> Script()
         {
             yield return "frames 10";
+            UnityEngine.Object.FindObjectOfType<DPSTracker>().eventEliteKilled += n => eliteKills += n;
             yield return "click " + MainMenu + "/Buttons/Start";
             yield return "frames 60";
             for (int i = 0; i < 16; i++) yield return "press Left Vertical+";
@@ -73,6 +82,7 @@ public class EndJobTests
             yield return "press EnterGate";
             for (int n = 0; n < 60000 && !Shown(Victory) && !gameOver; n += 30)
             {
+                eliteDashed = eliteDashed || EliteDashed();
                 if (Shown(Shop))
                 {
                     foreach (var c in Shopping()) yield return c;
@@ -96,6 +106,8 @@ public class EndJobTests
         Assert.Equal(19, floor);
         Assert.True(weapons > 1, "nothing was bought");
         Assert.NotNull(boss);
+        Assert.True(eliteDashed, "no elite dashed");
+        Assert.True(eliteKills > 0, "no elite's death was counted");
         // Material2 comes from the final boss's defeat; no condition that nothing raises holds the boss back.
         Assert.Equal(1, DataManager.Instance.GlobalGameData.material2);
         Assert.False(Get<IUnlockStatusProvider>().HasUncompletedCondition(CollectorEventType.RatGate));
