@@ -19,7 +19,8 @@ namespace NORDEVEX
     ///   records an EnemyDeathData (experience) and an EnemyKilledData;
     /// - spends one of the attack's passthroughCount: a hit with none left (unless alwayPassthrough)
     ///   discards the attack (destroyed at the end of the frame);
-    /// - with hasProc, adds a ProcPoint for the weapon instance (itemInstanceID).
+    /// - with a proc for the weapon's handler (hasProc, procData.useProcHandler), by its chance, adds a ProcPoint
+    ///   for the weapon instance (itemInstanceID); a status proc is not one, so a proc's own hits do not proc again.
     /// After the pass, on the main thread: ICharacterActor gets the damage by instance id
     /// (UpdateDamageStatistics), the hit count (UpdateHitStatistic), the experience
     /// (AddExperienceBatch), the kills (UpdateKillStatistic) and the proc points
@@ -203,7 +204,7 @@ namespace NORDEVEX
 
                     if (showDamageNumber)
                         DamageNumbers.Add(new DamageNumberData { damage = (uint)math.max(0f, math.floor(damage + 0.5f)), location = victim.position, direction = direction.xz, crit = isCrit, superCrit = isSuperCrit });
-                    if (attack.hasProc)
+                    if (attack.hasProc && attack.procData.useProcHandler && random.NextFloat() < attack.procData.chance)
                     {
                         procPoints.Add(new ProcPoint
                         {

@@ -205,6 +205,27 @@ public class EcsTests
     }
 
     [Fact]
+    public void OnlyAHitWithAProcForTheWeaponsHandlerHandsItAProcPointAHitCarryingAStatusProcDoesNot()
+    {
+        Host.Reset();
+        var procs = new System.Collections.Generic.List<int>();
+        var actor = Fake<ICharacterActor>.Make().With("DispatchProcEffects", (Func<object[], object>)(a =>
+        {
+            foreach (var p in (NativeList<ProcPoint>)a[0]) procs.Add(p.instanceID);
+            return null;
+        }));
+        var em = AttackSystems(Fake<IGameStateProvider>.Make(), actor, Fake<ISpawnerManager>.Make());
+        Enemy(em, 3, 10);
+        Shot(em, new AttackComponent { damage = 1, hitEnemies = true, itemInstanceID = 1, alwayPassthrough = true, hasProc = true,
+            procData = new ProcData { useProcHandler = true, chance = 1 } });
+        Shot(em, new AttackComponent { damage = 1, hitEnemies = true, itemInstanceID = 2, alwayPassthrough = true, hasProc = true,
+            procData = new ProcData { statusEffectID = StatusEffectID.Staggered, chance = 1 } });
+
+        Host.Frames(30);
+        Assert.Equal(new[] { 1 }, procs);
+    }
+
+    [Fact]
     public void AShotThatHitsNothingIsDestroyedOnceItIsPastItsCleanDistance()
     {
         Host.Reset();
