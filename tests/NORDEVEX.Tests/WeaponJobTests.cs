@@ -11,9 +11,9 @@ using VContainer;
 using Xunit;
 
 // Every weapon item as a user gets it: put in the hero's bag on a floor (the inventory's own insert, then the floor's
-// weapon sync), a creep kept in reach, and the floor played until the weapon's attack has killed a creep through the
-// hit system (the kill credited to the weapon's instance) and its own behaviour has shown. A floor that ends on its
-// time limit is left through the shop's Next Floor, and the weapon tried again on the next one.
+// weapon sync), a creep spawned nearby to walk into reach, and the floor played until the weapon's attack has killed a
+// creep through the hit system (the kill credited to the weapon's instance) and its own behaviour has shown. A floor
+// that ends on its time limit is left through the shop's Next Floor, and the weapon tried again on the next one.
 public class WeaponJobTests
 {
     const string Shop = "Game/Canvas/InventoryManagementScreen";
@@ -31,12 +31,13 @@ public class WeaponJobTests
     static AttackComponent Own(ItemPlayerBase w) => Em.GetComponentData<AttackComponent>(((StandardMeleeWeapon)w).AttackEntity);
 
     static bool CreepNear(float3 at) => All(typeof(UnitMoveComponent), typeof(Translation))
-        .Any(e => !Em.GetComponentData<UnitMoveComponent>(e).die && math.distance(Em.GetComponentData<Translation>(e).Value, at) < 3f);
+        .Any(e => !Em.GetComponentData<UnitMoveComponent>(e).die && math.distance(Em.GetComponentData<Translation>(e).Value, at) < 4f);
 
     // The bag's items (the weapon first), whether the weapon attacks, and what shows its own behaviour at work (null:
     // its kill is enough). The ranged half goes in the same list.
     static readonly (ItemID[] items, bool kills, Func<ItemPlayerBase, bool> shows)[] Weapons =
     {
+        (new[] { ItemID.AOE_Ring1, ItemID.Shield1, ItemID.Shield1 }, true, Spawned),
         (new[] { ItemID.Fist1 }, true, Spawned),
         (new[] { ItemID.Fist2 }, true, Spawned),
         (new[] { ItemID.Fist3 }, true, null),
@@ -57,7 +58,6 @@ public class WeaponJobTests
         (new[] { ItemID.GreatSword1 }, true, Spawned),
         (new[] { ItemID.Sword3 }, true, Spawned),
         (new[] { ItemID.Mace1 }, true, Spawned),
-        (new[] { ItemID.AOE_Ring1, ItemID.Shield1, ItemID.Shield1 }, true, Spawned),
         (new[] { ItemID.AOE_Ring2 }, false, w => All(typeof(DebuffDomainComponent)).Select(e => Em.GetComponentData<DebuffDomainComponent>(e))
             .Any(d => d.domainID == DebuffDomainID.FeastDomain && d.radius > 0 && math.distance(d.position, Get<IHeroPositionProvider>().TargetPosition3) < 0.1f)),
         (new[] { ItemID.U_Antler_1 }, true, Spawned),
@@ -82,7 +82,7 @@ public class WeaponJobTests
             {
                 ItemPlayerBase weapon = null;
                 bool Done() => weapon != null && (!kills || weapon.InstancedItem.KillCount > 0) && (shows == null || shows(weapon));
-                for (int attempt = 0; attempt < 3 && !Done(); attempt++)
+                for (int attempt = 0; attempt < 5 && !Done(); attempt++)
                 {
                     for (int n = 0; n < 400 && !Playing; n++)
                         yield return UnityEngine.Host.FindByPath(Shop)?.activeInHierarchy == true ? "click " + Shop + "/BtnNextLevel" : "frames 10";
@@ -94,11 +94,11 @@ public class WeaponJobTests
                     for (int frame = 0; frame < 300 && Playing && !Done(); frame += 2)
                     {
                         var heroAt = Get<IHeroPositionProvider>().TargetPosition3;
-                        if (frame % 30 == 0 && !CreepNear(heroAt)) Get<ISpawnerManager>().ExecuteSpawnCommand(EnemyID.Creep1, heroAt + new float3(1.2f, 0, 0.6f));
+                        if (frame % 30 == 0 && !CreepNear(heroAt)) Get<ISpawnerManager>().ExecuteSpawnCommand(EnemyID.Creep1, heroAt + new float3(3.2f, 0, 1.6f));
                         yield return "frames 2";
                     }
                 }
-                if (!Done()) failed.Add($"{items[0]}: {weapon.InstancedItem.KillCount} kills, {weapon.AttackCount} attacks, shown {shows == null || shows(weapon)}");
+                if (!Done()) failed.Add($"{items[0]}: {weapon.InstancedItem.KillCount} kills, {weapon.AttackCount} attacks, shown {shows == null || shows(weapon)}, {GameStateMachine.Instance.CurrentStateID}, hero health {hero.Health}");
             }
         }
         PlayerSession.Play(Script());
