@@ -95,10 +95,11 @@ public class ShopJobTests
             yield return "frames 2";
             yield return "show " + Offers;
             yield return "show " + Screen + "/Gold";
-            // Not a consumable, which is used up as it lands in the bag.
-            var offer = Host.FindByPath(Offers).GetComponentsInChildren<UIShopItem3D>().First(o => !o.InstancedItem.ItemData.isConsumable);
+            // Not a consumable, which is used up as it lands in the bag, and one the gold pays for.
+            var screen = Host.FindByPath(Screen).GetComponent<UIInventoryManagementScreen>();
+            var offer = Host.FindByPath(Offers).GetComponentsInChildren<UIShopItem3D>().First(o => !o.InstancedItem.ItemData.isConsumable && screen.GetBuyPrice(o.InstancedItem) <= Gold);
             goldBeforeBuy = Gold;
-            price = Host.FindByPath(Screen).GetComponent<UIInventoryManagementScreen>().GetBuyPrice(offer.InstancedItem);
+            price = screen.GetBuyPrice(offer.InstancedItem);
             bought = offer.InstancedItem.ItemData.ItemID;
             bagBefore = Bag.AllPlacedItems().Count();
             yield return "click " + PathOf(offer.GetComponentInChildren<ButtonBuy>().transform);
