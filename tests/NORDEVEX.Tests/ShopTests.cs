@@ -135,15 +135,16 @@ public class ShopTests
         var luck = new ItemRarityTable.LuckChance();
         var none = new List<InstancedItem>();
 
-        var weapons = service.Roll(none, 40, 0, luck, none);
-        Assert.Equal(40, weapons.Count);
+        // Rolls long enough that each unique item of the pool (about fifty items) is drawn in them.
+        var weapons = service.Roll(none, 1000, 0, luck, none);
+        Assert.Equal(1000, weapons.Count);
         Assert.DoesNotContain(weapons, x => x.ItemData is InventoryAccessoryData);
-        Assert.Single(weapons, x => x.ItemData.ItemID == ItemID.PotionHealth);
+        Assert.All(Items.AllItems().Where(x => x.isUnique && x is not InventoryAccessoryData), u => Assert.Single(weapons, x => x.ItemData == u));
         Assert.All(service.RollAccessories(none, 5, 0, luck, none), x => Assert.IsType<InventoryAccessoryData>(x.ItemData));
 
         var held = new List<InstancedItem> { Item(ItemID.PotionHealth) };
-        Assert.DoesNotContain(service.Roll(held, 30, 0, luck, none), x => x.ItemData.ItemID == ItemID.PotionHealth);
-        Assert.DoesNotContain(service.Roll(none, 30, 0, luck, held), x => x.ItemData.ItemID == ItemID.PotionHealth);
+        Assert.DoesNotContain(service.Roll(held, 1000, 0, luck, none), x => x.ItemData.ItemID == ItemID.PotionHealth);
+        Assert.DoesNotContain(service.Roll(none, 1000, 0, luck, held), x => x.ItemData.ItemID == ItemID.PotionHealth);
     }
 
     [Fact]
