@@ -97,12 +97,13 @@ public class RunJobTests
     }
 
     // The creeps' distances to the hero less their hit distances: a creep walks up to its hit distance and stops there.
+    // A charging unit (the weird bird's suicide charge) runs on through the hero, so its gap is not counted.
     public static IEnumerable<float> Gaps()
     {
         var em = World.DefaultGameObjectInjectionWorld.EntityManager;
         var hero = Get<IHeroPositionProvider>().TargetPosition3;
         foreach (var e in em.CreateEntityQuery(typeof(UnitMoveComponent), typeof(Translation)).ToEntityArray(Unity.Collections.Allocator.Temp))
-            if (!em.GetComponentData<UnitMoveComponent>(e).die)
+            if (!em.GetComponentData<UnitMoveComponent>(e).die && !em.GetComponentData<UnitMoveComponent>(e).charging)
                 yield return Unity.Mathematics.math.distance(em.GetComponentData<Translation>(e).Value.xz, hero.xz) - em.GetComponentData<UnitMoveComponent>(e).hitDistance;
     }
 
@@ -112,7 +113,8 @@ public class RunJobTests
 
     // Floor one's template waves spawn creeps, a skeleton mage (projectile), a weird bird (dash) and a necromancer
     // (special). The bird charges, the mage's bolt hits the hero for the mage's projectile damage, the necromancer
-    // summons skeletons and its ability collection turns it to fireballs; the sword's kills give experience.
+    // summons skeletons and its ability collection turns it to fireballs; the sword's kills give experience. A floor has
+    // one mage, which a spike trap or the sword may kill before it shoots: then the next floor is played.
     [Fact]
     public void OnAFloorTheWavesSpawnEachKindThatActsKeepsOutsideItsHitDistanceAndTheSwordsKillsAreCountedAndGiveExperience()
     {
@@ -124,9 +126,9 @@ public class RunJobTests
         {
             foreach (var c in IntoTheGate()) yield return c;
             var mage = EM.GetComponentData<UnitStatComponent>(TAGameManager.Instance.enemiesEntityDict[EnemyID.SkeletonMage]).damageProjectile;
-            for (int n = 0; n < 1200 && !(Kills() > 0 && charged && shotHit && summoned && fireball); n += 30)
+            for (int n = 0; n < 3600 && !(Kills() > 0 && charged && shotHit && summoned && fireball); n += 30)
             {
-                yield return "frames 30";
+                yield return Shown(Shop) ? "click " + Shop + "/BtnNextLevel" : "frames 30";
                 seen = Math.Max(seen, EnemiesAlive());
                 closest = Gaps().Append(closest).Min();
                 foreach (var e in All<UnitStatComponent>())
