@@ -6,7 +6,8 @@ namespace NORDEVEX
 {
     /// <summary>
     /// Lands the physics-thrown projectiles (the alchemy flask): when the body that a Physics-orbit
-    /// projectile follows comes down to the floor (y 0), the body stops there and the projectile's
+    /// projectile follows comes down to the floor (y 0, to a hundredth: a body resting on the floor
+    /// collider stops a hair above it), the body stops there and the projectile's
     /// p2.x turns negative, which ProjectileSystem reports once as its ground hit
     /// (OnHitGroundPhysicsEvent).
     /// </summary>
@@ -22,7 +23,7 @@ namespace NORDEVEX
                 if (projectile.projectileOrbitType != ProjectileOrbitType.Physics || projectile.p2.x < 0f
                     || !entityManager.HasComponent<PhysicsVelocity>(body)) return;
                 var translation = entityManager.GetComponentData<Translation>(body);
-                if (translation.Value.y > 0f) return;
+                if (translation.Value.y > 0.01f) return;
 
                 translation.Value.y = 0f;
                 entityManager.SetComponentData(body, translation);

@@ -189,7 +189,7 @@ public class DungeonTests
 
         var floorCollider = main.Find("Floor Collider");
         Assert.Equal(new Vector3(40, 1, 32), floorCollider.localScale);
-        Assert.Equal(new Vector3(28, 0, 20), floorCollider.position);
+        Assert.Equal(new Vector3(28, -0.5f, 20), floorCollider.position);   // a unit high, its top the floor
         Assert.Equal(4, main.GetComponentsInChildren<Transform>().Count(t => t.name.EndsWith("Side Collider")));
     }
 }
