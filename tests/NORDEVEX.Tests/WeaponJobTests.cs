@@ -10,10 +10,12 @@ using Unity.Transforms;
 using VContainer;
 using Xunit;
 
-// Every weapon item as a user gets it: put in the hero's bag on a floor (the inventory's own insert, then the floor's
-// weapon sync), a creep spawned nearby to walk into reach, and the floor played until the weapon's attack has killed a
-// creep through the hit system (the kill credited to the weapon's instance) and its own behaviour has shown. A floor
-// that ends on its time limit is left through the shop's Next Floor, and the weapon tried again on the next one.
+// Every weapon item as a user gets it, in one session: from the scene as Player loads it into a floor, each item in turn
+// is put in the hero's bag (the inventory's own insert, then the weapon sync a new floor does), creeps are spawned a few
+// steps off, a few at a time, to walk into its reach (the aegis ring pulses only while its shields are ready, which
+// contact hits spend; the alchemy flask flies 2.5 m at least), and the floor is played until the hit system has credited
+// the item's instance with a kill (it credits only what the item's own attacks dealt) and the weapon's own behaviour
+// (its proc, trigger or modifier) has shown. A floor that ends meanwhile is left through the shop's Next Floor.
 public class WeaponJobTests
 {
     const string Shop = "Game/Canvas/InventoryManagementScreen";
@@ -27,14 +29,14 @@ public class WeaponJobTests
     static bool Spawned(ItemPlayerBase w) => All(typeof(AttackComponent))
         .Any(e => e != (w as StandardMeleeWeapon)?.AttackEntity && Em.GetComponentData<AttackComponent>(e).itemInstanceID == w.InstancedItem.InstanceID);
 
-    // The weapon's own hit entity as its attack last set it.
-    static AttackComponent Own(ItemPlayerBase w) => Em.GetComponentData<AttackComponent>(((StandardMeleeWeapon)w).AttackEntity);
+    // The weapon's own hit entity as its attack last set it (none before the weapon's Start).
+    static AttackComponent Own(ItemPlayerBase w) => Em.Exists(((StandardMeleeWeapon)w).AttackEntity) ? Em.GetComponentData<AttackComponent>(((StandardMeleeWeapon)w).AttackEntity) : default;
 
-    static bool CreepNear(float3 at) => All(typeof(UnitMoveComponent), typeof(Translation))
-        .Any(e => !Em.GetComponentData<UnitMoveComponent>(e).die && math.distance(Em.GetComponentData<Translation>(e).Value, at) < 4f);
+    static int CreepsNear(float3 at) => All(typeof(UnitMoveComponent), typeof(Translation))
+        .Count(e => !Em.GetComponentData<UnitMoveComponent>(e).die && math.distance(Em.GetComponentData<Translation>(e).Value, at) < 6f);
 
     // The bag's items (the weapon first), whether the weapon attacks, and what shows its own behaviour at work (null:
-    // its kill is enough). The ranged half goes in the same list.
+    // its kill is enough).
     static readonly (ItemID[] items, bool kills, Func<ItemPlayerBase, bool> shows)[] Weapons =
     {
         (new[] { ItemID.AOE_Ring1, ItemID.Shield1, ItemID.Shield1 }, true, Spawned),
@@ -61,6 +63,24 @@ public class WeaponJobTests
         (new[] { ItemID.AOE_Ring2 }, false, w => All(typeof(DebuffDomainComponent)).Select(e => Em.GetComponentData<DebuffDomainComponent>(e))
             .Any(d => d.domainID == DebuffDomainID.FeastDomain && d.radius > 0 && math.distance(d.position, Get<IHeroPositionProvider>().TargetPosition3) < 0.1f)),
         (new[] { ItemID.U_Antler_1 }, true, Spawned),
+        // The ranged weapon classes: model controller + behaviour on StandardRangedWeapon.
+        (new[] { ItemID.CrossBow1 }, true, null),         // AdvancedCrossbowController + PassthroughOnCritBehavior
+        (new[] { ItemID.CrossBow2 }, true, null),         // CrossvolverController + ReloadBehavior
+        (new[] { ItemID.CrossBow5 }, true, null),         // RangedWeaponController + MultipleProjectilesBehavior
+        (new[] { ItemID.CrossbowMinigun }, true, null),   // LoopingRangedWeaponController, burst shot
+        (new[] { ItemID.Staff1 }, true, null),            // StaffController
+        (new[] { ItemID.Staff3 }, true, null),            // StaffController + StaffOfFireballBehavior
+        (new[] { ItemID.Cannon }, true, null),            // RangedWeaponController + OnImpactBehavior
+        (new[] { ItemID.Wand1 }, true, null),             // BeamBehavior (BeamEmitterV2)
+        (new[] { ItemID.Wand2 }, true, null),             // IceWandBehavior
+        (new[] { ItemID.Wand3 }, true, null),             // FlameBehavior
+        (new[] { ItemID.Wand4 }, true, null),             // BeamCastingWeaponBehavior (BeamController)
+        (new[] { ItemID.Throw1 }, true, null),            // ThrowingDaggerController + ThrowDaggerBehavior
+        (new[] { ItemID.Throw2 }, true, null),            // ThrowingStarController
+        (new[] { ItemID.Throw3 }, true, null),            // ThrowHammerController
+        // AlchemyLauncherController + AlchemyLauncherBehavior: the flask bursts where it lands, 2.5 m out at least, on the
+        // creeps walking in; the sword clears those that reach the hero.
+        (new[] { ItemID.AlchemyLauncher, ItemID.Sword1 }, true, null),
     };
 
     [Fact]
@@ -81,24 +101,30 @@ public class WeaponJobTests
             foreach (var (items, kills, shows) in Weapons)
             {
                 ItemPlayerBase weapon = null;
+                // The punisher burns after five hits taken on the floor: its creeps come at the hero's side.
+                bool hitFirst = items[0] == ItemID.WP_U_DivinePunisher;
                 bool Done() => weapon != null && (!kills || weapon.InstancedItem.KillCount > 0) && (shows == null || shows(weapon));
-                for (int attempt = 0; attempt < 5 && !Done(); attempt++)
+                for (int frame = 0; frame < 1200 && !Done() && !hero.IsHeroDead; frame += 4)
                 {
-                    for (int n = 0; n < 400 && !Playing; n++)
-                        yield return UnityEngine.Host.FindByPath(Shop)?.activeInHierarchy == true ? "click " + Shop + "/BtnNextLevel" : "frames 10";
-                    yield return "frames 2";   // the floor's own weapon sync has started its weapons
-                    foreach (var placed in bag.InventoryGrid.AllPlacedItems().ToList()) bag.InventoryGrid.RemoveItem(placed);
-                    bag.InsertItemsSmart(items.Select(i => (i, ItemRarity.Common)).ToList());
-                    hero.SynchronizeWeapons();
-                    weapon = Get<IWeaponPlayerManager>().WeaponPlayers.First(p => p.InstancedItem.ItemData.ItemID == items[0]);
-                    for (int frame = 0; frame < 300 && Playing && !Done(); frame += 2)
+                    if (!Playing)
                     {
-                        var heroAt = Get<IHeroPositionProvider>().TargetPosition3;
-                        if (frame % 30 == 0 && !CreepNear(heroAt)) Get<ISpawnerManager>().ExecuteSpawnCommand(EnemyID.Creep1, heroAt + new float3(3.2f, 0, 1.6f));
-                        yield return "frames 2";
+                        yield return UnityEngine.Host.FindByPath(Shop)?.activeInHierarchy == true ? "click " + Shop + "/BtnNextLevel" : "frames 4";
+                        continue;
                     }
+                    if (weapon == null)   // not placed yet, or gone with the last floor's weapons
+                    {
+                        yield return "frames 2";   // the floor's own weapon sync has started its weapons
+                        foreach (var placed in bag.InventoryGrid.AllPlacedItems().ToList()) bag.InventoryGrid.RemoveItem(placed);
+                        bag.InsertItemsSmart(items.Select(i => (i, ItemRarity.Common)).ToList());
+                        hero.SynchronizeWeapons();
+                        weapon = Get<IWeaponPlayerManager>().WeaponPlayers.First(p => p.InstancedItem.ItemData.ItemID == items[0]);
+                    }
+                    var heroAt = Get<IHeroPositionProvider>().TargetPosition3;
+                    if (frame % 32 == 0 && CreepsNear(heroAt) < 4)
+                        Get<ISpawnerManager>().ExecuteSpawnCommand(EnemyID.Creep1, heroAt + (hitFirst ? new float3(0.8f, 0, 0.4f) : new float3(4f, 0, 2f)));
+                    yield return "frames 4";
                 }
-                if (!Done()) failed.Add($"{items[0]}: {weapon.InstancedItem.KillCount} kills, {weapon.AttackCount} attacks, shown {shows == null || shows(weapon)}, {GameStateMachine.Instance.CurrentStateID}, hero health {hero.Health}");
+                if (!Done()) failed.Add($"{items[0]}: {weapon?.InstancedItem.KillCount} kills, {weapon?.AttackCount} attacks, {GameStateMachine.Instance.CurrentStateID}, hero health {hero.Health}");
             }
         }
         PlayerSession.Play(Script());
