@@ -32,8 +32,9 @@ public class EndJobTests
     static bool EliteDashed() => EM.CreateEntityQuery(typeof(UnitStatComponent)).ToEntityArray(Allocator.Temp).Any(e => EM.GetComponentData<UnitMoveComponent>(e).isElite
         && EM.GetComponentData<UnitStatComponent>(e).enemyID == EnemyID.ELITE_Succubus_1 && EM.GetComponentData<EliteMovementComponent>(e).clampTravelDistance > 0);
 
-    // In a shop the level-up points are spent, then the swords and bows that the gold pays for are bought; with none
-    // of them offered the offers are rolled again, a few times at most, while the gold pays a roll and a bow.
+    // In a shop the level-up points are spent, then the weapons that strike (no shields, no damage-less rings) that the
+    // gold pays for are bought; with none of them offered the offers are rolled again, a few times at most, while the gold
+    // pays a roll and a bow.
     const int RollAndBow = 2 + 12;
 
     public static IEnumerable<string> Shopping()
@@ -47,7 +48,7 @@ public class EndJobTests
         for (int roll = 0; roll < 4; roll++)
         {
             var weapons = Host.FindByPath(Offers).GetComponentsInChildren<UIShopItem3D>()
-                .Where(o => o.InstancedItem.ItemData is InventoryWeaponData w && !w.isShieldItem).ToList();
+                .Where(o => o.InstancedItem.ItemData is InventoryWeaponData w && !w.isShieldItem && w.damage.Any(d => d.baseDamage > 0)).ToList();
             if (!weapons.Any(o => screen.GetBuyPrice(o.InstancedItem) <= CharacterManager.Instance.Gold))
             {
                 if (CharacterManager.Instance.Gold < RollAndBow) yield break;
