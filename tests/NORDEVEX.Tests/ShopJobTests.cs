@@ -68,11 +68,13 @@ public class ShopJobTests
         yield return "key G";
     }
 
-    // Rerolls until the item is offered, then buys it.
+    // Rerolls until the item is offered (one of about fifty: a hundred rolls at most, the developer key's gold paying for
+    // those the gold does not), then buys it.
     static IEnumerable<string> Buy(ItemID id, ItemRarity tier = ItemRarity.Tier1)
     {
-        for (int i = 0; i < 40 && Offer(id, tier) == null; i++)
+        for (int i = 0; i < 100 && Offer(id, tier) == null; i++)
         {
+            if (Gold < Host.FindByPath(Screen).GetComponent<UIInventoryManagementScreen>().RollCost() + 100) yield return "key G";
             yield return "click " + Screen + "/BtnRoll";
             yield return "frames 2";
         }
