@@ -97,13 +97,14 @@ public class RunJobTests
     }
 
     // The creeps' distances to the hero less their hit distances: a creep walks up to its hit distance and stops there.
-    // A charging unit (the weird bird's suicide charge) runs on through the hero, so its gap is not counted.
+    // A unit on a charge or an elite's dash (the weird bird's suicide charge, the succubus's dash) runs on through the hero,
+    // so its gap is not counted.
     public static IEnumerable<float> Gaps()
     {
         var em = World.DefaultGameObjectInjectionWorld.EntityManager;
         var hero = Get<IHeroPositionProvider>().TargetPosition3;
         foreach (var e in em.CreateEntityQuery(typeof(UnitMoveComponent), typeof(Translation)).ToEntityArray(Unity.Collections.Allocator.Temp))
-            if (!em.GetComponentData<UnitMoveComponent>(e).die && !em.GetComponentData<UnitMoveComponent>(e).charging)
+            if (em.GetComponentData<UnitMoveComponent>(e) is { die: false, charging: false, eliteMoveSystem: false })
                 yield return Unity.Mathematics.math.distance(em.GetComponentData<Translation>(e).Value.xz, hero.xz) - em.GetComponentData<UnitMoveComponent>(e).hitDistance;
     }
 
