@@ -111,7 +111,7 @@ public class WeaponTests
         var enemy = rig.Enemy(new float3(0, 0, 6));
 
         Host.Frame();
-        Assert.InRange(bow.actionTimer, 0.1f, 1.5f);
+        Assert.InRange(bow.actionTimer, 0.1f - 1 / 60f, 1.5f);   // drawn from 0.1 up at Start, the frame's Update counted off
         Entity arrow = Entity.Null;
         for (int i = 0; i < 120 && arrow == Entity.Null; i++) { Host.Frame(); arrow = rig.Projectiles().FirstOrDefault(); }
 
