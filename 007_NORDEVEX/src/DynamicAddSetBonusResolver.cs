@@ -48,9 +48,7 @@ namespace NORDEVEX
                     categories += category + (i != affectCategories.Count - 1 ? ", " : "");
                 }
                 description = TranslationUtil.GetTermTranslationSafe(key);
-                // Flooring happens before multiplying by 100, so 1.5 effectiveness shows 100 and
-                // 0.5 shows 0.
-                string bonus = $"{Mathf.FloorToInt(bonusEffectiveness)*100}";
+                string bonus = $"{Mathf.FloorToInt(bonusEffectiveness*100)}";
                 if (bonusEffectiveness > 0)
                 {
                     bonus = "+" + bonus + "%";

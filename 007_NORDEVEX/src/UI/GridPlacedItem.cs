@@ -218,6 +218,14 @@ namespace NORDEVEX.UI
                 }
             }
 
+            if (_itemData.nativeResolvers != null && !_itemData.isNativeResolversDes)
+            {
+                foreach (var nativeResolver in _itemData.nativeResolvers)
+                {
+                    builder.AddLine(nativeResolver.GetDescription(), UILineStyle.Default);
+                }
+            }
+
             if (_itemData.hasDescription)
             {
                 builder.AddLine(TranslationUtil.GetTermDescription(_itemData, _instancedItem), UILineStyle.Description);
