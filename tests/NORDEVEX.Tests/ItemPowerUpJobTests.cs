@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using I2.Loc;
+using NORDEVEX;
+using NORDEVEX.FSM;
+using NORDEVEX.UI;
+using Unity.Collections;
+using UnityEngine;
+using VContainer;
+using Xunit;
+
+// The item power-ups as a user meets them: from the scene as Player loads it into the first shop (a developer build:
+// V wins the floor, G gives gold), each item in turn is bought and dropped on the bag cell beside the sword (or its
+// partner) through the shop screen's own purchase and placing calls, as a shop item dragged onto the bag is; the bag
+// rebuilds the hero's stats, and the stat, weapon value or item state that the item's resolvers, dynamic power-ups,
+// tags and set bonuses promise is read from the game, and its tooltip reads in the game's language. The gloves (after
+// a dodge) and the banner (after its kills) are tried on the next floor.
+public class ItemPowerUpJobTests
+{
+    const string Screen = "Game/Canvas/InventoryManagementScreen";
+
+    static CharacterManager Hero => UnityEngine.Object.FindObjectOfType<CharacterManager>();
+    static UIInventoryManagementScreen Shop => Host.FindByPath(Screen).GetComponent<UIInventoryManagementScreen>();
+    static SuperInventoryGrid Bag => Host.FindByPath(Screen + "/InventoryGrid").GetComponent<SuperInventoryGrid>();
+    static InventoryItemManifest Items => Resources.Load<InventoryItemManifest>("Manifests/InventoryItemManifest");
+
+    static InstancedItem sword;
+
+    // Paid and dropped on the cell (InventoryDragDropManager3D's drop of a shop item on the bag).
+    static InstancedItem Drop(ItemID id, int x, int y)
+    {
+        var item = new InstancedItem(Items.GetItem(id), ItemRarity.Tier1);
+        Assert.True(Shop.CheckCanPurchaseItem(item, true), id + " not affordable");
+        Shop.PlaceItem(item, new Vector2Int(x, y), Dir.Down, true);
+        Assert.Contains(item, Bag.AllInstancedItems());
+        return item;
+    }
+
+    static void Empty()
+    {
+        foreach (var p in Bag.AllPlacedItems().ToList()) Bag.RemoveItem(p);
+    }
+
+    static float Speed(InstancedItem w) => Hero.GetWeaponAttackSpeed((InventoryWeaponData)w.ItemData, w.Rarity, w);
+    static float Stat(PowerUpStatID id) => Hero.CharacterStat.GetStatByID(id);
+    static readonly Func<float> SwordSpeed = () => Speed(sword), Armor = () => Hero.Armor, Melee = () => Hero.MeleePower,
+        MaxHealth = () => Hero.MaxHealth, Luck = () => Stat(PowerUpStatID.Luck), Tier = () => (float)sword.Rarity,
+        SwordCrit = () => Hero.GetWeaponCritChance((InventoryWeaponData)sword.ItemData, sword.Rarity, sword),
+        SwordMagicScale = () => sword.DynamicTieredDamage.Sum(d => d.magicScale), Trinket = () => sword.HasTag(Resources.Load<ItemTag>("Manifests/Tags/Trinket")) ? 1 : 0;
+
+    // Each item beside the sword, and what it changes from the value before it came (b).
+    static readonly (ItemID item, (Func<float> read, Func<float, float> expected)[] checks)[] Cases =
+    {
+        (ItemID.Boot_1, new[] { (SwordSpeed, new Func<float, float>(b => b * 100 / 105)) }),   // AcceleratorSpeedResolver at rest: +5%
+        (ItemID.Belt_1, new[] { (Armor, new Func<float, float>(b => b + 2)), (MaxHealth, b => b + 10) }),   // ItemStatResolver: its 10 vitality x 0.2
+        (ItemID.TurtleShell, new[] { (Armor, new Func<float, float>(b => b + 5)), (Melee, b => b + 5) }),   // HeroStationary(+ConvertStat)Resolver
+        (ItemID.Amulet_1, new[] { (MaxHealth, new Func<float, float>(b => b + 20)), (Luck, b => b + 2) }),   // StaticCharacterStatResolver; ItemCount x 1
+        (ItemID.Dice, new[] { (SwordCrit, new Func<float, float>(b => 0.25f)) }),   // FixedStatResolver
+        (ItemID.Crown_1, new[] { (Luck, new Func<float, float>(b => b + 10 * 1.5f)) }),   // DynamicAddSetBonusResolver: a Trinket pair, 50% stronger
+        (ItemID.Rune1, new[] { (Luck, new Func<float, float>(b => b + 10)), (Trinket, b => 1) }),   // DynamicAddTagResolver: the sword a Trinket
+        (ItemID.ArcaneAnvil, new[] { (Tier, new Func<float, float>(b => b + 1)) }),   // DynamicUpTierResolver
+        (ItemID.Grimoire, new[] { (SwordMagicScale, new Func<float, float>(b => b + 0.5f)) }),   // DynamicAddTieredDamageResolver: half its strength scale
+    };
+
+    static string Tooltip(ItemID id, int x, int y) => $"click {Screen}/InventoryGrid/Items/Item_{id}_{x}_{y}/{id}(Clone)";
+
+    [Fact]
+    public void EachItemInTheBagGivesWhatItsPowerUpsTagsAndSetBonusesPromise()
+    {
+        PlayerSession.NewSaveFolder();
+        var failed = new List<string>();
+        void Check(string what, float expected, float actual)
+        {
+            if (Mathf.Abs(expected - actual) > 1e-3f) failed.Add($"{what}: expected {expected}, got {actual}");
+        }
+        var shown = new List<ItemID>();
+        var unlocked = new List<bool>();
+        IEnumerable<string> Script()
+        {
+            Resources.Load<GameConfig>("GameConfig").isReleaseBuild = false;
+            yield return "frames 10";
+            yield return "click Game/MainMenuRoot/MenuCanvas/MainMenuScreen/Buttons/Start";
+            yield return "frames 60";
+            for (int i = 0; i < 16; i++) yield return "press Left Vertical+";
+            yield return "frames 2";
+            yield return "press EnterGate";
+            yield return "frames 200";
+            yield return "key V";
+            for (int n = 0; n < 600 && Host.FindByPath(Screen)?.activeInHierarchy != true; n += 30) yield return "frames 30";
+            for (int i = 0; i < 5 && Host.FindByPath(Screen + "/LevelUp/Panel")?.activeInHierarchy == true; i++)
+            {
+                yield return "click " + Screen + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
+                yield return "frames 60";
+            }
+            yield return "key G";
+            yield return "frames 2";
+            var unlocks = CoreLifetimeScope.SharedContainer.Resolve<IUnlockStatusProvider>();
+
+            foreach (var (item, checks) in Cases)
+            {
+                unlocked.Add(unlocks.IsItemUnlocked(Items.GetItem(item), out _));
+                Empty();
+                sword = Drop(ItemID.Sword1, 0, 0);
+                var before = checks.Select(c => c.read()).ToList();
+                Drop(item, 1, 0);
+                for (int i = 0; i < checks.Length; i++) Check($"{item} #{i}", checks[i].expected(before[i]), checks[i].read());
+                yield return Tooltip(item, 1, 0);
+                yield return "frames 40";
+                yield return "show Game/Canvas/ItemInfo/Content";
+                shown.Add(item);
+                yield return Tooltip(ItemID.Sword1, 0, 0);   // the pointer off the item, so the next one's tooltip opens
+                yield return "frames 2";
+            }
+
+            // The boots' bonus stops while the sword touches a shield (MatchRuleResolver).
+            Empty();
+            sword = Drop(ItemID.Sword1, 0, 0);
+            Drop(ItemID.Boot_1, 1, 0);
+            var speed = SwordSpeed();
+            Drop(ItemID.Shield1, 1, 1);
+            Check("boots beside shield", speed * 105 / 100, SwordSpeed());
+
+            // The cleaver gains its hero's armor as damage; beside the punisher the hero gains damage for crit chance.
+            Empty();
+            var cleaver = Drop(ItemID.WP_U_AbyssalCleaver, 0, 0);
+            var data = (InventoryWeaponData)cleaver.ItemData;
+            Check("cleaver", Stat(PowerUpStatID.Armor), Hero.GetWeaponDamage(data, cleaver.Rarity, cleaver)
+                - Hero.GetScaledDamage(InventoryItemData.GetTieredDamage(data.damage, cleaver.Rarity)));
+            var damage = Stat(PowerUpStatID.Damage);
+            Drop(ItemID.WP_U_DivinePunisher, 1, 0);
+            Check("punisher beside cleaver", damage + Stat(PowerUpStatID.CritChance), Stat(PowerUpStatID.Damage));
+            foreach (var (id, x) in new[] { (ItemID.WP_U_DivinePunisher, 1), (ItemID.WP_U_AbyssalCleaver, 0) })
+            {
+                yield return Tooltip(id, x, 0);
+                yield return "frames 40";
+                yield return "show Game/Canvas/ItemInfo/Content";
+                shown.Add(id);
+            }
+
+            // On the next floor: a dodge speeds the gloves' neighbour up for two seconds, and the banner's kills pay.
+            Empty();
+            sword = Drop(ItemID.Sword1, 0, 0);
+            Drop(ItemID.Glove_1, 1, 0);
+            var banner = Drop(ItemID.WP_U_BannerOfHeaven, 2, 0);
+            yield return "click " + Screen + "/BtnNextLevel";
+            for (int n = 0; n < 100 && !(GameStateMachine.Instance.IsState(StateID.GamePlaying) && CoreLifetimeScope.SharedContainer.Resolve<ILevelSpawner>().IsLevelStarted); n++)
+                yield return "frames 10";
+            speed = SwordSpeed();
+            for (int i = 0; i < 120 && Hero.DodgeTime == 0; i++)
+            {
+                Hero.AddDamage(1);
+                yield return "frames 20";
+            }
+            Check("gloves after a dodge", speed * 100 / 125, SwordSpeed());
+            var bannerData = (InventoryWeaponData)banner.ItemData;
+            damage = Hero.GetWeaponDamage(bannerData, banner.Rarity, banner);
+            var kills = new NativeParallelHashMap<int, int>(1, Allocator.Temp);
+            kills.Add(banner.InstanceID, 10);
+            Hero.UpdateKillStatistic(kills, new NativeList<EnemyKilledData>(Allocator.Temp), new NativeParallelHashMap<int, int>(1, Allocator.Temp), 0);
+            Check("banner after 10 kills", damage + 5, Hero.GetWeaponDamage(bannerData, banner.Rarity, banner));
+            Check("banner's stat gain", 2, banner.runtimeBonusPowerup.Values.Sum());
+            yield return "frames 2";
+        }
+        var shows = PlayerSession.Shows(PlayerSession.Play(Script()));
+
+        Assert.True(failed.Count == 0, string.Join("\n", failed));
+        Assert.All(unlocked, Assert.True);
+        Assert.Equal(shown.Count, shows.Count);
+        for (int i = 0; i < shown.Count; i++)
+        {
+            Assert.DoesNotContain("[", shows[i]);
+            Assert.Contains(LocalizationManager.GetTranslation(Items.GetItem(shown[i]).GetTermItemName()), shows[i]);
+            // Name, tag and at least one line of what the item does.
+            Assert.True(shows[i].Split('\n').Count(l => l.Contains("TooltipLine(Clone)  \"")) >= 3, shows[i]);
+        }
+        // The punisher's own resolver tells of the cleaver beside it.
+        Assert.Contains(LocalizationManager.GetTranslation("Weapon_WP_U_AbyssalCleaver_Name"), shows[shown.IndexOf(ItemID.WP_U_DivinePunisher)]);
+    }
+}
