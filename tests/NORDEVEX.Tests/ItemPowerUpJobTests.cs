@@ -63,7 +63,8 @@ public class ItemPowerUpJobTests
         (ItemID.Grimoire, new[] { (SwordMagicScale, new Func<float, float>(b => b + 0.5f)) }),   // DynamicAddTieredDamageResolver: half its strength scale
     };
 
-    static string Tooltip(ItemID id, int x, int y) => $"click {Screen}/InventoryGrid/Items/Item_{id}_{x}_{y}/{id}(Clone)";
+    // Pointing at the bag item at (x, 0) opens its tooltip after half a second.
+    static IEnumerable<string> PointAt(ItemID id, int x) => new[] { $"click {Screen}/InventoryGrid/Items/Item_{id}_{x}_0/{id}(Clone)", "frames 40" };
 
     [Fact]
     public void EachItemInTheBagGivesWhatItsPowerUpsTagsAndSetBonusesPromise()
@@ -75,7 +76,13 @@ public class ItemPowerUpJobTests
             if (Mathf.Abs(expected - actual) > 1e-3f) failed.Add($"{what}: expected {expected}, got {actual}");
         }
         var shown = new List<ItemID>();
-        var unlocked = new List<bool>();
+        bool unlocked = false;
+        IEnumerable<string> ShowTooltip(ItemID id, int x)
+        {
+            foreach (var c in PointAt(id, x)) yield return c;
+            yield return "show Game/Canvas/ItemInfo/Content";
+            shown.Add(id);
+        }
         IEnumerable<string> Script()
         {
             Resources.Load<GameConfig>("GameConfig").isReleaseBuild = false;
@@ -95,22 +102,16 @@ public class ItemPowerUpJobTests
             }
             yield return "key G";
             yield return "frames 2";
-            var unlocks = CoreLifetimeScope.SharedContainer.Resolve<IUnlockStatusProvider>();
 
             foreach (var (item, checks) in Cases)
             {
-                unlocked.Add(unlocks.IsItemUnlocked(Items.GetItem(item), out _));
                 Empty();
                 sword = Drop(ItemID.Sword1, 0, 0);
                 var before = checks.Select(c => c.read()).ToList();
                 Drop(item, 1, 0);
                 for (int i = 0; i < checks.Length; i++) Check($"{item} #{i}", checks[i].expected(before[i]), checks[i].read());
-                yield return Tooltip(item, 1, 0);
-                yield return "frames 40";
-                yield return "show Game/Canvas/ItemInfo/Content";
-                shown.Add(item);
-                yield return Tooltip(ItemID.Sword1, 0, 0);   // the pointer off the item, so the next one's tooltip opens
-                yield return "frames 2";
+                foreach (var c in ShowTooltip(item, 1)) yield return c;
+                foreach (var c in PointAt(ItemID.Sword1, 0)) yield return c;   // off the item, so the next one's tooltip opens
             }
 
             // The boots' bonus stops while the sword touches a shield (MatchRuleResolver).
@@ -130,22 +131,21 @@ public class ItemPowerUpJobTests
             var damage = Stat(PowerUpStatID.Damage);
             Drop(ItemID.WP_U_DivinePunisher, 1, 0);
             Check("punisher beside cleaver", damage + Stat(PowerUpStatID.CritChance), Stat(PowerUpStatID.Damage));
-            foreach (var (id, x) in new[] { (ItemID.WP_U_DivinePunisher, 1), (ItemID.WP_U_AbyssalCleaver, 0) })
-            {
-                yield return Tooltip(id, x, 0);
-                yield return "frames 40";
-                yield return "show Game/Canvas/ItemInfo/Content";
-                shown.Add(id);
-            }
+            foreach (var c in ShowTooltip(ItemID.WP_U_DivinePunisher, 1).Concat(ShowTooltip(ItemID.WP_U_AbyssalCleaver, 0))) yield return c;
 
             // On the next floor: a dodge speeds the gloves' neighbour up for two seconds, and the banner's kills pay.
             Empty();
             sword = Drop(ItemID.Sword1, 0, 0);
             Drop(ItemID.Glove_1, 1, 0);
             var banner = Drop(ItemID.WP_U_BannerOfHeaven, 2, 0);
+            foreach (var c in ShowTooltip(ItemID.WP_U_BannerOfHeaven, 2).Concat(ShowTooltip(ItemID.Glove_1, 1))) yield return c;
+            // All of them in the shop's pool without an armory unlock.
+            var unlocks = CoreLifetimeScope.SharedContainer.Resolve<IUnlockStatusProvider>();
+            unlocked = shown.All(id => unlocks.IsItemUnlocked(Items.GetItem(id), out _));
             yield return "click " + Screen + "/BtnNextLevel";
             for (int n = 0; n < 100 && !(GameStateMachine.Instance.IsState(StateID.GamePlaying) && CoreLifetimeScope.SharedContainer.Resolve<ILevelSpawner>().IsLevelStarted); n++)
                 yield return "frames 10";
+            Check("gloves' damage on the sword", 2, sword.PowerUps.Where(p => p.itemStatID == ItemStatID.Damage).Sum(p => p.value));
             speed = SwordSpeed();
             for (int i = 0; i < 120 && Hero.DodgeTime == 0; i++)
             {
@@ -165,7 +165,7 @@ public class ItemPowerUpJobTests
         var shows = PlayerSession.Shows(PlayerSession.Play(Script()));
 
         Assert.True(failed.Count == 0, string.Join("\n", failed));
-        Assert.All(unlocked, Assert.True);
+        Assert.True(unlocked);
         Assert.Equal(shown.Count, shows.Count);
         for (int i = 0; i < shown.Count; i++)
         {
