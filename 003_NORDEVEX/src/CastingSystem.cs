@@ -22,7 +22,11 @@ namespace NORDEVEX
     /// - spends one of the attack's passthroughCount: a hit with none left (unless alwayPassthrough)
     ///   discards the attack (destroyed at the end of the frame);
     /// - with a proc for the weapon's handler (hasProc, procData.useProcHandler), by its chance, adds a ProcPoint
-    ///   for the weapon instance (itemInstanceID); a status proc is not one, so a proc's own hits do not proc again.
+    ///   for the weapon instance (itemInstanceID); a status proc is not one, so a proc's own hits do not proc again;
+    /// - a status proc (procData with hasProc, or procData2, naming a status effect) puts the effect, by its chance, in
+    ///   the StatusEffectComponent buffer of a unit it does not kill, or renews it there, for StatusEffectSystem.
+    /// A unit whose status effects spent its health dies here too, credited to the effect's item instance. A dead
+    /// unit's status effects are counted by status (killWithStatus).
     /// After the pass, on the main thread: ICharacterActor gets the damage by instance id
     /// (UpdateDamageStatistics), the hit count (UpdateHitStatistic), the experience
     /// (AddExperienceBatch), the kills (UpdateKillStatistic) and the proc points
@@ -97,6 +101,32 @@ namespace NORDEVEX
                 new PointDistanceInput { Position = point, MaxDistance = victim.hitDistance, Filter = CollisionFilter.Default }, out _);
         }
 
+        // A status proc (not one for the weapon's handler) puts its effect on the unit by its chance, or renews the one
+        // there with the longer duration and the larger value; the unit's effects are marked as an enemy's.
+        static bool Inflict(EntityManager entityManager, Entity unit, ProcData proc, int instanceID, ref Random random)
+        {
+            if (proc.useProcHandler || proc.statusEffectID == StatusEffectID.None || !entityManager.HasComponent<StatusEffectComponent>(unit)
+                || random.NextFloat() >= proc.chance) return false;
+            var buffer = entityManager.GetBuffer<StatusEffectComponent>(unit);
+            for (var i = 0; i < buffer.Length; i++)
+            {
+                if (buffer[i].statusID != proc.statusEffectID) continue;
+                var effect = buffer[i];
+                effect.duration = math.max(effect.duration, proc.duration);
+                effect.value = math.max(effect.value, proc.value);
+                effect.previousInstancedItemID = effect.currentInstancedItemID;
+                effect.currentInstancedItemID = instanceID;
+                buffer[i] = effect;
+                return true;
+            }
+            buffer.Add(new StatusEffectComponent
+            {
+                statusID = proc.statusEffectID, duration = proc.duration, value = proc.value, isEnemy = true,
+                currentInstancedItemID = instanceID, previousInstancedItemID = instanceID
+            });
+            return true;
+        }
+
         protected override void OnUpdate()
         {
             DamageNumbers.Clear();
@@ -104,10 +134,12 @@ namespace NORDEVEX
             var entityManager = EntityManager;
             var now = Time.ElapsedTime;
             var victims = new List<Victim>();
+            var spent = new List<Entity>();
             Entities.ForEach((Entity entity, ref UnitMoveComponent move, ref UnitStatComponent stat, ref Translation translation) =>
             {
-                if (move.die || move.invulnerable || stat.health <= 0f) return;
-                victims.Add(new Victim { entity = entity, position = translation.Value, hitDistance = move.hitDistance > 0f ? move.hitDistance : 0.5f });
+                if (move.die || move.invulnerable) return;
+                if (stat.health <= 0f) spent.Add(entity);
+                else victims.Add(new Victim { entity = entity, position = translation.Value, hitDistance = move.hitDistance > 0f ? move.hitDistance : 0.5f });
             }).WithoutBurst().Run();
             Entities.ForEach((Entity entity, ref BreakablePropComponent prop, ref Translation translation) =>
             {
@@ -133,7 +165,7 @@ namespace NORDEVEX
             {
                 if (!live.Contains(key)) _passthrough.Remove(key);
             }
-            if (attacks.Count == 0 || victims.Count == 0) return;
+            if (spent.Count == 0 && (attacks.Count == 0 || victims.Count == 0)) return;
 
             var ecb = _endSimCmdBufferSystem.CreateCommandBuffer();
             var random = new Random(_seed = _seed * 747796405u + 2891336453u);
@@ -144,7 +176,36 @@ namespace NORDEVEX
             var deaths = new NativeList<EnemyDeathData>(4, Allocator.Temp);
             var procPoints = new NativeList<ProcPoint>(4, Allocator.Temp);
             var lifeSteal = new NativeParallelHashSet<LifeStealData>(1, Allocator.Temp);
-            int hitCount = 0, killByCrit = 0;
+            int hitCount = 0, killByCrit = 0, inflicted = 0;
+
+            void Killed(Entity unit, UnitStatComponent stat, ref UnitMoveComponent move, float3 position, int instanceID, bool track)
+            {
+                move.die = true;
+                deaths.Add(new EnemyDeathData { enemyID = stat.enemyID, location = position, exp = stat.discardExp ? 0 : stat.experience, isElite = move.isElite });
+                killTrack.Add(new EnemyKilledData { instancedID = instanceID, isElite = move.isElite, position = position, killTrack = track });
+                killCount.TryGetValue(instanceID, out var kills);
+                killCount[instanceID] = kills + 1;
+                if (!entityManager.HasComponent<StatusEffectComponent>(unit)) return;
+                var counted = new HashSet<StatusEffectID>();
+                foreach (var effect in entityManager.GetBuffer<StatusEffectComponent>(unit))
+                {
+                    if (!counted.Add(effect.statusID)) continue;
+                    killWithStatus.TryGetValue((int)effect.statusID, out var withStatus);
+                    killWithStatus[(int)effect.statusID] = withStatus + 1;
+                }
+            }
+
+            foreach (var unit in spent)
+            {
+                if (!entityManager.HasComponent<StatusEffectComponent>(unit)) continue;
+                var stat = entityManager.GetComponentData<UnitStatComponent>(unit);
+                var move = entityManager.GetComponentData<UnitMoveComponent>(unit);
+                var instanceID = 0;
+                foreach (var effect in entityManager.GetBuffer<StatusEffectComponent>(unit))
+                    if (effect.statusID == StatusEffectID.Burn || effect.statusID == StatusEffectID.Bleed) instanceID = effect.currentInstancedItemID;
+                Killed(unit, stat, ref move, entityManager.GetComponentData<Translation>(unit).Value, instanceID, false);
+                entityManager.SetComponentData(unit, move);
+            }
 
             foreach (var (attackEntity, attackData, attackPos) in attacks)
             {
@@ -207,12 +268,13 @@ namespace NORDEVEX
                             lifeSteal.Add(new LifeStealData { instanceID = attack.itemInstanceID });
                         if (killed)
                         {
-                            move.die = true;
-                            deaths.Add(new EnemyDeathData { enemyID = stat.enemyID, location = victim.position, exp = stat.discardExp ? 0 : stat.experience, isElite = move.isElite });
-                            killTrack.Add(new EnemyKilledData { instancedID = attack.itemInstanceID, isElite = move.isElite, position = victim.position, killTrack = attack.killTrack });
-                            killCount.TryGetValue(attack.itemInstanceID, out var kills);
-                            killCount[attack.itemInstanceID] = kills + 1;
+                            Killed(victim.entity, stat, ref move, victim.position, attack.itemInstanceID, attack.killTrack);
                             if (isCrit) killByCrit++;
+                        }
+                        else
+                        {
+                            if (attack.hasProc && Inflict(entityManager, victim.entity, attack.procData, attack.itemInstanceID, ref random)) inflicted++;
+                            if (Inflict(entityManager, victim.entity, attack.procData2, attack.itemInstanceID, ref random)) inflicted++;
                         }
                         entityManager.SetComponentData(victim.entity, stat);
                         entityManager.SetComponentData(victim.entity, move);
@@ -252,6 +314,7 @@ namespace NORDEVEX
                 _spawnerManager.UpdateCounting(deaths);
             }
             if (procPoints.Length > 0) _characterActor.DispatchProcEffects(procPoints);
+            if (inflicted > 0) _characterActor.UpdateStatusEffectInflictStatistic(inflicted);
 
             damageMap.Dispose();
             killCount.Dispose();
