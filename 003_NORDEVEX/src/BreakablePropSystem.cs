@@ -283,6 +283,12 @@ namespace NORDEVEX
                     type = subType;
                 }
             }
+            else if (type == BreakableEntityType.ItemBarrelWood)
+            {
+                // The barrel item's chest bursts into the bombs its parameters hold.
+                SpawnBarrelBombs(in spawnInfo);
+                return;
+            }
             
             var entityManager = EntityManager;
             var pickupPrefab = pickupPrefabs[(int)type];
