@@ -220,7 +220,16 @@ namespace NORDEVEX.UI
 
             if (_itemData.hasDescription)
             {
-                builder.AddLine(TranslationUtil.GetTermDescription(_itemData, _instancedItem), UILineStyle.Description);
+                // As the shop's tooltip: the item's own description when it has one or no behaviour tells it,
+                // then what each behaviour routine does.
+                if (TranslationUtil.HasI2Key(I2TermsUtility.GetItemDescription(_itemData.ItemID)) || _itemData.behaviourRoutines.Count == 0)
+                    builder.AddLine(TranslationUtil.GetTermDescription(_itemData, _instancedItem), UILineStyle.Description);
+                foreach (var behaviourRoutine in _itemData.behaviourRoutines)
+                {
+                    builder.AddLine(TranslationUtil.GetTermDescription(behaviourRoutine), UILineStyle.Description);
+                    if (!string.IsNullOrEmpty(behaviourRoutine.DescriptionInGame()))
+                        builder.AddLine(behaviourRoutine.DescriptionInGame(), UILineStyle.Description);
+                }
             }
         }
     }
