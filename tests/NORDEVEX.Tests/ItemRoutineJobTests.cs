@@ -185,9 +185,9 @@ public class ItemRoutineJobTests
                 var staff = All(typeof(AttackComponent), typeof(Translation)).Where(e => Em.GetComponentData<AttackComponent>(e).weapon == ItemID.Staff3).ToArray();
                 var fire = staff.Any(e => !Em.GetComponentData<AttackComponent>(e).hasProc) ? Entity.Null
                     : staff.FirstOrDefault(e => Em.GetComponentData<AttackComponent>(e).procData.statusEffectID == StatusEffectID.Burn);
-                if (burning == Entity.Null && fire != Entity.Null) { burning = Get<ISpawnerManager>().ExecuteSpawnCommand(EnemyID.Creep1, Em.GetComponentData<Translation>(fire).Value); }
                 if (burning != Entity.Null && !Em.Exists(burning)) burning = Entity.Null;
-                if (burning != Entity.Null && Em.Exists(burning) && Em.GetBuffer<StatusEffectComponent>(burning).AsEnumerable().Any(e => e.statusID == StatusEffectID.Burn && e.isEnemy && e.accumulatedValue > 0))
+                if (burning == Entity.Null && fire != Entity.Null) burning = Get<ISpawnerManager>().ExecuteSpawnCommand(EnemyID.Creep1, Em.GetComponentData<Translation>(fire).Value);
+                if (burning != Entity.Null && Em.GetBuffer<StatusEffectComponent>(burning).AsEnumerable().Any(e => e.statusID == StatusEffectID.Burn && e.isEnemy && e.accumulatedValue > 0))
                     seen.Add(ItemID.Staff3);
             }
             if (drained) seen.Add(ItemID.VampireHeart);
