@@ -8,7 +8,9 @@ namespace NORDEVEX
     /// The hero's stats. CharacterData.stat holds the starting values; CharacterManager clones it,
     /// copies the starting values back at each rebuild and adds the power-ups of perks, items and
     /// sets. Named fields hold the stats the game reads directly; any other PowerUpStatID is kept
-    /// by id. GetStatByID adds the runtime bonuses of the bonus provider (kill and state bonuses).
+    /// by id. The names CharacterManager reads some stats by (ArmorPoint, Dodge, Regeneration,
+    /// MovementSpeed, CritPower) are the fields of Armor, DodgeChance, Recovery, MoveSpeed and
+    /// CritModifier. GetStatByID adds the runtime bonuses of the bonus provider (kill and state bonuses).
     /// </summary>
     [Serializable]
     public class CharacterStat
@@ -227,13 +229,18 @@ namespace NORDEVEX
                 case PowerUpStatID.ProjectilePower: return ref projectilePower;
                 case PowerUpStatID.MagicPower: return ref magicPower;
                 case PowerUpStatID.AttackSpeed: return ref attackSpeed;
-                case PowerUpStatID.MoveSpeed: return ref moveSpeed;
-                case PowerUpStatID.Recovery: return ref recovery;
-                case PowerUpStatID.Armor: return ref armor;
+                case PowerUpStatID.MoveSpeed:
+                case PowerUpStatID.MovementSpeed: return ref moveSpeed;
+                case PowerUpStatID.Recovery:
+                case PowerUpStatID.Regeneration: return ref recovery;
+                case PowerUpStatID.Armor:
+                case PowerUpStatID.ArmorPoint: return ref armor;
                 case PowerUpStatID.Luck: return ref luck;
                 case PowerUpStatID.CritChance: return ref critChance;
-                case PowerUpStatID.CritModifier: return ref critModifier;
-                case PowerUpStatID.DodgeChance: return ref dodgeChance;
+                case PowerUpStatID.CritModifier:
+                case PowerUpStatID.CritPower: return ref critModifier;
+                case PowerUpStatID.DodgeChance:
+                case PowerUpStatID.Dodge: return ref dodgeChance;
                 case PowerUpStatID.MaxDodgeBonus: return ref maxDodgeBonus;
                 case PowerUpStatID.Range: return ref range;
                 case PowerUpStatID.Knockback: return ref knockback;

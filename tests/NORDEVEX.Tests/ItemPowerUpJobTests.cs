@@ -54,7 +54,7 @@ public class ItemPowerUpJobTests
     {
         (ItemID.Boot_1, new[] { (SwordSpeed, new Func<float, float>(b => b * 100 / 105)) }),   // AcceleratorSpeedResolver at rest: +5%
         (ItemID.Belt_1, new[] { (Armor, new Func<float, float>(b => b + 2)), (MaxHealth, b => b + 10) }),   // ItemStatResolver: its 10 vitality x 0.2
-        (ItemID.TurtleShell, new[] { (Armor, new Func<float, float>(b => b + 5)), (Melee, b => b + 5) }),   // HeroStationary(+ConvertStat)Resolver
+        (ItemID.TurtleShell, new[] { (Armor, new Func<float, float>(b => b + 5)), (Melee, b => b + Hero.Armor) }),   // HeroStationary(+ConvertStat)Resolver: +1 melee per armor
         (ItemID.Amulet_1, new[] { (MaxHealth, new Func<float, float>(b => b + 20)), (Luck, b => b + 2) }),   // StaticCharacterStatResolver; ItemCount x 1
         (ItemID.Dice, new[] { (SwordCrit, new Func<float, float>(b => 0.25f)) }),   // FixedStatResolver
         (ItemID.Crown_1, new[] { (Luck, new Func<float, float>(b => b + 10 * 1.5f)) }),   // DynamicAddSetBonusResolver: a Trinket pair, 50% stronger
