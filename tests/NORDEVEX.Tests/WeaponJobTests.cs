@@ -62,7 +62,8 @@ public class WeaponJobTests
         (new[] { ItemID.Mace1 }, true, Spawned),
         (new[] { ItemID.AOE_Ring2 }, false, w => All(typeof(DebuffDomainComponent)).Select(e => Em.GetComponentData<DebuffDomainComponent>(e))
             .Any(d => d.domainID == DebuffDomainID.FeastDomain && d.radius > 0 && math.distance(d.position, Get<IHeroPositionProvider>().TargetPosition3) < 0.1f)),
-        (new[] { ItemID.U_Antler_1 }, true, Spawned),
+        // A shield kills only by the projectiles its block fires; they live a few frames, so its kill shows them.
+        (new[] { ItemID.U_Antler_1 }, true, null),
         // The ranged weapon classes: model controller + behaviour on StandardRangedWeapon.
         (new[] { ItemID.CrossBow1 }, true, null),         // AdvancedCrossbowController + PassthroughOnCritBehavior
         (new[] { ItemID.CrossBow2 }, true, null),         // CrossvolverController + ReloadBehavior
