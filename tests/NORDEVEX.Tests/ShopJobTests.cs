@@ -30,6 +30,15 @@ public class ShopJobTests
     {
         foreach (var c in ToTheGate()) yield return c;
         for (int n = 0; n < 6000 && Host.FindByPath(Screen)?.activeInHierarchy != true; n += 30) yield return "frames 30";
+        foreach (var c in LootLanded()) yield return c;
+    }
+
+    // The floor's loot, drawn to the hero when it is won, lands before the test counts gold.
+    static IEnumerable<string> LootLanded()
+    {
+        var em = Unity.Entities.World.DefaultGameObjectInjectionWorld.EntityManager;
+        for (int n = 0; n < 600 && em.CreateEntityQuery(typeof(AttractorComponent)).ToEntityArray(Unity.Collections.Allocator.Temp)
+            .ToArray().Any(e => em.GetComponentData<AttractorComponent>(e).attracted); n += 30) yield return "frames 30";
     }
 
     // "Bow1(Clone) 12g": each offer's model and the price on its buy button, as `show` prints them.
@@ -65,6 +74,7 @@ public class ShopJobTests
             yield return "click " + Screen + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
             yield return "frames 60";
         }
+        foreach (var c in LootLanded()) yield return c;
         yield return "key G";
     }
 
