@@ -145,9 +145,13 @@ public class ItemPowerUpJobTests
             yield return "click " + Screen + "/BtnNextLevel";
             for (int n = 0; n < 100 && !(GameStateMachine.Instance.IsState(StateID.GamePlaying) && CoreLifetimeScope.SharedContainer.Resolve<ILevelSpawner>().IsLevelStarted); n++)
                 yield return "frames 10";
+            // The floor's weapon sync has loaded the banner, and a dodge the floor's creeps caused is over.
+            var weapons = CoreLifetimeScope.SharedContainer.Resolve<IWeaponPlayerManager>();
+            for (int n = 0; n < 60 && (!weapons.WeaponPlayers.Any(w => w.InstancedItem.InstanceID == banner.InstanceID) || Time.time < Hero.DodgeTime + 2); n++) yield return "frames 10";
             Check("gloves' damage on the sword", 2, sword.PowerUps.Where(p => p.itemStatID == ItemStatID.Damage).Sum(p => p.value));
             speed = SwordSpeed();
-            for (int i = 0; i < 120 && Hero.DodgeTime == 0; i++)
+            var dodgedAt = Hero.DodgeTime;
+            for (int i = 0; i < 120 && Hero.DodgeTime == dodgedAt; i++)
             {
                 Hero.AddDamage(1);
                 yield return "frames 20";

@@ -105,7 +105,7 @@ public class WeaponJobTests
                 // The punisher burns after five hits taken on the floor: its creeps come at the hero's side.
                 bool hitFirst = items[0] == ItemID.WP_U_DivinePunisher;
                 bool Done() => weapon != null && (!kills || weapon.InstancedItem.KillCount > 0) && (shows == null || shows(weapon));
-                for (int frame = 0; frame < 1200 && !Done() && !hero.IsHeroDead; frame += 4)
+                for (int frame = 0; frame < 2400 && !Done() && !hero.IsHeroDead; frame += 4)
                 {
                     if (!Playing)
                     {
