@@ -121,16 +121,17 @@ public class RunJobTests
     {
         PlayerSession.NewSaveFolder();
         int seen = 0;
-        bool charged = false, shotHit = false, summoned = false, fireball = false;
+        bool charged = false, shotHit = false, summoned = false, fireball = false, hurt = false;
         float closest = float.MaxValue;
         IEnumerable<string> Script()
         {
             foreach (var c in IntoTheGate()) yield return c;
             var mage = EM.GetComponentData<UnitStatComponent>(TAGameManager.Instance.enemiesEntityDict[EnemyID.SkeletonMage]).damageProjectile;
-            for (int n = 0; n < 3600 && !(Kills() > 0 && charged && shotHit && summoned && fireball); n += 30)
+            for (int n = 0; n < 7200 && !(Kills() > 0 && charged && shotHit && summoned && fireball && hurt); n += 30)
             {
                 yield return Shown(Shop) ? "click " + Shop + "/BtnNextLevel" : "frames 30";
                 seen = Math.Max(seen, EnemiesAlive());
+                hurt |= CharacterManager.Instance.Health < CharacterManager.Instance.MaxHealth;   // before a heal or a level-up restores it
                 closest = Gaps().Append(closest).Min();
                 foreach (var e in All<UnitStatComponent>())
                 {
@@ -156,7 +157,7 @@ public class RunJobTests
         Assert.True(Kills() > 0, "no enemy was killed");
         Assert.True(closest > -0.05f, "a unit came " + -closest + " inside its hit distance");
         var hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
-        Assert.True(hero.Health < hero.MaxHealth, "the hero took no damage");
+        Assert.True(hurt, "the hero took no damage");
         Assert.True(hero.Experience > 0 || hero.CharacterLevel > 1, "the kills gave no experience");
     }
 
