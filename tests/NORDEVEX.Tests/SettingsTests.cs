@@ -10,6 +10,7 @@ public class SettingsTests
     [Fact]
     public void VSyncToggleSavesItsValueAndTheSavedValueIsAppliedOnTheNextLaunch()
     {
+        PlayerSession.NewSaveFolder();
         Host.Reset();
         new GameObject("Sound").AddComponent<SoundManager>();
         var row = new GameObject("VSync");
