@@ -143,9 +143,12 @@ public class ShopJobTests
         IEnumerable<string> Script()
         {
             foreach (var c in ToTheShop()) yield return c;
-            // The floor's level-up point is spent first; the bag takes no clicks until then.
-            yield return "click " + Screen + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
-            yield return "frames 60";
+            // The floor's level-up points are spent first; the bag takes no clicks until then.
+            for (int i = 0; i < 5 && Host.FindByPath(Screen + "/LevelUp/Panel")?.activeInHierarchy == true; i++)
+            {
+                yield return "click " + Screen + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
+                yield return "frames 60";
+            }
             goldBefore = Gold;
             sellPrice = Host.FindByPath(Screen).GetComponent<UIInventoryManagementScreen>().GetSellPrice(Bag.AllPlacedItems().Single(p => p.ItemData.ItemID == ItemID.Sword1).InstancedItem);
             yield return "rclick " + Sword;
