@@ -192,7 +192,10 @@ public class ItemRoutineJobTests
             }
             if (drained) seen.Add(ItemID.VampireHeart);
             // Hits until one is dodged (the pellets' explosion, by melee power) and one is blocked (the shield's, by
-            // armor). A hit that is not dodged makes the hero immune for a second.
+            // armor). A hit that is not dodged makes the hero immune for a second. A floor the weapons have cleared
+            // meanwhile is left for the next, where the hero takes hits again.
+            if (!Playing) yield return "click " + Screen + "/BtnNextLevel";
+            for (int n = 0; n < 100 && !Playing; n++) yield return "frames 10";
             for (int i = 0; i < 40 && !(dodgeBlasts.Count > 0 && seen.Contains(ItemID.Shield2)); i++)
             {
                 var dodges = dodgeBlasts.Count;
