@@ -85,22 +85,7 @@ public class ItemPowerUpJobTests
         }
         IEnumerable<string> Script()
         {
-            Resources.Load<GameConfig>("GameConfig").isReleaseBuild = false;
-            yield return "frames 10";
-            yield return "click Game/MainMenuRoot/MenuCanvas/MainMenuScreen/Buttons/Start";
-            yield return "frames 60";
-            for (int i = 0; i < 16; i++) yield return "press Left Vertical+";
-            yield return "frames 2";
-            yield return "press EnterGate";
-            yield return "frames 200";
-            yield return "key V";
-            for (int n = 0; n < 600 && Host.FindByPath(Screen)?.activeInHierarchy != true; n += 30) yield return "frames 30";
-            for (int i = 0; i < 5 && Host.FindByPath(Screen + "/LevelUp/Panel")?.activeInHierarchy == true; i++)
-            {
-                yield return "click " + Screen + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
-                yield return "frames 60";
-            }
-            yield return "key G";
+            foreach (var c in ShopJobTests.ToTheDevShop()) yield return c;
             yield return "frames 2";
 
             foreach (var (item, checks) in Cases)

@@ -39,12 +39,7 @@ public class ItemRoutineJobTests
     {
         var config = Resources.Load<GameConfig>("GameConfig");
         config.isReleaseBuild = false;
-        yield return "frames 10";
-        yield return "click Game/MainMenuRoot/MenuCanvas/MainMenuScreen/Buttons/Start";
-        yield return "frames 60";
-        for (int i = 0; i < 16; i++) yield return "press Left Vertical+";
-        yield return "frames 2";
-        yield return "press EnterGate";
+        foreach (var c in ShopJobTests.ToTheGate()) yield return c;
         yield return "frames 200";
         for (int i = 0; i < 4; i++)
         {

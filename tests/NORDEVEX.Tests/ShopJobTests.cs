@@ -16,7 +16,7 @@ public class ShopJobTests
     const string Screen = "Game/Canvas/InventoryManagementScreen";
     const string Offers = "Game/Canvas/ShopItem3DPosition";
 
-    static IEnumerable<string> ToTheGate()
+    internal static IEnumerable<string> ToTheGate()
     {
         yield return "frames 10";
         yield return "click Game/MainMenuRoot/MenuCanvas/MainMenuScreen/Buttons/Start";
@@ -60,7 +60,7 @@ public class ShopJobTests
 
     // A developer build (the game's own keys: V wins the floor, G gives 1000 gold, Minus hurts the hero) at its first
     // shop with the floor's level-up points spent; combining on as --enableCombining turns it on.
-    static IEnumerable<string> ToTheDevShop(bool combining = false)
+    internal static IEnumerable<string> ToTheDevShop(bool combining = false)
     {
         var config = Resources.Load<GameConfig>("GameConfig");
         config.isReleaseBuild = false;

@@ -91,12 +91,7 @@ public class WeaponJobTests
         var failed = new List<string>();
         IEnumerable<string> Script()
         {
-            yield return "frames 10";
-            yield return "click Game/MainMenuRoot/MenuCanvas/MainMenuScreen/Buttons/Start";
-            yield return "frames 60";
-            for (int i = 0; i < 16; i++) yield return "press Left Vertical+";
-            yield return "frames 2";
-            yield return "press EnterGate";
+            foreach (var c in ShopJobTests.ToTheGate()) yield return c;
             var hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
             var bag = UnityEngine.Object.FindObjectOfType<InventoryGridHelper>();
             foreach (var (items, kills, shows) in Weapons)
