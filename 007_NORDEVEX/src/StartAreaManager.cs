@@ -190,6 +190,7 @@ namespace NORDEVEX
                     break;
                 case "ExitArea":
                     _isLoaded = false;
+                    if (areaRoot) areaRoot.SetActive(false);
                     break;
             }
         }

@@ -220,6 +220,7 @@ public class PauseJobTests
             Assert.Equal(MasterGameState.MainMenu, Master());
             Assert.True(Shown(Menu));
             Assert.False(Shown(Pause));
+            Assert.False(Shown("Game/StartArea"));
             foreach (var c in IntoTheRun()) yield return c;
         }
         var output = PlayerSession.Play(Script());
