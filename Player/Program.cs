@@ -107,14 +107,19 @@ public static class Program
         else Print(go, 0);
     }
 
-    // An object's line: its name, a UI object's scale when not 1, its texts, and a text's font size when not TextMeshPro's
-    // default.
+    // An object's line: its name, a UI object's scale when not 1, `alpha 0` when a CanvasGroup hides it (its own, or for the
+    // first object shown a parent's too), a 3D object's world position when it has a collider, its texts, and a text's font
+    // size when not TextMeshPro's default.
     static void Print(GameObject go, int depth)
     {
         if (!go.activeInHierarchy) return;
         var sb = new StringBuilder().Append(' ', depth * 2).Append(go.name);
         var s = go.transform.localScale;
         if (go.transform is RectTransform && s != Vector3.one) sb.Append("  scale ").Append(s.x == s.y && s.y == s.z ? Num(s.x) : $"({Num(s.x)}, {Num(s.y)}, {Num(s.z)})");
+        for (var t = go.transform; t != null && (t == go.transform || depth == 0); t = t.parent)
+            if (t.GetComponents<CanvasGroup>().Any(g => g.enabled && g.alpha == 0)) { sb.Append("  alpha 0"); break; }
+        var p = go.transform.position;
+        if (!(go.transform is RectTransform) && go.GetComponent<Collider>() != null) sb.Append($"  at ({Num(p.x)}, {Num(p.y)}, {Num(p.z)})");
         foreach (var text in go.GetComponents<Component>().OfType<IHostText>())
         {
             if (!string.IsNullOrEmpty(text.HostText)) sb.Append("  \"").Append(text.HostText.Replace("\n", "\\n")).Append('"');

@@ -47,10 +47,14 @@ public class MetaJobTests
         Assert.Contains("Material1  \"30\"", shows[1]);
         Assert.Equal("", shows[2]);
 
-        // Paused before the floor's first creep comes: each level reached adds one to the Vitality line.
-        var run = PlayerSession.Shows(PlayerSession.Run(new[] { "frames 10", Start, "frames 60" }.Concat(Enumerable.Repeat("press Left Vertical+", 16))
-            .Concat(new[] { "frames 2", "press EnterGate", "frames 60", "press Pause Game", "frames 2", "show Game/Canvas/Pause/Root/StatPanel/Content" }).ToArray()));
-        Assert.StartsWith("Content\n  StatValue(Clone)\n    Name  \"활력\"\n    Value  \"124\"", run.Single());
+        // The next session's hub shows the saved materials, its run does not. Paused before the floor's first creep comes: each
+        // level reached adds one to the Vitality line.
+        var run = PlayerSession.Shows(PlayerSession.Run(new[] { "frames 10", Start, "frames 60", "show Game/Canvas/HUD/MetaCurrency" }
+            .Concat(Enumerable.Repeat("press Left Vertical+", 16)).Concat(new[] { "frames 2", "press EnterGate", "frames 60",
+            "show Game/Canvas/HUD/MetaCurrency", "press Pause Game", "frames 2", "show Game/Canvas/Pause/Root/StatPanel/Content" }).ToArray()));
+        Assert.StartsWith("MetaCurrency\n  Material1  \"30\"", run[0]);
+        Assert.StartsWith("MetaCurrency  alpha 0\n", run[1]);
+        Assert.StartsWith("Content\n  StatValue(Clone)\n    Name  \"활력\"\n    Value  \"124\"", run[2]);
     }
 
     [Fact]

@@ -39,10 +39,10 @@ public class PlayerJobTests
         var shows = PlayerSession.Shows(PlayerSession.Run("frames 10", "click " + Buttons + "/Start", "frames 60",
             "show Game/StartArea", "show Game/MainMenuRoot/MenuCanvas", "show Knight(Clone)"));
 
-        var hub = shows[0].Split('\n').ToHashSet();
+        var hub = shows[0].Split('\n').Select(l => l.Split("  at ")[0]).ToHashSet();
         Assert.Subset(hub, new HashSet<string> { "StartArea", "  HeroSpawn", "  StatueKnight", "  StatueSeal", "  TowerGate" });
         Assert.DoesNotContain("MainMenuScreen", shows[1]);
-        Assert.StartsWith("Knight(Clone)\n", shows[2]);
+        Assert.StartsWith("Knight(Clone)  at (0, 0, 0)\n", shows[2]);   // at the hub's HeroSpawn
         Assert.Contains("WeaponContainer", shows[2]);
     }
 

@@ -41,13 +41,13 @@ public class ShopJobTests
             .ToArray().Any(e => em.GetComponentData<AttractorComponent>(e).attracted); n += 30) yield return "frames 30";
     }
 
-    // "Bow1(Clone) 12g": each offer's model and the price on its buy button, as `show` prints them.
+    // "Bow1(Clone) 12g": each offer's model (without the place `show` prints after it) and the price on its buy button.
     static List<string> OffersShown(string show)
     {
         var lines = show.Split('\n').Select(l => l.Trim()).ToList();
         var offers = new List<string>();
         for (int i = 0; i < lines.Count; i++)
-            if (lines[i] == "Container") offers.Add(lines[i + 1] + " " + lines.Skip(i).First(l => l.StartsWith("Price")).Split('"')[1]);
+            if (lines[i] == "Container") offers.Add(lines[i + 1].Split("  at ")[0] + " " + lines.Skip(i).First(l => l.StartsWith("Price")).Split('"')[1]);
         return offers;
     }
 

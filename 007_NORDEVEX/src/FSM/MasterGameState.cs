@@ -2,7 +2,8 @@ namespace NORDEVEX.FSM
 {
     /// <summary>
     /// The top-level mode of the single scene: main menu, the hub (start area) or a run. The run is
-    /// called by several names in the files that read it; they are aliases of MainGame.
+    /// called by several names in the files that read it; they are aliases of MainGame. Gameplay,
+    /// the state in which the HUD shows the meta currencies, is the hub's.
     /// </summary>
     public enum MasterGameState
     {
@@ -15,7 +16,7 @@ namespace NORDEVEX.FSM
 
         InGame = MainGame,
         InActionGame = MainGame,
-        Gameplay = MainGame,
+        Gameplay = StartArea,
         Event = MainGame,
     }
 }

@@ -22,8 +22,6 @@ namespace NORDEVEX.UI
             // Only this subscription is removed in OnDestroy; the state machine handler stays
             // attached.
             DataManager.Instance.OnChangeMaterialValue += UpdateMaterials;
-            // The saved amounts, so the hub shows them before anything changes them.
-            UpdateMaterials();
         }
 
         public void UpdateMetaCurrency1(int material1)
