@@ -14,7 +14,8 @@ using Xunit;
 
 // The end of a run as a user plays it with Player's commands: every floor played until its shop opens, in the shop
 // the level-up points spent and the swords and bows the gold pays for bought, Next Floor, the last floor's final boss
-// fought and beaten (elites met on the way), the victory screen, and its Main Menu button.
+// fought and beaten (elites met on the way), the victory screen, its Main Menu button, and back in the hub the seal
+// statue that the win opened the next difficulty on.
 public class EndJobTests
 {
     const string Shop = "Game/Canvas/InventoryManagementScreen";
@@ -66,12 +67,14 @@ public class EndJobTests
     }
 
     [Fact]
-    public void AKnightBuyingInTheShopsPlaysEveryFloorBeatsTheFinalBossOnFloorTwentyTheWinIsRecordedAndPaysMaterial2AndMainMenuGoesBack()
+    public void AKnightBuyingInTheShopsPlaysEveryFloorBeatsTheFinalBossOnFloorTwentyTheWinIsRecordedAndPaysMaterial2MainMenuGoesBackAndTheSealStatueStepsToTier1()
     {
         PlayerSession.NewSaveFolder();
-        bool victoryShown = false, gameOver = false, eliteDashed = false;
+        bool victoryShown = false, gameOver = false, eliteDashed = false, menuShown = false, victoryLeft = false;
         FinalBossController boss = null;
         int floor = -1, weapons = 0, eliteKills = 0;
+        DifficultyID? won = null;
+        MasterGameState afterVictory = default;
         IEnumerable<string> Script()
         {
             yield return "frames 10";
@@ -97,10 +100,17 @@ public class EndJobTests
             floor = Get<ILevelSpawner>().CurrentLevel;
             weapons = UnityEngine.Object.FindObjectsOfType<StandardMeleeWeapon>().Count(w => w is not BossMeleeWeapon)
                       + UnityEngine.Object.FindObjectsOfType<StandardRangedWeapon>().Length;
+            won = DataManager.Instance.SelectedDifficultyModifier?.difficultyID;
             yield return "click " + Victory + "/Buttons/MainMenu";
             yield return "frames 30";
+            (afterVictory, menuShown, victoryLeft) = (Get<MasterGameStateMachine>().CurrentState, Shown(MainMenu), !Shown(Victory));
+            yield return "click " + MainMenu + "/Buttons/Start";
+            yield return "frames 60";
+            foreach (var c in DifficultyJobTests.ToTheSealStatue()) yield return c;
+            yield return "show Game/Canvas/HUD/Difficulty";
+            yield return "show Game/Canvas/DifficultyInfo";
         }
-        PlayerSession.Play(Script());
+        var shows = PlayerSession.Shows(PlayerSession.Play(Script()));
 
         Assert.False(gameOver, "the hero died on floor " + (floor + 1));
         Assert.True(victoryShown);
@@ -114,9 +124,19 @@ public class EndJobTests
         Assert.False(Get<IUnlockStatusProvider>().HasUncompletedCondition(CollectorEventType.RatGate));
         var run = Assert.Single(Backendless.Data.SavedRows("RunData"));
         Assert.True((bool)run["win"]);
-        Assert.Equal(MasterGameState.MainMenu, Get<MasterGameStateMachine>().CurrentState);
-        Assert.True(Shown(MainMenu));
-        Assert.False(Shown(Victory));
+        Assert.Equal(MasterGameState.MainMenu, afterVictory);
+        Assert.True(menuShown);
+        Assert.True(victoryLeft);
+        // The run was played on Tier0; the win opened Tier1, which the seal statue in the hub then selects.
+        Assert.Equal(DifficultyID.Tier0, won);
+        Assert.Equal(DifficultyID.Tier1, DataManager.Instance.SelectedDifficultyModifier.difficultyID);
+        // Shown in the configured Korean: "Hard" on the HUD, and on the statue's panel its reward and what it changes.
+        Assert.Equal("Difficulty\n  Text  \"어려움\"", shows[0].TrimEnd());
+        Assert.StartsWith("DifficultyInfo\n  Title  \"어려움\"\n  Content\n    TooltipLine(Clone)  \"도전 완료 보상:", shows[1]);
+        Assert.Contains("TooltipLine(Clone)  \"적이 더 강해집니다\"\n    TooltipLine(Clone)  \"새로운 정예 적이 등장합니다\"", shows[1]);
+        var hero = Get<IGameStateProvider>().CurrentCharacterData.characterID;
+        var saved = ES3.Load("characterProgress", new List<DifficultyCharacterData>());
+        Assert.Equal(DifficultyID.Tier1, saved.Find(x => x.characterID == hero).maxDifficulty);
     }
 
     const string GameOver = "Game/Canvas/GameOver/Root";
