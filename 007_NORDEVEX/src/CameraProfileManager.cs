@@ -228,7 +228,7 @@ namespace NORDEVEX
             var profile = profiles[_selectedProfileIndex];
             // Outside a run the confiner is forced off every frame for a clamping selected
             // profile; this checks the selected list entry, which can differ from the current
-            // profile after OnRunEnd sets the default.
+            // profile after OnRunEnd sets the angle chosen in the settings.
             if (profile.clampCameraPosition && cineMachineConfiner != null && !_isInRun && cineMachineConfiner.enabled)
             {
                 cineMachineConfiner.enabled = false;

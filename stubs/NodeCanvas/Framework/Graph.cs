@@ -120,7 +120,7 @@ namespace NodeCanvas.Framework
         public enum EnableAction { EnableBehaviour, DoNothing }
         public enum DisableAction { DisableBehaviour, PauseBehaviour, DoNothing }
         // Manual: only the owner's script ticks the graph (BehaviourTreeOwner.Tick), not the owner's Update.
-        public enum UpdateMode { NormalUpdate, LateUpdate, FixedUpdate, Manual }
+        public enum UpdateMode { NormalUpdate, Manual }
 
         public EnableAction enableAction = EnableAction.EnableBehaviour;
         public DisableAction disableAction = DisableAction.DisableBehaviour;
