@@ -33,29 +33,6 @@ public class ItemRoutineJobTests
     static AttackComponent[] Explosions() => All(typeof(AttackComponent)).Select(e => Em.GetComponentData<AttackComponent>(e))
         .Where(a => a.weapon == ItemID.None && a.manually).ToArray();
 
-    // A developer build (the game's own keys: Minus hurts the hero, V wins the floor, G gives 1000 gold) at its first
-    // shop, the hero hurt on the floor and the floor's level-up points spent.
-    static IEnumerable<string> ToTheDevShop()
-    {
-        var config = Resources.Load<GameConfig>("GameConfig");
-        config.isReleaseBuild = false;
-        foreach (var c in ShopJobTests.ToTheGate()) yield return c;
-        yield return "frames 200";
-        for (int i = 0; i < 4; i++)
-        {
-            yield return "key Minus";
-            yield return "frames 70";
-        }
-        yield return "key V";
-        for (int n = 0; n < 600 && Host.FindByPath(Screen)?.activeInHierarchy != true; n += 30) yield return "frames 30";
-        for (int i = 0; i < 5 && Host.FindByPath(Screen + "/LevelUp/Panel")?.activeInHierarchy == true; i++)
-        {
-            yield return "click " + Screen + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
-            yield return "frames 60";
-        }
-        yield return "key G";
-    }
-
     static readonly PowerUpStatID[] Powers = { PowerUpStatID.MeleePower, PowerUpStatID.ProjectilePower, PowerUpStatID.MagicPower };
     static readonly PowerUpStatID[] Rainbow = { PowerUpStatID.Damage, PowerUpStatID.AttackSpeed, PowerUpStatID.CritChance };
 
@@ -107,7 +84,7 @@ public class ItemRoutineJobTests
         var healthsAtStart = "";
         IEnumerable<string> Script()
         {
-            foreach (var c in ToTheDevShop()) yield return c;
+            foreach (var c in ShopJobTests.ToTheDevShop(hurt: 4)) yield return c;   // the hero hurt on the floor
             foreach (var (item, then, promise) in Consumables)
             {
                 var kept = promise();

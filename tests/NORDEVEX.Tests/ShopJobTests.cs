@@ -59,14 +59,20 @@ public class ShopJobTests
         .FirstOrDefault(o => o.InstancedItem.ItemData.ItemID == id && o.InstancedItem.Rarity == tier);
 
     // A developer build (the game's own keys: V wins the floor, G gives 1000 gold, Minus hurts the hero) at its first
-    // shop with the floor's level-up points spent; combining on as --enableCombining turns it on.
-    internal static IEnumerable<string> ToTheDevShop(bool combining = false)
+    // shop with the floor's level-up points spent; combining on as --enableCombining turns it on; hurt hits taken on the
+    // floor first (a hit that is not dodged makes the hero immune for a second).
+    internal static IEnumerable<string> ToTheDevShop(bool combining = false, int hurt = 0)
     {
         var config = Resources.Load<GameConfig>("GameConfig");
         config.isReleaseBuild = false;
         config.enableItemCombining = combining;
         foreach (var c in ToTheGate()) yield return c;
         yield return "frames 200";
+        for (int i = 0; i < hurt; i++)
+        {
+            yield return "key Minus";
+            yield return "frames 70";
+        }
         yield return "key V";
         for (int n = 0; n < 600 && Host.FindByPath(Screen)?.activeInHierarchy != true; n += 30) yield return "frames 30";
         for (int i = 0; i < 5 && Host.FindByPath(Screen + "/LevelUp/Panel")?.activeInHierarchy == true; i++)
