@@ -5,7 +5,6 @@ using I2.Loc;
 using NORDEVEX;
 using NORDEVEX.FSM;
 using NORDEVEX.UI;
-using Unity.Collections;
 using UnityEngine;
 using VContainer;
 using Xunit;
@@ -130,6 +129,8 @@ public class ItemPowerUpJobTests
             yield return "click " + Screen + "/BtnNextLevel";
             for (int n = 0; n < 100 && !(GameStateMachine.Instance.IsState(StateID.GamePlaying) && CoreLifetimeScope.SharedContainer.Resolve<ILevelSpawner>().IsLevelStarted); n++)
                 yield return "frames 10";
+            var bannerData = (InventoryWeaponData)banner.ItemData;
+            damage = Hero.GetWeaponDamage(bannerData, banner.Rarity, banner);   // on the floor, before its first kill
             // The floor's weapon sync has loaded the banner, and a dodge the floor's creeps caused is over.
             var weapons = CoreLifetimeScope.SharedContainer.Resolve<IWeaponPlayerManager>();
             for (int n = 0; n < 60 && (!weapons.WeaponPlayers.Any(w => w.InstancedItem.InstanceID == banner.InstanceID) || Time.time < Hero.DodgeTime + 2); n++) yield return "frames 10";
@@ -142,14 +143,11 @@ public class ItemPowerUpJobTests
                 yield return "frames 20";
             }
             Check("gloves after a dodge", speed * 100 / 125, SwordSpeed());
-            var bannerData = (InventoryWeaponData)banner.ItemData;
-            damage = Hero.GetWeaponDamage(bannerData, banner.Rarity, banner);
-            var kills = new NativeParallelHashMap<int, int>(1, Allocator.Temp);
-            kills.Add(banner.InstanceID, 10);
-            Hero.UpdateKillStatistic(kills, new NativeList<EnemyKilledData>(Allocator.Temp), new NativeParallelHashMap<int, int>(1, Allocator.Temp), 0);
+            // The banner and the sword kill the creeps that come until the banner has ten kills.
+            for (int frame = 0; frame < 7200 && banner.KillCount < 10; frame += 4) yield return WeaponJobTests.Hunt(frame);
+            if (banner.KillCount < 10) failed.Add($"banner: {banner.KillCount} kills");
             Check("banner after 10 kills", damage + 5, Hero.GetWeaponDamage(bannerData, banner.Rarity, banner));
-            Check("banner's stat gain", 2, banner.runtimeBonusPowerup.Values.Sum());
-            yield return "frames 2";
+            Check("banner's stat gain", 2, banner.runtimeBonusPowerup?.Values.Sum() ?? 0);
         }
         var shows = PlayerSession.Shows(PlayerSession.Play(Script()));
 

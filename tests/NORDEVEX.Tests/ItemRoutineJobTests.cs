@@ -136,13 +136,6 @@ public class ItemRoutineJobTests
             yield return "press Skill";
             yield return "frames 1";
             if (Explosions().Any(x => x.impactType == ImpactType.Worst && x.damage == 2 + melee + armor)) seen.Add(ItemID.Boot_Stomping);
-            // A critical kill, as the hit system reports it, gives the spent dash back.
-            var dash = UnityEngine.Object.FindObjectOfType<DashAction>();
-            var spent = dash.CooldownRecoverProgress.Any(p => p < 1);
-            using (var none = new NativeParallelHashMap<int, int>(1, Allocator.Temp))
-            using (var track = new NativeList<EnemyKilledData>(1, Allocator.Temp))
-                Hero.UpdateKillStatistic(none, track, none, 1);
-            if (spent && dash.CooldownRecoverProgress.All(p => p >= 1)) seen.Add(ItemID.AssassinMask);
 
             // The floor goes on: the heart drains health while no hit reaches it (the shield pool stays), and a creep
             // in the fireball's burning ground burns.
@@ -163,6 +156,23 @@ public class ItemRoutineJobTests
                     seen.Add(ItemID.Staff3);
             }
             if (drained) seen.Add(ItemID.VampireHeart);
+            // A critical kill of the bag's weapons gives the spent dash back before its cooldown is over: the weapons
+            // kill the creeps that come, the hero dashing again whenever the dash is back of itself.
+            var dash = UnityEngine.Object.FindObjectOfType<DashAction>();
+            bool Spent() => dash.CooldownRecoverProgress.Any(p => p < 1);
+            var dashedAt = float.MinValue;   // a dash of this loop's
+            for (int frame = 0; frame < 7200 && !seen.Contains(ItemID.AssassinMask); frame += 4)
+            {
+                if (!Playing) dashedAt = float.MinValue;
+                else if (!Spent() && Time.time < dashedAt + dash.Cooldown - 0.1f) seen.Add(ItemID.AssassinMask);
+                else if (!Spent())
+                {
+                    yield return "press Skill";
+                    dashedAt = Spent() ? Time.time : float.MinValue;
+                }
+                yield return WeaponJobTests.Hunt(frame);
+            }
+
             // Hits until one is dodged (the pellets' explosion, by melee power) and one is blocked (the shield's, by
             // armor). A hit that is not dodged makes the hero immune for a second. A floor the weapons have cleared
             // meanwhile is left for the next, where the hero takes hits again.

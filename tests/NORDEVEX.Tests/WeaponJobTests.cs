@@ -35,6 +35,18 @@ public class WeaponJobTests
     static int CreepsNear(float3 at) => All(typeof(UnitMoveComponent), typeof(Translation))
         .Count(e => !Em.GetComponentData<UnitMoveComponent>(e).die && math.distance(Em.GetComponentData<Translation>(e).Value, at) < 6f);
 
+    // A step of the floors played for the bag's weapons to kill: a floor that has ended is left through the shop's Next
+    // Floor; on one being played a creep is spawned a few steps off (at the hero's side with beside) every 32 frames
+    // while fewer than four are near the hero.
+    internal static string Hunt(int frame, bool beside = false)
+    {
+        if (!Playing) return UnityEngine.Host.FindByPath(Shop)?.activeInHierarchy == true ? "click " + Shop + "/BtnNextLevel" : "frames 4";
+        var heroAt = Get<IHeroPositionProvider>().TargetPosition3;
+        if (frame % 32 == 0 && CreepsNear(heroAt) < 4)
+            Get<ISpawnerManager>().ExecuteSpawnCommand(EnemyID.Creep1, heroAt + (beside ? new float3(0.8f, 0, 0.4f) : new float3(4f, 0, 2f)));
+        return "frames 4";
+    }
+
     // The bag's items (the weapon first), whether the weapon attacks, and what shows its own behaviour at work (null:
     // its kill is enough).
     static readonly (ItemID[] items, bool kills, Func<ItemPlayerBase, bool> shows)[] Weapons =
@@ -102,12 +114,7 @@ public class WeaponJobTests
                 bool Done() => weapon != null && (!kills || weapon.InstancedItem.KillCount > 0) && (shows == null || shows(weapon));
                 for (int frame = 0; frame < 2400 && !Done() && !hero.IsHeroDead; frame += 4)
                 {
-                    if (!Playing)
-                    {
-                        yield return UnityEngine.Host.FindByPath(Shop)?.activeInHierarchy == true ? "click " + Shop + "/BtnNextLevel" : "frames 4";
-                        continue;
-                    }
-                    if (weapon == null)   // not placed yet, or gone with the last floor's weapons
+                    if (Playing && weapon == null)   // not placed yet, or gone with the last floor's weapons
                     {
                         yield return "frames 2";   // the floor's own weapon sync has started its weapons
                         foreach (var placed in bag.InventoryGrid.AllPlacedItems().ToList()) bag.InventoryGrid.RemoveItem(placed);
@@ -115,10 +122,7 @@ public class WeaponJobTests
                         hero.SynchronizeWeapons();
                         weapon = Get<IWeaponPlayerManager>().WeaponPlayers.First(p => p.InstancedItem.ItemData.ItemID == items[0]);
                     }
-                    var heroAt = Get<IHeroPositionProvider>().TargetPosition3;
-                    if (frame % 32 == 0 && CreepsNear(heroAt) < 4)
-                        Get<ISpawnerManager>().ExecuteSpawnCommand(EnemyID.Creep1, heroAt + (hitFirst ? new float3(0.8f, 0, 0.4f) : new float3(4f, 0, 2f)));
-                    yield return "frames 4";
+                    yield return Hunt(frame, hitFirst);
                 }
                 if (!Done()) failed.Add($"{items[0]}: {weapon?.InstancedItem.KillCount} kills, {weapon?.AttackCount} attacks, {GameStateMachine.Instance.CurrentStateID}, hero health {hero.Health}");
             }
