@@ -33,29 +33,6 @@ public class ItemRoutineJobTests
     static AttackComponent[] Explosions() => All(typeof(AttackComponent)).Select(e => Em.GetComponentData<AttackComponent>(e))
         .Where(a => a.weapon == ItemID.None && a.manually).ToArray();
 
-    // A developer build (the game's own keys: Minus hurts the hero, V wins the floor, G gives 1000 gold) at its first
-    // shop, the hero hurt on the floor and the floor's level-up points spent.
-    static IEnumerable<string> ToTheDevShop()
-    {
-        var config = Resources.Load<GameConfig>("GameConfig");
-        config.isReleaseBuild = false;
-        foreach (var c in ShopJobTests.ToTheGate()) yield return c;
-        yield return "frames 200";
-        for (int i = 0; i < 4; i++)
-        {
-            yield return "key Minus";
-            yield return "frames 70";
-        }
-        yield return "key V";
-        for (int n = 0; n < 600 && Host.FindByPath(Screen)?.activeInHierarchy != true; n += 30) yield return "frames 30";
-        for (int i = 0; i < 5 && Host.FindByPath(Screen + "/LevelUp/Panel")?.activeInHierarchy == true; i++)
-        {
-            yield return "click " + Screen + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
-            yield return "frames 60";
-        }
-        yield return "key G";
-    }
-
     static readonly PowerUpStatID[] Powers = { PowerUpStatID.MeleePower, PowerUpStatID.ProjectilePower, PowerUpStatID.MagicPower };
     static readonly PowerUpStatID[] Rainbow = { PowerUpStatID.Damage, PowerUpStatID.AttackSpeed, PowerUpStatID.CritChance };
 
@@ -107,7 +84,7 @@ public class ItemRoutineJobTests
         var healthsAtStart = "";
         IEnumerable<string> Script()
         {
-            foreach (var c in ToTheDevShop()) yield return c;
+            foreach (var c in ShopJobTests.ToTheDevShop(hurt: 4)) yield return c;   // the hero hurt on the floor
             foreach (var (item, then, promise) in Consumables)
             {
                 var kept = promise();
@@ -159,13 +136,6 @@ public class ItemRoutineJobTests
             yield return "press Skill";
             yield return "frames 1";
             if (Explosions().Any(x => x.impactType == ImpactType.Worst && x.damage == 2 + melee + armor)) seen.Add(ItemID.Boot_Stomping);
-            // A critical kill, as the hit system reports it, gives the spent dash back.
-            var dash = UnityEngine.Object.FindObjectOfType<DashAction>();
-            var spent = dash.CooldownRecoverProgress.Any(p => p < 1);
-            using (var none = new NativeParallelHashMap<int, int>(1, Allocator.Temp))
-            using (var track = new NativeList<EnemyKilledData>(1, Allocator.Temp))
-                Hero.UpdateKillStatistic(none, track, none, 1);
-            if (spent && dash.CooldownRecoverProgress.All(p => p >= 1)) seen.Add(ItemID.AssassinMask);
 
             // The floor goes on: the heart drains health while no hit reaches it (the shield pool stays), and a creep
             // in the fireball's burning ground burns.
@@ -186,6 +156,23 @@ public class ItemRoutineJobTests
                     seen.Add(ItemID.Staff3);
             }
             if (drained) seen.Add(ItemID.VampireHeart);
+            // A critical kill of the bag's weapons gives the spent dash back before its cooldown is over: the weapons
+            // kill the creeps that come, the hero dashing again whenever the dash is back of itself.
+            var dash = UnityEngine.Object.FindObjectOfType<DashAction>();
+            bool Spent() => dash.CooldownRecoverProgress.Any(p => p < 1);
+            var dashedAt = float.MinValue;   // a dash of this loop's
+            for (int frame = 0; frame < 7200 && !seen.Contains(ItemID.AssassinMask); frame += 4)
+            {
+                if (!Playing) dashedAt = float.MinValue;
+                else if (!Spent() && Time.time < dashedAt + dash.Cooldown - 0.1f) seen.Add(ItemID.AssassinMask);
+                else if (!Spent())
+                {
+                    yield return "press Skill";
+                    dashedAt = Spent() ? Time.time : float.MinValue;
+                }
+                yield return WeaponJobTests.Hunt(frame);
+            }
+
             // Hits until one is dodged (the pellets' explosion, by melee power) and one is blocked (the shield's, by
             // armor). A hit that is not dodged makes the hero immune for a second. A floor the weapons have cleared
             // meanwhile is left for the next, where the hero takes hits again.
