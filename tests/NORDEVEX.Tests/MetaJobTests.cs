@@ -13,12 +13,12 @@ public class MetaJobTests
 {
     const string Start = "click Game/MainMenuRoot/MenuCanvas/MainMenuScreen/Buttons/Start";
     const string Prompt = "Game/Canvas/EntranceArmory";
-    static readonly string[] ToArmoryGate = new[] { "frames 10", Start, "frames 60" }.Concat(Enumerable.Repeat("press Left Vertical-", 16)).Append("frames 20").ToArray();
+    internal static readonly string[] ToArmoryGate = new[] { "frames 10", Start, "frames 60" }.Concat(Enumerable.Repeat("press Left Vertical-", 16)).Append("frames 20").ToArray();
 
     static GlobalGameData Materials => DataManager.Instance.GlobalGameData;
 
     // Player's session with the shipped GameConfig set to a release or a non-release build, as a build of either kind ships it.
-    static string RunBuild(bool release, params string[] commands)
+    internal static string RunBuild(bool release, params string[] commands)
     {
         Host.Reset();
         Resources.Load<GameConfig>("GameConfig").isReleaseBuild = release;

@@ -6,6 +6,7 @@ using System.Text.Json;
 using Cinemachine;
 using Hellmade.Sound;
 using NORDEVEX;
+using NORDEVEX.FSM;
 using NORDEVEX.UI;
 using UnityEngine;
 using Xunit;
@@ -88,9 +89,10 @@ public class PlayerJobTests
     {
         var dir = PlayerSession.NewSaveFolder();
         var shows = PlayerSession.Shows(PlayerSession.Run("frames 10", "click " + Buttons + "/Credits", "frames 10", "press Back", "frames 30",
-            "click " + Buttons + "/Options", "frames 10",
+            "click " + Buttons + "/Options", "frames 10", "click " + Settings + "/Tabs/Graphics", "frames 5", "click " + Settings + "/Tabs/General", "frames 5",
             "click " + Settings + "/General/Language/Left", "frames 5", "show " + Settings,
             "click " + Settings + "/General/Language/Left", "frames 5", "show " + Settings, "show " + Buttons + "/Start",
+            "click " + Settings + "/Tabs/Graphics", "frames 5", "show " + Settings + "/Graphics",
             "click " + Settings + "/Back", "frames 30", "click " + Buttons + "/Credits", "frames 10", "show " + Menu + "/Credits"));
 
         Assert.Contains("日本語", shows[0]);
@@ -99,9 +101,35 @@ public class PlayerJobTests
         Assert.Contains("Title  \"Settings\"", shows[1]);
         Assert.Contains("Back\n    Label  \"Back\"", shows[1]);
         Assert.Contains("Label  \"Start\"", shows[2]);
+        // The Graphics tab, built in Korean, redraws its captions in English.
+        Assert.Contains("Quality\n    Label  \"Quality\"\n    Dropdown\n      Caption  \"Low\"", shows[3]);
+        Assert.Contains("Caption  \"Default\"", shows[3]);
         Assert.Equal("English", SavedPrefs(dir).GetProperty("Language").GetString());
-        Assert.Contains("CreditsTitle(Clone)  \"Director\"", shows[3]);
-        Assert.DoesNotContain("디렉터", shows[3]);
+        Assert.Contains("CreditsTitle(Clone)  \"Director\"", shows[4]);
+        Assert.DoesNotContain("디렉터", shows[4]);
+
+        // The next starts are in English: the shop, a developer build's armory and the game-over screen (the developer key
+        // Minus hurts the hero to death on floor two) show words, no bracketed term keys.
+        IEnumerable<string> ShopToGameOver()
+        {
+            foreach (var c in ShopJobTests.ToTheDevShop()) yield return c;
+            yield return "show Game/Canvas/InventoryManagementScreen";
+            yield return "click Game/Canvas/InventoryManagementScreen/BtnNextLevel";
+            yield return "frames 200";
+            for (int i = 0; i < 60 && !GameStateMachine.Instance.IsState(StateID.GameOver); i++) { yield return "key Minus"; yield return "frames 10"; }
+            yield return "frames 30";
+            yield return "show Game/Canvas/GameOver/Root";
+        }
+        var screens = PlayerSession.Shows(PlayerSession.Play(ShopToGameOver()));
+        screens.AddRange(PlayerSession.Shows(MetaJobTests.RunBuild(false, MetaJobTests.ToArmoryGate.Append("key Period").Append("press EnterGate").Append("frames 30")
+            .Concat(Enumerable.Repeat("press Left Vertical-", 24)).Concat(new[] { "frames 20", "show Game/Canvas/EntranceArmoryTable", "press EnterGate",
+            "frames 30", "click Game/Canvas/ArmoryRoom/Root/ShopGrid/Items/Item_Ring_1_0_0/Ring_1(Clone)", "frames 30", "show Game/Canvas/ItemInfo/Content" }).ToArray())));
+
+        Assert.Contains("Reroll -", screens[0]);
+        Assert.Contains("Difficulty: ", screens[0]);
+        Assert.Contains("Title  \"Game Over\"", screens[1]);
+        Assert.Contains("Material 1", screens[3]);
+        Assert.All(screens, s => Assert.DoesNotContain("[", s));
     }
 
     [Fact]

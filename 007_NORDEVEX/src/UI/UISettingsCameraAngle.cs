@@ -67,6 +67,7 @@ namespace NORDEVEX.UI
             }
             value = Mathf.Clamp(value, 0, Mathf.Max(0, profiles.Count - 1));
             dropdown.SetValueWithoutNotify(value);
+            dropdown.RefreshShownValue();
             UISettings.SetVisibleButton(value, profiles.Count, left, right);
         }
 

@@ -66,6 +66,7 @@ namespace NORDEVEX.UI
             }
             value = Mathf.Clamp(value, 0, Mathf.Max(0, qualityNames.Count - 1));
             dropdown.SetValueWithoutNotify(value);
+            dropdown.RefreshShownValue();
             UISettings.SetVisibleButton(value, qualityNames.Count, left, right);
         }
 
