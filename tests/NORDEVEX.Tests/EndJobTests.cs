@@ -217,19 +217,42 @@ public class EndJobTests
     }
 
     [Fact]
-    public void CharacterSelectOnTheGameOverScreenGoesBackToTheHub()
+    public void CharacterSelectOnTheGameOverScreenGoesBackToTheHubWhoseNextRunSellsItsSwordInTheShop()
     {
         PlayerSession.NewSaveFolder();
+        MasterGameState state = default;
+        bool hub = false, gameOverShown = true;
+        int goldBefore = 0, sellPrice = 0;
+        SuperInventoryGrid Bag() => Host.FindByPath(Shop + "/InventoryGrid").GetComponent<SuperInventoryGrid>();
         IEnumerable<string> Script()
         {
             foreach (var c in ToGameOver()) yield return c;
             yield return "click " + GameOver + "/Buttons/CharacterSelect";
             yield return "frames 60";
+            (state, hub, gameOverShown) = (Get<MasterGameStateMachine>().CurrentState, Shown("Game/StartArea"), Shown(GameOver));
+            // The walk to the gate (keys) and the next run's first shop: its sword lies where the last right-click left the pointer.
+            for (int i = 0; i < 16; i++) yield return "press Left Vertical+";
+            yield return "frames 2";
+            yield return "press EnterGate";
+            for (int n = 0; n < 6000 && !Shown(Shop); n += 30) yield return "frames 30";
+            foreach (var c in ShopJobTests.LootLanded()) yield return c;
+            for (int i = 0; i < 5 && Shown(Shop + "/LevelUp/Panel"); i++)
+            {
+                yield return "click " + Shop + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
+                yield return "frames 60";
+            }
+            goldBefore = CharacterManager.Instance.Gold;
+            sellPrice = Host.FindByPath(Shop).GetComponent<UIInventoryManagementScreen>().GetSellPrice(Bag().AllPlacedItems().Single().InstancedItem);
+            yield return "rclick " + Shop + "/InventoryGrid/Items/Item_Sword1_0_0/Sword1(Clone)";
+            yield return "click Game/Canvas/ItemInfo/ContextMenu/Root/Sell";
+            yield return "frames 2";
         }
         PlayerSession.Play(Script());
 
-        Assert.Equal(MasterGameState.StartArea, Get<MasterGameStateMachine>().CurrentState);
-        Assert.True(Shown("Game/StartArea"));
-        Assert.False(Shown(GameOver));
+        Assert.Equal(MasterGameState.StartArea, state);
+        Assert.True(hub);
+        Assert.False(gameOverShown);
+        Assert.Empty(Bag().AllPlacedItems());
+        Assert.Equal(goldBefore + sellPrice, CharacterManager.Instance.Gold);
     }
 }

@@ -34,7 +34,7 @@ public class ShopJobTests
     }
 
     // The floor's loot, drawn to the hero when it is won, lands before the test counts gold.
-    static IEnumerable<string> LootLanded()
+    internal static IEnumerable<string> LootLanded()
     {
         var em = Unity.Entities.World.DefaultGameObjectInjectionWorld.EntityManager;
         for (int n = 0; n < 600 && em.CreateEntityQuery(typeof(AttractorComponent)).ToEntityArray(Unity.Collections.Allocator.Temp)

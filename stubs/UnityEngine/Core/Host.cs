@@ -264,7 +264,7 @@ namespace UnityEngine
             Time.Reset();
             Physics.ClearContacts();
             PointerPosition = default;
-            hovered = null;
+            hovered = pointed = null;
             foreach (var hook in ResetHooks.ToArray()) hook();
         }
 
@@ -279,35 +279,36 @@ namespace UnityEngine
         public static bool ActionUp(string a) => InputState.Up(a);
         public static Vector2 PointerPosition { get; set; }
 
-        // A click (button 0 left, 1 right) on the object at path: IPointerClickHandler gets OnPointerClick. An object with
-        // an enabled Collider also gets the pointer, moved a frame before to the middle of the collider as the main camera
-        // sees it, and Unity's mouse messages for the pointer moving onto it (OnMouseExit to the object the last click was
-        // on, then OnMouseEnter/Over); a left click then presses and releases (OnMouseDown/Over with the button down,
-        // OnMouseUpAsButton/Up/Over with it up), a right click is down during one OnMouseOver, as Unity sends no
-        // OnMouseDown/Up for it. The messages go as Unity sends them, to all the object's MonoBehaviours.
-        static GameObject hovered;
+        // A click (button 0 left, 1 right) on the object at path, as a mouse makes it: the pointer moves onto the object first
+        // (the middle of its enabled Collider as the main camera sees it, or of its rect), from a few pixels off when it is
+        // there already, and the game sees it move for a frame. An object without a collider is a UI target: Unity's event
+        // system sends OnPointerExit to the UI object the pointer leaves and OnPointerEnter to the one it reaches, each with
+        // its parents up to the one they share (the pointer leaves the UI for a collider). IPointerClickHandler then gets
+        // OnPointerClick. An object with a collider also gets Unity's mouse messages for the pointer moving onto it
+        // (OnMouseExit to the object the last click was on, then OnMouseEnter/Over); a left click then presses and releases
+        // (OnMouseDown/Over with the button down, OnMouseUpAsButton/Up/Over with it up), a right click is down during one
+        // OnMouseOver, as Unity sends no OnMouseDown/Up for it. The messages go as Unity sends them, to all the object's
+        // MonoBehaviours.
+        static GameObject hovered, pointed;
 
         public static bool Click(string path, int button = 0)
         {
             var go = FindByPath(path);
             if (go == null || !go.activeInHierarchy) return false;
-            bool any = false;
-            foreach (var c in go.components.ToArray())
-            {
-                if (!(c is IPointerClickHandler h) || c.destroyed || (c is Behaviour b && !b.isActiveAndEnabled)) continue;
-                any = true;
-                try { h.OnPointerClick(new PointerEventData(EventSystem.current) { position = PointerPosition, button = (PointerEventData.InputButton)button }); }
-                catch (Exception e) { Messages.Log(e, c); }
-            }
             var collider = go.components.OfType<Collider>().FirstOrDefault(col => col.enabled && !col.destroyed);
-            if (collider == null) return any;
-            var at = Camera.main != null ? (Vector2)Camera.main.WorldToScreenPoint(collider.bounds.center) : PointerPosition;
-            if (at != PointerPosition)
+            var at = collider == null ? (go.transform is RectTransform r ? (Vector2)r.TransformPoint(r.rect.center) : PointerPosition)
+                : Camera.main != null ? (Vector2)Camera.main.WorldToScreenPoint(collider.bounds.center) : PointerPosition;
+            if (at == PointerPosition)
             {
-                PointerPosition = at;   // the pointer moves there first, and the game sees it move for a frame
+                PointerPosition = at + new Vector2(4f, 4f);
                 Frame();
-                if (!go.activeInHierarchy) return any;
             }
+            PointerPosition = at;
+            Frame();
+            if (!go.activeInHierarchy) return false;
+            PointerEnter(collider == null ? go : null);
+            bool any = Send<IPointerClickHandler>(go, h => h.OnPointerClick(new PointerEventData(EventSystem.current) { position = PointerPosition, button = (PointerEventData.InputButton)button }));
+            if (collider == null) return any;
             bool Mouse(GameObject target, string message)
             {
                 bool handled = false;
@@ -335,6 +336,34 @@ namespace UnityEngine
                 any |= Mouse(go, "OnMouseOver");
             }
             finally { InputState.Release(key); }
+            return any;
+        }
+
+        static void PointerEnter(GameObject target)
+        {
+            var left = pointed;
+            pointed = target;
+            if (left == target) return;
+            var data = new PointerEventData(EventSystem.current) { position = PointerPosition };
+            Transform shared = null;
+            for (var t = target != null ? target.transform : null; t != null && shared == null; t = t.parent)
+                if (left != null && left.transform.IsChildOf(t)) shared = t;
+            for (var t = left != null && !left.destroyed ? left.transform : null; t != null && t != shared; t = t.parent)
+                Send<IPointerExitHandler>(t.gameObject, h => h.OnPointerExit(data));
+            for (var t = target != null ? target.transform : null; t != null && t != shared; t = t.parent)
+                Send<IPointerEnterHandler>(t.gameObject, h => h.OnPointerEnter(data));
+        }
+
+        // To the object's active and enabled components that take the event, as Unity's ExecuteEvents does.
+        static bool Send<T>(GameObject target, Action<T> message) where T : class
+        {
+            bool any = false;
+            foreach (var c in target.components.ToArray())
+            {
+                if (!(c is T h) || c.destroyed || (c is Behaviour b && !b.isActiveAndEnabled)) continue;
+                any = true;
+                try { message(h); } catch (Exception e) { Messages.Log(e, c); }
+            }
             return any;
         }
     }
