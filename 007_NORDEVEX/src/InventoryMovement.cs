@@ -129,7 +129,8 @@ namespace NORDEVEX
         }
 
         // Switching to the gamepad or keyboard hides the mouse's tooltip and puts the focus on the
-        // bag; switching back to the mouse drops the controller highlights.
+        // bag, or on the menu's own keys (InventoryContextMenuMovement) while an item's menu is
+        // open; switching back to the mouse drops the controller highlights.
         private void UpdateControlMode()
         {
             var isMouse = _cursorManager.GameControlState == ControlState.Mouse;
@@ -149,7 +150,11 @@ namespace NORDEVEX
             {
                 eventHideTooltip?.Invoke();
                 eventOnController?.Invoke();
-                if (_currentRegion == Region.NONE || _currentRegion == Region.BuySection)
+                if (_inventoryManager.IsShowingContextMenu)
+                {
+                    _currentRegion = Region.ContextMenu;
+                }
+                else if (_currentRegion == Region.NONE || _currentRegion == Region.BuySection)
                 {
                     EnterInventory(_currentHighlightCellPosition);
                 }

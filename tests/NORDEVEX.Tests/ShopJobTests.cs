@@ -135,7 +135,7 @@ public class ShopJobTests
     }
 
     [Fact]
-    public void RightClickOnABagItemOpensItsMenuWhoseSellButtonPaysTheSellPriceAndTakesTheItemOut()
+    public void RightClickOnABagItemOpensItsMenuOneBackClosesItAndItsSellButtonPaysTheSellPriceAndTakesTheItemOut()
     {
         PlayerSession.NewSaveFolder();
         const string Sword = Screen + "/InventoryGrid/Items/Item_Sword1_0_0/Sword1(Clone)";
@@ -154,12 +154,19 @@ public class ShopJobTests
             yield return "rclick " + Sword;
             yield return "frames 2";
             yield return "show Game/Canvas/ItemInfo/ContextMenu";
+            // One Back closes the menu, and the bag takes the mouse again.
+            yield return "press Back";
+            yield return "frames 2";
+            yield return "show Game/Canvas/ItemInfo/ContextMenu";
+            yield return "rclick " + Sword;
+            yield return "frames 2";
             yield return "click Game/Canvas/ItemInfo/ContextMenu/Root/Sell";
             yield return "frames 2";
         }
-        var menu = PlayerSession.Shows(PlayerSession.Play(Script()))[0];
+        var shows = PlayerSession.Shows(PlayerSession.Play(Script()));
 
-        Assert.Contains("+" + sellPrice + "\"", menu);
+        Assert.Contains("+" + sellPrice + "\"", shows[0]);
+        Assert.DoesNotContain("Sell", shows[1]);
         Assert.True(sellPrice > 0);
         Assert.Equal(goldBefore + sellPrice, Gold);
         Assert.DoesNotContain(Bag.AllPlacedItems(), p => p.ItemData.ItemID == ItemID.Sword1);
