@@ -59,7 +59,6 @@ public class ItemPowerUpJobTests
         (ItemID.Dice, new[] { (SwordCrit, new Func<float, float>(b => 0.25f)) }),   // FixedStatResolver
         (ItemID.Crown_1, new[] { (Luck, new Func<float, float>(b => b + 10 * 1.5f)) }),   // DynamicAddSetBonusResolver: a Trinket pair, 50% stronger
         (ItemID.Rune1, new[] { (Luck, new Func<float, float>(b => b + 10)), (Trinket, b => 1) }),   // DynamicAddTagResolver: the sword a Trinket
-        (ItemID.ArcaneAnvil, new[] { (Tier, new Func<float, float>(b => b + 1)) }),   // DynamicUpTierResolver
         (ItemID.Grimoire, new[] { (SwordMagicScale, new Func<float, float>(b => b + 0.5f)) }),   // DynamicAddTieredDamageResolver: half its strength scale
     };
 
@@ -98,6 +97,20 @@ public class ItemPowerUpJobTests
                 foreach (var c in ShowTooltip(item, 1)) yield return c;
                 foreach (var c in PointAt(ItemID.Sword1, 0)) yield return c;   // off the item, so the next one's tooltip opens
             }
+
+            // The anvil's menu upgrades the sword a tier, without item combining, and the anvil is used up.
+            Empty();
+            sword = Drop(ItemID.Sword1, 0, 0);
+            var tier = Tier();
+            Drop(ItemID.ArcaneAnvil, 1, 0);
+            foreach (var c in ShowTooltip(ItemID.ArcaneAnvil, 1)) yield return c;
+            yield return $"rclick {Screen}/InventoryGrid/Items/Item_ArcaneAnvil_1_0/ArcaneAnvil(Clone)";
+            yield return "click Game/Canvas/ItemInfo/ContextMenu/Root/Upgrade";
+            foreach (var c in PointAt(ItemID.Sword1, 0)) yield return c;
+            yield return "click Game/Canvas/InventoryCombiner/Controller/Combine";
+            for (int n = 0; n < 100 && Host.FindByPath("Game/Canvas/InventoryCombiner").GetComponent<InventoryCombiner>().IsCombining(); n++) yield return "frames 10";
+            Check("anvil's upgrade", tier + 1, Tier());
+            Check("anvil used up", 0, Bag.AllPlacedItems().Count(p => p.ItemData.ItemID == ItemID.ArcaneAnvil));
 
             // The boots' bonus stops while the sword touches a shield (MatchRuleResolver).
             Empty();

@@ -53,8 +53,8 @@ namespace NORDEVEX.UI
         }
 
         /// <summary>
-        /// upgradePrice is int.MaxValue when upgrading is turned off, which leaves the upgrade
-        /// entry disabled.
+        /// upgradePrice is int.MaxValue when combining is turned off, which leaves the combine
+        /// entry disabled; an upgradeable item (the anvil) upgrades for free either way.
         /// </summary>
         public void BuildContents(List<TooltipBuilder.ContextButton> buttons, int sellPrice, int upgradePrice, InstancedItem item)
         {
@@ -74,9 +74,9 @@ namespace NORDEVEX.UI
                         var upgradeText = TranslationUtil.GetTermTranslationSafe(
                             item.ItemData.isUpgradeable ? "Button_ContextMenu_Upgrade" : "Button_ContextMenu_Combine",
                             item.ItemData.isUpgradeable ? "Upgrade" : "Combine");
-                        var canUpgrade = upgradePrice != int.MaxValue && _inventoryManager.CheckEnoughPrice(upgradePrice)
-                            && (item.ItemData.isUpgradeable || _inventoryManager.IsCanCombine(2, item));
-                        var label = upgradePrice != int.MaxValue ? $"{upgradeText} -{upgradePrice}" : upgradeText;
+                        var canUpgrade = item.ItemData.isUpgradeable || upgradePrice != int.MaxValue
+                            && _inventoryManager.CheckEnoughPrice(upgradePrice) && _inventoryManager.IsCanCombine(2, item);
+                        var label = upgradePrice != int.MaxValue && !item.ItemData.isUpgradeable ? $"{upgradeText} -{upgradePrice}" : upgradeText;
                         button.Setup(label, canUpgrade, () => Upgrade(item));
                         break;
                 }
