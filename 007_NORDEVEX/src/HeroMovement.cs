@@ -1,4 +1,5 @@
 using System;
+using NORDEVEX.FSM;
 using UnityEngine;
 using VContainer;
 
@@ -17,6 +18,7 @@ namespace NORDEVEX
         [Inject] private IHeroMovementProvider _movementProvider;
         [Inject] private IInputModeCombatManger _inputModeCombatManager;
         [Inject] private ICharacterControlModeProvider _controlModeProvider;
+        [Inject] private ILevelLayoutProvider _levelLayoutProvider;
 
         public event Action OnMovement;
         /// <summary>
@@ -183,8 +185,14 @@ namespace NORDEVEX
                 mapped = Quaternion.Euler(0, -GetDirectionOffset(), 0) * mapped;
 
                 var speed = Mathf.Max(0, _movementProvider.MoveSpeed);
-                var position = transform.position;
-                transform.position = position + mapped * speed * Time.deltaTime;
+                var position = transform.position + mapped * speed * Time.deltaTime;
+                // On a floor the hero stays inside the level layout; the hub has none.
+                if (_levelLayoutProvider != null && TAGameManager.Instance.CurrentMasterGameState == MasterGameState.MainGame)
+                {
+                    position = _levelLayoutProvider.ClampPosition(position);
+                }
+
+                transform.position = position;
 
                 if (_controlModeProvider == null || !_controlModeProvider.IsTwinStickMode)
                 {

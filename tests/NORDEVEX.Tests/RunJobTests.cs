@@ -80,11 +80,19 @@ public class RunJobTests
         Assert.Equal(2f, hero.CharacterStat.GetStatByID(PowerUpStatID.Armor));            // the Shield's
     }
 
+    // The hero, put one unit inside the floor's south edge, walks three units south: the level layout stops it at the edge.
+    static IEnumerable<string> SouthIntoTheEdge()
+    {
+        var rect = Get<ILevelLayoutProvider>().GetLevelLayoutRect();
+        Get<IHeroPositionProvider>().SetTargetPosition(new Vector3(rect.x + rect.z / 2, 0, rect.y + 1));
+        for (int i = 0; i < 36; i++) yield return "press Left Vertical-";
+    }
+
     [Fact]
-    public void EnteringTheGateStartsTheRunOnFloorZeroWithItsGeneratedMapAndPutsTheHubAway()
+    public void EnteringTheGateStartsTheRunOnFloorZeroWithItsGeneratedMapPutsTheHubAwayAndTheFloorsEdgeStopsTheHero()
     {
         PlayerSession.NewSaveFolder();
-        var output = PlayerSession.Play(IntoTheGate().Concat(FramesUntil(() => Get<ILevelSpawner>().IsLevelStarted, 300)).Append(Map));
+        var output = PlayerSession.Play(IntoTheGate().Concat(FramesUntil(() => Get<ILevelSpawner>().IsLevelStarted, 300)).Append(Map).Concat(SouthIntoTheEdge()));
 
         Assert.Equal(MasterGameState.MainGame, Get<MasterGameStateMachine>().CurrentState);
         Assert.True(InState(StateID.Normal));
@@ -94,6 +102,7 @@ public class RunJobTests
         Assert.False(Shown("Game/StartArea"));
         Assert.Contains(" Floor FloorTile ", MapShown(output));
         Assert.Contains(" Elevator Elevator ", MapShown(output));
+        Assert.Equal(Get<ILevelLayoutProvider>().GetLevelLayoutRect().y, UnityEngine.Object.FindObjectOfType<Hero>().transform.position.z, 3);
     }
 
     // The creeps' distances to the hero less their hit distances: a creep walks up to its hit distance and stops there.
