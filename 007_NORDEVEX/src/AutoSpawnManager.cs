@@ -79,6 +79,7 @@ namespace NORDEVEX
         private IStageController _stageController;
         private ICharacterStatProvider _characterStatProvider;
         private IWaveGenenerationModifier _waveGenerationModifier;
+        private IStatisticTracker _statisticTracker;
 
         private URandom _random;
         private Vector3 _burstCenter;
@@ -105,6 +106,7 @@ namespace NORDEVEX
             _stageController = CoreLifetimeScope.SharedContainer.Resolve<IStageController>();
             _characterStatProvider = CoreLifetimeScope.SharedContainer.Resolve<ICharacterStatProvider>();
             _waveGenerationModifier = CoreLifetimeScope.SharedContainer.Resolve<IWaveGenenerationModifier>();
+            _statisticTracker = CoreLifetimeScope.SharedContainer.Resolve<IStatisticTracker>();
             _random = URandom.CreateSeeded();
 
             _levelSpawner.eventLoadLevel += HandleLoadLevel;
@@ -549,6 +551,8 @@ namespace NORDEVEX
                 stat.damageProjectile *= 1f + statsModifier.z;
                 stat.attackSkillChance += attackChanceModifier;
                 entityManager.SetComponentData(entity, stat);
+                // The floor's spawned exp, against which the DPS line reads the hero's gain.
+                _statisticTracker.AddEnemySpawn(enemyID, stat.discardExp ? 0 : stat.experience);
             }
 
             if (entityManager.HasComponent<UnitMoveComponent>(entity))

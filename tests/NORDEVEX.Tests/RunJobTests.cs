@@ -123,15 +123,16 @@ public class RunJobTests
 
     // Floor one's template waves spawn creeps, a skeleton mage (projectile), a weird bird (dash) and a necromancer
     // (special). The bird charges, the mage's bolt hits the hero for the mage's projectile damage, the necromancer
-    // summons skeletons and its ability collection turns it to fireballs; the sword's kills give experience. A floor has
-    // one mage, which a spike trap or the sword may kill before it shoots: then the next floor is played.
+    // summons skeletons and its ability collection turns it to fireballs; the sword's kills give experience, a share of the
+    // spawned units' that the DPS line shows as Exp. A floor has one mage, which a spike trap or the sword may kill before
+    // it shoots: then the next floor is played.
     [Fact]
     public void OnAFloorTheWavesSpawnEachKindThatActsKeepsOutsideItsHitDistanceAndTheSwordsKillsAreCountedAndGiveExperience()
     {
         PlayerSession.NewSaveFolder();
         int seen = 0;
         bool charged = false, shotHit = false, summoned = false, fireball = false, hurt = false;
-        float closest = float.MaxValue;
+        float closest = float.MaxValue, expRatio = 0;
         IEnumerable<string> Script()
         {
             foreach (var c in IntoTheGate()) yield return c;
@@ -142,6 +143,7 @@ public class RunJobTests
                 seen = Math.Max(seen, EnemiesAlive());
                 hurt |= CharacterManager.Instance.Health < CharacterManager.Instance.MaxHealth;   // before a heal or a level-up restores it
                 closest = Gaps().Append(closest).Min();
+                expRatio = Math.Max(expRatio, UnityEngine.Object.FindObjectOfType<DPSTracker>().ExpGainRatio);   // the DPS line's Exp
                 foreach (var e in All<UnitStatComponent>())
                 {
                     var id = EM.GetComponentData<UnitStatComponent>(e).enemyID;
@@ -168,6 +170,7 @@ public class RunJobTests
         var hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
         Assert.True(hurt, "the hero took no damage");
         Assert.True(hero.Experience > 0 || hero.CharacterLevel > 1, "the kills gave no experience");
+        Assert.True(expRatio > 0, "the DPS line's Exp stayed at 0%");
     }
 
     [Fact]
