@@ -125,8 +125,8 @@ public class FlowTests
     public void AFloorsBudgetIsSharedByStapleTemplateAndEliteWavesAndPricedWithTheFloorsScaling()
     {
         Host.Reset();
-        // Floor 2: score 4 over 90 s is 360 points; the Subtract staple takes 0.2 (72), the five templated waves their
-        // shares (0.3, 0.2, 0.2, 0.15, 0.15) of the 288 left. A Creep1 costs 5 x (1 + health mod 1) x scale 2 = 20, the
+        // Floor 2: score 6 over 90 s is 540 points; the Subtract staple takes 0.2 (108), the five templated waves their
+        // shares (0.3, 0.2, 0.2, 0.15, 0.15) of the 432 left. A Creep1 costs 5 x (1 + health mod 1) x scale 2 = 20, the
         // skeleton mage, weird bird and necromancer 8 x 2 x 2 = 32.
         var waves = Generate(2, 90f);
         Assert.Equal(7, waves.Count);
@@ -134,10 +134,10 @@ public class FlowTests
         var templated = waves.Skip(1).Take(5).Select(w => w.enemyConfigs.Single()).ToArray();
         var elite = waves[6].enemyConfigs.Single();
 
-        Assert.Equal((EnemyID.Creep1, 4, SpawnMode.Burst), (staple.enemyID, staple.maxNumbers, staple.enemySpawnMode));
+        Assert.Equal((EnemyID.Creep1, 5, SpawnMode.Burst), (staple.enemyID, staple.maxNumbers, staple.enemySpawnMode));
         Assert.InRange(staple.burstInterval, 4f, 6f);
         Assert.Equal(staple.burstInterval * 0.2f, staple.burstIntervalJitter, 4);
-        Assert.Equal(new[] { (EnemyID.Creep1, 4), (EnemyID.Creep1, 3), (EnemyID.SkeletonMage, 2), (EnemyID.WeirdBird_1, 1), (EnemyID.SkeletonNecromancer_1, 1) },
+        Assert.Equal(new[] { (EnemyID.Creep1, 6), (EnemyID.Creep1, 4), (EnemyID.SkeletonMage, 3), (EnemyID.WeirdBird_1, 2), (EnemyID.SkeletonNecromancer_1, 2) },
             templated.Select(c => (c.enemyID, c.maxNumbers)));
         Assert.All(waves.Take(6).SelectMany(w => w.enemyConfigs), c => Assert.Equal((0.1f, 0.5f), (c.speedModifier, c.healthModifier)));
 
@@ -156,6 +156,17 @@ public class FlowTests
         // and 14.4 of the 96 left.
         var first = Generate(0, 60f);
         Assert.Equal(new[] { 5, 6, 4, 2, 2, 2 }, first.Select(w => w.enemyConfigs[0].maxNumbers));
+
+        // A run's twenty floors, each as long as its level data says: every kind a wave names gets units, and from floor 2
+        // on the elite comes (the last floor's boss wave asks the unlocks whether the tower is done).
+        FlowScope.Start(Fake<IUnlockStatusProvider>.Make().Object);
+        var levels = WaveData().profile.levelDataManifest;
+        for (int level = 0; level < 20; level++)
+        {
+            var run = Generate(level, levels.GetLevelData(level).levelDuration).SelectMany(w => w.enemyConfigs).ToList();
+            Assert.All(run, c => Assert.True(c.maxNumbers > 0, $"floor {level}: no {c.enemyID}"));
+            Assert.Equal(level >= 2, run.Any(c => c.isElite && c.enemyID == EnemyID.ELITE_Succubus_1));
+        }
     }
 
     [Fact]
