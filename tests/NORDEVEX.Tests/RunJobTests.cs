@@ -80,11 +80,19 @@ public class RunJobTests
         Assert.Equal(2f, hero.CharacterStat.GetStatByID(PowerUpStatID.Armor));            // the Shield's
     }
 
+    // The hero, put one unit inside the floor's south edge, walks three units south: the level layout stops it at the edge.
+    static IEnumerable<string> SouthIntoTheEdge()
+    {
+        var rect = Get<ILevelLayoutProvider>().GetLevelLayoutRect();
+        Get<IHeroPositionProvider>().SetTargetPosition(new Vector3(rect.x + rect.z / 2, 0, rect.y + 1));
+        for (int i = 0; i < 36; i++) yield return "press Left Vertical-";
+    }
+
     [Fact]
-    public void EnteringTheGateStartsTheRunOnFloorZeroWithItsGeneratedMapAndPutsTheHubAway()
+    public void EnteringTheGateStartsTheRunOnFloorZeroWithItsGeneratedMapPutsTheHubAwayAndTheFloorsEdgeStopsTheHero()
     {
         PlayerSession.NewSaveFolder();
-        var output = PlayerSession.Play(IntoTheGate().Concat(FramesUntil(() => Get<ILevelSpawner>().IsLevelStarted, 300)).Append(Map));
+        var output = PlayerSession.Play(IntoTheGate().Concat(FramesUntil(() => Get<ILevelSpawner>().IsLevelStarted, 300)).Append(Map).Concat(SouthIntoTheEdge()));
 
         Assert.Equal(MasterGameState.MainGame, Get<MasterGameStateMachine>().CurrentState);
         Assert.True(InState(StateID.Normal));
@@ -94,6 +102,7 @@ public class RunJobTests
         Assert.False(Shown("Game/StartArea"));
         Assert.Contains(" Floor FloorTile ", MapShown(output));
         Assert.Contains(" Elevator Elevator ", MapShown(output));
+        Assert.Equal(Get<ILevelLayoutProvider>().GetLevelLayoutRect().y, UnityEngine.Object.FindObjectOfType<Hero>().transform.position.z, 3);
     }
 
     // The creeps' distances to the hero less their hit distances: a creep walks up to its hit distance and stops there.
@@ -114,15 +123,16 @@ public class RunJobTests
 
     // Floor one's template waves spawn creeps, a skeleton mage (projectile), a weird bird (dash) and a necromancer
     // (special). The bird charges, the mage's bolt hits the hero for the mage's projectile damage, the necromancer
-    // summons skeletons and its ability collection turns it to fireballs; the sword's kills give experience. A floor has
-    // one mage, which a spike trap or the sword may kill before it shoots: then the next floor is played.
+    // summons skeletons and its ability collection turns it to fireballs; the sword's kills give experience, a share of the
+    // spawned units' that the DPS line shows as Exp. A floor has one mage, which a spike trap or the sword may kill before
+    // it shoots: then the next floor is played.
     [Fact]
     public void OnAFloorTheWavesSpawnEachKindThatActsKeepsOutsideItsHitDistanceAndTheSwordsKillsAreCountedAndGiveExperience()
     {
         PlayerSession.NewSaveFolder();
         int seen = 0;
         bool charged = false, shotHit = false, summoned = false, fireball = false, hurt = false;
-        float closest = float.MaxValue;
+        float closest = float.MaxValue, expRatio = 0;
         IEnumerable<string> Script()
         {
             foreach (var c in IntoTheGate()) yield return c;
@@ -133,6 +143,7 @@ public class RunJobTests
                 seen = Math.Max(seen, EnemiesAlive());
                 hurt |= CharacterManager.Instance.Health < CharacterManager.Instance.MaxHealth;   // before a heal or a level-up restores it
                 closest = Gaps().Append(closest).Min();
+                expRatio = Math.Max(expRatio, UnityEngine.Object.FindObjectOfType<DPSTracker>().ExpGainRatio);   // the DPS line's Exp
                 foreach (var e in All<UnitStatComponent>())
                 {
                     var id = EM.GetComponentData<UnitStatComponent>(e).enemyID;
@@ -159,6 +170,7 @@ public class RunJobTests
         var hero = UnityEngine.Object.FindObjectOfType<CharacterManager>();
         Assert.True(hurt, "the hero took no damage");
         Assert.True(hero.Experience > 0 || hero.CharacterLevel > 1, "the kills gave no experience");
+        Assert.True(expRatio > 0, "the DPS line's Exp stayed at 0%");
     }
 
     [Fact]
