@@ -12,10 +12,10 @@ using UnityEngine;
 using VContainer;
 using Xunit;
 
-// The end of a run as a user plays it with Player's commands: every floor played until its shop opens, in the shop
-// the level-up points spent and the swords and bows the gold pays for bought, Next Floor, the last floor's final boss
-// fought and beaten (elites met on the way), the victory screen, its Main Menu button, and back in the hub the seal
-// statue that the win opened the next difficulty on.
+// The end of a run as a user plays it with Player's commands: every floor played until its shop opens, the hero walking
+// to the chest that falls in for its gold, in the shop the level-up points spent and the swords and bows the gold pays
+// for bought, Next Floor, the last floor's final boss fought and beaten (elites met on the way), the victory screen, its
+// Main Menu button, and back in the hub the seal statue that the win opened the next difficulty on.
 public class EndJobTests
 {
     const string Shop = "Game/Canvas/InventoryManagementScreen";
@@ -66,6 +66,21 @@ public class EndJobTests
         }
     }
 
+    // On a floor the hero walks to a chest that has fallen in, as a user after its gold does (a press is 1/12 unit), and
+    // stays by it while the sword breaks it.
+    static IEnumerable<string> ToTheChest()
+    {
+        var hero = Host.FindByPath("Knight(Clone)")?.transform;
+        var chest = UnityEngine.Object.FindObjectsOfType<Collider>().Select(c => c.transform).FirstOrDefault(t => t.name == "ChestCollider(Clone)");
+        for (int i = 0; i < 24 && hero != null && chest != null; i++)
+        {
+            var d = chest.position - hero.position;
+            if (Mathf.Abs(d.x) > 0.5f) yield return d.x > 0 ? "press Left Horizontal+" : "press Left Horizontal-";
+            else if (Mathf.Abs(d.z) > 0.5f) yield return d.z > 0 ? "press Left Vertical+" : "press Left Vertical-";
+            else yield break;
+        }
+    }
+
     [Fact]
     public void AKnightBuyingInTheShopsPlaysEveryFloorBeatsTheFinalBossOnFloorTwentyTheWinIsRecordedAndPaysMaterial2MainMenuGoesBackAndTheSealStatueStepsToTier1()
     {
@@ -92,6 +107,7 @@ public class EndJobTests
                     foreach (var c in Shopping()) yield return c;
                     yield return "click " + Shop + "/BtnNextLevel";
                 }
+                else foreach (var c in ToTheChest()) yield return c;
                 yield return "frames 30";
                 boss ??= UnityEngine.Object.FindObjectOfType<FinalBossController>();
                 gameOver = GameStateMachine.Instance.IsState(StateID.GameOver);
