@@ -40,11 +40,7 @@ public class EndJobTests
 
     public static IEnumerable<string> Shopping()
     {
-        for (int i = 0; i < 5 && Shown(Shop + "/LevelUp/Panel"); i++)
-        {
-            yield return "click " + Shop + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
-            yield return "frames 60";
-        }
+        foreach (var c in ShopJobTests.SpendPoints()) yield return c;
         var screen = Host.FindByPath(Shop).GetComponent<UIInventoryManagementScreen>();
         for (int roll = 0; roll < 4; roll++)
         {
@@ -96,9 +92,7 @@ public class EndJobTests
             UnityEngine.Object.FindObjectOfType<DPSTracker>().eventEliteKilled += n => eliteKills += n;
             yield return "click " + MainMenu + "/Buttons/Start";
             yield return "frames 60";
-            for (int i = 0; i < 16; i++) yield return "press Left Vertical+";
-            yield return "frames 2";
-            yield return "press EnterGate";
+            foreach (var c in ShopJobTests.FromTheHubIntoTheGate()) yield return c;
             for (int n = 0; n < 60000 && !Shown(Victory) && !gameOver; n += 30)
             {
                 eliteDashed = eliteDashed || EliteDashed();
@@ -163,9 +157,7 @@ public class EndJobTests
         yield return "frames 10";
         yield return "click " + MainMenu + "/Buttons/Start";
         yield return "frames 60";
-        for (int i = 0; i < 16; i++) yield return "press Left Vertical+";
-        yield return "frames 2";
-        yield return "press EnterGate";
+        foreach (var c in ShopJobTests.FromTheHubIntoTheGate()) yield return c;
         foreach (var c in UntilGameOver()) yield return c;
     }
 
@@ -184,12 +176,7 @@ public class EndJobTests
             {
                 if (Get<ILevelSpawner>().CurrentLevel == 2)
                 {
-                    // The floors' level-up points are spent first; the bag takes no clicks until then.
-                    for (int i = 0; i < 5 && Shown(Shop + "/LevelUp/Panel"); i++)
-                    {
-                        yield return "click " + Shop + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
-                        yield return "frames 60";
-                    }
+                    foreach (var c in ShopJobTests.SpendPoints()) yield return c;
                     yield return "rclick " + Shop + "/InventoryGrid/Items/Item_Sword1_0_0/Sword1(Clone)";
                     swordTooltip = string.Join("\n", Host.FindByPath("Game/Canvas/ItemInfo/Content").GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
                     yield return "click Game/Canvas/ItemInfo/ContextMenu/Root/Sell";
@@ -267,16 +254,10 @@ public class EndJobTests
             yield return "frames 60";
             (state, hub, gameOverShown) = (Get<MasterGameStateMachine>().CurrentState, Shown("Game/StartArea"), Shown(GameOver));
             // The walk to the gate (keys) and the next run's first shop: its sword lies where the last right-click left the pointer.
-            for (int i = 0; i < 16; i++) yield return "press Left Vertical+";
-            yield return "frames 2";
-            yield return "press EnterGate";
+            foreach (var c in ShopJobTests.FromTheHubIntoTheGate()) yield return c;
             for (int n = 0; n < 6000 && !Shown(Shop); n += 30) yield return "frames 30";
             foreach (var c in ShopJobTests.LootLanded()) yield return c;
-            for (int i = 0; i < 5 && Shown(Shop + "/LevelUp/Panel"); i++)
-            {
-                yield return "click " + Shop + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
-                yield return "frames 60";
-            }
+            foreach (var c in ShopJobTests.SpendPoints()) yield return c;
             goldBefore = CharacterManager.Instance.Gold;
             sellPrice = Host.FindByPath(Shop).GetComponent<UIInventoryManagementScreen>().GetSellPrice(Bag().AllPlacedItems().Single().InstancedItem);
             yield return "rclick " + Shop + "/InventoryGrid/Items/Item_Sword1_0_0/Sword1(Clone)";

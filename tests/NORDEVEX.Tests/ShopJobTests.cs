@@ -21,9 +21,25 @@ public class ShopJobTests
         yield return "frames 10";
         yield return "click Game/MainMenuRoot/MenuCanvas/MainMenuScreen/Buttons/Start";
         yield return "frames 60";
+        foreach (var c in FromTheHubIntoTheGate()) yield return c;
+    }
+
+    // From the hub's spawn into the tower gate.
+    internal static IEnumerable<string> FromTheHubIntoTheGate()
+    {
         for (int i = 0; i < 16; i++) yield return "press Left Vertical+";
         yield return "frames 2";
         yield return "press EnterGate";
+    }
+
+    // The floor's level-up points are spent: the bag takes no clicks until then.
+    internal static IEnumerable<string> SpendPoints()
+    {
+        for (int i = 0; i < 5 && Host.FindByPath(Screen + "/LevelUp/Panel")?.activeInHierarchy == true; i++)
+        {
+            yield return "click " + Screen + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
+            yield return "frames 60";
+        }
     }
 
     static IEnumerable<string> ToTheShop()
@@ -75,11 +91,7 @@ public class ShopJobTests
         }
         yield return "key V";
         for (int n = 0; n < 600 && Host.FindByPath(Screen)?.activeInHierarchy != true; n += 30) yield return "frames 30";
-        for (int i = 0; i < 5 && Host.FindByPath(Screen + "/LevelUp/Panel")?.activeInHierarchy == true; i++)
-        {
-            yield return "click " + Screen + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
-            yield return "frames 60";
-        }
+        foreach (var c in SpendPoints()) yield return c;
         foreach (var c in LootLanded()) yield return c;
         yield return "key G";
     }
@@ -149,12 +161,7 @@ public class ShopJobTests
         IEnumerable<string> Script()
         {
             foreach (var c in ToTheShop()) yield return c;
-            // The floor's level-up points are spent first; the bag takes no clicks until then.
-            for (int i = 0; i < 5 && Host.FindByPath(Screen + "/LevelUp/Panel")?.activeInHierarchy == true; i++)
-            {
-                yield return "click " + Screen + "/LevelUp/Panel/Buttons/ExpansionButton(Clone)";
-                yield return "frames 60";
-            }
+            foreach (var c in SpendPoints()) yield return c;
             goldBefore = Gold;
             sellPrice = Host.FindByPath(Screen).GetComponent<UIInventoryManagementScreen>().GetSellPrice(Bag.AllPlacedItems().Single(p => p.ItemData.ItemID == ItemID.Sword1).InstancedItem);
             yield return "rclick " + Sword;
