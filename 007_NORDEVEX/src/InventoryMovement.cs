@@ -101,6 +101,12 @@ namespace NORDEVEX
             }
 
             UpdateControlMode();
+            // An item's menu opened with the mouse gives back no region when a key closes it: the
+            // keys are then back in the bag, at the highlighted cell.
+            if (!_isMouse && _currentRegion == Region.NONE && !_inventoryManager.IsShowingContextMenu)
+            {
+                EnterInventory(_currentHighlightCellPosition);
+            }
             _direction = UIGetInputRewired.Instance.GetButtonDown("Switch Left") ? SwitchDirection.Left
                 : UIGetInputRewired.Instance.GetButtonDown("Switch Right") ? SwitchDirection.Right : SwitchDirection.None;
 
