@@ -244,6 +244,11 @@ public class ShopJobTests
             yield return "press Select";
             yield return "frames 2";
             yield return "show " + Screen + "/StatPanel";
+            // The sword's menu, opened with the mouse and closed with a Back, gives the keys back to the bag.
+            yield return "rclick " + PathOf(Bag.PlacedItems.Single(p => p.ItemData.ItemID == ItemID.Sword1).transform) + "/Sword1(Clone)";
+            yield return "frames 2";
+            yield return "press Back";
+            yield return "frames 2";
             foreach (var c in Walk(() => movement.CurrentHighlightCellPosition, shield.GridOrigin)) yield return c;
             yield return "frames 40";
             yield return "show Game/Canvas/ItemInfo/Content";
@@ -283,23 +288,38 @@ public class ShopJobTests
             yield return "rclick " + Kept + "/Sword1(Clone)";
             yield return "frames 2";
             yield return "show Game/Canvas/ItemInfo/ContextMenu";
+            // A Back cancels the combine and closes its panel; the next Upgrade opens it again.
+            yield return "click Game/Canvas/ItemInfo/ContextMenu/Root/Upgrade";
+            yield return "frames 2";
+            yield return "show Game/Canvas/InventoryCombiner";
+            yield return "press Back";
+            yield return "frames 2";
+            yield return "show Game/Canvas/InventoryCombiner";
+            yield return "rclick " + Kept + "/Sword1(Clone)";
+            yield return "frames 2";
             yield return "click Game/Canvas/ItemInfo/ContextMenu/Root/Upgrade";
             yield return "frames 2";
             yield return "click " + partner + "/Sword1(Clone)";
             yield return "frames 2";
+            yield return "show Game/Canvas/InventoryCombiner";
             yield return "click Game/Canvas/InventoryCombiner/Controller/Combine";
             yield return "frames 120";
             yield return "show " + Screen + "/InventoryGrid/Items";
+            yield return "show Game/Canvas/InventoryCombiner";
         }
         var shows = PlayerSession.Shows(PlayerSession.Play(Script()));
 
         Assert.Contains("Sell\n", shows[0]);
+        Assert.Contains("Controller\n", shows[1]);
+        Assert.DoesNotContain("Controller", shows[2]);
+        Assert.Contains("Combine\n", shows[3]);
+        Assert.DoesNotContain("Controller", shows[5]);
         Assert.Contains($"Upgrade\n      Label  \"{LocalizationManager.GetTranslation("Button_ContextMenu_Combine")} -{nextTierPrice}\"", shows[0]);
         var sword = Assert.Single(Bag.PlacedItems);
         Assert.Equal((ItemID.Sword1, ItemRarity.Tier2, kills), (sword.ItemData.ItemID, sword.InstancedItem.Rarity, sword.InstancedItem.KillCount));
         Assert.Equal(goldBefore - nextTierPrice, Gold);
-        Assert.StartsWith("Items\n  Item_Sword1_0_0\n", shows[1]);
-        Assert.DoesNotContain(partner.Split('/').Last(), shows[1]);
+        Assert.StartsWith("Items\n  Item_Sword1_0_0\n", shows[4]);
+        Assert.DoesNotContain(partner.Split('/').Last(), shows[4]);
     }
 
     [Fact]
