@@ -80,6 +80,8 @@ namespace NORDEVEX
         protected override void BuildTooltip(TooltipBuilder builder)
         {
             base.BuildTooltip(builder);
+            // An exhibit on the table is neither sold nor combined: its tooltip has no buttons.
+            builder.AddItem(_instancedItem, true);
             if (!_isLocked) return;
 
             builder.AddSpacer(16);

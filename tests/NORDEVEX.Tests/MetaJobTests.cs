@@ -143,13 +143,14 @@ public class MetaJobTests
         var shows = PlayerSession.Shows(RunBuild(false, ToArmoryGate.Concat(new[] { "key Period", "key J", "press EnterGate", "frames 30" })
             .Concat(Enumerable.Repeat("press Left Vertical-", 24)).Concat(new[] {
             "frames 20", "show Game/Canvas/EntranceArmoryTable", "press EnterGate", "frames 30", "show " + Ring,
-            "click " + Ring + "/Ring_1(Clone)", "frames 30", "show Game/Canvas/ItemInfo/Content", "show " + Room + "/RoundButton",
+            "click " + Ring + "/Ring_1(Clone)", "frames 30", "show Game/Canvas/ItemInfo", "show " + Room + "/RoundButton",
             "click " + Room + "/RoundButton", "frames 10", "show " + Ring, "show " + Room + "/RoundButton", "show Game/Canvas/HUD/MetaCurrency",
             "click " + Room + "/Root/Back", "frames 30", "show " + Room }).ToArray()));
 
         Assert.StartsWith("EntranceArmoryTable", shows[0]);
         Assert.StartsWith("Item_Ring_1_0_0\n  Lock", shows[1]);
         Assert.Contains("10</color>", shows[2]);
+        Assert.DoesNotContain("Root", shows[2]);   // an exhibit is neither sold nor combined: its tooltip has no menu
         Assert.Equal("RoundButton", shows[3]);
         Assert.DoesNotContain("Lock", shows[4]);
         Assert.Equal("", shows[5]);
