@@ -88,12 +88,13 @@ public class PlayerJobTests
     public void LanguageLeftTwiceSkipsJapaneseWhichHasNoTermsAndSwitchesEveryLabelToEnglish()
     {
         var dir = PlayerSession.NewSaveFolder();
-        var shows = PlayerSession.Shows(PlayerSession.Run("frames 10", "click " + Buttons + "/Credits", "frames 10", "press Back", "frames 30",
+        var output = PlayerSession.Run("frames 10", "click " + Buttons + "/Credits", "frames 10", "press Back", "frames 30",
             "click " + Buttons + "/Options", "frames 10", "click " + Settings + "/Tabs/Graphics", "frames 5", "click " + Settings + "/Tabs/General", "frames 5",
             "click " + Settings + "/General/Language/Left", "frames 5", "show " + Settings,
             "click " + Settings + "/General/Language/Left", "frames 5", "show " + Settings, "show " + Buttons + "/Start",
             "click " + Settings + "/Tabs/Graphics", "frames 5", "show " + Settings + "/Graphics",
-            "click " + Settings + "/Back", "frames 30", "click " + Buttons + "/Credits", "frames 10", "show " + Menu + "/Credits"));
+            "click " + Settings + "/Back", "frames 30", "click " + Buttons + "/Credits", "frames 10", "show " + Menu + "/Credits", "show " + Buttons);
+        var shows = PlayerSession.Shows(output);
 
         Assert.Contains("日本語", shows[0]);
         Assert.Contains("Title  \"설정\"", shows[0]);
@@ -107,6 +108,9 @@ public class PlayerJobTests
         Assert.Equal("English", SavedPrefs(dir).GetProperty("Language").GetString());
         Assert.Contains("CreditsTitle(Clone)  \"Director\"", shows[4]);
         Assert.DoesNotContain("디렉터", shows[4]);
+        // Options and Back stop and start every button's arrow, and the selected one shows it.
+        Assert.DoesNotContain("NullReferenceException", output);
+        Assert.Contains("Credits\n    Label  \"Credits\"\n    Hover\n    Arrow\n  Exit", shows[5]);
 
         // The next starts are in English: the shop, a developer build's armory and the game-over screen (the developer key
         // Minus hurts the hero to death on floor two) show words, no bracketed term keys.

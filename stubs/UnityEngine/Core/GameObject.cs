@@ -113,8 +113,9 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
         public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
+        // The object the call is made on is searched whatever its state; its children only when active.
         public Component GetComponentInChildren(Type type, bool includeInactive)
-            => Below(includeInactive).SelectMany(g => g.Live(type)).FirstOrDefault();
+            => Live(type).FirstOrDefault() ?? Below(includeInactive).SelectMany(g => g.Live(type)).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive)
             => Below(includeInactive).SelectMany(g => g.Live(typeof(T))).Cast<T>().ToArray();
