@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using NORDEVEX.FSM;
 using UnityEngine;
 using VContainer;
 using Random = UnityEngine.Random;
@@ -22,6 +23,7 @@ namespace NORDEVEX
         [Inject] private ICharacterActor _characterActor;
         [Inject] private ICharacterStatProvider _statProvider;
         [Inject] private IHeroMovementProvider _movementProvider;
+        [Inject] private ILevelLayoutProvider _levelLayoutProvider;
 
         // Seconds left before each charge is ready again; 0 is ready.
         private readonly List<float> _chargeCooldowns = new List<float>();
@@ -192,7 +194,14 @@ namespace NORDEVEX
             var previous = Progress;
             _dashTime += deltaTime;
             var progress = Progress;
-            target.position += _dashDirection * (dashDistance * (progress - previous));
+            var position = target.position + _dashDirection * (dashDistance * (progress - previous));
+            // On a floor the dash stops at the level layout's bound, as walking does; the hub has none.
+            if (_levelLayoutProvider != null && TAGameManager.Instance.CurrentMasterGameState == MasterGameState.MainGame)
+            {
+                position = _levelLayoutProvider.ClampPosition(position);
+            }
+
+            target.position = position;
 
             OnMovement?.Invoke();
             OnMovingWithProgress?.Invoke(progress);

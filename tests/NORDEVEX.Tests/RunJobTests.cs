@@ -80,12 +80,15 @@ public class RunJobTests
         Assert.Equal(2f, hero.CharacterStat.GetStatByID(PowerUpStatID.Armor));            // the Shield's
     }
 
-    // The hero, put one unit inside the floor's south edge, walks three units south: the level layout stops it at the edge.
+    // The hero, put one unit inside the floor's south edge, walks three units south and dashes on: the level layout stops
+    // it at the edge.
     static IEnumerable<string> SouthIntoTheEdge()
     {
         var rect = Get<ILevelLayoutProvider>().GetLevelLayoutRect();
         Get<IHeroPositionProvider>().SetTargetPosition(new Vector3(rect.x + rect.z / 2, 0, rect.y + 1));
         for (int i = 0; i < 36; i++) yield return "press Left Vertical-";
+        yield return "press Skill";
+        yield return "frames 30";
     }
 
     [Fact]
