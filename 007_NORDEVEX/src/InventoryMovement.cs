@@ -101,8 +101,9 @@ namespace NORDEVEX
             }
 
             UpdateControlMode();
-            // An item's menu opened with the mouse gives back no region when a key closes it: the
-            // keys are then back in the bag, at the highlighted cell.
+            // With the keys in use, no region and no menu open is the bag, at the highlighted cell:
+            // after the switch from the mouse, and after a key closes an item's menu that the mouse
+            // opened (the menu gives back the region it saved, none).
             if (!_isMouse && _currentRegion == Region.NONE && !_inventoryManager.IsShowingContextMenu)
             {
                 EnterInventory(_currentHighlightCellPosition);
@@ -160,7 +161,7 @@ namespace NORDEVEX
                 {
                     _currentRegion = Region.ContextMenu;
                 }
-                else if (_currentRegion == Region.NONE || _currentRegion == Region.BuySection)
+                else if (_currentRegion == Region.BuySection)
                 {
                     EnterInventory(_currentHighlightCellPosition);
                 }
