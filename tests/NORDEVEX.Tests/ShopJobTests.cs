@@ -306,6 +306,7 @@ public class ShopJobTests
             yield return "frames 120";
             yield return "show " + Screen + "/InventoryGrid/Items";
             yield return "show Game/Canvas/InventoryCombiner";
+            yield return "show Game/Canvas/ItemInfo";
         }
         var shows = PlayerSession.Shows(PlayerSession.Play(Script()));
 
@@ -314,6 +315,7 @@ public class ShopJobTests
         Assert.DoesNotContain("Controller", shows[2]);
         Assert.Contains("Combine\n", shows[3]);
         Assert.DoesNotContain("Controller", shows[5]);
+        Assert.Contains("alpha 0", shows[6].Split('\n')[0]);   // the pointer left the removed twin for Combine: no tooltip
         Assert.Contains($"Upgrade\n      Label  \"{LocalizationManager.GetTranslation("Button_ContextMenu_Combine")} -{nextTierPrice}\"", shows[0]);
         var sword = Assert.Single(Bag.PlacedItems);
         Assert.Equal((ItemID.Sword1, ItemRarity.Tier2, kills), (sword.ItemData.ItemID, sword.InstancedItem.Rarity, sword.InstancedItem.KillCount));

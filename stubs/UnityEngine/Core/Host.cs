@@ -285,7 +285,8 @@ namespace UnityEngine
         // system sends OnPointerExit to the UI object the pointer leaves and OnPointerEnter to the one it reaches, each with
         // its parents up to the one they share (the pointer leaves the UI for a collider). IPointerClickHandler then gets
         // OnPointerClick. An object with a collider also gets Unity's mouse messages for the pointer moving onto it
-        // (OnMouseExit to the object the last click was on, then OnMouseEnter/Over); a left click then presses and releases
+        // (OnMouseExit to the object the last click was on, then OnMouseEnter/Over), and the one it was on gets OnMouseExit
+        // when the pointer moves to a UI target; a left click then presses and releases
         // (OnMouseDown/Over with the button down, OnMouseUpAsButton/Up/Over with it up), a right click is down during one
         // OnMouseOver, as Unity sends no OnMouseDown/Up for it. The messages go as Unity sends them, to all the object's
         // MonoBehaviours.
@@ -306,6 +307,11 @@ namespace UnityEngine
             PointerPosition = at;
             Frame();
             if (!go.activeInHierarchy) return false;
+            if (collider == null && hovered != null)
+            {
+                if (!hovered.destroyed) Mouse(hovered, "OnMouseExit");
+                hovered = null;
+            }
             PointerEnter(collider == null ? go : null);
             bool any = Send<IPointerClickHandler>(go, h => h.OnPointerClick(new PointerEventData(EventSystem.current) { position = PointerPosition, button = (PointerEventData.InputButton)button }));
             if (collider == null) return any;
