@@ -102,7 +102,7 @@ namespace NORDEVEX.DungeonGenerator
                 maxLoop++;
                 var rdIndex = Random.Range(0, filterCells.Count);
                 // Picked cells carry the margin, while filterCells does not, so the removal below
-                // checks shifted cells against unshifted ones.
+                // takes the margin off again before comparing.
                 var cell = new Vector2Int(filterCells[rdIndex].x, filterCells[rdIndex].y) + new Vector2Int(additionSize, additionSize);
                 if (cellPick.Contains(cell) == false)
                 {
@@ -114,7 +114,7 @@ namespace NORDEVEX.DungeonGenerator
                 {
                     for (int j = 0; j < sizeBySide.y; j++)
                     {
-                        var cell1 = cell + new Vector2Int(i, j);
+                        var cell1 = cell + new Vector2Int(i, j) - new Vector2Int(additionSize, additionSize);
                         if (filterCells.Contains(cell1))
                         {
                             filterCells.Remove(cell1);
