@@ -73,7 +73,7 @@ namespace NORDEVEX.DungeonGenerator
 			{
 				// ByRange replaces the random count with the number of props that fit along the
 				// wall, such as 12 / 3 = 4.
-				case WallRandomType.ByRange: { numberRand = wallData.side == Side.Up || wallData.side == Side.Down ? Mathf.FloorToInt(finalizeData.LenghtRoom / size.x) : Mathf.FloorToInt(finalizeData.WidthRoom / size.x); break; }
+				case WallRandomType.ByRange: { numberRand = wallData.side == Side.Up || wallData.side == Side.Down ? Mathf.FloorToInt(finalizeData.LenghtRoom / size.y) : Mathf.FloorToInt(finalizeData.WidthRoom / size.x); break; }
 				case WallRandomType.Random: { break; }
 			}
 

@@ -75,7 +75,7 @@ namespace NORDEVEX.DungeonGenerator
 			{
 				// ByRange replaces the random count with how many props fit along the wall, for
 				// example length 10 / size 3 = 3.
-				case WallRandomType.ByRange: { numberRand = wallData.side == Side.Up || wallData.side == Side.Down ? Mathf.FloorToInt(finalizeData.LenghtRoom / size.x) : Mathf.FloorToInt(finalizeData.WidthRoom / size.x); break; }
+				case WallRandomType.ByRange: { numberRand = wallData.side == Side.Up || wallData.side == Side.Down ? Mathf.FloorToInt(finalizeData.LenghtRoom / size.y) : Mathf.FloorToInt(finalizeData.WidthRoom / size.x); break; }
 				case WallRandomType.Random: { break; }
 			}
 
