@@ -20,10 +20,10 @@ namespace NORDEVEX
                 {
                     if (entry.material != null)
                     {
-                        // Only active renderers are collected, since GetComponentsInChildren skips
-                        // inactive ones by default.
-                        var rendererComponents = targetPart.GetComponentsInChildren<MeshRenderer>();
-                        var skinMeshRenderers = targetPart.GetComponentsInChildren<SkinnedMeshRenderer>();
+                        // Inactive renderers are collected too, so the material is set before
+                        // the part is shown.
+                        var rendererComponents = targetPart.GetComponentsInChildren<MeshRenderer>(true);
+                        var skinMeshRenderers = targetPart.GetComponentsInChildren<SkinnedMeshRenderer>(true);
                         foreach (var rendererComponent in rendererComponents)
                         {
                             rendererComponent.sharedMaterial = entry.material;
