@@ -69,12 +69,16 @@ namespace NORDEVEX
 
 		public List<FallingObjectInfo> fallingObjects;
 		/// <summary>
-		/// Runs whenever Unity serializes the asset, including in the editor. It resizes the enemy
+		/// Runs whenever Unity serializes the asset. In the editor it schedules a resize of the enemy
 		/// attack prefab to areaOfEnemyDamage / defaultScale; for example 6 / 2 gives a scale of
 		/// (3,3,3). A zero defaultScale skips this to avoid dividing by zero.
 		/// </summary>
 		public void OnBeforeSerialize()
 		{
+#if UNITY_EDITOR
+			UnityEditor.EditorApplication.delayCall += () =>
+			{
+			if (this == null || castingAttackEnemyPrefab == null) return;
 			if (defaultScale != 0f)
 			{
 				Vector3 scaleValue = Vector3.one * (areaOfEnemyDamage / defaultScale);
@@ -85,6 +89,8 @@ namespace NORDEVEX
 					castingAttackEnemyPrefab.transform.localScale = scaleValue;
 				}
 			}
+			};
+#endif
 		}
 
 		public void OnAfterDeserialize()
