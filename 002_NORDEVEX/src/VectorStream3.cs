@@ -16,7 +16,7 @@ namespace NORDEVEX
         {
             var length = stream.Length;
             var index = t * (length - 1);
-            var index_low = math.max(0, (int)math.floor(index));
+            var index_low = math.min(length - 1, math.max(0, (int)math.floor(index)));
             var index_high = math.min(length - 1, index_low + 1);
             var k = index_low == index_high ? 0 : math.unlerp(index_low, index_high, index);
             
