@@ -74,13 +74,15 @@ namespace NORDEVEX
 
 
             ColliderCacheData cache =null;
+            var expectedSize = ((BoxCollider*)physicsCollider.ColliderPtr)->Geometry.Size * scale;
 
             //寻找缓存，如果找到了，就直接拿旧的缓存来使用
             cache = caches.Find((item) =>
             {
-                // Every collider shape shares one cache list and a match is made on the number
-                // only. A box and a cylinder with the same value would match each other's entries.
-                return item.Equal(scale);
+                // Every collider shape shares one cache list, so a match also requires a box
+                // whose size equals the scaled size of the entity's current box.
+                return item.Equal(scale) && item.mainCache.Value.Type == ColliderType.Box
+                    && math.all(((BoxCollider*)item.mainCache.GetUnsafePtr())->Geometry.Size == expectedSize);
             });
 
 
@@ -135,9 +137,11 @@ namespace NORDEVEX
             ColliderCacheData cache = null;
 
             //先寻找缓存，如果找到了，就直接拿旧的缓存来使用
+            var expectedRadius = ((CylinderCollider*)physicsCollider.ColliderPtr)->Geometry.Radius * scale;
             cache = caches.Find((item) =>
             {
-                return item.Equal(scale) ;
+                return item.Equal(scale) && item.mainCache.Value.Type == ColliderType.Cylinder
+                    && ((CylinderCollider*)item.mainCache.GetUnsafePtr())->Geometry.Radius == expectedRadius;
             });
 
             if (cache == null)
@@ -186,7 +190,8 @@ namespace NORDEVEX
             //先寻找缓存，如果找到了，就直接拿旧的缓存来使用
             cache = caches.Find((item) =>
             {
-                return item.Equal(radius);
+                return item.Equal(radius) && item.mainCache.Value.Type == ColliderType.Cylinder
+                    && math.abs(((CylinderCollider*)item.mainCache.GetUnsafePtr())->Geometry.Radius - radius) < 0.01f;
             });
 
             if (cache == null)
