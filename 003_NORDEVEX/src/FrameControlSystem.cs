@@ -30,7 +30,7 @@ namespace NORDEVEX
 			}
 
 			// Move the frame here
-			float currentSpeed = frameControl.trackCount > 1 ? frameControl.trackSpeeds[frameControl.currentTrackId] : 1;
+			float currentSpeed = frameControl.trackCount > 1 && frameControl.currentTrackId < 3 ? frameControl.trackSpeeds[frameControl.currentTrackId] : 1;
 			// Per-track speed applies only when there is more than one track, because trackSpeeds
 			// is indexed by currentTrackId.
 			df.Value += frameControl.speed * frameControl.fps * delta * currentSpeed;
@@ -74,7 +74,7 @@ namespace NORDEVEX
 					}
 
 					float frameDelta;
-					if (frameControl.trackCount > 1)
+					if (frameControl.trackCount > 1 && frameControl.currentTrackId < 3)
 						frameDelta = frameControl.speed * frameControl.fps * delta *
 									 frameControl.trackSpeeds[frameControl.currentTrackId];
 					else
