@@ -1217,7 +1217,7 @@ namespace NORDEVEX
                                     // The charge waits in the activating state until the animator
                                     // reaches the wind-up state. Only then does the charge start.
                                     if (ability.additionalTargetAnimStateID != AnimStateID.Nil
-                                        && animator.currentState != ability.targetAnimStateID)
+                                        && animator.currentState != ability.additionalTargetAnimStateID)
                                     {
                                         ability.isActivating = true;
                                     }
