@@ -223,10 +223,10 @@ namespace NORDEVEX
                         {
                             if (projectile.t <= projectile.tweenTime)
                             {
-                                // t goes up by dt/tweenTime, but the ease reads t/tweenTime. That
-                                // eases 0 to 1 only when tweenTime is 1. A tweenTime of 0 divides
+                                // t counts seconds and the ease reads t/tweenTime, so it eases 0
+                                // to 1 over tweenTime. A tweenTime of 0 divides
                                 // by zero.
-                                projectile.t += deltatime / projectile.tweenTime;
+                                projectile.t += deltatime;
                                 var easeOfT = InterpolationKit.Ease(projectile.appearEase,
                                     projectile.t / projectile.tweenTime);
 
