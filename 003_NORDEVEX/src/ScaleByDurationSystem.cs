@@ -180,9 +180,12 @@ namespace NORDEVEX
                                     scaleData.targetScaleValue, scaleData.additionParameter, scale.Value);
 
                                 // Each full grow-and-shrink cycle shortens the duration by 0.01 s,
-                                // so the pulse speeds up. Nothing here bounds it; once duration
-                                // reaches zero or below, value is no longer a 0..1 fraction.
-                                scaleData.duration -= 0.01f;
+                                // so the pulse speeds up. The step is skipped when it would bring
+                                // duration to zero or below, so value stays a 0..1 fraction.
+                                if (scaleData.duration > 0.01f)
+                                {
+                                    scaleData.duration -= 0.01f;
+                                }
 
                                 return;
                             }
