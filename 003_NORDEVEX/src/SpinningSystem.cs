@@ -149,8 +149,8 @@ namespace NORDEVEX
                     else if (spin.spinPattern == SpinPattern.SpinAroundAngle)
                     {
                         var angle = spin.spinLeft ? spin.angle : 360 - spin.angle;
-                        var currRotsLeft = math.mul(quaternion.Euler(0, angle, 0, math.RotationOrder.ZXY), spin.startRots);
-                        var currRotsRight = math.mul(quaternion.Euler(0, 180 - angle, 0, math.RotationOrder.ZXY), spin.startRots);
+                        var currRotsLeft = math.mul(quaternion.Euler(0, math.radians(angle), 0, math.RotationOrder.ZXY), spin.startRots);
+                        var currRotsRight = math.mul(quaternion.Euler(0, math.radians(180 - angle), 0, math.RotationOrder.ZXY), spin.startRots);
                         var currRotsToStart = AngleBetweenQuaternions(spin.startRots, rots.Value);
                         var dotLeft = AngleBetweenQuaternions(currRotsLeft, rots.Value);
                         var dotRight = AngleBetweenQuaternions(currRotsRight, rots.Value);
