@@ -64,9 +64,10 @@ namespace NORDEVEX
         {
             // Jobs must finish before callbacks run so callbacks can read their results.
             CompleteAllJobs();
-            OnAllJobsComplete?.Invoke();
+            var callbacks = OnAllJobsComplete;
             // Callbacks fire once; anything wanting every frame must register again.
             OnAllJobsComplete = null;
+            callbacks?.Invoke();
         }
     }
 }
