@@ -82,10 +82,10 @@ namespace Unity.Transforms
                     rot.Value = transformStash.rotation;
                 if (cc.copyLocalToWorld)
                 {
-                    // Scale is either a uniform 3 or a uniform 1 and never the stashed scale. For
-                    // example, copyScale true with position (1,0,0) gives a matrix that scales by
-                    // 3 and then moves by 1 on x.
-                    localToWorld = new LocalToWorld { Value = float4x4.TRS(transformStash.position, transformStash.rotation, cc.copyScale ? new float3(3, 3, 3) : new float3(1, 1, 1)) };
+                    // Scale is either the stashed scale or a uniform 1. For example, copyScale true
+                    // with position (1,0,0) gives a matrix that scales by the stashed scale and
+                    // then moves by 1 on x.
+                    localToWorld = new LocalToWorld { Value = float4x4.TRS(transformStash.position, transformStash.rotation, cc.copyScale ? transformStash.scale : new float3(1, 1, 1)) };
                 }
             }
 
