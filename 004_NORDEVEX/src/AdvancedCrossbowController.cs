@@ -109,7 +109,7 @@ namespace NORDEVEX
             // Captured by the closure so the ready feedback fires once per tween, on the first
             // step past timeNormalizeShowProjectile.
             bool showArrow = false;
-            return DOTween.To(() => 0, (x) =>
+            return DOTween.To(() => 0f, (x) =>
             {
                 SetParticleVFXAlpha(x);
 
@@ -122,7 +122,7 @@ namespace NORDEVEX
                         feedbackReady.PlayFeedbacks();
                     }
                 }
-            }, 1, defaultReloadAnimationDuration)
+            }, 1f, defaultReloadAnimationDuration)
             .OnStart(() =>
             {
                 StartEmitParticle();

@@ -111,10 +111,10 @@ namespace NORDEVEX
             _transition.progress.Override(0);
             _transition.gradientTex.Override(effect.texture);
 
-			DOTween.To(() => 0, value =>
+			DOTween.To(() => 0f, value =>
 			{
 				_transition.progress.Override(value);
-			},1, effect.duration).SetEase(effect.easing).OnComplete(()=>
+			},1f, effect.duration).SetEase(effect.easing).OnComplete(()=>
 			{
 				callbackAction?.Invoke(); 
 			});
@@ -136,10 +136,10 @@ namespace NORDEVEX
             
             targetOverlay.intensity.Override(0);
 			
-            DOTween.To(() => 0, value =>
+            DOTween.To(() => 0f, value =>
             {
 	            targetOverlay.intensity.Override(value);
-            }, 1, effect.duration).SetEase(effect.easing).OnComplete(()=>
+            }, 1f, effect.duration).SetEase(effect.easing).OnComplete(()=>
             {
 	            callbackAction?.Invoke(); 
             });
@@ -165,10 +165,10 @@ namespace NORDEVEX
             var targetOverlay = volumeIndex == 0 ? _overlay : _overlaySecond;
             
              targetOverlay.intensity.Override(1);
-             DOTween.To(() => 1, value =>
+             DOTween.To(() => 1f, value =>
             {
 	            targetOverlay.intensity.Override(value);
-            }, 0, effect.duration).SetEase(effect.easing).OnComplete(()=>
+            }, 0f, effect.duration).SetEase(effect.easing).OnComplete(()=>
             {
 				callbackAction?.Invoke(); 
 			});

@@ -282,11 +282,11 @@ namespace NORDEVEX
                 var targetRot = startView ? targetFollower.transform.rotation : _originCamRot;
                 // The tween runs 0→1 and lerps between endpoints captured now, so moving
                 // targetFollower mid-tween does not change the path.
-                tempSeq.Append(DOTween.To(() => 0, (value) =>
+                tempSeq.Append(DOTween.To(() => 0f, (value) =>
                 {
                     follower.position = Vector3.Lerp(startPos, targetPos, value);
                     follower.rotation = Quaternion.Lerp(startRotation, targetRot, value);
-                }, 1, durationFollower).SetEase(easeFollower));
+                }, 1f, durationFollower).SetEase(easeFollower));
             }
             
             tempSeq.AppendCallback(() =>
@@ -365,11 +365,11 @@ namespace NORDEVEX
                     var tempSeq = DOTween.Sequence();
                     _sequence = tempSeq;
 
-                    tempSeq.Append(DOTween.To(() => 0, (value) =>
+                    tempSeq.Append(DOTween.To(() => 0f, (value) =>
                     {
                         follower.position = Vector3.Lerp(startPos, targetPos, value);
                         follower.rotation = Quaternion.Lerp(startRotation, targetRot, value);
-                    }, 1, durationFollower).SetEase(easeFollower));
+                    }, 1f, durationFollower).SetEase(easeFollower));
 
                     tempSeq.AppendCallback(() => { _sequence = null; });
                 }
