@@ -79,7 +79,7 @@ namespace NORDEVEX
         }
 
         /// <summary>
-        /// The explosion hits manually with the secondary damage. A passthrough count of 10000 lets
+        /// The explosion hits manually with the accumulated damage, at least minDamageExplosion. A passthrough count of 10000 lets
         /// it reach every enemy in the area.
         /// </summary>
         protected override void CreatAttackComponent(InventoryWeaponData weaponData, IWeaponStatProvider statProvider, InstancedItem instancedItem, Vector3 spawnPos, out AttackComponent attackComponent, bool isFirstImpact = false)
@@ -96,7 +96,7 @@ namespace NORDEVEX
                 alwayPassthrough = false,
                 passthroughCount = 10000,
                 manually = true,
-                damage = secondDamage,
+                damage = Mathf.Max(damageAccumulated, minDamageExplosion),
                 force = statProvider.GetWeaponKnockback(weaponData, instancedItem.Rarity),
                 forceOrigin = spawnPos.ToPinnedY(),
                 critChance = statProvider.GetWeaponCritChance(weaponData, instancedItem.Rarity, instancedItem),
