@@ -173,9 +173,6 @@ namespace NORDEVEX
             {
                 toPos = startMainTransformPos.Value;
                 toRot = startMainTransformRot.Value;
-                
-                startMainTransformPos = null;
-                startMainTransformRot = null;
             }
             
             _blendWeight = weight;
