@@ -63,6 +63,7 @@ namespace NORDEVEX
             // Missing IndividualHitChance falls back to 1, so the roll below always passes.
             var chance = InventoryItemData.GetKeyedTieredValue(weapon.WeaponData.secondaryStats, weapon.InstancedItem.Rarity, ItemStatID.IndividualHitChance, out var value0) ? value0 : 1f;
             procChance = false;
+            canActive = false;
             if (Random.Range(0f, 1f) > chance) return;
 
             // NumberProc is truncated to int; a value of 0 or below leaves the chain disarmed.
