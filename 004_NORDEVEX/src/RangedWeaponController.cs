@@ -107,7 +107,7 @@ namespace NORDEVEX
             {
                 // Moves the follower from 0 to 1 along the spline over the caller's duration, then
                 // hides it once it reaches the end.
-                return DOTween.To(() => 0, x => splineFollower.SetPercent(x), 1, duration)
+                return DOTween.To(() => 0f, x => splineFollower.SetPercent(x), 1f, duration)
                 .SetEase(easeFunc)
                 .OnComplete(() => splineFollower.gameObject.SetActive(false));
             }
