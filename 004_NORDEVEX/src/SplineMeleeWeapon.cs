@@ -402,12 +402,12 @@ namespace NORDEVEX
 
             //Align the singularity to the attack position
             var offsetAnchorSingularity = AlignToAnchor(splineData, splineComputeCurve, attackPos);
-            // Translate is in local space after rotation, applied equally to both curves so they
+            // Translate is in world space, applied equally to both curves so they
             // stay aligned.
-            splineComputeCurve.transform.Translate(offsetAnchorSingularity);
+            splineComputeCurve.transform.Translate(offsetAnchorSingularity, Space.World);
             if (splineComputeLookAt != null)
             {
-                splineComputeLookAt.transform.Translate(offsetAnchorSingularity);
+                splineComputeLookAt.transform.Translate(offsetAnchorSingularity, Space.World);
             }
             // Hero displacement during the swing is measured from this point.
             _followOrigin = Origin;
