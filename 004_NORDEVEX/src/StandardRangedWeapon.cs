@@ -285,9 +285,9 @@ namespace NORDEVEX
                 } 
                 else if (attackPattern == RangedAttackPattern.BurstShot)
                 {
-                    // The burst path falls through and returns false even though the attack
-                    // started.
+                    // The burst path reports success once the attack has started.
                     AttackShotBurst(target, targetEntity);
+                    return true;
                 }
             }
             return false;
