@@ -95,8 +95,8 @@ namespace NORDEVEX
                 if (mainTransform)
                 {
                     localMainTransformPosition = mainTransform.localPosition;
-                    // Stores world rotation but it is later restored as localRotation.
-                    localMainTransformRotation = mainTransform.rotation;
+                    // Stores local rotation, later restored as localRotation.
+                    localMainTransformRotation = mainTransform.localRotation;
                     localMainTransformScale    = mainTransform.localScale;
                 }
                 else
@@ -106,7 +106,7 @@ namespace NORDEVEX
             {
                 mainTransform              = meshRenderer.transform;
                 localMainTransformPosition = mainTransform.localPosition;
-                localMainTransformRotation = mainTransform.rotation;
+                localMainTransformRotation = mainTransform.localRotation;
                 localMainTransformScale    = mainTransform.localScale;
             }
             // Cached once here, so edits to the curves after Setup have no effect until Setup runs
@@ -219,7 +219,7 @@ namespace NORDEVEX
                     {
                         // Skips the rebuild when the blend branch already rebuilt the matrix this
                         // step.
-                        if (followHero && followInBlendingPhase && followInThrowingPhase && !isMatrixReset)
+                        if (followHero && followInThrowingPhase && !isMatrixReset)
                         {
                             UpdatMatrix(targetPosition, out direction, out rotMatrix, out xTrans);
                         }
