@@ -159,12 +159,13 @@ namespace NORDEVEX
         }
 
         /// <summary>
-        /// Shared by every spawn; a new proc clears it, even while an earlier coroutine is still
-        /// stepping through it.
+        /// Filled by each proc; every spawn coroutine copies it when it starts, so a later proc
+        /// does not change the positions of an earlier one.
         /// </summary>
         List<Vector3> points = new List<Vector3>();
         IEnumerator SpawnExplosion(Vector3 position)
         {
+            List<Vector3> points = new List<Vector3>(this.points);
             EntityManager em = World.DefaultGameObjectInjectionWorld.EntityManager;
 
 
