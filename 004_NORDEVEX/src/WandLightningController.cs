@@ -156,8 +156,8 @@ namespace NORDEVEX
         {
             for (int i = 0; i < lightningRenderers.Count; i++)
             {
-                // The divisor must match the duration passed to the throw tween in OnUpdate.
-                var t = math.saturate(elapsedTimeThrow / (throwDuration * ScaleLengthSpeed));
+                // The divisor must match the end value passed to the throw tween in OnUpdate.
+                var t = math.saturate(elapsedTimeThrow / targetThrow);
                 var value = throwCurve.Evaluate(t);
 
                 _materialHelpers[i].InstancedMaterial.SetFloat(throwName, value * targetThrow);
@@ -170,7 +170,7 @@ namespace NORDEVEX
         {
             for (int i = 0; i < lightningRenderers.Count; i++)
             {
-                var t = math.saturate(elapsedRetract / (retractDuration * ScaleLengthSpeed));
+                var t = math.saturate(elapsedRetract / targetRetract);
                 var value = retractCurve.Evaluate(t);
 
                 _materialHelpers[i].InstancedMaterial.SetFloat(retractName, value * targetRetract);
@@ -183,11 +183,8 @@ namespace NORDEVEX
         {
             for (int i = 0; i < lightningRenderers.Count; i++)
             {
-                // This duration must stay in step with the one given to the fade tween in
-                // OnUpdate.
-                var t = math.saturate(elapsedFadeOut / (useMaxAlphaDuration
-                    ? math.min(alphaDuration * ScaleLengthSpeed, maxAlphaDuration)
-                    : alphaDuration * ScaleLengthSpeed));
+                // The divisor must match the end value passed to the fade tween in OnUpdate.
+                var t = math.saturate(elapsedFadeOut / targetAlpha);
                 var value = alphaCurve.Evaluate(t);
                 _materialHelpers[i].InstancedMaterial.SetFloat(alphaName, value * targetAlpha);
             }
