@@ -277,7 +277,14 @@ namespace NORDEVEX
                             {
                                 UpdateWeaponTransOnCurve(x1, slashRot, ref trailInfo);
                             }, 1f, slashTimingProfile.attackSpeed)
-                        .SetEase(slashTimingProfile.attackEase));
+                        .SetEase(slashTimingProfile.attackEase).OnComplete(() =>
+                        {
+                            if (entityInstance != Entity.Null && em.Exists(entityInstance))
+                            {
+                                em.DestroyEntity(entityInstance);
+                            }
+                            entityInstance = Entity.Null;
+                        }));
             }
             else
             {
