@@ -39,7 +39,7 @@ namespace NORDEVEX
         private AbilityComponent attackChargeAbilityComponent;
 
         /// <summary>
-        /// Cap in seconds applied separately to the wait in the prepare state and to the time after
+        /// Cap in seconds applied separately to the wait before the charge starts and to the time after
         /// the charge starts, so the task cannot run forever.
         /// </summary>
         private float maxTimeBehaviour = 5f; // chống leak behaviour khi tính toạn quá nhanh
@@ -102,6 +102,13 @@ namespace NORDEVEX
             //Tính thời gian từ khi khởi tạo behaviour
             timeCountAfterExecute += Time.deltaTime;
             
+            //Nếu quá thời gian behaviuor và ko có behaviour đếm thời gian charge thì end
+            if (timeCountAfterExecute >= maxTimeBehaviour && !startCountAfterStartCharge)
+            {
+                EndAction();
+                return;
+            }
+            
             if (!bossController.IsReady)
             {
                 return;
@@ -109,13 +116,6 @@ namespace NORDEVEX
             
             var bossAbilityCompo = entityManager.GetComponentData<AbilityComponent>(bossController.BossEntity);
             var bossAnimatorCompo = entityManager.GetComponentData<AnimatorComponent>(bossController.BossEntity);
-            
-            //Nếu quá thời gian behaviuor và state là prepare charge và ko có behaviour đếm thời gian charge thì end
-            if (timeCountAfterExecute >= maxTimeBehaviour && bossAnimatorCompo.currentState == AnimStateID.AttackChargePrepare && !startCountAfterStartCharge)
-            {
-                EndAction();
-                return;
-            }
             //Nếu đã bắt đầu đếm thời gian sau khi start charge
             if (startCountAfterStartCharge)
             {
@@ -170,6 +170,7 @@ namespace NORDEVEX
             {
                bossAnimatorCompo.triggerState = AnimStateID.AttackChargeEnd;
                bossAnimatorCompo.isTriggering = true;
+               entityManager.SetComponentData(bossController.BossEntity, bossAnimatorCompo);
             }
             //trả ability component về ban đầu
             entityManager.SetComponentData(bossController.BossEntity, abilityComponentOrigin);
