@@ -95,7 +95,8 @@ namespace NORDEVEX
         protected override void OnStop()
         {
             //trở ability về init
-            entityManager.SetComponentData(bossController.BossEntity, abilityComponentOrigin);
+            if (entityManager.Exists(bossController.BossEntity))
+                entityManager.SetComponentData(bossController.BossEntity, abilityComponentOrigin);
         }
 
         void CalculateSideAttack()
