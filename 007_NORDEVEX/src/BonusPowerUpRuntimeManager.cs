@@ -51,7 +51,8 @@ namespace NORDEVEX
                                     // A sold-removable entry is dropped when its item is no longer
                                     // tracked, or when the item is tracked but missing from the
                                     // collection.
-                                    if (!_dynamicResolverRunTime.ContainsKey(
+                                    if (bonusPowerUpRuntimeDynamicResolverType.instancedItem == null ||
+                                        !_dynamicResolverRunTime.ContainsKey(
                                             bonusPowerUpRuntimeDynamicResolverType.instancedItem))
                                     {
                                         willBeRemove = true;
