@@ -263,7 +263,8 @@ namespace NORDEVEX
             // The entity is unbound before it is destroyed so the sync system never touches a
             // destroyed entity.
             SyncDataSystem.BossBindings.Unbind(_bossEntity);
-            _healthBar.DestroyBar();
+            if (_healthBar != null)
+                _healthBar.DestroyBar();
             _entityManager.DestroyEntity(_bossEntity);
         }
 

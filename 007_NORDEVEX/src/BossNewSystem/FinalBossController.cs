@@ -138,12 +138,12 @@ namespace NORDEVEX.BossNewSystem
             _intro.SetTarget(_model.transform);
             _intro.InjectCasterProviderFrom(this);
             _intro.onIntroStart += () => {
-                                        _healthBar.SetActiveFalse();
+                                        if (_healthBar != null) _healthBar.SetActiveFalse();
                                         _isFighting         = false;
                                         _updateTransform    = false;
                                     };
             _intro.onIntroDone += () => {
-                                        _healthBar.SetActiveTrue();
+                                        if (_healthBar != null) _healthBar.SetActiveTrue();
                                         _isFighting         = true;
                                         _updateTransform    = true;
                                     };
