@@ -93,7 +93,9 @@ namespace NORDEVEX.BossNewSystem
             UpdateBossFlash();
             UpdateBossPosition();
             
-            _intro.Shutdown();
+            if (_intro != null) {
+                _intro.Shutdown();
+            }
             _mountingWeapon.Shutdown();
             
             _animation.SetDead();
