@@ -702,9 +702,12 @@ namespace NORDEVEX
             _weaponContainerTransform.localPosition = Vector3.zero;
             _weaponContainerTransform.localRotation = Quaternion.identity;
 
+            _heroMovement.OnMovement -= OnCharacterMovement;
             _heroMovement.OnMovement += OnCharacterMovement;
 
+            _heroMovement.OnChangedStatMovement -= EmitCharacterHealthUpdate;
             _heroMovement.OnChangedStatMovement += EmitCharacterHealthUpdate;
+            _heroMovement.OnChangedStatMovement -= EmitCharacterBonusRuntimeUpdate;
             _heroMovement.OnChangedStatMovement += EmitCharacterBonusRuntimeUpdate;
 
             foreach (var chAction in characterActions)
@@ -712,10 +715,13 @@ namespace NORDEVEX
                 if (chAction.action is IMovementUpdate)
                 {
                     var moveUpdateAction = chAction.action as IMovementUpdate;
+                    moveUpdateAction.OnMovement -= OnCharacterMovement;
                     moveUpdateAction.OnMovement += OnCharacterMovement;
                     if (chAction.actionID == CharacterActionID.Dash)
                     {
+                        moveUpdateAction.OnMovingWithProgress -= InvokeOnDashingItemBehaviors;
                         moveUpdateAction.OnMovingWithProgress += InvokeOnDashingItemBehaviors;
+                        moveUpdateAction.OnEnd -= InvokeOnDashEndItemBehaviors;
                         moveUpdateAction.OnEnd += InvokeOnDashEndItemBehaviors;
                     }
                 }
@@ -3614,8 +3620,8 @@ namespace NORDEVEX
                 }
             }
             
-            // The check is on extraStartingItems, but the items inserted are startingItems.
-            if (_characterData.extraStartingItems.Count > 0)
+            // Starting items are inserted at the Common tier.
+            if (_characterData.startingItems.Count > 0)
             {
                 placeItems.AddRange(_characterData.startingItems.Select(x => (x, ItemRarity.Common)).ToList());
             }
