@@ -206,7 +206,7 @@ namespace NORDEVEX
                     UnityEngine.Random.Range(mapLayout.y + 4, mapLayout.y + mapLayout.w - 4));
                 Quaternion spawnRotation = Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0);
                 int index = 0;
-                // Invalid spots are nudged 1 unit per step toward the world origin, or toward the
+                // Invalid spots are nudged 1 unit per step toward the room centre, or toward the
                 // (x+width, y) corner when the spot is blocked near the room centre. After 101
                 // steps the last position is used even if it is still invalid.
                 while (!IsInRangeRoom(spawnPosition, mapLayout) || 
@@ -214,7 +214,7 @@ namespace NORDEVEX
                        !CanSpawn(spawnPosition, 2f))
                 {
                     index++;
-                    Vector3 dir = Vector3.Normalize(Vector3.zero - spawnPosition);
+                    Vector3 dir = Vector3.Normalize(new Vector3((2 * mapLayout.x + mapLayout.z) / 2, 0, (2 * mapLayout.y + mapLayout.w) / 2) - spawnPosition);
                     if (!CanSpawn(spawnPosition, 2f) && IsInMiddleMap(spawnPosition, mapLayout))
                     {
                         dir = Vector3.Normalize(new Vector3(mapLayout.x + mapLayout.z, 0, mapLayout.y) - spawnPosition);
