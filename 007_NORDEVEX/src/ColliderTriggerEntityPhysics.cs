@@ -70,9 +70,9 @@ namespace NORDEVEX
             {
                 foreach (var entity in PhysicsEntities)
                 {
-                    // This uses the backing field rather than the EntityManager property, so the
-                    // default-world fallback does not apply here.
-                    ECSUtils.EnablePhysics(_entityManager, entity);
+                    // This uses the EntityManager property, so the default-world fallback
+                    // applies here.
+                    ECSUtils.EnablePhysics(EntityManager, entity);
                 }
                 PhysicsEntities.Clear();
             }
