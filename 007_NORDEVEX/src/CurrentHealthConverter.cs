@@ -107,8 +107,8 @@ namespace NORDEVEX
 
             Color colorSuffix = value > 0f ? manifest.colorTextStatBonus : manifest.colorPanelTextStatValueNegative;
 
-            // Values under 1 are shown as "+1 per N%" instead of a fraction: value 0.25 shows +1
-            // per 4%.
+            // Values under 1 are shown as "+1 per N%" instead of a fraction: value 0.25 with
+            // healthPercentage 10 shows +1 per 40%.
             bool isSmallThanZero = value < 1f;
             float s_value = isSmallThanZero ? 1 : value;
 
@@ -130,7 +130,7 @@ namespace NORDEVEX
                         string format_2 = TranslationUtil.GetTermTranslationSafe("CurrentHealthConverter_MaxHealth_CurrentHealthPercentage");
                         string value_1 = $"<color=#{RGUtility.ColorToHex(colorSuffix)}>{((value > 0)? "+" : "")}{s_value}{Powerup.GetSuffix(powerupStatID, false)} {statKey}</color>";
                         result = format_2.Replace("{0}", value_1);
-                        result = result.Replace("{1}", (isSmallThanZero ? (1/value) : 1) + "%");
+                        result = result.Replace("{1}", (isSmallThanZero ? (healthPercentage/value) : healthPercentage) + "%");
                         this.isTranslate = true;
                     }
                     break;
