@@ -335,7 +335,7 @@ namespace NORDEVEX
                     bool isProjectile = (tagMask & (1 << projectileTagMask)) != 0;
                     // Keeps the single largest kill count among matching weapons, not their sum;
                     // e.g. 4 and 7 report 7.
-                    if (rangedWeapon && isProjectile && !isThrowing)
+                    if (rangedWeapon && !isProjectile && !isThrowing)
                     {
                         longRangedNonProjectileMaxKill = Mathf.Max(longRangedNonProjectileMaxKill, itemWithKill.Item2);
                     }
