@@ -227,7 +227,7 @@ namespace NORDEVEX
 		public override void OnDashing(ICharacterStatProvider statProvider, float dashProgress, int itemStackCount)
 		{
 			float num = ((explosionCount <= 1) ? 0f : (1f / (float)(explosionCount - 1) * (float)spawnedExplosionCount));
-			if (dashProgress >= num)
+			if (spawnedExplosionCount < explosionCount && dashProgress >= num)
 			{
 				SpawnExplosion(statProvider, itemStackCount, explosionChainDmgScale * (float)spawnedExplosionCount, explosionChainRadiusScale * (float)spawnedExplosionCount);
 				spawnedExplosionCount++;
