@@ -92,7 +92,7 @@ namespace NORDEVEX
             return value * numberKill / this.numberKill;
         }
         /// <summary>
-        /// Walks the ranges, consuming kills; a full range pays max / range value steps and the
+        /// Walks the ranges, consuming kills; a full range pays width / range value steps and the
         /// partial range pays the remainder.
         /// </summary>
         private float FindMatchingKillValue(int numberKill)
@@ -103,12 +103,13 @@ namespace NORDEVEX
             {
                 if (temp == 0)
                     break;
-                // Compares against the range's max, not its width, so kills used by earlier ranges
-                // are not subtracted from later ones.
-                int tempCheck = temp - _tableDataSelector[i].max;
+                // Compares against the range's width, so kills used by earlier ranges
+                // are subtracted from later ones.
+                int width = _tableDataSelector[i].max - (i == 0 ? 0 : _tableDataSelector[i - 1].max);
+                int tempCheck = temp - width;
                 if (tempCheck >= 0)
                 {
-                    result += value * _tableDataSelector[i].max / _tableDataSelector[i].value;
+                    result += value * width / _tableDataSelector[i].value;
                 }
                 else
                 {
@@ -162,7 +163,7 @@ namespace NORDEVEX
                 string generalDescription = TranslationUtil.GetTermTranslationSafe("DynamicKillCountWithStatus_AllWeapon");
                 int currentKill = statProvider.GetCurrentNumberKill(this.statusEffectID);
                 return generalDescription
-                       .Replace("{0}", $"<color=#{tooltipStyle.colorTextStatValue.ColorToHex()}>{FindMatchingKillData(Mathf.Max(currentKill, 1))}</color>")
+                       .Replace("{0}", $"<color=#{tooltipStyle.colorTextStatValue.ColorToHex()}>{(useValueTable && tableData.Count > 0 ? FindMatchingKillData(Mathf.Max(currentKill, 1)) : numberKill)}</color>")
                        .Replace("{1}", TranslationUtil.GetTermTranslationSafe(statusKey))
                        .Replace("{2}", abilityName);
             }
