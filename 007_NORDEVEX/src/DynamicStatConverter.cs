@@ -79,14 +79,14 @@ namespace NORDEVEX
                 string          abilityValue                  = $"<color=#{statValue.ColorToHex()}>{(value > 0 ? "+" : "")}{(displayMode == StatDisplayMode.Multiplied ? value * 100f : value)}</color>";
                 string          dynamicState                  = TranslationUtil.GetTermTranslationSafe(IsUsingSecondaryStatID ? I2TermsUtility.GetPowerup(this.secondaryStatID.ToString()) : I2TermsUtility.GetPowerup(this.dynamicStatID.ToString()));
                 string          dynamicStateValue             = IsUsingSecondaryStatID ? $"<color=#{tooltipStyle.colorTextStatValue.ColorToHex()}>{this.secondaryValue}{Powerup.GetSuffix(this.secondaryStatID)}</color>" : $"<color=#{tooltipStyle.colorTextStatValue.ColorToHex()}>{1}</color>";
-                // Small ratios are shown as one point per N instead; example value 0.25 shows +1
-                // per 4.
+                // Small ratios are shown as one point per N instead; example value 0.25 with
+                // secondaryValue 2 shows +1 per 8.
                 if (powerupStatID != PowerUpStatID.LifeSteal && value > 0 && value <= 0.5f)
                 {
                     float oneValue    = 1f;
                     float perValue    = Mathf.RoundToInt(1 / value);
                     abilityValue      = $"<color=#{statValue.ColorToHex()}>{(oneValue > 0 ? "+" : "")}{(displayMode == StatDisplayMode.Multiplied ? oneValue * 100f : oneValue)}</color>";
-                    dynamicStateValue = IsUsingSecondaryStatID ? $"<color=#{tooltipStyle.colorTextStatValue.ColorToHex()}>{this.secondaryValue}{Powerup.GetSuffix(this.secondaryStatID)}</color>" : $"<color=#{tooltipStyle.colorTextStatValue.ColorToHex()}>{perValue}</color>";
+                    dynamicStateValue = IsUsingSecondaryStatID ? $"<color=#{tooltipStyle.colorTextStatValue.ColorToHex()}>{perValue * this.secondaryValue}{Powerup.GetSuffix(this.secondaryStatID)}</color>" : $"<color=#{tooltipStyle.colorTextStatValue.ColorToHex()}>{perValue}</color>";
                 }
                 value1 = value1.Replace("{0}", abilityValue + Powerup.GetSuffix(powerupStatID, isDamageBase) + " " + translatedStatID);
                 value1 = value1.Replace("{1}", dynamicStateValue + " " + dynamicState);
@@ -95,7 +95,7 @@ namespace NORDEVEX
                 {
                     value1 = TranslationUtil.GetTermTranslationSafe("PowerUp_Converter_CurseStatus");
                     bool isFraction   = value < 1;
-                    dynamicStateValue = IsUsingSecondaryStatID ? $"{(isFraction ? Mathf.RoundToInt(1 / value) : this.secondaryValue)}{Powerup.GetSuffix(this.secondaryStatID)}" : "1";
+                    dynamicStateValue = IsUsingSecondaryStatID ? $"{(isFraction ? Mathf.RoundToInt(this.secondaryValue / value) : this.secondaryValue)}{Powerup.GetSuffix(this.secondaryStatID)}" : "1";
                     value1 = value1.Replace("{0}", $"{(isFraction ? 1f : value)}").Replace("{1}", dynamicStateValue + " " + dynamicState);
                 }
                 isTranslate                   = true;
@@ -172,6 +172,10 @@ namespace NORDEVEX
 
                         break;
                     }
+                    default:
+                        isTranslate = true;
+                        value1      = value1.Replace("{0}", valueText).Replace("{1}", tempValue != value ? Mathf.RoundToInt(1 / value).ToString() : "1");
+                        break;
                     // Returns early with only the coloured percent, skipping the translated text.
                     case DynamicStatID.HealthRecovery:
                         return $"<color=#{statValue.ColorToHex()}>" +
