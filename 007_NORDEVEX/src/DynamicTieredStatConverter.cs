@@ -146,6 +146,10 @@ namespace NORDEVEX
 
                         break;
                     }
+                    default:
+                        isTranslate = true;
+                        value1      = value1.Replace("{0}", valueText).Replace("{1}", tempValue != value ? Mathf.RoundToInt(1 / value).ToString() : "1");
+                        break;
                     // Returns early with only the coloured percent, skipping the translated text.
                     case DynamicStatID.HealthRecovery:
                         return $"<color=#{statValue.ColorToHex()}>" +
