@@ -249,13 +249,17 @@ namespace NORDEVEX.EA
 				for (int i = 0; i < _cameras.Count; i++)
 				{
 					// Only the second camera orbits upward by angleUp around the target point;
-					// West shelves orbit about the z axis instead of x.
+					// West and East shelves orbit about the z axis instead of x.
 					if (i == 1)
 					{
 						Vector3 _vectorDir = Vector3.right;
 						if (shelfArmory.Dir == Dir.West)
 						{
 							_vectorDir = Vector3.forward;
+						}
+						else if (shelfArmory.Dir == Dir.East)
+						{
+							_vectorDir = Vector3.back;
 						}
 						_cameras[i].transform.RotateAround(worldPt, _vectorDir, data.angleUp);
 					}
@@ -290,6 +294,10 @@ namespace NORDEVEX.EA
 					if (shelfArmory.Dir == Dir.West)
 					{
 						_vectorDir = Vector3.forward;
+					}
+					else if (shelfArmory.Dir == Dir.East)
+					{
+						_vectorDir = Vector3.back;
 					}
 					_cameras[i].transform.RotateAround(worldPt, _vectorDir, itemCam.angleUp);
 					// The second item camera is also pushed offsetCamItem further along the
