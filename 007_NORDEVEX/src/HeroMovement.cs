@@ -60,8 +60,8 @@ namespace NORDEVEX
         }
 
         /// <summary>
-        /// Returns the unsigned angle in degrees between world +Z and the ground direction seen a
-        /// quarter screen height above the hero. Without a camera it is 0.
+        /// Returns the signed angle in degrees about world up from the ground direction seen a
+        /// quarter screen height above the hero to world +Z. Without a camera it is 0.
         /// </summary>
         public float GetDirectionOffset()
         {
@@ -88,7 +88,7 @@ namespace NORDEVEX
 
             var playerDirection = (deviceDirection - anchorPos).normalized;
             var referenceDirection = (anchorForward - anchorPos).normalized;
-            return Vector3.Angle(playerDirection, referenceDirection);
+            return Vector3.SignedAngle(playerDirection, referenceDirection, Vector3.up);
         }
 
         /// <summary>

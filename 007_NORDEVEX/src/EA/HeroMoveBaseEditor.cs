@@ -58,8 +58,8 @@ namespace NORDEVEX.EA
         }
         
         /// <summary>
-        /// Returns the unsigned angle in degrees between world +Z and the ground direction seen a
-        /// quarter screen height above the hero; it is unsigned, so it cannot tell left from right.
+        /// Returns the signed angle in degrees about world up from the ground direction seen a
+        /// quarter screen height above the hero to world +Z, so left and right are told apart.
         /// </summary>
         public float GetDirectionOffset()
         {
@@ -84,7 +84,7 @@ namespace NORDEVEX.EA
 
             var playerDirection = (deviceDirection - anchorPos).normalized;
             var referenceDirection = (anchorForward - anchorPos).normalized;
-            return Vector3.Angle(playerDirection, referenceDirection);
+            return Vector3.SignedAngle(playerDirection, referenceDirection, Vector3.up);
         }
 
         Vector3 _mappedMovement;
