@@ -141,6 +141,7 @@ namespace NORDEVEX.EA
 	            }
 	        }
 			
+			OnDropdownValueChange(_dropdown.value);
 			_dropdown.Show();
             // Select the input field again after opening the list, so further typing still goes to
             // the search box.
