@@ -169,9 +169,9 @@ namespace NORDEVEX
                 // open; the boss wave is added anyway.
                 var bossTypeID = EnemyID.IsDummy;
                 if (isNotFinalBoss)
-                    bossTypeID = RGUtility.Pick(_profile.miniBossIDs);
+                    bossTypeID = RGUtility.Pick(_profile.miniBossIDs, _random);
                 else if (isTowerDone)
-                    bossTypeID = RGUtility.Pick(_profile.finalBossIDs);
+                    bossTypeID = RGUtility.Pick(_profile.finalBossIDs, _random);
                 var enemyConfig = new EnemyConfig
                 {
                     enemyID = bossTypeID,
@@ -279,7 +279,7 @@ namespace NORDEVEX
                     }
 
                     // Picked from a new list per elite, so several elites may share an ID.
-                    enemyConfig.enemyID = RGUtility.Pick(filteredTypes);
+                    enemyConfig.enemyID = RGUtility.Pick(filteredTypes, _random);
                     enemyConfig.damageModifier = defaultEliteModifier.damageModifier;
                     enemyConfig.speedModifier = defaultEliteModifier.speedModifier;
                     enemyConfig.healthModifier = defaultEliteModifier.healthModifier;
@@ -463,10 +463,10 @@ namespace NORDEVEX
             if (listFiltered.Count == 0)
             {
                 Debug.LogError($"No valid template for level {targetLevel}");
-                return (RGUtility.Pick(_profile.waveTemplates));
+                return (RGUtility.Pick(_profile.waveTemplates, _random));
             }
 
-            return (RGUtility.Pick(listFiltered));
+            return (RGUtility.Pick(listFiltered, _random));
         }
     }
 }
