@@ -73,9 +73,9 @@ namespace NORDEVEX
             float endY = end.y;
             float a = peak - startY;
             float b = endY - startY;
-            // Example: startY 0, endY 0, peak 2 gives a=2, b=0, p=8, q=-8, so y(0.5) = -2 after
-            // sign; the vertex sits at t = -q/(2p).
-            float p = 2.0f * a + 2.0f * Mathf.Sqrt(a * (a - b));
+            // Example: startY 0, endY 0, peak 2 gives a=2, b=0, p=-8, q=8, so y(0.5) = 2;
+            // the vertex sits at t = -q/(2p).
+            float p = b - 2.0f * a - 2.0f * Mathf.Sqrt(a * (a - b));
             float q = b - p;
             // Rotation is set once along the chord, not along the curve tangent.
             var lookRot = Quaternion.LookRotation(end - start);
