@@ -126,6 +126,8 @@ namespace NORDEVEX
                 // Spins are tagged Projectile when created, so an interrupt queues them, along
                 // with anything else carrying that tag, for cleaning.
                 SSOSpawner.AddToClean(SSObjectTag.Projectile);
+                allSpins.Clear();
+                StopAllSound();
             }
         }
 
