@@ -21,6 +21,7 @@ namespace NORDEVEX.FSM
         private CharacterManager managerInstance;
         private GameStateMachine stateMachineInstance;
         private ILevelSpawner _levelSpawner;
+        private MasterGameStateMachine _masterGameStateMachine;
 
         [SerializeField] private CanvasGroup canvasGroup;
         [SerializeField] private MMProgressBar healthBar;
@@ -103,6 +104,7 @@ namespace NORDEVEX.FSM
             this.stateMachineInstance = GameStateMachine.Instance;
             this.stateMachineInstance.onStateEnter += OnStateEnter;
             var masterGameStateMachine = CoreLifetimeScope.SharedContainer.Resolve<MasterGameStateMachine>();
+            _masterGameStateMachine = masterGameStateMachine;
             masterGameStateMachine.OnStateChange += HandleMasterGameStateDidChange;
 
             managerInstance = CharacterManager.Instance;
@@ -130,6 +132,46 @@ namespace NORDEVEX.FSM
             // OnStateChange fires only on later transitions, so the current state is applied once
             // by hand.
             HandleMasterGameStateDidChange(masterGameStateMachine.CurrentState);
+        }
+
+        private void OnDestroy()
+        {
+            if (_showDPS != null)
+            {
+                _showDPS.Changed.Unregister(OnShowDPSUpdate);
+            }
+
+            if (_levelSpawner != null)
+            {
+                _levelSpawner.eventLoadLevel -= Refresh;
+            }
+
+            if (stateMachineInstance != null)
+            {
+                stateMachineInstance.onStateEnter -= OnStateEnter;
+            }
+
+            if (_masterGameStateMachine != null)
+            {
+                _masterGameStateMachine.OnStateChange -= HandleMasterGameStateDidChange;
+            }
+
+            if (managerInstance != null)
+            {
+                managerInstance.eventCharacterHealthUpdated -= OnCharacterHealthUpdated;
+                managerInstance.eventExperienceUpdated -= OnCharacterExpUpdated;
+                managerInstance.eventInventoryPointsUpdated -= UpdateLevelupPoints;
+                managerInstance.eventCharacterGoldUpdated -= OnCharacterGoldUpdated;
+                managerInstance.eventCharacterMetaCurrencyUpdated -= OnCharacterMetaCurrencyUpdated;
+                managerInstance.OnPlayFeedbackMetaCurrencyUpdated -= OnPlayFeedbackMetaCurrencyUpdated;
+                managerInstance.eventCharacterRevived -= OnCharacterRevived;
+                managerInstance.eventCharacterDie -= OnCharacterDie;
+                if (managerInstance.DPSTracker != null)
+                {
+                    managerInstance.DPSTracker.eventDPSUpdated -= UpdateDps;
+                }
+                managerInstance.eventControlModeUpdated -= UpdateControlMode;
+            }
         }
 
         private void HandleMasterGameStateDidChange(MasterGameState masterGameState)
