@@ -6,7 +6,7 @@ using VContainer;
 
 /// <summary>
 /// Reference-counts feature requests by instance ID. A feature type is enabled when its first
-/// instance asks and disabled when any instance that asked releases it.
+/// instance asks and disabled when the last instance that asked releases it.
 /// </summary>
 public class FeatureManager : MonoBehaviour,IFeatureManager
 {
@@ -148,8 +148,12 @@ public class FeatureManager : MonoBehaviour,IFeatureManager
 
         _featureInstances.Remove(instanceID);
         
-        // Disable goes ahead even if other instances of the same type remain, because the count is
-        // not checked here.
+        // Disable goes ahead only when no other instances of the same type remain.
+        if (GetFeatureUsedCount(featureType) > 0)
+        {
+            return;
+        }
+
         if (!CanDisableFeature(featureType))
         {
             return;
