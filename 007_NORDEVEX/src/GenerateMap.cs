@@ -23,8 +23,7 @@ namespace NORDEVEX
 
         private void Start()
         {
-            // Start replaces any rooms set in the Inspector, so index has to match this list from
-            // here on.
+            // Start replaces any rooms set in the Inspector.
             rooms = new List<GameObject>();
         }
 
@@ -51,9 +50,8 @@ namespace NORDEVEX
                 rooms.Add(newRoom);
             }
 
-            // This read depends on index matching the room count; if they drift apart,
-            // rooms[index] can go out of range.
-            room = rooms[index];
+            // The last room in the list is the one to fill, whether new or reused.
+            room = rooms[rooms.Count - 1];
 
             GenerateGround(room);
             GenerateWall(room);
@@ -68,9 +66,8 @@ namespace NORDEVEX
 
             var groundContainer = new GameObject("Ground");
             groundContainer.transform.localPosition = Vector3.zero;
-            // The local position is set before parenting, so it applies in world space; this only
-            // works because the new object starts at the origin.
-            groundContainer.transform.SetParent(room.transform);
+            // Parenting keeps the local position, so the ground sits at the room's origin.
+            groundContainer.transform.SetParent(room.transform, false);
 
             // The division is integer division, so partial tiles are dropped; with width 10 and
             // tileSize 3 this gives 3 tiles.
@@ -97,7 +94,7 @@ namespace NORDEVEX
 
             var wallContainer = new GameObject("Wall");
             wallContainer.transform.localPosition = Vector3.zero;
-            wallContainer.transform.SetParent(room.transform);
+            wallContainer.transform.SetParent(room.transform, false);
 
             int countX = Mathf.FloorToInt(width / tileSize);
             int countY = Mathf.FloorToInt(longs / tileSize);
@@ -105,11 +102,11 @@ namespace NORDEVEX
             // North & South walls (along X axis)
             var wallUpContainer = new GameObject("WallUpContainer");
             wallUpContainer.transform.localPosition = Vector3.zero;
-            wallUpContainer.transform.SetParent(wallContainer.transform);
+            wallUpContainer.transform.SetParent(wallContainer.transform, false);
 
             var wallDownContainer = new GameObject("WallDownContainer");
             wallDownContainer.transform.localPosition = Vector3.zero;
-            wallDownContainer.transform.SetParent(wallContainer.transform);
+            wallDownContainer.transform.SetParent(wallContainer.transform, false);
 
             for (var x = 0; x < countX; x++)
             {
@@ -135,11 +132,11 @@ namespace NORDEVEX
             // East & West walls (along Z axis)
             var wallRightContainer = new GameObject("WallRightContainer");
             wallRightContainer.transform.localPosition = Vector3.zero;
-            wallRightContainer.transform.SetParent(wallContainer.transform);
+            wallRightContainer.transform.SetParent(wallContainer.transform, false);
 
             var wallLeftContainer = new GameObject("WallLeftContainer");
             wallLeftContainer.transform.localPosition = Vector3.zero;
-            wallLeftContainer.transform.SetParent(wallContainer.transform);
+            wallLeftContainer.transform.SetParent(wallContainer.transform, false);
 
             for (var z = 0; z < countY; z++)
             {
