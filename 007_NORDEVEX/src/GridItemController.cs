@@ -200,7 +200,7 @@ namespace NORDEVEX
         /// <summary>
         /// Moves the origin vertically so the first renderer's mesh bounds centre sits at this
         /// transform's y = 0; x and z are kept. Any renderer that is neither a MeshRenderer nor a
-        /// SkinnedMeshRenderer leaves boundsCenter at zero, which sets y to 0.
+        /// SkinnedMeshRenderer leaves boundsCenter at zero, which leaves y as it is.
         /// </summary>
         public void AlignArmoryOrigin()
         {
@@ -222,7 +222,7 @@ namespace NORDEVEX
                 }
 
                 originTransform.transform.localPosition =
-                    new Vector3(originTransform.transform.localPosition.x, -boundsCenter.y, originTransform.transform.localPosition.z);
+                    new Vector3(originTransform.transform.localPosition.x, originTransform.transform.localPosition.y - boundsCenter.y, originTransform.transform.localPosition.z);
             }
         }
 
