@@ -332,9 +332,8 @@ namespace NORDEVEX
                 _inventoryTemporary.CurrentTemporaryPosition = _inventoryIndex;
                 _inventoryTemporary.EmitEnableHighlight();
             }
-            // Local position is truncated to int, so it equals the slot coordinates when cellSize
-            // is 1. With cellSize 0.5, slot X 3 gives 1.
-            var vector2Int = new Vector2Int((int)transform.localPosition.x, (int)transform.localPosition.z);
+            // The highlighted cell is the slot's own grid coordinates, whatever the cellSize.
+            var vector2Int = new Vector2Int(_gridSlot.X, _gridSlot.Y);
             EmitEventUpdateHighlightCell(vector2Int);
         }
 
@@ -386,7 +385,7 @@ namespace NORDEVEX
                 _inventoryTemporary.CurrentTemporaryPosition = _inventoryIndex;
                 _inventoryTemporary.EmitEnableHighlight();
             }
-            var vector2Int = new Vector2Int((int)transform.localPosition.x, (int)transform.localPosition.z);
+            var vector2Int = new Vector2Int(_gridSlot.X, _gridSlot.Y);
             EmitEventUpdateHighlightCell(vector2Int);
         }
     }
