@@ -572,8 +572,7 @@ namespace NORDEVEX
                     _highlightAdjacentObject.SetActive(false);
                 }
             }
-            // This is called after HighlightAdjacentRule, so it turns the main highlight back on
-            // even when that method turned it off.
+            // This is called after HighlightAdjacentRule and always turns the main highlight on.
             CreateHighlight(placedItem.Direction, placedItem.GridOrigin, placedItem.ItemData, Vector3.zero, scale ?? Vector3.one, false);
 
             // In Normal control the tooltip is not emitted from here.
@@ -587,7 +586,7 @@ namespace NORDEVEX
         /// <summary>
         /// Collects the cells that touch the item's footprint on four sides, then gathers each
         /// distinct item there that matches a MakeChanges or PreventChanges rule. It renders them
-        /// together with the item at relative origins. If none match, the main highlight is hidden.
+        /// together with the item at relative origins. If none match, the adjacent highlight is hidden.
         /// </summary>
         private void HighlightAdjacentRule(NORDEVEX.UI.GridPlacedItem placedItem)
         {
@@ -658,7 +657,7 @@ namespace NORDEVEX
                 }
                 else
                 {
-                    _highlightObject.SetActive(false);
+                    _highlightAdjacentObject.SetActive(false);
                 }
             }
 
@@ -932,9 +931,8 @@ namespace NORDEVEX
             {
                 RenderBlurTexture(outputRT, outputShapeMaskRTSize, targetOutputTextures);
             }
-            // The target comes from GetTemporary. It is released here rather than handed back with
-            // ReleaseTemporary.
-            outputRT.Release();
+            // The target comes from GetTemporary and is handed back with ReleaseTemporary.
+            RenderTexture.ReleaseTemporary(outputRT);
         }
 
         /// <summary>
@@ -1033,7 +1031,7 @@ namespace NORDEVEX
             {
                 RenderBlurTexture(outputRT, outputShapeMaskRTSize, targetOutputTextures);
             }
-            outputRT.Release();
+            RenderTexture.ReleaseTemporary(outputRT);
         }
 
         /// <summary>
@@ -1164,7 +1162,10 @@ namespace NORDEVEX
             if (tooltip == null) return;
             if (isActive)
             {
-                highlightTemp.ShowTooltip(true);
+                if (highlightTemp != null)
+                {
+                    highlightTemp.ShowTooltip(true);
+                }
                 tooltip.EnabledContextMenu();
                 LockHighlight(highlightTemp);
                 tooltipManager.LockTooltip(highlightTemp, isActive);
