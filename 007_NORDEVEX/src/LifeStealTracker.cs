@@ -65,7 +65,7 @@ namespace NORDEVEX
                 // against the per-second limit.
                 _lastTime = now;
                 _timestamps.Add(_lastTime);
-                if(_characterActor.RestoreHealthpoint(1, false, true, HealthRestorationSource.LifeStealPassive))
+                if(_characterActor.RestoreHealthpoint(lifeStealPerHit, false, true, HealthRestorationSource.LifeStealPassive))
                 {
                     _soundPlayer.PlayThrottledSFXSound(GameSoundID.LifeStealSuccessNoFanfare);
                     instancedItemID = -1;
