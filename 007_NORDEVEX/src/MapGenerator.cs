@@ -281,9 +281,9 @@ namespace NORDEVEX
                                                    ", Size: (" +
                                                    numbersWidth + ", " + numbersHeight + ")";
                                 // The room is moved back by the left room's height so it starts
-                                // level with the left room's edge. Note that this subtracts a tile
-                                // count, not a world distance.
-                                positionExtra.z -= heightLeft;
+                                // level with the left room's edge. The tile count is turned into a
+                                // world distance with this room's tile size.
+                                positionExtra.z -= heightLeft * extraMapData.tileSize;
                             }
 
                             break;
@@ -419,9 +419,9 @@ namespace NORDEVEX
                 if (!debugInEditor)
                 {
                     var e = GameObjectConversionUtility.ConvertGameObjectHierarchy(floor, mapSettings);
-                    // The entity gets a world position built from both parent transforms plus the
+                    // The entity gets a world position built from the room's world position plus the
                     // local offset, because the converted entity is not parented to the map.
-                    var positionFloor = _mapTransform.position + mapTransform.position + floor.transform.localPosition;
+                    var positionFloor = mapTransform.position + floor.transform.localPosition;
                     _entityManager.SetComponentData(e, new Translation()
                     {
                         Value = positionFloor
@@ -1673,10 +1673,10 @@ namespace NORDEVEX
                                 break;
                             for (var y = 0; y < piecePrefabData.size.y; y++)
                             {
-                                // The lookup uses no ContainsKey check, so the size must keep
-                                // checkPos inside the room keys.
+                                // Cells outside the room keys count as taken.
                                 var checkPos = new Vector3(position.x + x, position.y + y, position.z);
-                                if (roomData.positionData[checkPos].floorPiece.placed)
+                                if (!roomData.positionData.ContainsKey(checkPos) ||
+                                    roomData.positionData[checkPos].floorPiece.placed)
                                 {
                                     canFixedSize = false;
                                     break;
@@ -1687,10 +1687,10 @@ namespace NORDEVEX
                         var i = 0;
                         // The prefab is rerolled until it fits the room and its cells are free.
                         // After 100 tries, or right away when cells are taken, the first list
-                        // entry that fits the bounds is used.
+                        // entry that fits the bounds and has free cells is used.
                         while (position.x + piecePrefabData.size.x > width ||
                                position.y + piecePrefabData.size.y > lenght
-                               || !canFixedSize)
+                               || !canFixedSize || !IsFloorAreaFree(roomData, position, piecePrefabData.size))
                         {
                             piecePrefabData = list[chanceTable.Roll(uRandom)];
                             pieceToSpawn = piecePrefabData.haveMorePrefabs
@@ -1700,10 +1700,12 @@ namespace NORDEVEX
                             i++;
                             if (i > 100 || !canFixedSize)
                             {
+                                canFixedSize = false;
                                 for (var j = 0; j < list.Count; j++)
                                 {
                                     if (position.x + list[j].size.x <= width &&
-                                        position.y + list[j].size.y <= lenght)
+                                        position.y + list[j].size.y <= lenght &&
+                                        IsFloorAreaFree(roomData, position, list[j].size))
                                     {
                                         piecePrefabData = list[j];
                                         pieceToSpawn = piecePrefabData.prefab;
@@ -1715,6 +1717,9 @@ namespace NORDEVEX
                                 break;
                             }
                         }
+
+                        if (!canFixedSize)
+                            continue;
 
                         // The prefab's footprint is marked placed with no prefab, so later cells
                         // skip it. The anchor is then overwritten with the real prefab below.
@@ -1781,6 +1786,22 @@ namespace NORDEVEX
                     roomData.positionData[position] = positionData;
                 }
             }
+        }
+
+        private static bool IsFloorAreaFree(RoomData roomData, Vector3 position, Vector3Int size)
+        {
+            for (var x = 0; x < size.x; x++)
+            {
+                for (var y = 0; y < size.y; y++)
+                {
+                    var checkPos = new Vector3(position.x + x, position.y + y, position.z);
+                    if (!roomData.positionData.ContainsKey(checkPos) ||
+                        roomData.positionData[checkPos].floorPiece.placed)
+                        return false;
+                }
+            }
+
+            return true;
         }
 
         /// <summary>
@@ -2054,7 +2075,7 @@ namespace NORDEVEX
                                 continue;
                             }
                             if (!CanAddPositionData(pieceDecorPrefabData, position)) continue;
-                            if ((position.x == width && position.y == lenght
+                            if (positionEdgePick.ContainsKey(position) && (position.x == width && position.y == lenght
                                  && positionEdgePick[position] == PlacePosition.Down ||
                                  position.x == 0
                                  && position.y == lenght &&
@@ -3025,8 +3046,8 @@ namespace NORDEVEX
 
         private void ConfigureLightAllMap(bool isDeferredRenderMode)
         {
-            // Lighting is left alone when the V2 generator handles the map.
-            if (_levelSpawner.UseMapGeneratorV2) return;
+            // Lighting is left alone when the V2 generator handles the map or no rooms exist.
+            if (_levelSpawner.UseMapGeneratorV2 || _roomsDataDict.Count == 0) return;
             var mainMapData = _mapConfig.mapData.mainMapData;
             ConfigureLightsForRoom(_roomsDataDict.ElementAt(0).Key, mainMapData,
                 isDeferredRenderMode);
