@@ -14,6 +14,7 @@ namespace NORDEVEX
 
         System.Action OnClose;
         Tween tween;
+        bool closing;
         protected void OnEnable()
         {
             B_cancel.onClick.AddListener(Cancel);
@@ -35,6 +36,8 @@ namespace NORDEVEX
         }
         public override void Cancel()
         {
+            if (closing) return;
+            closing = true;
             OnClose?.Invoke();
             Fade();
         }
@@ -49,6 +52,7 @@ namespace NORDEVEX
         public override PopupWindowBase Show(string message = "", string title = null, Sprite avatar = null, System.Action OnClickPopup = null)
         {
             OnClose = OnClickPopup;
+            closing = false;
             base.Show(message, title, avatar, OnClickPopup);
             return this;
         }
