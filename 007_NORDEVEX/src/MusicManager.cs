@@ -127,12 +127,17 @@ namespace NORDEVEX
             {
                 volume = volume
             };
+            if (_delayedRoutine != null)
+            {
+                StopCoroutine(_delayedRoutine);
+                _delayedRoutine = null;
+            }
             // Playback is disabled while waiting, so Update does not restart music before the
             // delay ends.
             if (playDelay > 0)
             {
                 enablePlay = false;
-                // An earlier delayed routine is not stopped here; the field keeps only the newest
+                // An earlier delayed routine was stopped above; the field keeps only the newest
                 // one.
                 _delayedRoutine = StartCoroutine(DelayedPlayRandomClip(playDelay));
             }
