@@ -33,6 +33,7 @@ public class RenderFeaturesProvider : IFeatureProvider
     {
         foreach (var feature in _enabledFeatures)
         {
+            if (BlacklistedFeatures.Contains(feature)) continue;
             if (FeaturesToName.TryGetValue(feature, out var featureName))
             {
                 SetActiveRendererFeature(featureName, enabled);
@@ -66,8 +67,8 @@ public class RenderFeaturesProvider : IFeatureProvider
         if (!_enabledFeatures.Contains(feature))
         {
             _enabledFeatures.Add(feature);
-            // A blacklisted feature is still tracked in _enabledFeatures, so a quality change
-            // re-activates it through SetAllEnabledFeaturesState.
+            // A blacklisted feature is still tracked in _enabledFeatures, but
+            // SetAllEnabledFeaturesState skips it on a quality change.
             if (BlacklistedFeatures.Contains(feature)) return;
             if (FeaturesToName.TryGetValue(feature, out var featureName))
             {
