@@ -116,6 +116,11 @@ namespace NORDEVEX
             // set before this.
             tex.ReadPixels(rect, 0, 0, true);
             var bytes = tex.EncodeToPNG();
+            RenderTexture.active = null;
+            cam.targetTexture = null;
+            renTex.Release();
+            DestroyImmediate(renTex);
+            DestroyImmediate(tex);
             var path = GetImagePath(itemData);
             try
             {
