@@ -112,13 +112,14 @@ namespace NORDEVEX {
         /// </summary>
         public AnchorHandle GetAnchor() {
             foreach (RingAnchorInfo anchorHandle in _anchorHandles) {
-                // Anchors are not removed from the free list when handed out, so this check is
-                // what prevents one anchor going to two callers.
+                // Anchors are removed from the free list when handed out; this check also keeps
+                // one anchor from going to two callers.
                 if (_usedAnchorHandles.Any(x => x.id == anchorHandle.id)) {
                     continue;
                 }
 
                 _usedAnchorHandles.Add(anchorHandle);
+                _anchorHandles.Remove(anchorHandle);
                 return new AnchorHandle() {
                     id = anchorHandle.id,
                     transform = anchorHandle.transform
