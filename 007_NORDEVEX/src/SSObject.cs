@@ -179,6 +179,7 @@ namespace NORDEVEX
         {
             // Restores the shared material before the game object goes back to the pool.
             decal.material = _originalMaterial;
+            Object.Destroy(_material);
             gameObject.Clean();
         }
         public SSDecalObject SetWidth(float width)
@@ -200,6 +201,8 @@ namespace NORDEVEX
         }
         public SSDecalObject SetTransparent(float value)
         {
+            // The copy is destroyed on clean, and a caller's tween may outlast the clean.
+            if (isClean) return this;
             // The whole vector is sent, so the first call also writes 0 into any component not yet
             // set.
             _hybridVector4.x = value;
@@ -209,6 +212,7 @@ namespace NORDEVEX
 
         public SSDecalObject SetDarken(float value)
         {
+            if (isClean) return this;
             _hybridVector4.y = value;
             _material.SetVector(HybridVector4ID, _hybridVector4);
             return this;
