@@ -279,7 +279,7 @@ namespace NORDEVEX
          private void FadeAnimation(float alpha, float duration, Action callbackAction, bool resetState = false)
          {
              transitionTween?.Kill();
-             InitFadeAnim(resetState);
+             InitFadeAnim(resetState || alpha <= 0f);
              transitionTween = targetGraphic.DOFade(alpha, duration).SetUpdate(true).OnComplete(()=>
              {
                  callbackAction?.Invoke();
