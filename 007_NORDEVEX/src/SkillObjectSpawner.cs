@@ -65,7 +65,8 @@ namespace NORDEVEX
 
         private void OnDestroy()
         {
-            // Only disposes the blob store. Tracked objects are not cleaned here.
+            // Releases every tracked object, then disposes the blob store.
+            CleanAll(true);
             _blobAssetStore.Dispose();
         }
 
