@@ -234,6 +234,10 @@ namespace NORDEVEX
                 _currentData = _mapGeneratorV2.FinalizeData.SpawnPropData.spawnData;
             }
 
+            // Local spawn positions are room-relative, so the manager is moved to the room origin
+            // (mapLayout.x, mapLayout.y) on the XZ plane.
+            transform.localPosition = new Vector3(mapLayout.x, 0, mapLayout.y);
+
             foreach (var data in _currentData)
             {
                 // One root object per prop name; Find looks only at direct children, and later
@@ -256,10 +260,6 @@ namespace NORDEVEX
 
                 }
             }
-            
-            // Local spawn positions are room-relative, so the manager is moved to the room origin
-            // (mapLayout.x, mapLayout.y) on the XZ plane.
-            transform.localPosition = new Vector3(mapLayout.x, 0, mapLayout.y);
 
             // Physics props queued during this pass are enabled after the coroutine's delay.
             StartCoroutine(SpawnEntityPhysicsProp());
@@ -486,7 +486,7 @@ namespace NORDEVEX
             {
                 //Spawn object
                 var prefabSpawn = Instantiate(prefab, parentTransform);
-                prefabSpawn.transform.position = spawnPos;
+                prefabSpawn.transform.localPosition = spawnPos;
                 prefabSpawn.transform.rotation = rots;
                 prefabSpawn.transform.name = prefabSpawn.name + " " + worldPosition;
             }
@@ -561,7 +561,7 @@ namespace NORDEVEX
                 {
                     //Spawn object
                     var spawnProp = Instantiate(propChild, parentTransform);   
-                    spawnProp.transform.position = spawnPos + rots * propChild.transform.localPosition;
+                    spawnProp.transform.localPosition = spawnPos + rots * propChild.transform.localPosition;
                     spawnProp.transform.rotation = propChild.transform.rotation;
                     spawnProp.transform.name = spawnProp.name + " " + worldPosition;
                 }
