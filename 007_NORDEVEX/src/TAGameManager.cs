@@ -836,8 +836,11 @@ namespace NORDEVEX
         /// </summary>
         public void RestartRun()
         {
+            var previousHero = _hero;
             ExecuteCharacterRunEndBehaviours();
             OnRunEnd?.Invoke();
+            // ResetData drops the hero reference; keep it so ReloadCharacter replaces that hero.
+            _hero = previousHero;
 
             Debug.Log("Restart Current Run");
 

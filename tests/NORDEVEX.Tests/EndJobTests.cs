@@ -234,6 +234,7 @@ public class EndJobTests
         Assert.Equal(0, Get<ILevelSpawner>().CurrentLevel);
         Assert.True(Get<ILevelSpawner>().IsLevelStarted);
         Assert.False(CharacterManager.Instance.IsHeroDead);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Hero>());   // the fallen hero is replaced, not left beside the new one
         Assert.False(Shown(GameOver));
         Assert.True(GameStateMachine.Instance.IsState(StateID.Normal));
         Assert.Equal(MasterGameState.MainGame, Get<MasterGameStateMachine>().CurrentState);
