@@ -196,8 +196,6 @@ namespace NORDEVEX
                  {
                      // Emission drops back to its default as the shatter begins.
                      titaniteBreakHelper.InstancedMaterial.SetFloat(TitaniteBreakEmissionIntensity, emissionIntensityDefault);
-                 }).OnStart(() =>
-                 {
                      if (sfxBreak != null && sfxBreak.audioClips.Count > 0) _soundPlayer.PlayThrottledSFXSound(sfxBreak);
 
                  }));
@@ -205,8 +203,8 @@ namespace NORDEVEX
 
                 float timeScale = 1;
                 // Timescale stays 1 when invincibility is at least as long as the sequence; a zero
-                // invincibility time also lands here and divides by zero, which Max then resolves.
-                if (timeInvincibleHero < _sequence.Duration())
+                // or negative invincibility time also keeps timescale 1.
+                if (timeInvincibleHero > 0 && timeInvincibleHero < _sequence.Duration())
                 {
                     // Speeds the sequence up only when it would outlast the hero's invincibility.
                     // Example: duration 2s, invincibility 1s, offset 1.2 gives timeScale 2.4; the
