@@ -741,11 +741,11 @@ namespace NORDEVEX
 
                 var urandom = URandom.CreateSeeded();
 
-                // Only a trap on the root entity is set up here. For a trap found on a child,
-                // nothing beyond the clear above happens.
-                if (_entityManager.HasComponent<TrapComponent>(entity))
+                // The trap is set up on the entity that holds the trap component, either the root
+                // or the child found above.
+                if (_entityManager.HasComponent<TrapComponent>(trapEntity))
                 {
-                    var component = _entityManager.GetComponentData<TrapComponent>(entity);
+                    var component = _entityManager.GetComponentData<TrapComponent>(trapEntity);
                     var trapData = trapManifest.GetData(component.trapID);
 
                     if (trapData.inverseSpeed)
@@ -762,11 +762,11 @@ namespace NORDEVEX
                         component.timer = urandom.NextFloat(0.15f, trapData.randomTime);
                     }
 
-                    _entityManager.SetComponentData(entity, component);
+                    _entityManager.SetComponentData(trapEntity, component);
 
-                    float3 position = _entityManager.GetComponentData<Translation>(entity).Value;
+                    float3 position = _entityManager.GetComponentData<Translation>(trapEntity).Value;
                     position.y = trapData.posYOffsetWhenSpawn;
-                    _entityManager.SetComponentData(entity, new Translation { Value = position });
+                    _entityManager.SetComponentData(trapEntity, new Translation { Value = position });
                 }
             }
         }        
