@@ -135,9 +135,9 @@ namespace NORDEVEX.UI
                 UpdateDashIndicatorSkin();
             }
 
-            // This assumes the list was already grown for this dash count by the last level load;
-            // a larger count before then would index past the list.
-            int numberOfDash = _statProvider.TotalPossibleDash;
+            // The list is grown on level load; a larger count before then only updates the
+            // indicators that already exist.
+            int numberOfDash = Mathf.Min(_statProvider.TotalPossibleDash, dashIndicators.Count);
 
             List<float> dashRecoveryDurationProgresses = _statProvider.DashRecoveryProgresses;
 
