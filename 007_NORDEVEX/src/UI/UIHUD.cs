@@ -17,6 +17,8 @@ namespace NORDEVEX.UI
 
         private bool _initialized;
 
+        private IMainMenuManager _mainMenuManager;
+
         private void Initialization()
         {
             // Awake may run more than once in odd setups; the flag keeps the menu event from
@@ -24,14 +26,23 @@ namespace NORDEVEX.UI
             if (_initialized) return;
             _initialized = true;
 
-            IMainMenuManager mainMenuManager = CoreLifetimeScope.SharedContainer.Resolve<IMainMenuManager>();
-            mainMenuManager.eventShowMainMenu += ShowUIHUD;
+            _mainMenuManager = CoreLifetimeScope.SharedContainer.Resolve<IMainMenuManager>();
+            _mainMenuManager.eventShowMainMenu += ShowUIHUD;
 
         }
 
         private void Awake()
         {
             Initialization();
+        }
+
+        private void OnDestroy()
+        {
+            if (_mainMenuManager != null)
+            {
+                _mainMenuManager.eventShowMainMenu -= ShowUIHUD;
+                _mainMenuManager = null;
+            }
         }
 
         /// <summary>
