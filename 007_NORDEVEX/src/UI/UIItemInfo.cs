@@ -612,7 +612,8 @@ namespace NORDEVEX.UI
             var lineItem = Instantiate(
                 this.TooltipStyleManifest.styleInfos.Find(x => x.lineStyle == line.lineStyle).linePrefab, parent);
             var comp = lineItem.GetComponentInChildren<TextMeshProUGUI>();
-            lineItem.GetComponentInChildren<Localize>().SetTerm("Item_Description_Glove_1");
+            var localize = lineItem.GetComponentInChildren<Localize>();
+            if (localize) { localize.enabled = false; }
             if (comp) {
                 comp.text = line.left;
             }
