@@ -68,7 +68,7 @@ namespace NORDEVEX.UI
                         vertex.color = gridMask.ContainsCell(x, y) ? this.color : colorHideCell;
                     }
 
-                    var newPos = new Vector2(cellWidth * x, cellHeight * y);
+                    var newPos = rect.position + new Vector2(cellWidth * x, cellHeight * y);
 
                     vertex.position = bottomLeftOfCell + newPos;
                     vertex.uv0 = new Vector2(0f, 0f);
