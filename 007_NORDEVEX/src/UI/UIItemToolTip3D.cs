@@ -323,8 +323,8 @@ namespace NORDEVEX.UI
 
         /// <summary>
         /// A shop item starts at the cell under the pointer, facing Up. The container-local hit
-        /// point is floored directly, so one local unit is one cell: local (2.7, 0, 4.2) gives
-        /// origin (2, 4).
+        /// point is divided by the cell size and floored: with CellSize 1, local (2.7, 0, 4.2)
+        /// gives origin (2, 4).
         /// </summary>
         private void SetData(out Vector2Int gridOrigin, out Vector3 itemAnchoredPosition, out Dir dir, Vector3 worldPoint)
         {
@@ -338,8 +338,8 @@ namespace NORDEVEX.UI
             {
                 dir = Dir.Up;
                 gridOrigin = new Vector2Int(
-                    Mathf.FloorToInt(relativeHitPosition.x),
-                    Mathf.FloorToInt(relativeHitPosition.z));
+                    Mathf.FloorToInt(relativeHitPosition.x / cellSize),
+                    Mathf.FloorToInt(relativeHitPosition.z / cellSize));
             }
             else
             {
@@ -357,11 +357,13 @@ namespace NORDEVEX.UI
                 }
             }
             rotationOffset = _instancedItem.ItemData.GetRotationOffset(dir);
-            // The anchored position is the origin cell's position plus the rotation offset in
-            // cells. For example, an offset of (0, 2) with CellSize 0.5 adds (0, 1, 0).
-            itemAnchoredPosition = _inventoryGrid.GetRelativePosition(gridOrigin.x, gridOrigin.y) +
+            // The anchored position is the origin cell's position on the grid's x/z plane plus
+            // the rotation offset in cells. For example, an offset of (0, 2) with CellSize 0.5
+            // adds (0, 0, 1).
+            itemAnchoredPosition = _inventoryGrid.LocalPositionForCell(gridOrigin) +
                 new Vector3(
                     rotationOffset.x,
+                    0,
                     rotationOffset.y) * _inventoryGrid.CellSize;
         }
 
