@@ -16,11 +16,12 @@ namespace NORDEVEX.UI
         [SerializeField] private CanvasGroup canvasGroup;
 
         bool forceHide;
+        MasterGameStateMachine _masterGameStateMachine;
         void Start()
         {
-            CoreLifetimeScope.SharedContainer.Resolve<MasterGameStateMachine>().OnStateChange += HandleMasterGameStateDidChange;
-            // Only this subscription is removed in OnDestroy; the state machine handler stays
-            // attached.
+            _masterGameStateMachine = CoreLifetimeScope.SharedContainer.Resolve<MasterGameStateMachine>();
+            _masterGameStateMachine.OnStateChange += HandleMasterGameStateDidChange;
+            // Both subscriptions are removed in OnDestroy.
             DataManager.Instance.OnChangeMaterialValue += UpdateMaterials;
         }
 
@@ -114,6 +115,8 @@ namespace NORDEVEX.UI
         private void OnDestroy()
         {
             DataManager.Instance.OnChangeMaterialValue -= UpdateMaterials;
+            if (_masterGameStateMachine != null)
+                _masterGameStateMachine.OnStateChange -= HandleMasterGameStateDidChange;
         }
     }
 }
