@@ -92,15 +92,7 @@ namespace NORDEVEX.UI
             _rootTransform.gameObject.SetActive(false);
             masterGameState = CoreLifetimeScope.SharedContainer.Resolve<MasterGameStateMachine>();
             popupManager = CoreLifetimeScope.SharedContainer.Resolve<IPopUpManager>();
-            _characterStatProvider.eventCharacterLoaded += () =>
-            {
-                // Rebuilds the stat panel for a newly loaded character only after the panel has
-                // been created once.
-                if (_isStatPanelInitialized)
-                {
-                    CreateStatPanel(false, _characterStatProvider.CharacterStat, _characterStatProvider.CharacterData);
-                }
-            };
+            _characterStatProvider.eventCharacterLoaded += HandleCharacterLoaded;
             _transitionManager = CoreLifetimeScope.SharedContainer.Resolve<ITransitionManager>();
         }
 
@@ -110,6 +102,21 @@ namespace NORDEVEX.UI
             {
                 if(GameStateMachine.Instance != null)
                     GameStateMachine.Instance.onStateEnter -= HandleStateEnter;                
+                if (_characterStatProvider != null)
+                {
+                    _characterStatProvider.eventCharacterLoaded -= HandleCharacterLoaded;
+                    _characterStatProvider.eventCharacterGoldUpdated -= UpdateGoldBasedStat;
+                }
+            }
+        }
+
+        private void HandleCharacterLoaded()
+        {
+            // Rebuilds the stat panel for a newly loaded character only after the panel has
+            // been created once.
+            if (_isStatPanelInitialized)
+            {
+                CreateStatPanel(false, _characterStatProvider.CharacterStat, _characterStatProvider.CharacterData);
             }
         }
 
