@@ -45,12 +45,9 @@ namespace NORDEVEX.UI
 
             left.onClick.AddListener(Previous);
             right.onClick.AddListener(Next);
-            // Subscribes only when empty, so at most one instance is ever attached and re-enabling
-            // does not add duplicates.
-            if (OnChangeLanguage == null)
-            {
-                OnChangeLanguage += SetValueDropdown;
-            }
+            // Removes first so re-enabling does not add duplicates.
+            OnChangeLanguage -= SetValueDropdown;
+            OnChangeLanguage += SetValueDropdown;
         }
 
         void OnDisable()
@@ -146,6 +143,7 @@ namespace NORDEVEX.UI
         void OnDestroy()
         {
             _screenSettingsManager.OnMonitorChange -= SetValueDropdown;
+            OnChangeLanguage -= SetValueDropdown;
         }
     }
 }
