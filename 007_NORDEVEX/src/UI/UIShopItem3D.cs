@@ -153,20 +153,28 @@ namespace NORDEVEX.UI
                         // Temp items put a single tooltip on the parent object. It is added only
                         // when none exists yet, so later children reuse the one already held in
                         // _toolTip3D.
+                        bool isNewToolTip = false;
                         if (isTempItem)
                         {
                             if (childObj.transform.parent.GetComponent<UIItemToolTip3D>() == null)
+                            {
                                 _toolTip3D = childObj.transform.parent.gameObject.AddComponent<UIItemToolTip3D>();
+                                isNewToolTip = true;
+                            }
                         }
-                        else
+                        else if (!item.ItemData.useGridPrefab || i == 0)
                         {
                             
                             _toolTip3D = childObj.AddComponent<UIItemToolTip3D>();
+                            isNewToolTip = true;
                         }
 
-                        _toolTip3D.Setup(_instancedItem, this, isTempItem);
-                        _toolTip3D.TooltipDelay = 0.25f;
-                        AddEvent();
+                        if (isNewToolTip)
+                        {
+                            _toolTip3D.Setup(_instancedItem, this, isTempItem);
+                            _toolTip3D.TooltipDelay = 0.25f;
+                            AddEvent();
+                        }
                         
                         if (!isTempItem)
                         {
@@ -304,7 +312,7 @@ namespace NORDEVEX.UI
                         childObj.GetComponent<MeshRenderer>().material = _weaponItemMaterialInstance;
                     }
 
-                    if (_weaponItemMaterialInstance.HasFloat(EmissionIntensityID) &&
+                    if (_weaponItemMaterialInstance != null &&
                         _weaponItemMaterialInstance.HasFloat(EmissionIntensityID) &&
                         _weaponItemMaterialInstance.GetFloat(EmissionIntensityID) != 0)
                     {
@@ -312,20 +320,28 @@ namespace NORDEVEX.UI
                         _weaponItemMaterialInstance.SetFloat(EmissionIntensityID, 0);
                     }
 
+                    bool isNewToolTip = false;
                     if (isTempItem)
                     {
                         if (childObj.transform.parent.GetComponent<UIItemToolTip3D>() == null)
+                        {
                             _toolTip3D = childObj.transform.parent.gameObject.AddComponent<UIItemToolTip3D>();
+                            isNewToolTip = true;
+                        }
                     }
                     else
                     {
                         _toolTip3D = childObj.AddComponent<UIItemToolTip3D>();
+                        isNewToolTip = true;
                     }
 
 
-                    _toolTip3D.Setup(_instancedItem, this, isTempItem);
-                    _toolTip3D.TooltipDelay = 0.25f;
-                    AddEvent();
+                    if (isNewToolTip)
+                    {
+                        _toolTip3D.Setup(_instancedItem, this, isTempItem);
+                        _toolTip3D.TooltipDelay = 0.25f;
+                        AddEvent();
+                    }
                     var childMesh = childObj.GetComponentsInChildren<MeshFilter>();
                     if (childMesh.Length > 0)
                     {
