@@ -250,7 +250,7 @@ namespace NORDEVEX.UI
 		IEnumerator DelayMove()
 		{
 			isMove = true;
-			yield return new WaitForSeconds(timeDelayMove);
+			yield return new WaitForSecondsRealtime(timeDelayMove);
 			isMove = false;
 		}
 
