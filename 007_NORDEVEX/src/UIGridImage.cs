@@ -21,8 +21,8 @@ namespace NORDEVEX {
             UIVertex vertex = UIVertex.simpleVert; //vertex of cell
             vertex.color = color; //set color
 
-            // Cells start at the rect's local origin, not its lower-left corner, so the grid lines
-            // up with the rect only when the pivot is at (0,0).
+            // Cell corners below are relative to each cell; cells are offset from the rect's
+            // lower-left corner, so the grid lines up with the rect for any pivot.
             Vector2 p0 = new Vector2(0, 0);
             Vector2 p1 = new Vector2(cellWidth, 0);
             Vector2 p2 = new Vector2(cellWidth, cellHeight);
@@ -32,7 +32,7 @@ namespace NORDEVEX {
 
             for (int i = 0; i < cols; i++) {
                 for (int j = 0; j < rows; j++) {
-                    Vector2 offset = new Vector2(cellWidth * i, cellHeight * j);
+                    Vector2 offset = rectTransform.rect.min + new Vector2(cellWidth * i, cellHeight * j);
 
                     vertex.position = p0 + offset;
                     vertex.uv0 = new Vector2(0, 0);
