@@ -59,6 +59,11 @@ namespace NORDEVEX
             HandleLoadLevel();
         }
 
+        private void OnDestroy()
+        {
+            _levelSpawner.eventLoadLevel -= HandleLoadLevel;
+        }
+
         private void OnEnable()
         {
             this.MMEventStartListening<MMGameEvent>();
