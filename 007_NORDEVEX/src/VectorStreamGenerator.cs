@@ -37,6 +37,12 @@ public class VectorStreamGenerator : ScriptableObject
 
         public void GenerateGradient(bool isHDR)
         {
+            if (frameCount <= 0)
+            {
+                Debug.Log("Invalid Framecount");
+                return;
+            }
+
             // Rounds the width up to a power of two: a frameCount of 100 gives 128 pixels.
             var textureWidth = Mathf.NextPowerOfTwo(frameCount);
             Debug.Log("Gradient width " + textureWidth);
