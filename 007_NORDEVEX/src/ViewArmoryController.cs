@@ -320,6 +320,7 @@ namespace NORDEVEX
             {
                 SetPositionHero();
                 OpenArmoryUI();
+                _viewModeManager.SwitchToArmoryMode(follower.transform);
                 CameraStartView();
             }
         }
