@@ -176,10 +176,9 @@ public class ItemRoutineJobTests
             // Hits until one is dodged (the pellets' explosion, by melee power) and one is blocked (the shield's, by
             // armor). A hit that is not dodged makes the hero immune for a second. A floor the weapons have cleared
             // meanwhile is left for the next, where the hero takes hits again.
-            if (!Playing) yield return "click " + Screen + "/BtnNextLevel";
-            for (int n = 0; n < 100 && !Playing; n++) yield return "frames 10";
             for (int i = 0; i < 40 && !(dodgeBlasts.Count > 0 && seen.Contains(ItemID.Shield2)); i++)
             {
+                for (int n = 0; n < 300 && !Playing; n++) yield return WeaponJobTests.Hunt(n);
                 var dodges = dodgeBlasts.Count;
                 Hero.AddDamage(1);
                 if (Explosions().Any(x => x.impactType == ImpactType.Strong && x.damage == 5 + armor)) seen.Add(ItemID.Shield2);
