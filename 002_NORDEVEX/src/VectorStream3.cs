@@ -10,7 +10,8 @@ namespace NORDEVEX
         
         /// <summary>
         /// t is a 0..1 fraction of the whole curve and is not clamped. With 5 points, t = 0.5 maps
-        /// to index 2. A t below 0 reads the first point, and a t above 1 reads the last.
+        /// to index 2. A t below 0 extrapolates along the first segment, past the first point,
+        /// and a t above 1 reads the last.
         /// </summary>
         public float3 Sample(float t)
         {
