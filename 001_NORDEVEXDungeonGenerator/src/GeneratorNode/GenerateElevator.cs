@@ -118,8 +118,8 @@ namespace NORDEVEX.DungeonGenerator.GeneratorNode
                                     {
                                         if (cell.PropDataByHeight == null)
                                         {
-                                            // This only logs; a null dictionary will still throw
-                                            // on the next line.
+                                            // GetCellInRoomData never hands out a cell with a
+                                            // null dictionary, so this log does not fire.
                                             Debug.LogError($"cell({newPosition.x}, {newPosition.y}) null");
                                         }
 

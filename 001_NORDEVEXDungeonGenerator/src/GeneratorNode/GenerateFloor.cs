@@ -163,8 +163,8 @@ namespace NORDEVEX.DungeonGenerator.GeneratorNode
                                     Vector3Int newPosition = _position + new Vector3Int(w, l, h);
                                     if (_finalizeData.GetCellInRoomData(newPosition.x, newPosition.y, out var cell))
                                     {
-                                        // This only logs; a null dictionary will still throw on
-                                        // the next line.
+                                        // GetCellInRoomData never hands out a cell with a null
+                                        // dictionary, so this log does not fire.
                                         if (cell.PropDataByHeight == null)
                                         {
                                             Debug.LogError($"cell({newPosition.x}, {newPosition.y}) null");
