@@ -9,8 +9,9 @@ namespace NORDEVEX
     /// <summary>
     /// Obstacles the units walk around: global blocks (traps, added and removed by owner key and
     /// position) and the props of the rooms (added by the map generators, removed by owner id).
-    /// Each frame a unit standing inside a block is pushed out to its edge, or along the block's
-    /// vector when it has one. Square sizes are full extents; circle sizes hold the diameter in x.
+    /// Each frame a unit standing inside a block is pushed out to its edge: out of a square through
+    /// the nearest side, out of a circle along the block's vector when it has one. Square sizes are
+    /// full extents; circle sizes hold the diameter in x.
     /// </summary>
     [UpdateAfter(typeof(SeekTargetSystem))]
     public partial class VectorFieldSystem : SystemBase
@@ -32,8 +33,8 @@ namespace NORDEVEX
         }
 
         /// <summary>
-        /// A square block keyed by ownerVectorID; a non-zero turnVector makes it turn units along
-        /// that vector instead of pushing them straight out.
+        /// A square block keyed by ownerVectorID; a non-zero turnVector is stored as its vector in
+        /// place of vector. Square blocks push units straight out either way.
         /// </summary>
         public void AddBoxBlock(Vector2Int ownerVectorID, float3 center, float3 size, Vector3 vector, Vector3 turnVector)
         {
