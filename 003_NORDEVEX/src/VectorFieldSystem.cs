@@ -41,7 +41,7 @@ namespace NORDEVEX
             vectorBlockList.Add(new VectorBlock
             {
                 ownerVectorID = ownerVectorID, shape = BlockShape.Square, center = center, size = size,
-                vector = turnVector != Vector3.zero ? (float3)turnVector : (float3)vector,
+                vector = turnVector != Vector3.zero ? turnVector : vector,
                 dynamicTurnVector = turnVector != Vector3.zero
             });
         }
