@@ -82,7 +82,7 @@ namespace NORDEVEX
         static float AttackRadius(EntityManager entityManager, Entity attack)
         {
             if (entityManager.HasComponent<NonUniformScale>(attack))
-                {
+            {
                 var scale = entityManager.GetComponentData<NonUniformScale>(attack).Value;
                 return math.max(scale.x, math.max(scale.y, scale.z)) * 0.5f;
             }
