@@ -8,7 +8,7 @@ namespace NORDEVEX
     /// <summary>
     /// None is the default value (0) and does not appear among the documented states.
     /// </summary>
-    // The shop screen runs ItemManagement/ItemCombining/SelectingLevelUpSlots/ItemAnimating; the other files' names for those states are aliases, states it never enters are new.
+    // The shop screen runs ItemManagement/ItemCombining/SelectingLevelUpSlots/ItemAnimating; the other names for those states are aliases, and the remaining states are never entered.
     public enum InventoryState
     {
         None,
