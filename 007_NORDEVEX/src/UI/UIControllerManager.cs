@@ -146,8 +146,8 @@ namespace NORDEVEX.UI
             // device.
             ControllerMapType mapType = _cursorManager.GameControlState == ControlState.NONE ? ControllerMapType.Xbox : ControllerMapManager.Instance.GetControllerMapType();
 
-            // Find returns null for a missing class entry, so a map type absent from the manifest
-            // throws here instead of reaching the null check.
+            // The entries are structs, so for a map type absent from the manifest Find returns the
+            // default entry, whose list is null, and the null check returns an empty list.
             List<UIInventoryState> listInventoryState = data.list.Find(x => x.type == mapType).listInventoryState;
             if (listInventoryState == null) return newList;
 
@@ -172,7 +172,8 @@ namespace NORDEVEX.UI
                         else
                         {
                             UIControllerTypeButton cancelDragButton = listDragState.Find(x => x.type == TypeUIControllerButton.Cancel);
-                            // If the drag list has no Cancel entry, null is added and the list
+                            // If the drag list has no Cancel entry, Find returns the default
+                            // entry (type Navigative, sprites null), which is added, and the list
                             // still counts as non-empty.
                             newList.Add(cancelDragButton);
                         }
