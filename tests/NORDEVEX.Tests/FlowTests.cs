@@ -33,7 +33,7 @@ public class FlowScope : CoreLifetimeScope
     // A fresh save folder, then DataManager booted as the scene boots it (its enemy manifest set as in the prefab).
     public static string NewSaveFolder()
     {
-        var dir = Path.Combine(Path.GetTempPath(), "t9-save-" + System.Guid.NewGuid().ToString("N"));
+        var dir = Path.Combine(Path.GetTempPath(), "nordevex-save-" + System.Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         Host.PersistentDataPath = dir;
         return dir;

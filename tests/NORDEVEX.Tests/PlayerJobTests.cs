@@ -182,7 +182,7 @@ public class PlayerJobTests
         Assert.StartsWith("ItemInfo\n  Content\n    Tier\n    Description\n", tooltip);
 
         var shipped = Host.ResourcesRoot;
-        var deck = Path.Combine(Path.GetTempPath(), "t19-deck-" + Guid.NewGuid().ToString("N"));
+        var deck = Path.Combine(Path.GetTempPath(), "nordevex-deck-resources-" + Guid.NewGuid().ToString("N"));
         foreach (var file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
         {
             var to = Path.Combine(deck, Path.GetRelativePath(shipped, file));

@@ -10,7 +10,7 @@ public static class PlayerSession
 {
     public static string NewSaveFolder()
     {
-        var dir = Path.Combine(Path.GetTempPath(), "t10-player-" + Guid.NewGuid().ToString("N"));
+        var dir = Path.Combine(Path.GetTempPath(), "nordevex-player-save-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         Host.PersistentDataPath = dir;
         return dir;
