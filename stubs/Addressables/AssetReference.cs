@@ -15,7 +15,6 @@ namespace UnityEngine.AddressableAssets
         public AssetReference(string guid) { m_AssetGUID = guid; }
 
         public virtual object RuntimeKey => m_AssetGUID ?? "";
-        public virtual string AssetGUID => m_AssetGUID;
         public virtual bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(m_AssetGUID);
 
         // As in Addressables, a reference loads once until ReleaseAsset; a second load logs an error and gives an invalid handle.

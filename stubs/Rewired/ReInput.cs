@@ -40,7 +40,7 @@ namespace Rewired
         }
     }
 
-    // Every player reads the one host input. An action is down/held/up as Host.ActionDown/ActionHeld/ActionUp(name) say.
+    // Every player reads the one host input. An action is down/held as Host.ActionDown/ActionHeld(name) say.
     // An axis action reads +1 while "<name>" or "<name>+" is held, -1 while "<name>-" is held. GetAny(Negative)Button
     // look at the actions this stand-in has been asked about so far.
     public sealed class Player

@@ -12,7 +12,6 @@ namespace Unity.Burst
         SharedStatic(void* buffer) { _buffer = buffer; }
 
         public ref T Data => ref Unsafe.AsRef<T>(_buffer);
-        public void* UnsafeDataPointer => _buffer;
 
         public static SharedStatic<T> GetOrCreate<TContext>(uint alignment = 0) => new SharedStatic<T>(SharedStaticSlots.Get(typeof(TContext), null, Unsafe.SizeOf<T>()));
         public static SharedStatic<T> GetOrCreate<TContext, TSubContext>(uint alignment = 0) => new SharedStatic<T>(SharedStaticSlots.Get(typeof(TContext), typeof(TSubContext), Unsafe.SizeOf<T>()));

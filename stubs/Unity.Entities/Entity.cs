@@ -20,7 +20,6 @@ namespace Unity.Entities
     public interface IComponentData { }
     public interface IBufferElementData { }
     public interface ISharedComponentData { }
-    public interface ISystemStateComponentData : IComponentData { }
 
     /// <summary>Tag of prefab entities: queries skip them, Instantiate removes it.</summary>
     public struct Prefab : IComponentData { }

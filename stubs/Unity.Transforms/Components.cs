@@ -15,7 +15,6 @@ namespace Unity.Transforms
         public float4x4 Value;
         public float3 Right => Value.c0.xyz;
         public float3 Up => Value.c1.xyz;
-        public float3 Forward => Value.c2.xyz;
         public float3 Position => Value.c3.xyz;
     }
 

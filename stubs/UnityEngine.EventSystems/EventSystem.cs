@@ -12,7 +12,6 @@ namespace UnityEngine.EventSystems
     {
         protected bool m_Used;
         public virtual void Reset() => m_Used = false;
-        public virtual void Use() => m_Used = true;
         public virtual bool used => m_Used;
     }
 
@@ -20,11 +19,6 @@ namespace UnityEngine.EventSystems
     {
         public BaseEventData(EventSystem eventSystem) { currentEventSystem = eventSystem; }
         public EventSystem currentEventSystem { get; }
-        public GameObject selectedObject
-        {
-            get => currentEventSystem != null ? currentEventSystem.currentSelectedGameObject : null;
-            set { if (currentEventSystem != null) currentEventSystem.SetSelectedGameObject(value); }
-        }
     }
 
     public class PointerEventData : BaseEventData

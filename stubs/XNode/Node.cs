@@ -45,8 +45,6 @@ namespace XNode
             return null;
         }
 
-        public virtual void OnCreateConnection(NodePort from, NodePort to) { }
-
         internal static void CreatingFor(NodeGraph g) => graphHotfix = g;
 
         // One static port per [Input]/[Output] field; serialized ports named "field N" of a dynamicPortList field are kept

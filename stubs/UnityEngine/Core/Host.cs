@@ -276,7 +276,6 @@ namespace UnityEngine
         public static bool KeyUp(KeyCode k) => InputState.Up(k);
         public static bool ActionDown(string a) => InputState.Down(a);
         public static bool ActionHeld(string a) => InputState.Held(a);
-        public static bool ActionUp(string a) => InputState.Up(a);
         public static Vector2 PointerPosition { get; set; }
 
         // A click (button 0 left, 1 right) on the object at path, as a mouse makes it: the pointer moves onto the object first

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.MonoBehaviour and UnityEngine.ScriptableObject (Unity engine): coroutines, Invoke, print, CreateInstance.
+// Stand-in for UnityEngine.MonoBehaviour and UnityEngine.ScriptableObject (Unity engine): coroutines, Invoke, CreateInstance.
 using System.Collections;
 
 namespace UnityEngine
@@ -24,8 +24,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
         public bool IsInvoking() => Invokes.IsInvoking(this, null);
         public bool IsInvoking(string methodName) => Invokes.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object

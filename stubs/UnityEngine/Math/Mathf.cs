@@ -162,14 +162,6 @@ namespace UnityEngine
             return (float)Math.Pow(value, 2.2f);
         }
 
-        public static float LinearToGammaSpace(float value)
-        {
-            if (value <= 0f) return 0f;
-            if (value <= 0.0031308f) return 12.92f * value;
-            if (value < 1f) return 1.055f * (float)Math.Pow(value, 0.4166667f) - 0.055f;
-            return (float)Math.Pow(value, 0.45454545f);
-        }
-
         // Ken Perlin's improved gradient noise in 2D, mapped to 0..1.
         public static float PerlinNoise(float x, float y)
         {

@@ -76,16 +76,6 @@ namespace UnityEngine
             }
         }
 
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float theta = Range(0f, 2f * Mathf.PI);
-                float radius = (float)Math.Sqrt(Range(0f, 1f));
-                return new Vector2(radius * (float)Math.Cos(theta), radius * (float)Math.Sin(theta));
-            }
-        }
-
         public static Quaternion rotation
         {
             get
