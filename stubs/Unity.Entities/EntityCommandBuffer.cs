@@ -59,13 +59,6 @@ namespace Unity.Entities
         public void SetComponent<T>(Entity e, T component) where T : struct, IComponentData => Add((m, map) => m.SetComponentData(Real(e, map), Fix(component, map)));
         public void RemoveComponent<T>(Entity e) => Add((m, map) => m.RemoveComponent<T>(Real(e, map)));
         public void RemoveComponent(Entity e, ComponentType componentType) => Add((m, map) => m.RemoveComponent(Real(e, map), componentType));
-        public void AppendToBuffer<T>(Entity e, T element) where T : struct, IBufferElementData =>
-            Add((m, map) =>
-            {
-                var real = Real(e, map);
-                var b = m.HasComponent<T>(real) ? m.GetBuffer<T>(real) : m.AddBuffer<T>(real);
-                b.Add(Fix(element, map));
-            });
 
         public void Playback(EntityManager mgr)
         {
@@ -90,7 +83,6 @@ namespace Unity.Entities
             public void SetComponent<T>(int sortKey, Entity e, T component) where T : struct, IComponentData => ecb.SetComponent(e, component);
             public void RemoveComponent<T>(int sortKey, Entity e) => ecb.RemoveComponent<T>(e);
             public void RemoveComponent(int sortKey, Entity e, ComponentType componentType) => ecb.RemoveComponent(e, componentType);
-            public void AppendToBuffer<T>(int sortKey, Entity e, T element) where T : struct, IBufferElementData => ecb.AppendToBuffer(e, element);
         }
     }
 

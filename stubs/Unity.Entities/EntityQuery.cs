@@ -32,16 +32,6 @@ namespace Unity.Entities
 
         public NativeArray<Entity> ToEntityArray(Allocator allocator) => new NativeArray<Entity>(Entities().ToArray(), allocator);
 
-        public T GetSingleton<T>() where T : struct, IComponentData => store.Data<T>().Ref(GetSingletonEntity().Index);
-        public void SetSingleton<T>(T value) where T : struct, IComponentData => store.Data<T>().Ref(GetSingletonEntity().Index) = value;
-        public Entity GetSingletonEntity()
-        {
-            var m = Match();
-            if (m.Length != 1) throw new InvalidOperationException($"GetSingleton requires exactly one matching entity, found {m.Length}.");
-            return store.EntityAt(m[0]);
-        }
-
-        public void CompleteDependency() { }
         public void Dispose() { }
     }
 }

@@ -80,11 +80,6 @@ namespace Unity.Entities
         protected internal EntityQuery GetEntityQuery(params EntityQueryDesc[] queryDesc) => AddQuery(EntityQuery.FromDescs(world.store, queryDesc));
         public void RequireForUpdate(EntityQuery query) { if (!required.Contains(query)) required.Add(query); }
 
-        // Singletons
-        public T GetSingleton<T>() where T : struct, IComponentData => GetEntityQuery(typeof(T)).GetSingleton<T>();
-        public void SetSingleton<T>(T value) where T : struct, IComponentData => GetEntityQuery(typeof(T)).SetSingleton(value);
-        public Entity GetSingletonEntity<T>() => GetEntityQuery(typeof(T)).GetSingletonEntity();
-
         // Type handles and lookups
         public ComponentTypeHandle<T> GetComponentTypeHandle<T>(bool isReadOnly = false) where T : struct, IComponentData => new ComponentTypeHandle<T>(isReadOnly);
         public EntityTypeHandle GetEntityTypeHandle() => default;
@@ -96,7 +91,6 @@ namespace Unity.Entities
     {
         protected ForEachLambdaJobDescription Entities => new ForEachLambdaJobDescription(this);
         protected JobHandle Dependency { get; set; }
-        protected void CompleteDependency() => Dependency.Complete();
         protected abstract void OnUpdate();
         internal override void UpdateInternal() { OnUpdate(); Dependency.Complete(); }
 
