@@ -304,7 +304,7 @@ namespace NORDEVEX.DungeonGenerator.GeneratorNode
                     var roomData = roomSide.dataEachRoom[j];
                     var sizeRoom = GetSizeRoomBySide(roomSide.side, roomData.size, out var direction);
                     Vector2Int startPos = new Vector2Int(roomData.position.x, roomData.position.y);
-                    // Down and Right rooms are stored by their far corner, so their footprint is
+                    // Down and Left rooms are stored by their far corner, so their footprint is
                     // shifted back by the room size.
                     if (direction < 0)
                     {
@@ -344,9 +344,9 @@ namespace NORDEVEX.DungeonGenerator.GeneratorNode
                     direction = -1;
                     break;
                 case Side.Right:
-                    direction = -1;
                     break;
                 case Side.Left:
+                    direction = -1;
                     break;
             }
 
