@@ -414,7 +414,7 @@ namespace NORDEVEX
         }
 
         /// <summary>
-        /// True when any GetEXPBonusPercent power-up adds a positive chance.
+        /// True when any DropMoreGoldWhenKill power-up adds a positive chance.
         /// </summary>
         public bool KillTrack => ChanceDropMoreGoldWhenKill() > 0;
 
@@ -425,7 +425,7 @@ namespace NORDEVEX
                 float chanceBonus = 0f;
                 foreach (var powerup in _instancedItem.PowerUps)
                 {
-                    if (powerup.itemStatID == ItemStatID.GetEXPBonusPercent)
+                    if (powerup.itemStatID == ItemStatID.DropMoreGoldWhenKill)
                     {
                         chanceBonus += powerup.value;
                     }
