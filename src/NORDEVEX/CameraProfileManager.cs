@@ -61,13 +61,10 @@ namespace NORDEVEX
             TAGameManager.Instance.OnRunStart += OnRunStart;
             TAGameManager.Instance.OnRunEnd += OnRunEnd;
             TAGameManager.Instance.OnGoToMainMenuFromNonGame += OnRunEnd;
-            // The chosen profile is applied before the level services are resolved, so a clamping
-            // one would read a null layout provider here.
-            SetProfile(ChosenCameraAngle, false);
-
             _levelLayoutProvider = CoreLifetimeScope.SharedContainer.Resolve<ILevelLayoutProvider>();
             _levelSpawner = CoreLifetimeScope.SharedContainer.Resolve<ILevelSpawner>();
             _elevatorController = CoreLifetimeScope.SharedContainer.Resolve<IStageController>();
+            SetProfile(ChosenCameraAngle, false);
             _levelSpawner.eventLoadLevel += OnLevelLoad;
             _elevatorController.OnReady += HandleOnStartLevel;
             _levelSpawner.eventEndLevel += HandleOnEndLevel;
