@@ -24,8 +24,15 @@ namespace NORDEVEX
 
         public override float Resolve(ICharacterStatProvider statProvider, IHeroMovementProvider moveProvider, InstancedItem affectedInstancedItem, InstancedItem sourceInstancedItem)
         {
-            // The bonus is the fixed secondaryValue, independent of value.
-            return this.secondaryValue;
+            // As in InventoryGrid's conversion: value per secondaryValue of the item's secondary
+            // stat, intrinsic plus power-ups. A secondaryValue of 0 gives no bonus.
+            if (this.secondaryValue == 0) return 0;
+            affectedInstancedItem.GetIntrinsicStat(secondaryStatID, out var amount);
+            foreach (var powerUp in affectedInstancedItem.PowerUps)
+            {
+                if (powerUp.itemStatID == secondaryStatID) amount += powerUp.value;
+            }
+            return amount / this.secondaryValue * this.value;
         }
 
         public override string GetDescription(PowerUpStatID powerUpStatID)
