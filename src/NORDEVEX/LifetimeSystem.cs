@@ -447,30 +447,33 @@ namespace NORDEVEX
             // The tween is registered so the end-of-level cleaner can kill it.
             _doTweenEcsCleaner.AddHandleCleanTween(dot);
             
-            var children = EntityManager.GetBuffer<Child>(triggerEntity);
-            var listEmit = new ParticleSystem.MinMaxGradient[children.Length]; 
-            
-            // The first pass collects the colour-over-lifetime gradients of children that carry a
-            // trail clean component, stored by child index for the second pass.
-            for (int i = 0; i < children.Length; i++)
+            if (EntityManager.HasComponent<Child>(triggerEntity))
             {
-                var child = children[i].Value;
-                if (!EntityManager.Exists(child)) continue;
-                if (EntityManager.HasComponent<ParticleTrailCleanComponent>(child))
+                var children = EntityManager.GetBuffer<Child>(triggerEntity);
+                var listEmit = new ParticleSystem.MinMaxGradient[children.Length]; 
+            
+                // The first pass collects the colour-over-lifetime gradients of children that carry a
+                // trail clean component, stored by child index for the second pass.
+                for (int i = 0; i < children.Length; i++)
                 {
-                    var ps = EntityManager.GetComponentObject<ParticleSystem>(child);
-                    listEmit[i] = ps.colorOverLifetime.color;
+                    var child = children[i].Value;
+                    if (!EntityManager.Exists(child)) continue;
+                    if (EntityManager.HasComponent<ParticleTrailCleanComponent>(child))
+                    {
+                        var ps = EntityManager.GetComponentObject<ParticleSystem>(child);
+                        listEmit[i] = ps.colorOverLifetime.color;
+                    }
                 }
-            }
             
-            for (int i = 0; i < children.Length; i++)
-            {
-                var child = children[i].Value;
-                if (!EntityManager.Exists(child)) continue;
-                if (EntityManager.HasComponent<ParticleSystem>(child))
+                for (int i = 0; i < children.Length; i++)
                 {
-                    var ps = EntityManager.GetComponentObject<ParticleSystem>(child);
-                    FadeParticle(child,ps,lt.startTime, true, listEmit[i]);
+                    var child = children[i].Value;
+                    if (!EntityManager.Exists(child)) continue;
+                    if (EntityManager.HasComponent<ParticleSystem>(child))
+                    {
+                        var ps = EntityManager.GetComponentObject<ParticleSystem>(child);
+                        FadeParticle(child,ps,lt.startTime, true, listEmit[i]);
+                    }
                 }
             }
 
