@@ -30,6 +30,8 @@ namespace UnityEngine.AddressableAssets
             return handle;
         }
 
+        public AsyncOperationHandle OperationHandle => new AsyncOperationHandle(operation);
+
         public virtual AsyncOperationHandle<GameObject> InstantiateAsync(Vector3 position, Quaternion rotation, Transform parent = null)
             => Addressables.InstantiateAsync(RuntimeKey, position, rotation, parent, true);
         public virtual AsyncOperationHandle<GameObject> InstantiateAsync(Transform parent = null, bool instantiateInWorldSpace = false)

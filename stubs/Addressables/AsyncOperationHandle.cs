@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<T> (Unity Addressables): a handle that is complete when made.
+// Stand-in for UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<T> and AsyncOperationHandle (Unity Addressables): a
+// handle that is complete when made.
 using System;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
@@ -20,5 +21,14 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public bool IsDone => true;
         public TObject Result => IsValid() ? (TObject)op.result : throw new Exception("Attempting to use an invalid operation handle");
         public TObject WaitForCompletion() => IsValid() ? Result : default;
+    }
+
+    public struct AsyncOperationHandle
+    {
+        internal readonly AsyncOp op;
+
+        internal AsyncOperationHandle(AsyncOp op) { this.op = op; }
+
+        public AsyncOperationHandle<T> Convert<T>() => new AsyncOperationHandle<T>(op);
     }
 }

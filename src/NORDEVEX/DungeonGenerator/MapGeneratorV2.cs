@@ -986,9 +986,11 @@ namespace NORDEVEX.DungeonGenerator
                 index = themeRuleData.FindIndex((data) => data.rule == ruleType);
                 if (index != -1)
                 {
-                    var handle = themeRuleData[index].themeDataRef.LoadAssetAsync();
-                    // Each reference is recorded once so HandleOnRunEnd releases it exactly once,
-                    // even though LoadAssetAsync is called again for each new combination.
+                    // A reference already loaded in this run reuses its handle.
+                    var handle = _managedThemeVariantSoRef.Contains(themeRuleData[index].themeDataRef)
+                        ? themeRuleData[index].themeDataRef.OperationHandle.Convert<ThemeVariantDataSO>()
+                        : themeRuleData[index].themeDataRef.LoadAssetAsync();
+                    // Each reference is recorded once so HandleOnRunEnd releases it exactly once.
                     if (!_managedThemeVariantSoRef.Contains(themeRuleData[index].themeDataRef))
                     {
                         _managedThemeVariantSoRef.Add(themeRuleData[index].themeDataRef);
@@ -1004,7 +1006,10 @@ namespace NORDEVEX.DungeonGenerator
                     index = themeRuleData.FindIndex((data) => data.rule == ThemeRuleType.Default);
                     if (index != -1)
                     {
-                        var handle = themeRuleData[index].themeDataRef.LoadAssetAsync();
+                        // A reference already loaded in this run reuses its handle.
+                        var handle = _managedThemeVariantSoRef.Contains(themeRuleData[index].themeDataRef)
+                            ? themeRuleData[index].themeDataRef.OperationHandle.Convert<ThemeVariantDataSO>()
+                            : themeRuleData[index].themeDataRef.LoadAssetAsync();
                         if (!_managedThemeVariantSoRef.Contains(themeRuleData[index].themeDataRef))
                         {
                             _managedThemeVariantSoRef.Add(themeRuleData[index].themeDataRef);
@@ -2074,10 +2079,10 @@ namespace NORDEVEX.DungeonGenerator
                     // still kept in the list, so that ClearMap does not destroy entities that
                     // never existed.
                     var colliderObjEntity = GameObjectConversionUtility.ConvertGameObjectHierarchy(floorColliderObject, conversionSettings);
-                    // The entity translation adds this object's position, the map transform's
-                    // position and the local offset. The result depends on both positions at the
-                    // time HandleOnSpawnPropDone runs, before the map transform is recentred.
-                    var wPos = transform.position + mapTransform.position + floorColliderObject.transform.localPosition;
+                    // The entity translation adds the map transform's position and the local
+                    // offset. The result depends on that position at the time
+                    // HandleOnSpawnPropDone runs, before the map transform is recentred.
+                    var wPos = mapTransform.position + floorColliderObject.transform.localPosition;
                     _entityManager.SetComponentData(colliderObjEntity, new Translation { Value = wPos });
                     _entityManager.AddComponentData(colliderObjEntity, new NonUniformScale { Value = floorColliderObject.transform.localScale });
                     _colliderOutSideEntity.Add(colliderObjEntity);
