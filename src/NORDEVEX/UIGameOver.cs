@@ -16,16 +16,25 @@ namespace NORDEVEX
 
         IGameStateProvider _gameStateProvider;
         ICursorManager _cursorManager;
+        MasterGameStateMachine _masterGameStateMachine;
 
         private void Awake()
         {
             _gameStateProvider = CoreLifetimeScope.SharedContainer.Resolve<IGameStateProvider>();
             _cursorManager = CoreLifetimeScope.SharedContainer.Resolve<ICursorManager>();
 
-            CoreLifetimeScope.SharedContainer.Resolve<MasterGameStateMachine>().OnStateChange += HandleMasterStateChange;
+            _masterGameStateMachine = CoreLifetimeScope.SharedContainer.Resolve<MasterGameStateMachine>();
+            _masterGameStateMachine.OnStateChange += HandleMasterStateChange;
             GameStateMachine.Instance.onStateEnter += HandleStateEnter;
 
             _rootTransform.gameObject.SetActive(false);
+        }
+
+        private void OnDestroy()
+        {
+            _masterGameStateMachine.OnStateChange -= HandleMasterStateChange;
+            if (GameStateMachine.Instance != null)
+                GameStateMachine.Instance.onStateEnter -= HandleStateEnter;
         }
 
         void HandleMasterStateChange(MasterGameState state)

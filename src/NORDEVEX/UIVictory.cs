@@ -36,6 +36,7 @@ namespace NORDEVEX
         IUnlockStatusProvider _unlockStatusProvider;
         ICharacterStatProvider _characterStatProvider;
         ICharacterActor _characterActor;
+        MasterGameStateMachine _masterGameStateMachine;
 
         private void Awake() {
             Initialization();
@@ -59,11 +60,22 @@ namespace NORDEVEX
             _characterStatProvider = CoreLifetimeScope.SharedContainer.Resolve<ICharacterStatProvider>();
             _characterActor = CoreLifetimeScope.SharedContainer.Resolve<ICharacterActor>();
 
-            CoreLifetimeScope.SharedContainer.Resolve<MasterGameStateMachine>().OnStateChange += HandleMasterStateChange;
+            _masterGameStateMachine = CoreLifetimeScope.SharedContainer.Resolve<MasterGameStateMachine>();
+            _masterGameStateMachine.OnStateChange += HandleMasterStateChange;
             GameStateMachine.Instance.onStateEnter += HandleStateEnter;
 
             // Hidden until the Victory state is entered.
             _rootTransform.gameObject.SetActive(false);
+        }
+
+        private void OnDestroy()
+        {
+            if (_initialized)
+            {
+                _masterGameStateMachine.OnStateChange -= HandleMasterStateChange;
+                if (GameStateMachine.Instance != null)
+                    GameStateMachine.Instance.onStateEnter -= HandleStateEnter;
+            }
         }
         
         void OnEnable()
