@@ -480,8 +480,8 @@ namespace NORDEVEX
                 }
             }
             else if (type == TypeKeyDescription.SECONDARY_ProcDuration) {
-                if (itemData as InventoryWeaponData is InventoryWeaponData itemWeapon && InventoryItemData.GetKeyedTieredValue(itemWeapon.secondaryStats, rarity, ItemStatID.ItemStat_AA_DamageModifier, out float procAmount)) {
-                    // Reads the damage-modifier stat and prints it with default float formatting,
+                if (itemData as InventoryWeaponData is InventoryWeaponData itemWeapon && InventoryItemData.GetKeyedTieredValue(itemWeapon.secondaryStats, rarity, ItemStatID.ProcDuration, out float procAmount)) {
+                    // Reads the proc-duration stat and prints it with default float formatting,
                     // with no precision or suffix.
                     value = procAmount.ToString();
                 } else {
