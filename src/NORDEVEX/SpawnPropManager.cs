@@ -615,9 +615,6 @@ namespace NORDEVEX
                     if (_entityManager.Exists(prefabData.entityNonPhysics))
                     {
                         ECSUtils.EnablePhysics(_entityManager, prefabData.entityNonPhysics);
-                        // Entities were already added to _propsEntity when spawned, so they appear
-                        // in the list twice.
-                        _propsEntity.Add(prefabData.entityNonPhysics);
                     }
                 }
             }
