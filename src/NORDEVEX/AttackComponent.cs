@@ -4,10 +4,9 @@ using Unity.Mathematics;
 namespace NORDEVEX
 {
     /// <summary>
-    /// Attack settings read by hit resolution. The generated authoring component lets this be set
+    /// Attack settings read by hit resolution. AttackComponentAuthoring lets this be set
     /// on a prefab in the editor.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct AttackComponent : IComponentData
     {
         public bool                         useDamageRange;

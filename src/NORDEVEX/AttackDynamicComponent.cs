@@ -3,7 +3,6 @@ using Unity.Entities;
 namespace NORDEVEX
 {
     /// <summary> Spawned by ATTACK entity only</summary>
-    [GenerateAuthoringComponent]
     public struct AttackDynamicComponent : IComponentData
     {
         /// <summary>

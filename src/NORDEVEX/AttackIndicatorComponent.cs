@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// Telegraph for an incoming attack, shown with a fade in, a wait and a fade out.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct AttackIndicatorComponent : IComponentData
     {
         public enum IndicatorType

@@ -17,7 +17,6 @@ namespace NORDEVEX
     /// <summary>
     /// Pickup that flies toward the collector once it is in range.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct AttractorComponent : IComponentData
     {
         public AttractorType        attractorType;

@@ -6,10 +6,9 @@ using UnityEngine;
 namespace NORDEVEX
 {
     /// <summary>
-    /// One entry per authored object; [GenerateAuthoringComponent] exposes these fields in the
+    /// One entry per authored object; BreakablePropComponentAuthoring exposes these fields in the
     /// editor.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct BreakablePropComponent : IComponentData
     {
         public bool isChest;

@@ -3,7 +3,6 @@ using Unity.Entities;
 namespace NORDEVEX
 {
     /// <summary> Mark trap can be break by the attack </summary>
-    [GenerateAuthoringComponent]
     public struct BreakableTrapComponent : IComponentData
     {
         /// <summary>

@@ -5,7 +5,6 @@ using UnityEngine;
 namespace NORDEVEX
 {
     /// <summary> Spawned by ATTACK entity only</summary>
-    [GenerateAuthoringComponent]
     public struct ChargeComponent : IComponentData
     {
         /// <summary>

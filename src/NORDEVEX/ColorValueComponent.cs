@@ -7,7 +7,6 @@ namespace NORDEVEX
     /// <summary>
     /// Each field below is pushed to the shader once per entity through the Hybrid Renderer.
     /// </summary>
-    [GenerateAuthoringComponent]
 	[MaterialProperty("_ColorValue", MaterialPropertyFormat.Float4)]
     public struct ColorValueComponent : IComponentData
     {

@@ -11,7 +11,6 @@ namespace NORDEVEX
     /// 
     #region AnimatorComponent
 
-    [GenerateAuthoringComponent]
     public struct AnimatorComponent : IComponentData
     {
         public bool discard;
@@ -27,7 +26,6 @@ namespace NORDEVEX
         public AnimStateID initialState;
     }
 
-    [GenerateAuthoringComponent]
     public struct AnimationDataComponent : IComponentData
     {
         /// <summary>
@@ -38,7 +36,6 @@ namespace NORDEVEX
     #endregion
 
     #region AdvancedProjectileComponent
-    [GenerateAuthoringComponent]
     public struct AdvanceChakramComponent : IComponentData
     {
         /// <summary>
@@ -246,7 +243,6 @@ namespace NORDEVEX
     #endregion
 
     #region AfterImageEmitterComponent
-    [GenerateAuthoringComponent]
     public struct AfterImageEmitterComponent : IComponentData
     {
         public float lifetime;
@@ -281,7 +277,6 @@ namespace NORDEVEX
     #endregion
 
     #region ArrowProjectile
-    [GenerateAuthoringComponent]
     public struct ArrowProjectileComponent : IComponentData
     {
         public bool hasEmitted;

@@ -15,7 +15,6 @@ namespace NORDEVEX
         FoxLaser,
     }
 
-    [GenerateAuthoringComponent]
     public struct CurvedProjectileComponent : IComponentData
     {
         public float            speed;

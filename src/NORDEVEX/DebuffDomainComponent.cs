@@ -8,7 +8,6 @@ namespace NORDEVEX
     /// Area that slows units, raises the damage they take or applies a status effect, inside
     /// radius.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct DebuffDomainComponent : IComponentData
     {
         public DebuffDomainID           domainID;

@@ -5,7 +5,6 @@ namespace NORDEVEX
     /// <summary>
     /// Tweens from one frame to another over duration; time counts up toward duration.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct DisplayFrameTweenComponent : IComponentData
     {
         public float from;

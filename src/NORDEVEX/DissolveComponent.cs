@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// Dissolve amount bound to the _Dissolve shader property.
     /// </summary>
-    [GenerateAuthoringComponent]
     [MaterialProperty("_Dissolve", MaterialPropertyFormat.Float)]
     public struct DissolveComponent : IComponentData
     {

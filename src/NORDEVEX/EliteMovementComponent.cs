@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// Movement before or after an elite ability, set up per enemy in the editor.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct EliteMovementComponent : IComponentData
     {
         public UnitAbilityMovementType          movementType;

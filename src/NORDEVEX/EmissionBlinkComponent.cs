@@ -7,7 +7,6 @@ namespace NORDEVEX
     /// <summary>
     /// Pulses emission from the start value to the end value blinkCount times.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct EmissionBlinkComponent : IComponentData
     {
         public bool             enable;

@@ -5,7 +5,6 @@ namespace NORDEVEX
     /// <summary>
     /// Blends emission between defaultValue and targetValue inside a frame window.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct EmissionEnemyControlComponent : IComponentData
     {
         public float defaultValue;

@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// Per-entity emission strength bound to the _EmissionIntensity shader property.
     /// </summary>
-    [GenerateAuthoringComponent]
     [MaterialProperty("_EmissionIntensity", MaterialPropertyFormat.Float)]
     public struct EmissionIntensityComponent : IComponentData
     {

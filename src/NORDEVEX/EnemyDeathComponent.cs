@@ -7,7 +7,6 @@ namespace NORDEVEX
     /// <summary>
     /// Death animation playback, followed by an optional sink into the ground.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct EnemyDeathComponent : IComponentData
     {
         public EnemyID              enemyID;

@@ -6,7 +6,6 @@ namespace NORDEVEX
 	/// <summary>
 	/// Frame at which the death dissolve starts, bound to _DissolveStartFrame.
 	/// </summary>
-	[GenerateAuthoringComponent]
 	[MaterialProperty("_DissolveStartFrame", MaterialPropertyFormat.Float)]
 	public struct EnemyDeathDissolveTrack : IComponentData
 	{

@@ -5,7 +5,6 @@ namespace NORDEVEX
     /// <summary>
     /// Enemy cannot be hit between startFrame and endFrame of triggerState.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct EnemyInvincibleFrameComponent : IComponentData
     {
         public bool             isIframe;

@@ -4,7 +4,6 @@ using Unity.Mathematics;
 namespace NORDEVEX
 {
     /// <summary> Spawned by ATTACK entity only</summary>
-    [GenerateAuthoringComponent]
     public struct EnemyProjectileComponent : IComponentData
     {
         /// <summary>

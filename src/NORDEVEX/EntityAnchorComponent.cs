@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// Attaches an entity to its host's animation, active only inside frameRange of animStateID.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct EntityAnchorComponent : IComponentData
     {
         public Entity                           entityHost;

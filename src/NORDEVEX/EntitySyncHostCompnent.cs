@@ -5,7 +5,6 @@ namespace NORDEVEX
     /// <summary>
     /// Syncs an effect entity with its host and sets how it is cleaned up afterwards.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct EntitySyncHostCompnent : IComponentData
     {
         public bool             isSync;

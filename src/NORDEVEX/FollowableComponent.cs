@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// Pose published by an entity so that followers can copy it.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct FollowableComponent : IComponentData
     {
         public float3       position;

@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// Animation playback across up to three tracks, one per int3 component.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct FrameControlComponent : IComponentData
     {
         public float fps;

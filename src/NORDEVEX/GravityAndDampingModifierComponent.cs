@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// Eases gravity and linear damping over time for a physics body.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct GravityAndDampingModifierComponent : IComponentData
     {
         public bool             enableModify;

@@ -5,7 +5,6 @@ namespace NORDEVEX
     /// <summary>
     /// Entities with the same linkID share one health pool.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct HealthLinkComponent : IComponentData
     {
         public int              linkID;

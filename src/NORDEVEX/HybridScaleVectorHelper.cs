@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// Working values for updating HybridScaleVector.
     /// </summary>
-    [GenerateAuthoringComponent]
 	public struct HybridScaleVectorHelper : IComponentData
 	{
 		#region Public Fields

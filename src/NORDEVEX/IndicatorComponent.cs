@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// Indicator moving through the Appear, Waiting and Disappear states.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct IndicatorComponent : IComponentData
     {
         public float                rotation;

@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// Counts down a lifetime, then runs the after-lifetime command.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct LifeTimeComponent : IComponentData
     {
         public float                    lifetime;

@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// Light that moves to target unless disable is set.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct LightingFollow : IComponentData
     {
         public float3           target;

@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// Bound to _LightingScale for each entity.
     /// </summary>
-    [GenerateAuthoringComponent]
     [MaterialProperty("_LightingScale", MaterialPropertyFormat.Float)]
     public struct LightingScaleComponent : IComponentData
     {

@@ -9,7 +9,6 @@ namespace NORDEVEX {
     /// an RGBA colour.
     /// </summary>
     [MaterialProperty("_AlbedoColor", MaterialPropertyFormat.Float4)]
-    [GenerateAuthoringComponent]
     public struct AlbedoColorComponent : IComponentData
     {
         public float4 Value;

@@ -5,7 +5,6 @@ namespace NORDEVEX
     /// <summary>
     /// Item shown on the minimap.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct MinimapComponent : IComponentData
     {
         public int itemID;

@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// Moves from start to end in duration seconds, with time scaled by timeSpeed.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct MovementDurationComponent : IComponentData
     {
         public float current;

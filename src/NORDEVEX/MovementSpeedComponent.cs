@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// Moves along direction at speed; autoDestroy removes the entity at end.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct MovementSpeedComponent : IComponentData
     {
         public float speed;

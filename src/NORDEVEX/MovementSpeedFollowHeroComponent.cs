@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// <summary>
     /// Moves toward the hero at speed.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct MovementSpeedFollowHeroComponent : IComponentData
     {
         public float speed;

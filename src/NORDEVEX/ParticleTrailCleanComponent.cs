@@ -5,7 +5,6 @@ namespace NORDEVEX
     /// <summary>
     /// Chooses how a particle trail fades out when it is cleaned.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct ParticleTrailCleanComponent : IComponentData
     {
         public PartilceKeepTrailCleanMode cleanMode;

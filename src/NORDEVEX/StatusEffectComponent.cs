@@ -6,7 +6,6 @@ namespace NORDEVEX
     /// Up to four effects are stored inline on the entity before the buffer moves to separate
     /// storage.
     /// </summary>
-    [GenerateAuthoringComponent]
     [InternalBufferCapacity(4)]
     public struct StatusEffectComponent : IBufferElementData
     {

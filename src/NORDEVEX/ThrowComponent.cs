@@ -7,7 +7,6 @@ namespace NORDEVEX
     /// Mirrored into the "_ThrowValue" float of this entity's material.
     /// </summary>
     [MaterialProperty("_ThrowValue", MaterialPropertyFormat.Float)]
-    [GenerateAuthoringComponent]
     public struct ThrowComponent : IComponentData
     {
         public float Value;

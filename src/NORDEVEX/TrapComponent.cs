@@ -2,7 +2,6 @@ using Unity.Entities;
 
 namespace NORDEVEX
 {
-    [GenerateAuthoringComponent]
     public struct TrapComponent : IComponentData
     {
         /// <summary>

@@ -3,7 +3,6 @@ using Unity.Mathematics;
 
 namespace NORDEVEX
 {
-    [GenerateAuthoringComponent]
     public struct UnitMoveComponent : IComponentData
     {
         //generic info

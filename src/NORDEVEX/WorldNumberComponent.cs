@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace NORDEVEX
 {
-    [GenerateAuthoringComponent]
     public struct WorldNumberComponent : IComponentData
     {
         public float3 startPoint;
